@@ -88,7 +88,7 @@ public class AchievementManager
                     break;
 
                 case AchievementType.WIN_2V2_GAMES:
-                    if (GameModeManager.instance.gameMode == GameModeManager.GameMode.DOUBLES) 
+                    if (GameModeManager.instance.gameMode == GameModeManager.GameMode.TEAM_2V2) 
                     {
                         IncrementAchievement(stat.id);
 

@@ -668,7 +668,7 @@ public class BotController : Controller
     {
       // NPCs are hunted only when no player or pickup is chosen. They must also be closer than the
       // current attack distance.
-      NPC target = LevelManager.GetClosestEntityToPositionInRadius(myPos, this.stats.detectionDistance, LevelManager.GridEntities.NPC) as NPC;
+      NPC target = LevelManager.GetClosestEntityToPositionInRadius(myPos, this.stats.detectionDistance, LevelManager.GridEntities.NPC, null) as NPC;
 			if( target )
 			{
 				Vector3 opponentPosRelative = target.transform.position - myPos;

@@ -214,7 +214,7 @@ public class ChestRewardCard : MonoBehaviour
 			// always need it.
 			var itemid = a_reward.playFabItem.ItemId;
 			var type = SelectionMenuEquipment.GetTypeFromPlayFabItemId(itemid);
-			if(type == SelectionMenuEquipment.EquipmentTypes.COLOUR)
+			if(type == SelectionMenuEquipment.EquipmentTypes.COLOR)
 			{
 				blobMannequin.gameObject.SetActive(false);
 				spawnedReward3D = Instantiate(blobPrefab, container3D);

@@ -7,7 +7,7 @@ public class ColourBasedOnBlob : MonoBehaviour {
     public List<ParticleSystem> particleRenderers;
     RecycleStack recyclePool;
 
-    public void Init(Material a_innerMaterial, Material a_outerMaterial, Color a_startColorFrom, Color a_startColorTo, RecycleStack a_recyclePool) {
+    public void Init(Material a_innerMaterial, Material a_outerMaterial, Color a_startColorFrom, Color a_startColorTo, RecycleStack a_recyclePool = null) {
 
         for (int i = 0; i < innerColourRenderers.Count; ++i)
         {

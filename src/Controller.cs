@@ -1035,7 +1035,7 @@ public class Controller : Photon.MonoBehaviour
             {
                 speedIndex = 0;
             }
-            controlledPlayer.RpcSetHealth(healthToShortCurrent, healthToShortCurrent, (byte)speedIndex);
+            controlledPlayer.RpcSetHealth(healthToShortCurrent, healthToShortCurrent, (byte)speedIndex, false);
         }
     }
 

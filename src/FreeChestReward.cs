@@ -2,7 +2,6 @@ using PlayFab.ClientModels;
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using KingsroadAPI.PlayfabServer;
 
 public class FreeChestReward : MonoBehaviour {
     /// <summary>

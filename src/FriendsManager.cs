@@ -307,7 +307,7 @@ public class FriendsManager : MonoBehaviour
 		}
 		GameFriendInfo friendInfo = new GameFriendInfo();
 		friendInfo.name = msg.userName;
-		friendInfo.status = isSelf ? ChatManager.UserStatus.INROOM : ChatManager.UserStatus.WAIT;
+		friendInfo.status = ChatManager.UserStatus.UNREADY_GAME;
 		friendInfo.playfabID = msg.userID;
 		friendInfo.equip = new Equipment(msg.equip);
 		friendInfo.isHost = msg.isHost;

@@ -175,7 +175,7 @@ public class Global : MonoBehaviour
 	/// empty, not found, the type has no list here, or ownership is required and the player lacks
 	/// it, so 0 doubles as the fallback and a real first index.
 	/// </summary>
-	public static int GetIndexOfItemWithId(SelectionMenuEquipment.EquipmentTypes a_type, string a_id, bool a_onlyIncludeOwnedItems)
+	public static int GetIndexOfItemWithId(SelectionMenuEquipment.EquipmentTypes a_type, string a_id, bool a_onlyIncludeOwnedItems = true)
 	{
 		if(string.IsNullOrEmpty(a_id))
 		{

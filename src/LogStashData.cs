@@ -1,4 +1,4 @@
-using Player;
+using static Player;
 using UnityEngine;
 using System;
 using System.Collections.Generic;

@@ -856,7 +856,7 @@ public class PhotonNetworkManager : MonoBehaviour, IPunCallbacks
             {
                 // isMasterClient is read right after SetMasterClient. The icon state may reflect
                 // the switch before the server has confirmed it.
-                HUDManager.instance.hostIcon.SetState(PhotonNetwork.isMasterClient ? HostIcon.States.player : HostIcon.States.host);
+                HUDManager.instance.hostIcon.SetState(PhotonNetwork.isMasterClient ? HostIcon.States.Client : HostIcon.States.Host);
             }
         }
     }

@@ -1441,7 +1441,7 @@ public class Player : Blob, IPunObservable
         controller.abilityComponent.currentAbility.EndAbility(true);
 
         // Throw the fireball from the character position
-        PhotonNetwork.Instantiate(fireballAnimIsForFireball ? "Fireball" : "Hook", transform.position, controller.GetAbilityOrPickupRotation(), 0, new object[] { controller.PlayerId });
+        PhotonNetwork.Instantiate(fireballAnimIsForFireball ? "Fireball" : "Hook", transform.position, controller.GetAbilityOrPickupRotation(false), 0, new object[] { controller.PlayerId });
     }
 
     /// <summary> Called by the "Reach" animation. </summary>

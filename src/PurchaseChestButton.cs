@@ -58,7 +58,7 @@ public class PurchaseChestButton : PurchaseWithVirtualCurrencyButton {
 	public override void Purchase() {
 		// Purchases are ignored while the reward screen is open and not in its normal scroll
 		// state.
-		if(ChestRewardScreen.instance && ChestRewardScreen.instance.gameObject.activeSelf && ChestRewardScreen.instance.scrollState != ChestRewardScreen.ScrollState.Normal) {
+		if(ChestRewardScreen.instance && ChestRewardScreen.instance.gameObject.activeSelf && ChestRewardScreen.instance.scrollState != ChestRewardScreen.ScrollStates.NotScrolling) {
 			return;
 		}
 		base.Purchase();

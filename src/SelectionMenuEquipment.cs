@@ -591,7 +591,7 @@ public class SelectionMenuEquipment : SelectionMenu
 		AudioController.Play("UI_Select");
 		// The currency and amount chosen here must agree with the button text shown in
 		// ItemSelected.
-		TryPurchase(item.playFabItem.ItemId, colorHTML, colorText, item.gemCost > 0 ? Inventory.CurrencyTypes.GemBlobs : Inventory.CurrencyTypes.Coin,
+		TryPurchase(item.playFabItem.ItemId, colorHTML, colorText, item.gemCost > 0 ? Inventory.CurrencyTypes.Gems : Inventory.CurrencyTypes.Coins,
 															item.gemCost > 0 ? item.gemCost : item.coinCost,
 															"PURCHASE ITEM?", "ARE YOU SURE YOU WANT TO PURCHASE <color=#" + colorHTML + ">" + colorText + "</color> ?");
 	}

@@ -18,7 +18,7 @@ public class SplashScreen : MonoBehaviour {
 
     // Use this for initialization
     void Start () {
-        AccountLoginPopup.instance = PanelManager.Instance.panels[(int)PanelID.LoginPopup].GetComponent<AccountLoginPopup>();
+        AccountLoginPopup.instance = PanelManager.Instance.panels[(int)PanelID.AccountLogin].GetComponent<AccountLoginPopup>();
         PlayfabManager.instance.Initialise();
 
 

@@ -44,14 +44,14 @@ public class TutorialManager : MonoBehaviour
         }
         else
         {
-            PlayerProfile.TutorialStates hasPlayedTutorial = (PlayerProfile.TutorialStates)PlayerProfile.GetStat(PlayerProfile.Stats.HasPlayedTutorial, (int)PlayerProfile.TutorialStates.UntouchedProfile);
+            PlayerProfile.TutorialStates hasPlayedTutorial = (PlayerProfile.TutorialStates)PlayerProfile.GetStat(PlayerProfile.Stats.HasPlayedTutorial, (int)PlayerProfile.TutorialStates.HasNotPlayedTutorial);
 
-            if(hasPlayedTutorial == PlayerProfile.TutorialStates.UntouchedProfile)
+            if(hasPlayedTutorial == PlayerProfile.TutorialStates.HasNotPlayedTutorial)
             {
                 // This player is new to the game
                 // Give a common chest and set tutorial as played.
                 Inventory.currencies.Add(Inventory.CurrencyTypes.CommonChests, 1);
-                PlayerProfile.SetStat(PlayerProfile.Stats.HasPlayedTutorial, (int)PlayerProfile.TutorialStates.PlayedAndRatedTutorial);
+                PlayerProfile.SetStat(PlayerProfile.Stats.HasPlayedTutorial, (int)PlayerProfile.TutorialStates.HasPlayedTutorialButNotClaimedChest);
                 PlayerProfile.SyncToPlayfab();
             }
             
