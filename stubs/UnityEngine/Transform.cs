@@ -1,0 +1,258 @@
+// Stand-in for Unity's UnityEngine.Transform and RectTransform (engine, not rebuilt): the hierarchy and
+// local/world position, rotation and scale as plain TRS maths; RectTransform's layout values as data.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum Space { World = 0, Self = 1 }
+
+    public class Transform : Component, IEnumerable
+    {
+        [SerializeField] internal Vector3 m_LocalPosition;
+        [SerializeField] internal Quaternion m_LocalRotation = Quaternion.identity;
+        [SerializeField] internal Vector3 m_LocalScale = Vector3.one;
+        [NonSerialized] internal Transform m_parent;
+        [NonSerialized] internal List<Transform> m_children = new List<Transform>();
+
+        internal Transform() { }
+
+        public Transform parent { get => m_parent; set => SetParent(value, true); }
+        public Transform root { get { var t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
+        public int childCount => m_children.Count;
+        public Transform GetChild(int index) => m_children[index];
+        public IEnumerator GetEnumerator() => m_children.ToArray().GetEnumerator();
+
+        public void SetParent(Transform p) => SetParent(p, true);
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (p == m_parent || m_destroyed) return;
+            for (var t = p; t != null; t = t.m_parent) if (t == this) return;
+            Vector3 pos = position, scale = lossyScale;
+            Quaternion rot = rotation;
+            bool was = m_go.IsLive;
+            m_parent?.m_children.Remove(this);
+            m_parent = p;
+            p?.m_children.Add(this);
+            if (p != null) m_go.m_dontDestroy = false;
+            if (worldPositionStays)
+            {
+                position = pos;
+                rotation = rot;
+                Vector3 ps = p != null ? p.lossyScale : Vector3.one;
+                m_LocalScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
+            }
+            Engine.LiveChanged(m_go, was);
+        }
+
+        public bool IsChildOf(Transform p)
+        {
+            for (var t = this; t != null; t = t.m_parent) if (t == p) return true;
+            return false;
+        }
+
+        public void DetachChildren() { foreach (var c in m_children.ToArray()) c.SetParent(null); }
+
+        public Transform Find(string n)
+        {
+            var t = this;
+            foreach (var part in n.Split('/'))
+            {
+                Transform found = null;
+                foreach (var c in t.m_children) if (c.name == part) { found = c; break; }
+                if (found == null) return null;
+                t = found;
+            }
+            return t;
+        }
+
+        public Transform FindChild(string n) => Find(n);
+
+        public int GetSiblingIndex() => m_parent != null ? m_parent.m_children.IndexOf(this) : 0;
+        public void SetSiblingIndex(int index)
+        {
+            if (m_parent == null) return;
+            var l = m_parent.m_children;
+            l.Remove(this);
+            l.Insert(Math.Clamp(index, 0, l.Count), this);
+        }
+        public void SetAsFirstSibling() => SetSiblingIndex(0);
+        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+
+        public Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
+        public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = Quaternion.Normalize(value); }
+        public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
+        public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => m_LocalRotation = Quaternion.Euler(value); }
+
+        public Vector3 position
+        {
+            get => m_parent == null ? m_LocalPosition : m_parent.TransformPoint(m_LocalPosition);
+            set => m_LocalPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value);
+        }
+        public Quaternion rotation
+        {
+            get => m_parent == null ? m_LocalRotation : m_parent.rotation * m_LocalRotation;
+            set => m_LocalRotation = Quaternion.Normalize(m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value);
+        }
+        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+        public Vector3 lossyScale => m_parent == null ? m_LocalScale : Vector3.Scale(m_parent.lossyScale, m_LocalScale);
+
+        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
+        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
+        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
+
+        public Vector3 TransformPoint(Vector3 p)
+        {
+            for (var t = this; t != null; t = t.m_parent) p = t.m_LocalPosition + t.m_LocalRotation * Vector3.Scale(t.m_LocalScale, p);
+            return p;
+        }
+        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
+        public Vector3 InverseTransformPoint(Vector3 p)
+        {
+            if (m_parent != null) p = m_parent.InverseTransformPoint(p);
+            p = Quaternion.Inverse(m_LocalRotation) * (p - m_LocalPosition);
+            return new Vector3(Div(p.x, m_LocalScale.x), Div(p.y, m_LocalScale.y), Div(p.z, m_LocalScale.z));
+        }
+        public Vector3 TransformDirection(Vector3 d) => rotation * d;
+        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
+        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
+        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
+
+        public void Translate(Vector3 t) => Translate(t, Space.Self);
+        public void Translate(Vector3 t, Space relativeTo) => position += relativeTo == Space.World ? t : TransformDirection(t);
+        public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
+        public void Translate(Vector3 t, Transform relativeTo) => position += relativeTo != null ? relativeTo.TransformDirection(t) : t;
+
+        public void Rotate(Vector3 euler, Space relativeTo = Space.Self)
+        {
+            Quaternion q = Quaternion.Euler(euler);
+            if (relativeTo == Space.Self) localRotation = m_LocalRotation * q;
+            else rotation = q * rotation;
+        }
+        public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) => Rotate(new Vector3(x, y, z), relativeTo);
+        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
+        {
+            if (relativeTo == Space.Self) axis = TransformDirection(axis);
+            rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+        }
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            Quaternion q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
+
+        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
+        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
+        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
+            Vector3 d = worldPosition - position;
+            if (d.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(d, worldUp);
+        }
+
+        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
+
+        static float Div(float a, float b) => b == 0f ? 0f : a / b;
+
+        // replaces the object's Transform by a RectTransform that keeps its place, hierarchy and values
+        internal static RectTransform MakeRect(GameObject go)
+        {
+            var old = go.transform;
+            var r = new RectTransform { m_go = go, m_LocalPosition = old.m_LocalPosition, m_LocalRotation = old.m_LocalRotation, m_LocalScale = old.m_LocalScale };
+            r.m_parent = old.m_parent;
+            if (old.m_parent != null) old.m_parent.m_children[old.m_parent.m_children.IndexOf(old)] = r;
+            r.m_children = old.m_children;
+            foreach (var c in r.m_children) c.m_parent = r;
+            go.m_components[0] = r;
+            old.m_destroyed = true;
+            return r;
+        }
+    }
+
+    public sealed class RectTransform : Transform
+    {
+        [SerializeField] Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f);
+        [SerializeField] Vector2 m_SizeDelta = new Vector2(100f, 100f), m_Pivot = new Vector2(0.5f, 0.5f);
+
+        public enum Axis { Horizontal = 0, Vertical = 1 }
+        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
+
+        public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
+        public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
+        public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
+        public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
+
+        Vector2 ParentSize => m_parent is RectTransform p ? p.rect.size : Vector2.zero;
+
+        // the local point the anchored position is measured from
+        Vector2 AnchorReference
+        {
+            get
+            {
+                if (!(m_parent is RectTransform p)) return Vector2.zero;
+                Rect r = p.rect;
+                return r.min + Vector2.Scale(r.size, m_AnchorMin + Vector2.Scale(m_AnchorMax - m_AnchorMin, m_Pivot));
+            }
+        }
+
+        public Vector2 anchoredPosition
+        {
+            get => (Vector2)m_LocalPosition - AnchorReference;
+            set { Vector2 a = AnchorReference + value; m_LocalPosition = new Vector3(a.x, a.y, m_LocalPosition.z); }
+        }
+        public Vector3 anchoredPosition3D
+        {
+            get { Vector2 a = anchoredPosition; return new Vector3(a.x, a.y, m_LocalPosition.z); }
+            set { anchoredPosition = value; m_LocalPosition.z = value.z; }
+        }
+
+        public Rect rect
+        {
+            get
+            {
+                Vector2 size = Vector2.Scale(ParentSize, m_AnchorMax - m_AnchorMin) + m_SizeDelta;
+                return new Rect(-Vector2.Scale(m_Pivot, size), size);
+            }
+        }
+
+        public Vector2 offsetMin
+        {
+            get => anchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot);
+            set
+            {
+                Vector2 d = value - offsetMin;
+                m_SizeDelta -= d;
+                anchoredPosition += Vector2.Scale(d, Vector2.one - m_Pivot);
+            }
+        }
+        public Vector2 offsetMax
+        {
+            get => anchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot);
+            set
+            {
+                Vector2 d = value - offsetMax;
+                m_SizeDelta += d;
+                anchoredPosition += Vector2.Scale(d, m_Pivot);
+            }
+        }
+
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            int i = (int)axis;
+            Vector2 s = m_SizeDelta;
+            s[i] = size - ParentSize[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
+            m_SizeDelta = s;
+        }
+
+        public void GetWorldCorners(Vector3[] corners)
+        {
+            Rect r = rect;
+            corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin));
+            corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
+            corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
+            corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
+        }
+    }
+}
