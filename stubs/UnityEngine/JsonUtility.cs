@@ -46,6 +46,7 @@ namespace UnityEngine
                 p.Set = (o, v) => field.SetValue(o, v);
                 info.Properties.Add(p);
             }
+            if (Serialized.IsSerializableClass(t) && !t.IsValueType) info.OnDeserialized = o => Serialized.FillDefaults(o);
             if (info.CreateObject == null && !t.IsAbstract && !t.IsInterface && !t.IsValueType) info.CreateObject = () => Serialized.New(t);
         }
 

@@ -27,7 +27,7 @@ namespace UnityEngine
     public static class Resources
     {
         internal static readonly Dictionary<string, Object> s_registered = new Dictionary<string, Object>();
-        static readonly Dictionary<(string, Type), Object> s_loaded = new Dictionary<(string, Type), Object>();
+        static readonly Dictionary<string, List<Object>> s_loaded = new Dictionary<string, List<Object>>();
         static readonly string[] s_textExtensions = { ".txt", ".json", ".csv", ".tsv", ".bytes" };
         static readonly string[] s_artTypes = { "Sprite", "Material", "Texture", "Texture2D", "AudioClip" };
 
@@ -43,9 +43,10 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(asset)) return asset;
                 if (asset is GameObject go && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
             }
-            if (s_loaded.TryGetValue((path, type), out var kept) && kept) return kept;
+            if (!s_loaded.TryGetValue(path, out var kept)) s_loaded[path] = kept = new List<Object>();
+            foreach (var o in kept) if (o && type.IsInstanceOfType(o)) return o;
             var loaded = LoadFromDisk(path, type);
-            if (loaded != null) s_loaded[(path, type)] = loaded;
+            if (loaded != null) kept.Add(loaded);
             return loaded;
         }
 

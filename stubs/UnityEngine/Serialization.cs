@@ -91,8 +91,9 @@ namespace UnityEngine
 
             var root = CloneTree(src, map, null);
             root.name = src.name + "(Clone)";
-            foreach (var pair in map)
-                if (pair.Key is Component c) CopyFields(c, (Component)pair.Value, map);
+            var pairs = new List<KeyValuePair<object, object>>(map);
+            foreach (var pair in pairs)
+                if (pair.Key is Component c) CopyFields(c, pair.Value, map);
             Transform rt = root.transform, st = src.transform;
             rt.m_LocalPosition = st.position;
             rt.m_LocalRotation = st.rotation;
