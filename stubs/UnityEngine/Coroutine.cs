@@ -81,7 +81,7 @@ namespace UnityEngine
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string method)
         {
             if (routine == null) return null;
-            if (!owner.m_go.activeInHierarchy || owner.m_destroyed)
+            if (!owner.m_go.activeInHierarchy || owner.m_go.IsAsset || owner.m_destroyed)
             {
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!");
                 return null;

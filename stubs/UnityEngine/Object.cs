@@ -5,25 +5,21 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
     public class Object
     {
         static int s_nextId;
-        [NonSerialized] internal readonly int m_id = System.Threading.Interlocked.Increment(ref s_nextId);
+        [NonSerialized] int m_id;
         [NonSerialized] internal bool m_destroyed;
-        [NonSerialized] string m_name = "";
-        [NonSerialized] public HideFlags hideFlags;
+        [NonSerialized] string m_name;
 
         public string name
         {
-            get => this is Component c ? c.gameObject?.name : m_name;
+            get => this is Component c ? c.gameObject?.name : m_name ?? "";
             set { if (this is Component c) c.gameObject.name = value; else m_name = value ?? ""; }
         }
 
-        public int GetInstanceID() => m_id;
-        public override int GetHashCode() => m_id;
+        public int GetInstanceID() => m_id != 0 ? m_id : m_id = System.Threading.Interlocked.Increment(ref s_nextId);
+        public override int GetHashCode() => GetInstanceID();
         public override bool Equals(object other) => other is Object o ? this == o : other == null && m_destroyed;
         public override string ToString() => m_destroyed ? "null" : $"{name} ({GetType().FullName})";
 

@@ -64,7 +64,7 @@ namespace UnityEngine
             if (type.Namespace == "UnityEngine" && Array.IndexOf(s_artTypes, type.Name) >= 0)
             {
                 Type make = type.IsAbstract ? type.Assembly.GetType("UnityEngine.Texture2D") : type;
-                var art = (Object)Activator.CreateInstance(make, true);
+                var art = (Object)Serialized.Make(make);
                 art.name = Path.GetFileName(path);
                 return art;
             }

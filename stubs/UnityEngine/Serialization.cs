@@ -52,6 +52,22 @@ namespace UnityEngine
             t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                 ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
 
+        // a new object of a type that may only have constructors with parameters (e.g. Material(Shader))
+        internal static object Make(Type t)
+        {
+            var ctors = t.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            Array.Sort(ctors, (a, b) => a.GetParameters().Length.CompareTo(b.GetParameters().Length));
+            foreach (var c in ctors)
+            {
+                var ps = c.GetParameters();
+                var args = new object[ps.Length];
+                for (int i = 0; i < ps.Length; i++) args[i] = ps[i].ParameterType.IsValueType ? Activator.CreateInstance(ps[i].ParameterType) : null;
+                try { return c.Invoke(args); }
+                catch (TargetInvocationException) { }
+            }
+            return RuntimeHelpers.GetUninitializedObject(t);
+        }
+
         // gives a freshly made script the non-null defaults Unity's serialization would
         internal static void FillDefaults(object obj, int depth = 0)
         {
@@ -75,7 +91,9 @@ namespace UnityEngine
 
     internal static class Cloner
     {
-        internal static Object Instantiate(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
+        // beforeAwake (for other stand-ins, e.g. Photon) runs on the finished copy before its Awake
+        internal static Object Instantiate(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation,
+            Action<GameObject> beforeAwake = null)
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -100,6 +118,7 @@ namespace UnityEngine
             if (parent != null) rt.SetParent(parent, worldPositionStays);
             if (position.HasValue) rt.position = position.Value;
             if (rotation.HasValue) rt.rotation = rotation.Value;
+            beforeAwake?.Invoke(root);
             // the copy is built inactive so no message runs before all its fields are set
             root.m_activeSelf = src.m_activeSelf;
             Engine.LiveChanged(root, false);
