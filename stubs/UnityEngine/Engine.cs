@@ -61,9 +61,14 @@ namespace UnityEngine
             return s_methods[key] = found;
         }
 
+        // a ScriptableObject type by name, from the loaded assemblies and those the program references
         internal static Type FindType(string name)
         {
             if (s_types.TryGetValue(name, out var t)) return t;
+            var entry = Assembly.GetEntryAssembly();
+            if (entry != null)
+                foreach (var r in entry.GetReferencedAssemblies())
+                    try { Assembly.Load(r); } catch (Exception) { }
             foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
             {
                 try
@@ -74,7 +79,8 @@ namespace UnityEngine
                 catch (ReflectionTypeLoadException) { }
                 if (t != null) break;
             }
-            return s_types[name] = t;
+            if (t != null) s_types[name] = t;
+            return t;
         }
 
         // calls a game method; an exception is logged like Unity does and the loop goes on

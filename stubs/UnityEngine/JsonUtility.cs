@@ -26,7 +26,7 @@ namespace UnityEngine
                 {
                     TypeInfoResolver = resolver,
                     NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals | JsonNumberHandling.AllowReadingFromString,
-                    Converters = { new ObjectRefConverterFactory() },
+                    Converters = { new ObjectRefConverterFactory(), new FieldShapeConverterFactory() },
                 };
                 s_pretty = new JsonSerializerOptions(s_options) { WriteIndented = true };
             }
@@ -58,16 +58,7 @@ namespace UnityEngine
             var options = Options(prettyPrint);
             if (!(obj is Object)) return JsonSerializer.Serialize(obj, obj.GetType(), options);
             var stream = new MemoryStream();
-            using (var w = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = prettyPrint }))
-            {
-                w.WriteStartObject();
-                foreach (var f in Serialized.Fields(obj.GetType(), false))
-                {
-                    w.WritePropertyName(f.Name);
-                    JsonSerializer.Serialize(w, f.GetValue(obj), f.FieldType, options);
-                }
-                w.WriteEndObject();
-            }
+            using (var w = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = prettyPrint })) WriteFields(w, obj, options);
             return Encoding.UTF8.GetString(stream.ToArray());
         }
 
@@ -90,13 +81,51 @@ namespace UnityEngine
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
             if (string.IsNullOrEmpty(json) || objectToOverwrite == null) return;
-            var options = Options(false);
             using var doc = JsonDocument.Parse(json);
+            ReadFields(doc.RootElement, objectToOverwrite, Options(false));
+        }
+
+        static void WriteFields(Utf8JsonWriter w, object obj, JsonSerializerOptions options)
+        {
+            w.WriteStartObject();
+            foreach (var f in Serialized.Fields(obj.GetType(), false))
+            {
+                w.WritePropertyName(f.Name);
+                JsonSerializer.Serialize(w, f.GetValue(obj), f.FieldType, options);
+            }
+            w.WriteEndObject();
+        }
+
+        static void ReadFields(JsonElement json, object obj, JsonSerializerOptions options)
+        {
             var fields = new Dictionary<string, System.Reflection.FieldInfo>();
-            foreach (var f in Serialized.Fields(objectToOverwrite.GetType(), false)) fields[f.Name] = f;
-            foreach (var p in doc.RootElement.EnumerateObject())
+            foreach (var f in Serialized.Fields(obj.GetType(), false)) fields[f.Name] = f;
+            foreach (var p in json.EnumerateObject())
                 if (fields.TryGetValue(p.Name, out var f))
-                    f.SetValue(objectToOverwrite, p.Value.Deserialize(f.FieldType, options));
+                    f.SetValue(obj, p.Value.Deserialize(f.FieldType, options));
+        }
+
+        // a [Serializable] class that is also a collection (e.g. a list wrapper) is stored by its fields, as Unity does
+        sealed class FieldShapeConverterFactory : JsonConverterFactory
+        {
+            public override bool CanConvert(Type t) => Serialized.IsSerializableClass(t) && typeof(System.Collections.IEnumerable).IsAssignableFrom(t);
+            public override JsonConverter CreateConverter(Type t, JsonSerializerOptions o) =>
+                (JsonConverter)Activator.CreateInstance(typeof(FieldShapeConverter<>).MakeGenericType(t));
+        }
+
+        sealed class FieldShapeConverter<T> : JsonConverter<T>
+        {
+            public override T Read(ref Utf8JsonReader r, Type t, JsonSerializerOptions o)
+            {
+                if (r.TokenType == JsonTokenType.Null) return default;
+                using var doc = JsonDocument.ParseValue(ref r);
+                object obj = Serialized.New(t);
+                Serialized.FillDefaults(obj);
+                ReadFields(doc.RootElement, obj, o);
+                return (T)obj;
+            }
+
+            public override void Write(Utf8JsonWriter w, T value, JsonSerializerOptions o) => WriteFields(w, value, o);
         }
 
         sealed class ObjectRefConverterFactory : JsonConverterFactory
