@@ -7,6 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+#pragma warning disable SYSLIB0050 // the [Serializable]/[NonSerialized] flags are what Unity reads
 
 namespace UnityEngine
 {
@@ -23,12 +24,15 @@ namespace UnityEngine
             if (s_fields.TryGetValue((type, engineState), out var found)) return found;
             var list = new List<FieldInfo>();
             for (var k = type; k != null && k != typeof(object) && k != typeof(Object); k = k.BaseType)
+            {
+                int at = 0;   // base class fields come first, as Unity orders them
                 foreach (var f in k.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsNotSerialized) continue;
-                    if (engineState && IsStub(k)) list.Add(f);
-                    else if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && IsStorable(f.FieldType)) list.Add(f);
+                    if ((engineState && IsStub(k)) || ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && IsStorable(f.FieldType)))
+                        list.Insert(at++, f);
                 }
+            }
             return s_fields[(type, engineState)] = list.ToArray();
         }
 
