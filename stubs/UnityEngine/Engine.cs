@@ -93,9 +93,11 @@ namespace UnityEngine
             return null;
         }
 
+        // as in Unity: every component of an active object, enabled or not
         internal static bool SendMessage(GameObject go, string name, object value)
         {
             bool any = false;
+            if (!go.activeInHierarchy) return false;
             foreach (var c in go.m_components.ToArray())
             {
                 if (c.m_destroyed || c is Transform) continue;
