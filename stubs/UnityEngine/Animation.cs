@@ -31,9 +31,9 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        private readonly Dictionary<string, object> m_Parameters = new Dictionary<string, object>();
-        private readonly HashSet<string> m_Triggers = new HashSet<string>();
-        private readonly Dictionary<int, string> m_States = new Dictionary<int, string>();
+        [System.NonSerialized] private Dictionary<string, object> m_Parameters = new Dictionary<string, object>();
+        [System.NonSerialized] private HashSet<string> m_Triggers = new HashSet<string>();
+        [System.NonSerialized] private Dictionary<int, string> m_States = new Dictionary<int, string>();
 
         public float speed { get; set; } = 1f;
         public AnimatorCullingMode cullingMode { get; set; }

@@ -44,10 +44,11 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        internal Renderer m_Owner;
-        private readonly Dictionary<string, object> m_Properties;
+        [System.NonSerialized] internal Renderer m_Owner;
+        private Dictionary<string, object> m_Properties = new Dictionary<string, object>();
 
-        public Material(Shader shader) { m_Properties = new Dictionary<string, object>(); this.shader = shader; }
+        private Material() { }
+        public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
         {
             m_Properties = new Dictionary<string, object>(source.m_Properties);
@@ -83,6 +84,7 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
+        internal Texture2D() { }
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
 
         // A PNG of the texture's size, every pixel transparent black (nothing is ever drawn into it).
