@@ -8,8 +8,7 @@ namespace UnityEngine
 
     public class AnimationClip : Object
     {
-        public float frameRate { get; set; } = 60f;
-        public float length { get; set; }
+        public float frameRate = 60f;
     }
 
     public class RuntimeAnimatorController : Object
@@ -26,7 +25,6 @@ namespace UnityEngine
     public struct AnimatorClipInfo
     {
         public AnimationClip clip { get; internal set; }
-        public float weight { get; internal set; }
     }
 
     public class Animator : Behaviour
@@ -46,8 +44,6 @@ namespace UnityEngine
         public bool GetBool(string name) { return Get(name, false); }
         public void SetFloat(string name, float value) { m_Parameters[name] = value; }
         public float GetFloat(string name) { return Get(name, 0f); }
-        public void SetInteger(string name, int value) { m_Parameters[name] = value; }
-        public int GetInteger(string name) { return Get(name, 0); }
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
@@ -75,7 +71,7 @@ namespace UnityEngine
                 return new AnimatorClipInfo[0];
             string state = GetCurrentStateName(layerIndex);
             AnimationClip clip = System.Array.Find(clips, c => c != null && c.name == state) ?? clips[0];
-            return new[] { new AnimatorClipInfo { clip = clip, weight = 1f } };
+            return new[] { new AnimatorClipInfo { clip = clip } };
         }
 
         private T Get<T>(string name, T fallback)

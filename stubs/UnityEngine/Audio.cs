@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        public float length { get; set; }
     }
 }
 
@@ -14,7 +13,10 @@ namespace UnityEngine.Audio
 {
     public class AudioMixer : Object
     {
-        private readonly Dictionary<string, float> m_Parameters = new Dictionary<string, float>();
+        private Dictionary<string, float> m_Parameters = new Dictionary<string, float>();
+
+        // The snapshot last transitioned to (the stand-in's record, for a host to read).
+        public AudioMixerSnapshot activeSnapshot { get; internal set; }
 
         public bool SetFloat(string name, float value)
         {
@@ -31,5 +33,12 @@ namespace UnityEngine.Audio
 
     public class AudioMixerSnapshot : Object
     {
+        public AudioMixer audioMixer;
+
+        public void TransitionTo(float timeToReach)
+        {
+            if (audioMixer != null)
+                audioMixer.activeSnapshot = this;
+        }
     }
 }

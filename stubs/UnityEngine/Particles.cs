@@ -38,16 +38,15 @@ namespace UnityEngine
         [SerializeField] private MinMaxGradient m_StartColor = new MinMaxGradient(Color.white, Color.white);
         [SerializeField] private MinMaxCurve m_GravityModifier;
         [SerializeField] private bool m_EmissionEnabled = true;
-        [System.NonSerialized] private bool m_Playing = true, m_Paused;
+        [System.NonSerialized] private bool m_Playing = true;
 
         public MainModule main { get { return new MainModule(this); } }
         public EmissionModule emission { get { return new EmissionModule(this); } }
         public bool isPlaying { get { return m_Playing; } }
-        public bool isPaused { get { return m_Paused; } }
 
-        public void Play(bool withChildren = true) { SetState(withChildren, true, false); }
-        public void Pause(bool withChildren = true) { SetState(withChildren, false, true); }
-        public void Stop(bool withChildren = true) { SetState(withChildren, false, false); }
+        public void Play(bool withChildren = true) { SetPlaying(withChildren, true); }
+        public void Pause(bool withChildren = true) { SetPlaying(withChildren, false); }
+        public void Stop(bool withChildren = true) { SetPlaying(withChildren, false); }
 
         public bool IsAlive(bool withChildren = true)
         {
@@ -57,13 +56,10 @@ namespace UnityEngine
             return false;
         }
 
-        private void SetState(bool withChildren, bool playing, bool paused)
+        private void SetPlaying(bool withChildren, bool playing)
         {
             foreach (ParticleSystem system in Systems(withChildren))
-            {
                 system.m_Playing = playing;
-                system.m_Paused = paused;
-            }
         }
 
         private ParticleSystem[] Systems(bool withChildren)

@@ -16,7 +16,6 @@ namespace UnityEngine
     {
         public int width { get; set; }
         public int height { get; set; }
-        public int refreshRate { get; set; }
     }
 
     public static class Screen
@@ -27,22 +26,19 @@ namespace UnityEngine
             {
                 width = 1920;
                 height = 1080;
-                fullScreen = true;
                 sleepTimeout = SleepTimeout.SystemSetting;
             };
         }
 
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static bool fullScreen { get; set; } = true;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+        public static Resolution currentResolution { get { return new Resolution { width = width, height = height }; } }
 
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate = 0)
         {
             Screen.width = width;
             Screen.height = height;
-            fullScreen = fullscreen;
         }
     }
 
@@ -73,9 +69,7 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -103,15 +97,12 @@ namespace UnityEngine
         public static bool multiTouchEnabled { get; set; } = true;
         public static Vector3 mousePosition { get; set; }
         public static int touchCount { get { return s_Touches.Length; } }
-        public static Touch[] touches { get { return (Touch[])s_Touches.Clone(); } }
         public static Touch GetTouch(int index) { return s_Touches[index]; }
 
         public static bool GetMouseButton(int button) { return Held(button); }
         public static bool GetMouseButtonDown(int button) { return Down(button); }
         public static bool GetMouseButtonUp(int button) { return Up(button); }
-        public static bool GetKey(KeyCode key) { return Held(key); }
         public static bool GetKeyDown(KeyCode key) { return Down(key); }
-        public static bool GetKeyUp(KeyCode key) { return Up(key); }
 
         public static float GetAxis(string axisName)
         {
@@ -150,34 +141,27 @@ namespace UnityEngine
         private static bool Up(object id) { State s; return s_States.TryGetValue(id, out s) && s.upFrame == Time.frameCount; }
     }
 
-    // Loads only local files (file:// URLs); any other URL fails with an error, as there is no network.
+    // Loads only local files (file:// URLs), at once; there is no network, so any other URL loads nothing.
     public class WWW
     {
+        private readonly byte[] m_Bytes;
+
         public WWW(string url)
         {
-            this.url = url;
             string path = url.StartsWith("file://") ? new System.Uri(url).LocalPath : null;
             if (path != null && System.IO.File.Exists(path))
-                bytes = System.IO.File.ReadAllBytes(path);
-            else
-                error = path != null ? "File not found: " + path : "No network: " + url;
+                m_Bytes = System.IO.File.ReadAllBytes(path);
         }
-
-        public string url { get; private set; }
-        public byte[] bytes { get; private set; }
-        public string error { get; private set; }
-        public bool isDone { get { return true; } }
-        public string text { get { return bytes == null ? "" : System.Text.Encoding.UTF8.GetString(bytes); } }
 
         // A texture sized from the PNG header of the loaded file; null when nothing was loaded.
         public Texture2D texture
         {
             get
             {
-                if (bytes == null || bytes.Length < 24)
+                if (m_Bytes == null || m_Bytes.Length < 24)
                     return null;
-                return new Texture2D(System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(new System.ReadOnlySpan<byte>(bytes, 16, 4)),
-                    System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(new System.ReadOnlySpan<byte>(bytes, 20, 4)));
+                return new Texture2D(System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(new System.ReadOnlySpan<byte>(m_Bytes, 16, 4)),
+                    System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(new System.ReadOnlySpan<byte>(m_Bytes, 20, 4)));
             }
         }
     }
@@ -186,11 +170,9 @@ namespace UnityEngine
     // AndroidJavaObject, an empty string, else the default).
     public class AndroidJavaObject
     {
-        public AndroidJavaObject(string className, params object[] args) { this.className = className; }
+        public AndroidJavaObject(string className, params object[] args) { }
 
-        public string className { get; private set; }
         public T Call<T>(string methodName, params object[] args) { return Answer<T>(); }
-        public void Call(string methodName, params object[] args) { }
 
         protected T Answer<T>()
         {
@@ -207,6 +189,5 @@ namespace UnityEngine
         public AndroidJavaClass(string className) : base(className) { }
 
         public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(); }
-        public void CallStatic(string methodName, params object[] args) { }
     }
 }

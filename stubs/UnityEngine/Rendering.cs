@@ -58,18 +58,14 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return Get<Texture>("_MainTex"); } set { m_Properties["_MainTex"] = value; } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
         public Vector2 mainTextureScale { get { return Get("_MainTex_ST", Vector2.one); } set { m_Properties["_MainTex_ST"] = value; } }
 
         public void SetColor(string name, Color value) { m_Properties[name] = value; }
         public Color GetColor(string name) { return Get(name, Color.white); }
-        public void SetFloat(string name, float value) { m_Properties[name] = value; }
-        public float GetFloat(string name) { return Get(name, 0f); }
         public void SetTextureOffset(string name, Vector2 value) { m_Properties[name + "_Offset"] = value; }
         public Vector2 GetTextureOffset(string name) { return Get(name + "_Offset", Vector2.zero); }
 
-        private T Get<T>(string key, T fallback = default)
+        private T Get<T>(string key, T fallback)
         {
             object value;
             return m_Properties.TryGetValue(key, out value) ? (T)value : fallback;
@@ -78,8 +74,8 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
+        public int width { get; set; }
+        public int height { get; set; }
     }
 
     public class Texture2D : Texture
@@ -131,18 +127,16 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture != null ? texture.name : "" };
+            return new Sprite { texture = texture, rect = rect, name = texture != null ? texture.name : "" };
         }
     }
 
     public class TextMesh : Component
     {
-        public string text { get; set; }
-        public Color color { get; set; } = Color.white;
+        public string text;
     }
 
     // Plain orthographic camera: the conversions are the maths of its transform, size and the Screen.
@@ -159,10 +153,7 @@ namespace UnityEngine
             }
         }
 
-        public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public int pixelWidth { get { return Screen.width; } }
         public int pixelHeight { get { return Screen.height; } }
         public float aspect { get { return pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight; } }
@@ -180,6 +171,35 @@ namespace UnityEngine
         }
         public Vector3 WorldToScreenPoint(Vector3 p) { return ViewportToScreenPoint(WorldToViewportPoint(p)); }
         public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(ScreenToViewportPoint(p)); }
+    }
+
+    // Immediate-mode GUI: holds the colour and style, draws nothing. A label's height is its line count
+    // times the style's lineHeight (no wrapping).
+    public class GUIContent
+    {
+        public string text;
+        public GUIContent(string text) { this.text = text; }
+    }
+
+    public class GUIStyle
+    {
+        public float lineHeight = 20f;
+        public float CalcHeight(GUIContent content, float width)
+        {
+            return lineHeight * ((content.text ?? "").Split('\n').Length);
+        }
+    }
+
+    public class GUISkin
+    {
+        public GUIStyle label = new GUIStyle();
+    }
+
+    public static class GUI
+    {
+        public static Color color { get; set; } = Color.white;
+        public static GUISkin skin { get; set; } = new GUISkin();
+        public static void Label(Rect position, string text) { }
     }
 
     // Editor-only drawing: holds the colour, draws nothing.

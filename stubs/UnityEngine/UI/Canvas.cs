@@ -1,12 +1,7 @@
-// Stand-in for Unity's UnityEngine canvas and layout-support types (engine, not rebuilt): Canvas and
-// CanvasGroup hold what the game sets; RectOffset and DrivenRectTransformTracker serve LayoutGroup.
+// Stand-in for Unity's UnityEngine canvas and layout-support types (engine, not rebuilt): CanvasGroup
+// holds what the game sets; RectOffset and DrivenRectTransformTracker serve LayoutGroup.
 namespace UnityEngine
 {
-    public class Canvas : Behaviour
-    {
-        public Camera worldCamera;
-    }
-
     public class CanvasGroup : Behaviour
     {
         public float alpha = 1f;

@@ -1,6 +1,5 @@
 // Stand-in for Unity's UI controls (engine, not rebuilt): data components holding their state. A run
-// presses a button with onClick.Invoke(), or with OnPointerClick, which like Unity's only fires when
-// the button is active and interactable.
+// presses a button with onClick.Invoke().
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -9,46 +8,28 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         public bool interactable = true;
-        public virtual bool IsInteractable() { return interactable; }
+        public Animator animator { get { return GetComponent<Animator>(); } }
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         [System.Serializable]
         public class ButtonClickedEvent : UnityEvent { }
 
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (IsActive() && IsInteractable())
-                onClick.Invoke();
-        }
     }
 
     public class Slider : Selectable
     {
-        [System.Serializable]
-        public class SliderEvent : UnityEvent<float> { }
-
         [SerializeField] private float m_Value;
         public float minValue = 0f;
         public float maxValue = 1f;
-        public SliderEvent onValueChanged = new SliderEvent();
+        public float value { get { return m_Value; } set { m_Value = Mathf.Clamp(value, minValue, maxValue); } }
+    }
 
-        // Clamped to [minValue, maxValue]; a change raises onValueChanged.
-        public float value
-        {
-            get { return m_Value; }
-            set
-            {
-                float v = Mathf.Clamp(value, minValue, maxValue);
-                if (v == m_Value)
-                    return;
-                m_Value = v;
-                onValueChanged.Invoke(v);
-            }
-        }
+    public class InputField : Selectable
+    {
+        public string text = "";
     }
 
     public class ScrollRect : UIBehaviour
@@ -56,17 +37,13 @@ namespace UnityEngine.UI
         public enum MovementType { Unrestricted, Elastic, Clamped }
 
         public RectTransform content;
+        public RectTransform viewport;
         public MovementType movementType = MovementType.Elastic;
         public bool horizontal = true;
         public bool vertical = true;
-        public Vector2 velocity;
-        public Vector2 normalizedPosition;
-        public float horizontalNormalizedPosition { get { return normalizedPosition.x; } set { normalizedPosition.x = value; } }
-        public float verticalNormalizedPosition { get { return normalizedPosition.y; } set { normalizedPosition.y = value; } }
-        public void StopMovement() { velocity = Vector2.zero; }
     }
 
-    public class GraphicRaycaster : BaseRaycaster
+    public class GraphicRaycaster : UIBehaviour
     {
     }
 }
