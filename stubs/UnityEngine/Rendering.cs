@@ -47,7 +47,6 @@ namespace UnityEngine
         [System.NonSerialized] internal Renderer m_Owner;
         private Dictionary<string, object> m_Properties = new Dictionary<string, object>();
 
-        private Material() { }
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
         {
@@ -72,7 +71,7 @@ namespace UnityEngine
         }
     }
 
-    public class Texture : Object
+    public abstract class Texture : Object
     {
         public int width { get; set; }
         public int height { get; set; }
@@ -80,7 +79,6 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        internal Texture2D() { }
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
 
         // A PNG of the texture's size, every pixel transparent black (nothing is ever drawn into it).
@@ -171,35 +169,6 @@ namespace UnityEngine
         }
         public Vector3 WorldToScreenPoint(Vector3 p) { return ViewportToScreenPoint(WorldToViewportPoint(p)); }
         public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(ScreenToViewportPoint(p)); }
-    }
-
-    // Immediate-mode GUI: holds the colour and style, draws nothing. A label's height is its line count
-    // times the style's lineHeight (no wrapping).
-    public class GUIContent
-    {
-        public string text;
-        public GUIContent(string text) { this.text = text; }
-    }
-
-    public class GUIStyle
-    {
-        public float lineHeight = 20f;
-        public float CalcHeight(GUIContent content, float width)
-        {
-            return lineHeight * ((content.text ?? "").Split('\n').Length);
-        }
-    }
-
-    public class GUISkin
-    {
-        public GUIStyle label = new GUIStyle();
-    }
-
-    public static class GUI
-    {
-        public static Color color { get; set; } = Color.white;
-        public static GUISkin skin { get; set; } = new GUISkin();
-        public static void Label(Rect position, string text) { }
     }
 
     // Editor-only drawing: holds the colour, draws nothing.
