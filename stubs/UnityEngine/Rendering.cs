@@ -47,15 +47,13 @@ namespace UnityEngine
         [System.NonSerialized] internal Renderer m_Owner;
         private Dictionary<string, object> m_Properties = new Dictionary<string, object>();
 
-        public Material(Shader shader) { this.shader = shader; }
+        public Material(Shader shader) { }
         public Material(Material source)
         {
             m_Properties = new Dictionary<string, object>(source.m_Properties);
-            shader = source.shader;
             name = source.name;
         }
 
-        public Shader shader { get; set; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Vector2 mainTextureScale { get { return Get("_MainTex_ST", Vector2.one); } set { m_Properties["_MainTex_ST"] = value; } }
 
@@ -152,12 +150,12 @@ namespace UnityEngine
         }
 
         public float orthographicSize { get; set; } = 5f;
+        public float nearClipPlane { get; set; } = 0.3f;
         public int pixelWidth { get { return Screen.width; } }
         public int pixelHeight { get { return Screen.height; } }
         public float aspect { get { return pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight; } }
 
         public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z); }
-        public Vector3 ViewportToScreenPoint(Vector3 p) { return new Vector3(p.x * pixelWidth, p.y * pixelHeight, p.z); }
         public Vector3 WorldToViewportPoint(Vector3 p)
         {
             Vector3 local = transform.InverseTransformPoint(p);
@@ -167,7 +165,6 @@ namespace UnityEngine
         {
             return transform.TransformPoint(new Vector3((p.x - 0.5f) * 2f * orthographicSize * aspect, (p.y - 0.5f) * 2f * orthographicSize, p.z));
         }
-        public Vector3 WorldToScreenPoint(Vector3 p) { return ViewportToScreenPoint(WorldToViewportPoint(p)); }
         public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(ScreenToViewportPoint(p)); }
     }
 
