@@ -15,8 +15,8 @@ namespace UnityEngine
         [System.Serializable]
         public struct MinMaxCurve
         {
-            public float constantMin, constantMax;
-            public MinMaxCurve(float constant) { constantMin = constantMax = constant; }
+            public float constant;
+            public MinMaxCurve(float constant) { this.constant = constant; }
         }
 
         // Modules are views on their system, as in Unity: setting a copy's property sets the system's.
