@@ -14,11 +14,11 @@ namespace ExitGames.Client.Photon
         }
     }
 
-    public enum ConnectionProtocol : byte { Udp = 0, Tcp = 1 }
+    public enum ConnectionProtocol : byte { Udp, Tcp }
 
-    public enum PeerStateValue : byte { Disconnected = 0, Connecting = 1, Connected = 3, Disconnecting = 4 }
+    public enum PeerStateValue : byte { Disconnected, Connecting, Connected, Disconnecting }
 
-    public enum DebugLevel : byte { OFF = 0, ERROR = 1, WARNING = 2, INFO = 3, ALL = 5 }
+    public enum DebugLevel : byte { OFF, ERROR, WARNING, INFO, ALL }
 
     // the answer to a web RPC; nothing is read from it here
     public class OperationResponse

@@ -4,7 +4,7 @@
 // every active MonoBehaviour, as PUN sends them, delivered on the next frame by a hidden runner kept across
 // scenes; after LoadLevel they wait until the new scene has loaded.
 using System;
-using System.Collections;
+using IEnumerator = System.Collections.IEnumerator;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;

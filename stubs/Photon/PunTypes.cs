@@ -60,7 +60,7 @@ public enum PhotonTargets
 
 public enum PhotonLogLevel { ErrorsOnly, Informational, Full }
 
-public enum DisconnectCause { ExceptionOnConnect = 1023, DisconnectByClientTimeout = 1040, DisconnectByServerTimeout = 1041 }
+public enum DisconnectCause { ExceptionOnConnect, DisconnectByClientTimeout, DisconnectByServerTimeout }
 
 public enum CustomAuthenticationType : byte { Custom = 0, None = byte.MaxValue }
 
