@@ -16,7 +16,7 @@ namespace ExitGames.Client.Photon
 
     public enum ConnectionProtocol : byte { Udp, Tcp }
 
-    public enum PeerStateValue : byte { Disconnected, Connecting, Connected, Disconnecting }
+    public enum PeerStateValue : byte { Disconnected, Connecting, Connected }
 
     public enum DebugLevel : byte { OFF, ERROR, WARNING, INFO, ALL }
 
