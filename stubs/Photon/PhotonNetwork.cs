@@ -31,6 +31,7 @@ public static class PhotonNetwork
 
     static bool s_offline, s_connected, s_connecting, s_busy;
     static int s_session, s_loadFrame = -1;
+    static float s_pausedAt = -1f;
     static Room s_room;
     static PhotonPlayer s_player;
     static PhotonRunner s_runner;
@@ -52,6 +53,7 @@ public static class PhotonNetwork
         s_offline = s_connected = s_connecting = s_busy = false;
         s_session++;
         s_loadFrame = -1;
+        s_pausedAt = -1f;
         s_room = null;
         s_player = new PhotonPlayer(true, -1);
         s_runner = null;
@@ -143,6 +145,17 @@ public static class PhotonNetwork
         s_offline = s_connected = s_connecting = s_busy = false;
         s_session++;
         Post("OnDisconnectedFromPhoton");
+    }
+
+    // back from the background after BackgroundTimeout or more (game-clock seconds): the connection is lost
+    internal static void ApplicationPaused(bool paused)
+    {
+        if (paused) { s_pausedAt = Time.realtimeSinceStartup; return; }
+        bool lost = s_pausedAt >= 0f && s_connected && Time.realtimeSinceStartup - s_pausedAt >= BackgroundTimeout;
+        s_pausedAt = -1f;
+        if (!lost) return;
+        Post("OnConnectionFail", DisconnectCause.DisconnectByClientTimeout);
+        Disconnect();
     }
 
     public static bool FindFriends(string[] friendsToFind)
@@ -584,4 +597,6 @@ public static class PhotonNetwork
 internal class PhotonRunner : UnityEngine.MonoBehaviour
 {
     void Update() => PhotonNetwork.Service();
+
+    void OnApplicationPause(bool paused) => PhotonNetwork.ApplicationPaused(paused);
 }
