@@ -437,7 +437,7 @@ public static class PhotonNetwork
     public static void Destroy(GameObject targetGo)
     {
         if (targetGo == null) return;
-        PhotonView view = targetGo.GetComponent<PhotonView>();
+        PhotonView view = targetGo.GetComponentInChildren<PhotonView>(true);
         if (view == null || view.instantiationId == 0)
         {
             Debug.LogError("Failed to 'network-remove' GameObject because it was not instantiated by PhotonNetwork: " + targetGo.name);
