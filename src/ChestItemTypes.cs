@@ -1,0 +1,8 @@
+public enum ChestItemTypes
+{
+	PowerGel,
+	Equipment,
+	Rune,
+	Gems,
+	Coins
+}

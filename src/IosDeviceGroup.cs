@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// One group of iOS devices in LowEndDevice's inspector list.
+/// </summary>
+[Serializable]
+public class IosDeviceGroup
+{
+}
