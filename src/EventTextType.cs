@@ -1,0 +1,7 @@
+public enum EventTextType
+{
+    DAMAGE,
+    DAMAGE_ABILITY,
+    LEVEL_UP,
+    SCORE_GAIN
+}

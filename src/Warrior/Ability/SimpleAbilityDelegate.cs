@@ -1,0 +1,3 @@
+namespace Warrior.Ability {
+    public delegate void SimpleAbilityDelegate(Ability a_ability);
+}
