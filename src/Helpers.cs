@@ -135,7 +135,7 @@ public static class Helpers
     /// </summary>
     public static Rect RectTransformToScreenSpace(RectTransform a_transform)
     {
-        Vector2 size = Vector2.Scale(a_transform.rect.size, a_transform.lossyScale);
+        Vector2 size = new Vector2(a_transform.rect.width * a_transform.lossyScale.x, a_transform.rect.height * a_transform.lossyScale.y);
         Vector3 position = a_transform.position;
         return new Rect(position.x - size.x * a_transform.pivot.x, position.y - size.y * a_transform.pivot.y, size.x, size.y);
     }
