@@ -81,19 +81,19 @@ public class TutorialStep : MonoBehaviour
     }
 
     /// <summary>
-    /// Tutorial bots do not spawn by themselves (BotManager), so steps that use them spawn them:
-    /// a bot never spawned gets its first spawn, a dead one is respawned. Only the master client
-    /// owns bots.
+    /// Tutorial bots do not spawn by themselves (BotManager), so steps that use them bring them in
+    /// until a_bots are alive: a bot never spawned gets its first spawn, a dead one is respawned.
+    /// Only the master client owns bots.
     /// </summary>
-    protected static void SpawnBots(int a_maxBots)
+    protected static void SpawnBots(int a_bots)
     {
-        if (!PhotonNetwork.isMasterClient)
+        if (!PhotonNetwork.isMasterClient || Controller.instances == null)
         {
             return;
         }
 
-        int spawned = 0;
-        for (int i = 0; i < Controller.instances.Count && spawned < a_maxBots; i++)
+        int alive = 0;
+        for (int i = 0; i < Controller.instances.Count && alive < a_bots; i++)
         {
             Controller bot = Controller.instances[i];
             if (bot == null || !bot.isBot)
@@ -103,13 +103,17 @@ public class TutorialStep : MonoBehaviour
             {
                 bot.disableInitialSpawn = false;
                 bot.FirstSpawnPlayer();
-                spawned++;
             }
             else if (bot.controlledPlayer == null)
             {
                 RespawnManager.instance.Respawn(bot);
-                spawned++;
             }
+            else if (bot.controlledPlayer.isDead)
+            {
+                // Still playing its death; it respawns by itself once gone, if the step allows.
+                continue;
+            }
+            alive++;
         }
     }
 }
