@@ -28,7 +28,7 @@ public class PlayfabManager : MonoBehaviour
     private const string customIdKey = "LoginCustomId";
     private const string usernameKey = "LoginUsername";
     private const string passwordKey = "LoginPassword";
-    private const string chestIdPrefix = "CHEST_";
+    private const string chestIdPrefix = "CHESTBOX_";
     private const string duplicateCoinsIdPrefix = "Coin_Duplicate";
     private const int loadsAtStartup = 6;
 
@@ -508,7 +508,7 @@ public class PlayfabManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Spends one chest of the type (the CHEST_ container is bought with its chest currency) and
+    /// Spends one chest of the type (the CHESTBOX_ container is bought with its chest currency) and
     /// opens it. Equipment already owned is paid out in coins instead: its slot holds the
     /// Coin_Duplicate item and the duplicate id names the equipment. The free chest also reports
     /// when the next one is due ("yyyy-MM-ddTHH:mm:ssZ").
