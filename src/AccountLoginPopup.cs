@@ -11,8 +11,8 @@ public class AccountLoginPopup : MonoBehaviour
 {
     public static AccountLoginPopup instance;
 
-    [SerializeField] private InputField m_usernameInput;
-    [SerializeField] private InputField m_passwordInput;
+    [SerializeField] private Text m_usernameInput;
+    [SerializeField] private Text m_passwordInput;
     [SerializeField] private Text m_errorText;
     [SerializeField] private Button m_guestButton;
     [SerializeField] private Button m_loginButton;

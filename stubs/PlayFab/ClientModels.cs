@@ -23,7 +23,6 @@ namespace PlayFab.ClientModels
         public string ItemId, ItemInstanceId, ItemClass, DisplayName;
         public Dictionary<string, string> CustomData;
         public int? RemainingUses;
-        public DateTime? PurchaseDate;
     }
 
     public class StatisticUpdate { public string StatisticName; public int Value; }
@@ -31,26 +30,26 @@ namespace PlayFab.ClientModels
     public class StatisticModel { public string Name; public int Value; }
     public class PlayerProfileModel
     {
-        public string PlayerId, DisplayName, AvatarUrl;
+        public string DisplayName, AvatarUrl;
         public DateTime? LastLogin;
         public List<StatisticModel> Statistics;
     }
-    public class FriendInfo { public string FriendPlayFabId, TitleDisplayName; public PlayerProfileModel Profile; }
-    public class UserDataRecord { public string Value; public DateTime LastUpdated; }
-    public class VirtualCurrencyRechargeTime { public int SecondsToRecharge, RechargeMax; public DateTime RechargeTime; }
+    public class FriendInfo { public string FriendPlayFabId; public PlayerProfileModel Profile; }
+    public class UserDataRecord { public string Value; }
+    public class VirtualCurrencyRechargeTime { public DateTime RechargeTime; }
     public class ScriptExecutionError { public string Error, Message; }
 
     public class LoginWithCustomIDRequest { public string CustomId; public bool? CreateAccount; }
     public class LoginWithPlayFabRequest { public string Username, Password; }
     public class RegisterPlayFabUserRequest { public string Username, Password; }
-    public class LoginResult { public string PlayFabId, SessionTicket; public bool NewlyCreated; public DateTime? LastLoginTime; }
-    public class RegisterPlayFabUserResult { public string PlayFabId, SessionTicket, Username; }
+    public class LoginResult { public string PlayFabId, SessionTicket; }
+    public class RegisterPlayFabUserResult { public string PlayFabId, SessionTicket; }
 
-    public class GetPlayerProfileRequest { public string PlayFabId; }
+    public class GetPlayerProfileRequest { }
     public class GetPlayerProfileResult { public PlayerProfileModel PlayerProfile; }
-    public class GetTitleDataRequest { public List<string> Keys; }
+    public class GetTitleDataRequest { }
     public class GetTitleDataResult { public Dictionary<string, string> Data; }
-    public class GetCatalogItemsRequest { public string CatalogVersion; }
+    public class GetCatalogItemsRequest { }
     public class GetCatalogItemsResult { public List<CatalogItem> Catalog; }
     public class GetUserInventoryRequest { }
     public class GetUserInventoryResult
@@ -59,11 +58,11 @@ namespace PlayFab.ClientModels
         public Dictionary<string, int> VirtualCurrency;
         public Dictionary<string, VirtualCurrencyRechargeTime> VirtualCurrencyRechargeTimes;
     }
-    public class GetUserDataRequest { public List<string> Keys; }
+    public class GetUserDataRequest { }
     public class GetUserDataResult { public Dictionary<string, UserDataRecord> Data; }
     public class UpdateUserDataRequest { public Dictionary<string, string> Data; }
     public class UpdateUserDataResult { }
-    public class GetPlayerStatisticsRequest { public List<string> StatisticNames; }
+    public class GetPlayerStatisticsRequest { }
     public class GetPlayerStatisticsResult { public List<StatisticValue> Statistics; }
     public class UpdatePlayerStatisticsRequest { public List<StatisticUpdate> Statistics; }
     public class UpdatePlayerStatisticsResult { }
@@ -73,18 +72,18 @@ namespace PlayFab.ClientModels
     public class PurchaseItemRequest { public string ItemId, VirtualCurrency; public int Price; }
     public class PurchaseItemResult { public List<ItemInstance> Items; }
     public class UnlockContainerItemRequest { public string ContainerItemId; }
-    public class UnlockContainerItemResult { public List<ItemInstance> GrantedItems; public string UnlockedItemInstanceId; public Dictionary<string, uint> VirtualCurrency; }
+    public class UnlockContainerItemResult { public List<ItemInstance> GrantedItems; }
     public class ConsumeItemRequest { public string ItemInstanceId; public int ConsumeCount; }
-    public class ConsumeItemResult { public string ItemInstanceId; public int RemainingUses; }
+    public class ConsumeItemResult { }
     public class AddUserVirtualCurrencyRequest { public string VirtualCurrency; public int Amount; }
-    public class ModifyUserVirtualCurrencyResult { public string PlayFabId, VirtualCurrency; public int BalanceChange, Balance; }
+    public class ModifyUserVirtualCurrencyResult { }
 
     public class GetFriendsListRequest { }
     public class GetFriendsListResult { public List<FriendInfo> Friends; }
     public class ExecuteCloudScriptRequest { public string FunctionName; public object FunctionParameter; }
-    public class ExecuteCloudScriptResult { public string FunctionName; public object FunctionResult; public ScriptExecutionError Error; }
-    public class WriteClientPlayerEventRequest { public string EventName; public Dictionary<string, object> Body; public DateTime? Timestamp; }
-    public class WriteEventResponse { public string EventId; }
-    public class GetPhotonAuthenticationTokenRequest { public string PhotonApplicationId; }
+    public class ExecuteCloudScriptResult { public object FunctionResult; public ScriptExecutionError Error; }
+    public class WriteClientPlayerEventRequest { public string EventName; public Dictionary<string, object> Body; }
+    public class WriteEventResponse { }
+    public class GetPhotonAuthenticationTokenRequest { }
     public class GetPhotonAuthenticationTokenResult { public string PhotonCustomAuthenticationToken; }
 }

@@ -32,12 +32,11 @@ namespace PlayFab
 
         static PlayFabAccount NoAccount() { return null; }
 
-        static LoginResult SignIn(PlayFabAccount a_account, bool a_created)
+        static LoginResult SignIn(PlayFabAccount a_account)
         {
-            LoginResult result = new LoginResult { PlayFabId = a_account.PlayFabId, NewlyCreated = a_created, LastLoginTime = a_account.LastLogin };
             a_account.LastLogin = DateTime.UtcNow;
-            result.SessionTicket = a_account.SessionTicket = PlayFabHost.NewTicket(a_account);
-            return result;
+            a_account.SessionTicket = PlayFabHost.NewTicket(a_account);
+            return new LoginResult { PlayFabId = a_account.PlayFabId, SessionTicket = a_account.SessionTicket };
         }
 
         static Action<T> Signed<T>(Func<T, string> a_ticket, Action<T> a_ok)
@@ -53,14 +52,13 @@ namespace PlayFab
             {
                 if (string.IsNullOrEmpty(request.CustomId)) throw PlayFabHost.Error(PlayFabErrorCode.InvalidParams, "CustomId is required");
                 PlayFabAccount account = PlayFabHost.accounts.Values.FirstOrDefault(a => a.CustomId == request.CustomId);
-                bool created = account == null;
-                if (created)
+                if (account == null)
                 {
                     if (request.CreateAccount != true) throw PlayFabHost.Error(PlayFabErrorCode.AccountNotFound, "User not found");
                     account = PlayFabHost.NewAccount();
                     account.CustomId = request.CustomId;
                 }
-                return SignIn(account, created);
+                return SignIn(account);
             }, Signed<LoginResult>(r => r.SessionTicket, resultCallback), errorCallback);
         }
 
@@ -71,7 +69,7 @@ namespace PlayFab
                 PlayFabAccount account = PlayFabHost.accounts.Values.FirstOrDefault(a => a.Username != null && string.Equals(a.Username, request.Username, StringComparison.OrdinalIgnoreCase));
                 if (account == null) throw PlayFabHost.Error(PlayFabErrorCode.AccountNotFound, "User not found");
                 if (account.Password != request.Password) throw PlayFabHost.Error(PlayFabErrorCode.InvalidUsernameOrPassword, "Invalid username or password");
-                return SignIn(account, false);
+                return SignIn(account);
             }, Signed<LoginResult>(r => r.SessionTicket, resultCallback), errorCallback);
         }
 
@@ -86,8 +84,7 @@ namespace PlayFab
                 PlayFabAccount account = PlayFabHost.NewAccount();
                 account.Username = name;
                 account.Password = request.Password;
-                LoginResult login = SignIn(account, true);
-                return new RegisterPlayFabUserResult { PlayFabId = account.PlayFabId, SessionTicket = login.SessionTicket, Username = name };
+                return new RegisterPlayFabUserResult { PlayFabId = account.PlayFabId, SessionTicket = SignIn(account).SessionTicket };
             }, Signed<RegisterPlayFabUserResult>(r => r.SessionTicket, resultCallback), errorCallback);
         }
 
@@ -95,12 +92,12 @@ namespace PlayFab
 
         public static void GetPlayerProfile(GetPlayerProfileRequest request, Action<GetPlayerProfileResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            Call(a => new GetPlayerProfileResult { PlayerProfile = PlayFabHost.Profile(request.PlayFabId == null ? a : PlayFabHost.Find(request.PlayFabId)) }, resultCallback, errorCallback);
+            Call(a => new GetPlayerProfileResult { PlayerProfile = PlayFabHost.Profile(a) }, resultCallback, errorCallback);
         }
 
         public static void GetTitleData(GetTitleDataRequest request, Action<GetTitleDataResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            Call(a => new GetTitleDataResult { Data = PlayFabHost.TitleData.Where(d => request.Keys == null || request.Keys.Contains(d.Key)).ToDictionary(d => d.Key, d => d.Value) }, resultCallback, errorCallback);
+            Call(a => new GetTitleDataResult { Data = new Dictionary<string, string>(PlayFabHost.TitleData) }, resultCallback, errorCallback);
         }
 
         public static void GetCatalogItems(GetCatalogItemsRequest request, Action<GetCatalogItemsResult> resultCallback, Action<PlayFabError> errorCallback)
@@ -110,7 +107,7 @@ namespace PlayFab
 
         public static void GetUserData(GetUserDataRequest request, Action<GetUserDataResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            Call(a => new GetUserDataResult { Data = PlayFabHost.Clone(a.Data.Where(d => request.Keys == null || request.Keys.Contains(d.Key)).ToDictionary(d => d.Key, d => d.Value)) }, resultCallback, errorCallback);
+            Call(a => new GetUserDataResult { Data = PlayFabHost.Clone(a.Data) }, resultCallback, errorCallback);
         }
 
         /// <summary>A null value removes the key.</summary>
@@ -121,7 +118,7 @@ namespace PlayFab
                 foreach (KeyValuePair<string, string> d in request.Data)
                 {
                     if (d.Value == null) a.Data.Remove(d.Key);
-                    else a.Data[d.Key] = new UserDataRecord { Value = d.Value, LastUpdated = DateTime.UtcNow };
+                    else a.Data[d.Key] = new UserDataRecord { Value = d.Value };
                 }
                 return new UpdateUserDataResult();
             }, resultCallback, errorCallback);
@@ -131,8 +128,7 @@ namespace PlayFab
         {
             Call(a => new GetPlayerStatisticsResult
             {
-                Statistics = a.Statistics.Where(s => request.StatisticNames == null || request.StatisticNames.Contains(s.Key))
-                                         .Select(s => new StatisticValue { StatisticName = s.Key, Value = s.Value }).ToList()
+                Statistics = a.Statistics.Select(s => new StatisticValue { StatisticName = s.Key, Value = s.Value }).ToList()
             }, resultCallback, errorCallback);
         }
 
@@ -203,12 +199,7 @@ namespace PlayFab
                 if (contents.ItemContents != null) foreach (string id in contents.ItemContents) PlayFabHost.Grant(a, id, granted);
                 if (contents.ResultTableContents != null) foreach (string table in contents.ResultTableContents) PlayFabHost.Grant(a, PlayFabHost.Draw(table), granted);
                 PlayFabHost.AddCurrencies(a, contents.VirtualCurrencyContents);
-                return new UnlockContainerItemResult
-                {
-                    GrantedItems = PlayFabHost.Clone(granted),
-                    UnlockedItemInstanceId = container.ItemInstanceId,
-                    VirtualCurrency = contents.VirtualCurrencyContents == null ? new Dictionary<string, uint>() : new Dictionary<string, uint>(contents.VirtualCurrencyContents),
-                };
+                return new UnlockContainerItemResult { GrantedItems = PlayFabHost.Clone(granted) };
             }, resultCallback, errorCallback);
         }
 
@@ -222,7 +213,7 @@ namespace PlayFab
                 if (item.RemainingUses == null || item.RemainingUses < request.ConsumeCount || request.ConsumeCount < 1) throw PlayFabHost.Error(PlayFabErrorCode.NoRemainingUses, "Not enough uses left");
                 item.RemainingUses -= request.ConsumeCount;
                 if (item.RemainingUses == 0) a.Inventory.Remove(item);
-                return new ConsumeItemResult { ItemInstanceId = item.ItemInstanceId, RemainingUses = item.RemainingUses.Value };
+                return new ConsumeItemResult();
             }, resultCallback, errorCallback);
         }
 
@@ -232,8 +223,8 @@ namespace PlayFab
             {
                 PlayFabHost.Currency(request.VirtualCurrency);
                 if (request.Amount < 0) throw PlayFabHost.Error(PlayFabErrorCode.InvalidParams, "Amount must not be negative");
-                int balance = PlayFabHost.AddCurrency(a, request.VirtualCurrency, request.Amount);
-                return new ModifyUserVirtualCurrencyResult { PlayFabId = a.PlayFabId, VirtualCurrency = request.VirtualCurrency, BalanceChange = request.Amount, Balance = balance };
+                PlayFabHost.AddCurrency(a, request.VirtualCurrency, request.Amount);
+                return new ModifyUserVirtualCurrencyResult();
             }, resultCallback, errorCallback);
         }
 
@@ -244,7 +235,7 @@ namespace PlayFab
             Call(a => new GetFriendsListResult
             {
                 Friends = a.Friends.Select(id => PlayFabHost.accounts[id])
-                                   .Select(f => new FriendInfo { FriendPlayFabId = f.PlayFabId, TitleDisplayName = f.DisplayName, Profile = PlayFabHost.Profile(f) }).ToList()
+                                   .Select(f => new FriendInfo { FriendPlayFabId = f.PlayFabId, Profile = PlayFabHost.Profile(f) }).ToList()
             }, resultCallback, errorCallback);
         }
 
@@ -257,7 +248,7 @@ namespace PlayFab
         {
             Call(a =>
             {
-                ExecuteCloudScriptResult result = new ExecuteCloudScriptResult { FunctionName = request.FunctionName };
+                ExecuteCloudScriptResult result = new ExecuteCloudScriptResult();
                 object parsed = null;
                 if (request.FunctionParameter != null) PlayFabSimpleJson.TryDeserializeObject(PlayFabSimpleJson.SerializeObject(request.FunctionParameter), out parsed);
                 JsonObject args = parsed as JsonObject ?? new JsonObject();
@@ -315,9 +306,9 @@ namespace PlayFab
                     PlayFabId = a.PlayFabId,
                     EventName = request.EventName,
                     Body = request.Body == null ? new Dictionary<string, object>() : new Dictionary<string, object>(request.Body),
-                    Timestamp = request.Timestamp ?? DateTime.UtcNow,
+                    Timestamp = DateTime.UtcNow,
                 });
-                return new WriteEventResponse { EventId = PlayFabHost.events.Count.ToString() };
+                return new WriteEventResponse();
             }, resultCallback, errorCallback);
         }
 

@@ -15,7 +15,6 @@ namespace PlayFab
 
     public class PlayFabError
     {
-        public int HttpCode = 400;
         public PlayFabErrorCode Error;
         public string ErrorMessage;
 

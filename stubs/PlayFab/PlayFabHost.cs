@@ -215,21 +215,18 @@ namespace PlayFab
             Dictionary<string, VirtualCurrencyRechargeTime> times = new Dictionary<string, VirtualCurrencyRechargeTime>();
             foreach (KeyValuePair<string, DateTime> from in a_account.RechargeFrom)
             {
-                CurrencyData c = Currency(from.Key);
-                DateTime at = from.Value + RechargeStep(c);
-                times[from.Key] = new VirtualCurrencyRechargeTime { RechargeTime = at, RechargeMax = c.RechargeMax, SecondsToRecharge = Math.Max(0, (int)(at - DateTime.UtcNow).TotalSeconds) };
+                times[from.Key] = new VirtualCurrencyRechargeTime { RechargeTime = from.Value + RechargeStep(Currency(from.Key)) };
             }
             return times;
         }
 
-        internal static int AddCurrency(PlayFabAccount a_account, string a_code, int a_amount)
+        internal static void AddCurrency(PlayFabAccount a_account, string a_code, int a_amount)
         {
             CurrencyData c = Currency(a_code);
             int balance = a_account.Currencies[a_code] + a_amount;
             a_account.Currencies[a_code] = balance;
             if (c.RechargeRate > 0 && balance < c.RechargeMax && !a_account.RechargeFrom.ContainsKey(a_code)) a_account.RechargeFrom[a_code] = DateTime.UtcNow;
             if (c.RechargeRate > 0 && balance >= c.RechargeMax) a_account.RechargeFrom.Remove(a_code);
-            return balance;
         }
 
         internal static void AddCurrencies(PlayFabAccount a_account, Dictionary<string, uint> a_amounts)
@@ -266,7 +263,6 @@ namespace PlayFab
                 ItemInstanceId = Guid.NewGuid().ToString("N").Substring(0, 16).ToUpperInvariant(),
                 ItemClass = item.ItemClass,
                 DisplayName = item.DisplayName,
-                PurchaseDate = DateTime.UtcNow,
                 RemainingUses = item.Consumable == null ? null : (int?)item.Consumable.UsageCount,
             };
             a_granted.Add(instance);
@@ -284,7 +280,6 @@ namespace PlayFab
         {
             return new PlayerProfileModel
             {
-                PlayerId = a_account.PlayFabId,
                 DisplayName = a_account.DisplayName,
                 AvatarUrl = a_account.AvatarUrl,
                 LastLogin = a_account.LastLogin,
