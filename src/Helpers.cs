@@ -98,35 +98,17 @@ public static class Helpers
     /// </summary>
     public static Vector2 WorldToCanvas(Vector3 a_worldPosition)
     {
-        Camera camera = Camera.main;
-        Vector2 canvasSize = CanvasAccessor.transform.sizeDelta;
-        float aspect = canvasSize.y != 0f ? canvasSize.x / canvasSize.y : 1f;
-
-        Transform cameraTransform = camera.transform;
-        Vector3 local = Quaternion.Inverse(cameraTransform.rotation) * (a_worldPosition - cameraTransform.position);
-
-        float halfHeight = camera.orthographic
-            ? camera.orthographicSize
-            : local.z * Mathf.Tan(camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
-        if (halfHeight == 0f)
-        {
-            halfHeight = 1f;
-        }
-
-        Vector3 viewport = new Vector3(
-            0.5f + local.x / (2f * halfHeight * aspect),
-            0.5f + local.y / (2f * halfHeight),
-            local.z);
-        return VirtualStick.ViewportToCanvas(viewport);
+        return VirtualStick.ViewportToCanvas(Camera.main.WorldToViewportPoint(a_worldPosition));
     }
 
     /// <summary>
-    /// Everything a ray from the UI camera through a screen position hits.
+    /// Everything a ray from the UI camera's near plane, through a screen position, hits.
     /// </summary>
     public static RaycastHit[] CheckForTouchingGameObject(Vector3 a_screenPosition)
     {
-        Ray ray = CanvasAccessor.uiCamera.ScreenPointToRay(a_screenPosition);
-        return Physics.RaycastAll(ray, Mathf.Infinity);
+        Camera camera = CanvasAccessor.uiCamera;
+        Vector3 origin = camera.ScreenToWorldPoint(new Vector3(a_screenPosition.x, a_screenPosition.y, camera.nearClipPlane));
+        return Physics.RaycastAll(origin, camera.transform.forward, Mathf.Infinity);
     }
 
     /// <summary>
