@@ -51,6 +51,12 @@ namespace PlayFab.Internal
             _internalHttp.AuthKey = null;
         }
 
+        void OnDestroy()
+        {
+            // Results still on their way are lost with the transport object.
+            s_pending.Clear();
+        }
+
         void Update()
         {
             if (s_pending.Count == 0) return;
