@@ -559,6 +559,9 @@ public class PlayfabManager : MonoBehaviour
         }
         PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), a_inventory =>
         {
+            int freeChests;
+            a_inventory.VirtualCurrency.TryGetValue(CurrencyTypeToString(Inventory.CurrencyTypes.FreeChests), out freeChests);
+            Inventory.currencies.Set(Inventory.CurrencyTypes.FreeChests, freeChests);
             DateTime next = GetNextFreeChestTime(a_inventory);
             a_onSuccess(obtained, duplicateIds, next.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture));
         }, a_onFail);
