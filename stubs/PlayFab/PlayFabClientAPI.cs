@@ -235,7 +235,7 @@ namespace PlayFab
             Call(a => new GetFriendsListResult
             {
                 Friends = a.Friends.Select(id => PlayFabHost.accounts[id])
-                                   .Select(f => new FriendInfo { FriendPlayFabId = f.PlayFabId, Profile = PlayFabHost.Profile(f) }).ToList()
+                                   .Select(f => new ClientModels.FriendInfo { FriendPlayFabId = f.PlayFabId, Profile = PlayFabHost.Profile(f) }).ToList()
             }, resultCallback, errorCallback);
         }
 
