@@ -11,8 +11,8 @@ public class Spike : MonoBehaviour, LevelManager.IGridItem
 {
     public static List<Spike> instances;
 
-    internal Controller spawner;
-    internal float damage;
+    public Controller spawner;
+    public float damage;
 
     private LevelManager.GridCoords _gridCoords = new LevelManager.GridCoords();
     public LevelManager.GridCoords gridCoords { get { return _gridCoords; } }
