@@ -10,7 +10,7 @@ public class TutorialStep : MonoBehaviour
 {
     public string onCompleteAnalyticsEventName;
 
-    [SerializeField] protected GameObject[] objectsToShow = null;
+    [SerializeField] protected GameObject[] objectsToShow = new GameObject[0];
     [SerializeField] int npcsToCollect = 0;
     [SerializeField] bool completeOnSkillSelected = false;
     [SerializeField] int botsToKill = 0;
