@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// What the scene builders use in place of the editor: make objects, add the game's components, set
+/// their serialized fields as the inspector would, and give every engine-type reference nobody sets a
+/// blank placeholder object.
+/// </summary>
+public static class SceneKit
+{
+    const BindingFlags Instance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+    static readonly Assembly engine = typeof(GameObject).Assembly;
+
+    /// <summary> A new object under a_parent (a root object when null). </summary>
+    public static GameObject Node(string a_name, GameObject a_parent = null)
+    {
+        var go = new GameObject(a_name);
+        if (a_parent != null) go.transform.SetParent(a_parent.transform, false);
+        return go;
+    }
+
+    /// <summary> A new UI object (with a RectTransform) under a_parent. </summary>
+    public static GameObject UINode(string a_name, GameObject a_parent = null)
+    {
+        var go = new GameObject(a_name, typeof(RectTransform));
+        if (a_parent != null) go.transform.SetParent(a_parent.transform, false);
+        return go;
+    }
+
+    /// <summary> Adds T to a_go and gives its unset engine-type fields blank placeholders. </summary>
+    public static T Add<T>(GameObject a_go) where T : Component => Blank(a_go.AddComponent<T>());
+
+    /// <summary> A new object named a_name under a_parent holding T (with blank placeholders). </summary>
+    public static T Make<T>(string a_name, GameObject a_parent = null) where T : Component
+    {
+        bool ui = typeof(T).Namespace == "UnityEngine.UI" || (a_parent != null && a_parent.transform is RectTransform);
+        return Add<T>(ui ? UINode(a_name, a_parent) : Node(a_name, a_parent));
+    }
+
+    /// <summary> Sets a serialized field (public or private) as the inspector would; returns the target. </summary>
+    public static T Set<T>(T a_target, string a_field, object a_value)
+    {
+        Field(a_target.GetType(), a_field).SetValue(a_target, a_value);
+        return a_target;
+    }
+
+    /// <summary> Reads a field (public or private). </summary>
+    public static object Get(object a_target, string a_field) => Field(a_target.GetType(), a_field).GetValue(a_target);
+
+    static FieldInfo Field(Type a_type, string a_name)
+    {
+        for (var t = a_type; t != null; t = t.BaseType)
+        {
+            var f = t.GetField(a_name, Instance | BindingFlags.DeclaredOnly);
+            if (f != null) return f;
+        }
+        throw new MissingFieldException(a_type.Name, a_name);
+    }
+
+    /// <summary>
+    /// Gives each null serialized field of an engine type a blank placeholder: a child object holding that
+    /// component (or the object itself), or a blank asset. Fields of the game's own types stay as they
+    /// are: the builder sets those a job needs.
+    /// </summary>
+    public static T Blank<T>(T a_component) where T : Component
+    {
+        for (var t = a_component.GetType(); t != null && t.Assembly != engine; t = t.BaseType)
+        {
+            foreach (var f in t.GetFields(Instance | BindingFlags.DeclaredOnly))
+            {
+                if (f.IsStatic || f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                if (f.FieldType.Assembly != engine || f.GetValue(a_component) as UnityEngine.Object != null) continue;
+                object blank = Placeholder(f.FieldType, f.Name, a_component.gameObject);
+                if (blank != null) f.SetValue(a_component, blank);
+            }
+        }
+        return a_component;
+    }
+
+    static object Placeholder(Type a_type, string a_name, GameObject a_owner)
+    {
+        if (a_type == typeof(GameObject)) return Child(a_name, a_owner);
+        if (a_type == typeof(Transform) || a_type == typeof(RectTransform)) return Child(a_name, a_owner).transform;
+        if (typeof(Component).IsAssignableFrom(a_type))
+            return a_type.IsAbstract ? null : Child(a_name, a_owner).AddComponent(a_type);
+        if (!typeof(UnityEngine.Object).IsAssignableFrom(a_type) || a_type.IsAbstract) return null;
+        var asset = Resources.Load(a_name, a_type) ?? (UnityEngine.Object)Activator.CreateInstance(a_type, true);
+        asset.name = a_name;
+        return asset;
+    }
+
+    static GameObject Child(string a_name, GameObject a_owner) =>
+        a_owner.transform is RectTransform ? UINode(a_name, a_owner) : Node(a_name, a_owner);
+
+    /// <summary> Every component of type T under a_root, active or not. </summary>
+    public static List<T> All<T>(GameObject a_root) where T : Component => new List<T>(a_root.GetComponentsInChildren<T>(true));
+}
