@@ -1,0 +1,36 @@
+using Logstash;
+using UnityEngine;
+
+/// <summary>
+/// Sets the game going as the engine's player would: registers the scenes and the prefabs the code
+/// loads by name (built in code from the game's real classes), starts the service stand-ins that the
+/// game reaches over a network and points the game's settings at them. The start and the tests both
+/// begin here.
+/// </summary>
+public static class Boot
+{
+    /// <summary> The log-server stand-in the game's telemetry is sent to. </summary>
+    public static LogstashReceiver logServer;
+
+    /// <summary> A clean world with every scene and prefab registered and the services running. </summary>
+    public static void Prepare()
+    {
+        EngineHost.Reset();
+        Prefabs.Register();
+        SplashScene.Register();
+        MenuScene.Register();
+        MatchScenes.Register();
+        StartServices();
+    }
+
+    static void StartServices()
+    {
+        if (logServer == null)
+        {
+            logServer = new LogstashReceiver();
+            logServer.Start(0);
+        }
+        LogstashLogger.ServerHostname = "127.0.0.1";
+        LogstashLogger.ServerPort = logServer.Port;
+    }
+}

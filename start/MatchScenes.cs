@@ -1,0 +1,5 @@
+// Placeholder: the builder is being written.
+public static class MatchScenes
+{
+    public static void Register() { }
+}

@@ -1,0 +1,5 @@
+// Placeholder: the builder is being written.
+public static class MenuScene
+{
+    public static void Register() { }
+}

@@ -1,0 +1,5 @@
+// Placeholder: the builder is being written.
+public static class Prefabs
+{
+    public static void Register() { }
+}

@@ -1,0 +1,5 @@
+// Placeholder: the builder is being written.
+public static class SplashScene
+{
+    public static void Register() { }
+}
