@@ -67,7 +67,7 @@ public class AchievementManager
                 case AchievementType.WIN_GAME_WITH_ABILITIES:
                     // The pair matches in either slot order, e.g. value1 3 and value2 7 match
                     // abilities (7, 3) as well as (3, 7).
-                    if ((stat.value1 == ability1 && stat.value2 == ability2) || (stat.value1 == ability2 && stat.value2 == ability1)) 
+                    if (a_wonGame && ((stat.value1 == ability1 && stat.value2 == ability2) || (stat.value1 == ability2 && stat.value2 == ability1))) 
                     {
                         IncrementAchievement(stat.id);
 
@@ -88,7 +88,7 @@ public class AchievementManager
                     break;
 
                 case AchievementType.WIN_2V2_GAMES:
-                    if (GameModeManager.instance.gameMode == GameModeManager.GameMode.TEAM_2V2) 
+                    if (a_wonGame && GameModeManager.instance.gameMode == GameModeManager.GameMode.TEAM_2V2) 
                     {
                         IncrementAchievement(stat.id);
 
@@ -100,7 +100,7 @@ public class AchievementManager
                     break;
 
                 case AchievementType.WIN_5V5_GAMES:
-                    if (GameModeManager.instance.gameMode == GameModeManager.GameMode.TEAM_5V5 || GameModeManager.instance.gameMode == GameModeManager.GameMode.TEAM_5V5_TUTORIAL) 
+                    if (a_wonGame && (GameModeManager.instance.gameMode == GameModeManager.GameMode.TEAM_5V5 || GameModeManager.instance.gameMode == GameModeManager.GameMode.TEAM_5V5_TUTORIAL)) 
                     {
                         IncrementAchievement(stat.id);
 
@@ -112,7 +112,7 @@ public class AchievementManager
                     break;
                     
                 case AchievementType.WIN_STANDARD_GAMES:
-                    if (GameModeManager.instance.gameMode == GameModeManager.GameMode.FREE_FOR_ALL) 
+                    if (a_wonGame && GameModeManager.instance.gameMode == GameModeManager.GameMode.FREE_FOR_ALL) 
                     {
                         IncrementAchievement(stat.id);
 
