@@ -1,5 +1,337 @@
-// Placeholder: the builder is being written.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.UI;
+using Warrior.Ability;
+
+/// <summary>
+/// The prefabs the match code loads by name (PhotonNetwork.Instantiate, PhotonWrapper, Resources.Load),
+/// and the ones its scene objects reference (art, abilities, HUD rows), built from the game's real
+/// classes. Views come first on networked prefabs, as Awake reads the view id.
+/// </summary>
 public static class Prefabs
 {
-    public static void Register() { }
+    const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+    /// <summary> Ability prefabs by type, for the scene's AbilityManager. </summary>
+    public static Dictionary<EAbilityType, GameObject> abilities;
+    /// <summary> Referenced prefabs the match scenes hand to their objects. </summary>
+    public static GameObject playerArt, botController, npc, npcFromPlayer, pickupSpawner, flagSpawner,
+        statsBarOwn, statsBarBot, statsBarOther, scoreboardEntry, eorEntry, medalUI, youKilledEntry, eventText;
+
+    public static void Register()
+    {
+        playerArt = Art("PlayerArt", false);
+        GameObject npcArt = Art("NPCArt", true);
+        GameObject pickupArt = Art("PickupArt", true);
+
+        Controller<PlayerController>("PlayerController");
+        botController = Controller<BotController>("BotController");
+        Fighter("Player", false);
+        Fighter("Player_Bot", true);
+        DeadPlayer();
+
+        npc = Npc("NPC", npcArt);
+        npcFromPlayer = Npc("NPC_FromPlayer", npcArt);
+        var npcSpawner = Networked<NPCSpawner>("NPCSpawner");
+        npcSpawner.npcPrefab = npc;
+        npcSpawner.spawnFromPlayerNPC = npcFromPlayer;
+        Set(npcSpawner, "playerDeathNPCSpawnRadius", 3f);
+
+        pickupSpawner = PickupSpawner("PickupSpawner", global::Pickup.Types.None);
+        flagSpawner = PickupSpawner("PickupSpawner_Flag", global::Pickup.Types.Flag);
+        PickupPrefab<PickupHealth>("Pickup_HealthSmall", pickupArt, global::Pickup.Types.HealthSmall);
+        PickupPrefab<PickupHealth>("Pickup_HealthMedium", pickupArt, global::Pickup.Types.HealthMedium);
+        PickupPrefab<PickupHealth>("Pickup_HealthLarge", pickupArt, global::Pickup.Types.HealthLarge);
+        PickupPrefab<PickupBomb>("Pickup_Bomb", pickupArt, global::Pickup.Types.Bomb);
+        PickupPrefab<PickupFlag>("Pickup_Flag", pickupArt, global::Pickup.Types.Flag);
+
+        Bomb();
+        Networked<PhotonView>("Charge");
+        Networked<Fireball>("Fireball");
+        Hook();
+        Abilities();
+
+        var spin = Networked<SpinAttack>("SpinAttack");
+        Add<SphereCollider>(spin.gameObject);
+        Networked<Spike>("Spike");
+        var spinIndicator = EngineHost.CreatePrefab("SpinIndicator");
+        Set(Add<CircleIndicator>(spinIndicator), "colorBasedOnFriendly", Friendly(spinIndicator));
+        var reach = EngineHost.CreatePrefab("ReachRangeIndicator");
+        Set(Add<RectangleIndicator>(reach), "colorBasedOnFriendly", Friendly(reach));
+        EngineHost.CreatePrefab("ReachPFX");
+
+        Hud();
+    }
+
+    // ---- fighters ----
+
+    /// <summary> A fighter's or pip's art: ArtContainer over an animated UnitArtObject with item locators. </summary>
+    static GameObject Art(string a_name, bool a_npc)
+    {
+        var root = EngineHost.CreatePrefab(a_name);
+        var art = SceneKit.Node("Art", root);
+        var unit = art.AddComponent<UnitArtObject>();
+        unit.playerAnimator = Animated(art);
+        unit.renderer = Mesh("Body", art);
+        foreach (string locator in new[] { "weaponLocator", "leftHandLocator", "hatLocator", "faceLocator", "tailLocator" })
+            Set(unit, locator, SceneKit.Node(locator, art).transform);
+        var container = root.AddComponent<ArtContainer>();
+        container.artObject = unit;
+        container.blobInnerRenderer = unit.renderer;
+        Set(container, "blobOuterRenderer", Mesh("Outer", art));
+        container.reticleRenderer = Mesh("Reticle", root);
+        Set(container, "renderersToNotFlashOnHit", new Renderer[] { container.reticleRenderer });
+        if (a_npc) container.npcAnimator = unit.playerAnimator;
+        container.deathPFXPrefab = EngineHost.CreatePrefab(a_name + "DeathPFX");
+        Fill(container);
+        Set(Fill(art.AddComponent<AnimateAtImportedFramerate>()), "artContainer", container);
+        art.AddComponent<AnimationReceiver>().art = container;
+        return root;
+    }
+
+    /// <summary> An Animator whose controller has one clip (AnimateAtImportedFramerate reads its rate). </summary>
+    internal static Animator Animated(GameObject a_go)
+    {
+        var animator = a_go.GetComponent<Animator>() ?? a_go.AddComponent<Animator>();
+        animator.runtimeAnimatorController = new RuntimeAnimatorController { name = a_go.name, animationClips = new[] { new AnimationClip { name = "Idle", frameRate = 30f } } };
+        return animator;
+    }
+
+    static Renderer Mesh(string a_name, GameObject a_parent)
+    {
+        var renderer = SceneKit.Node(a_name, a_parent).AddComponent<MeshRenderer>();
+        renderer.sharedMaterial = new Material((Shader)null) { name = a_name };
+        return renderer;
+    }
+
+    static ColourBasedOnFriendly Friendly(GameObject a_parent)
+    {
+        var go = SceneKit.Node("Tint", a_parent);
+        go.AddComponent<SpriteRenderer>();
+        return Fill(go.AddComponent<ColourBasedOnFriendly>());
+    }
+
+    /// <summary>
+    /// A controller (player's or bot's): view, controller, abilities. Its effects are prefabs of their
+    /// own, which the controller copies in Awake.
+    /// </summary>
+    static GameObject Controller<T>(string a_name) where T : Controller
+    {
+        var p = EngineHost.CreatePrefab(a_name);
+        p.AddComponent<PhotonView>();
+        var controller = p.AddComponent<T>();
+        p.AddComponent<AbilityComponent>();
+        foreach (var f in typeof(Controller).GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            if (f.FieldType == typeof(GameObject)) f.SetValue(controller, EngineHost.CreatePrefab(a_name + "_" + f.Name));
+        }
+        controller.chargePFX = new[] { EngineHost.CreatePrefab(a_name + "_charge1"), EngineHost.CreatePrefab(a_name + "_charge2"), EngineHost.CreatePrefab(a_name + "_charge3") };
+        Fill(controller.flagHeldPFX.AddComponent<Flag>());
+        Fill(controller.shieldPFX.AddComponent<PFXPauseResume>());
+        var warmup = EngineHost.CreatePrefab(a_name + "_slamWarmupPFX");
+        controller.slamWarmupPFX = Fill(warmup.AddComponent<SlamWarmupDisplay>());
+        Friendly(warmup);
+        Fill(controller);
+        return p;
+    }
+
+    /// <summary> The fighter a controller spawns: view, network transform, Player (and a nav agent for bots). </summary>
+    static void Fighter(string a_name, bool a_bot)
+    {
+        var p = EngineHost.CreatePrefab(a_name);
+        p.layer = 8;
+        p.AddComponent<PhotonView>();
+        var view = p.AddComponent<WarriorTransformView>();
+        ((PhotonTransformViewPositionModel)SceneKit.Get(view, "m_PositionModel")).SynchronizeEnabled = true;
+        ((PhotonTransformViewRotationModel)SceneKit.Get(view, "m_RotationModel")).SynchronizeEnabled = true;
+        var player = p.AddComponent<Player>();
+        Set(player, "artPrefab", playerArt);
+        Set(player, "stunAirMove", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f)));
+        Set(player, "fallHeight", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, -5f)));
+        Set(player, "fallDuration", 1f);
+        player.aboveHeadPFXParent = SceneKit.Node("AboveHead", p).transform;
+        player.aboveHeadPFXParent.localPosition = new Vector3(0f, 2f, 0f);
+        Fill(player);
+        if (a_bot) p.AddComponent<NavMeshAgent>().stoppingDistance = 0.5f;
+    }
+
+    static void DeadPlayer()
+    {
+        var p = EngineHost.CreatePrefab("DeadPlayer");
+        p.AddComponent<PhotonView>();
+        p.AddComponent<DeadPlayer>();
+        Fill(p.AddComponent<ColourBasedOnBlob>());
+    }
+
+    static GameObject Npc(string a_name, GameObject a_art)
+    {
+        var p = EngineHost.CreatePrefab(a_name);
+        p.AddComponent<PhotonView>();
+        var npc = p.AddComponent<NPC>();
+        npc.transform = p.transform;
+        Set(npc, "artPrefab", a_art);
+        Set(npc, "minAnimIdleSpeed", 0.8f);
+        Set(npc, "maxAnimIdleSpeed", 1.2f);
+        Fill(npc);
+        return p;
+    }
+
+    // ---- pickups ----
+
+    static GameObject PickupSpawner(string a_name, global::Pickup.Types a_override)
+    {
+        var spawner = Networked<PickupSpawner>(a_name);
+        var platform = EngineHost.CreatePrefab(a_name + "Platform").AddComponent<PickupPlatform>();
+        platform.fillBars = new[] { SceneKit.Make<Image>("Fill", platform.gameObject) };
+        Set(spawner, "spawnerPrefab", platform);
+        spawner.pickupOverride = a_override;
+        return spawner.gameObject;
+    }
+
+    static void PickupPrefab<T>(string a_name, GameObject a_art, global::Pickup.Types a_type) where T : Pickup
+    {
+        var p = EngineHost.CreatePrefab(a_name);
+        p.AddComponent<PhotonView>();
+        var pickup = p.AddComponent<T>();
+        if (pickup is PickupHealth) Set(pickup, "healthType", a_type);
+        Set(pickup, "artPrefab", a_art);
+        Fill(pickup);
+    }
+
+    static void Bomb()
+    {
+        var p = EngineHost.CreatePrefab("Bomb");
+        p.AddComponent<PhotonView>();
+        p.AddComponent<SphereCollider>().radius = 3f;
+        var bomb = p.AddComponent<Bomb>();
+        var indicator = SceneKit.Node("Indicator", p).AddComponent<SpriteRenderer>();
+        Set(bomb, "fadingIndicatorRenderers", new SpriteRenderer[] { indicator });
+        Set(bomb, "colorsBasedOnFriendly", new[] { Friendly(p) });
+        Set(bomb, "throwAnimCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f)));
+        Set(bomb, "scalingAnimCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
+        Fill(bomb, 1);
+    }
+
+    static void Hook()
+    {
+        var hook = Networked<Hook>("Hook");
+        Set(hook, "chain", Mesh("Chain", hook.gameObject));
+        Fill(hook, 1);
+    }
+
+    static void Abilities()
+    {
+        var slamRadius = Networked<Slam>("SlamRadius");
+        Add<SphereCollider>(slamRadius.gameObject);
+        abilities = new Dictionary<EAbilityType, GameObject>
+        {
+            { EAbilityType.Counter, Ability<CounterAbility>("Ability_Counter").gameObject },
+            { EAbilityType.Dash, Ability<DashAbility>("Ability_Dash").gameObject },
+            { EAbilityType.Fireball, Ability<FireballAbility>("Ability_Fireball").gameObject },
+            { EAbilityType.Heal, Ability<HealAbility>("Ability_Heal").gameObject },
+            { EAbilityType.Hook, Ability<HookAbility>("Ability_Hook").gameObject },
+            { EAbilityType.Shield, Ability<ShieldAbility>("Ability_Shield").gameObject },
+        };
+        var slam = Ability<SlamAbility>("Ability_Slam");
+        slam.SlamRadiusPrefab = slamRadius.gameObject;
+        abilities[EAbilityType.Slam] = slam.gameObject;
+    }
+
+    static T Ability<T>(string a_name) where T : Ability => Fill(EngineHost.CreatePrefab(a_name).AddComponent<T>());
+
+    // ---- HUD rows ----
+
+    static void Hud()
+    {
+        statsBarOwn = StatsBar("StatsBar_Own");
+        statsBarBot = StatsBar("StatsBar_Bot");
+        statsBarOther = StatsBar("StatsBar_Other");
+        scoreboardEntry = Ui<HUDScoreboardEntry>("ScoreboardEntry");
+        Set(scoreboardEntry.GetComponent<HUDScoreboardEntry>(), "moveCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
+        eorEntry = Ui<EORScoreboardEntry>("EORScoreboardEntry");
+        eorEntry.AddComponent<Button>().onClick.AddListener(eorEntry.GetComponent<EORScoreboardEntry>().OnSelect);
+        medalUI = Ui<SingleMedalUI>("MedalUI");
+        Animated(((Animator)SceneKit.Get(medalUI.GetComponent<SingleMedalUI>(), "animator")).gameObject);
+        Set(medalUI.GetComponent<SingleMedalUI>(), "root", medalUI);
+        youKilledEntry = Ui<YouKilledEntry>("YouKilledEntry");
+        eventText = UiPrefab("EventText");
+        eventText.AddComponent<Text>();
+    }
+
+    static GameObject StatsBar(string a_name)
+    {
+        var bar = Ui<StatsBar>(a_name).GetComponent<StatsBar>();
+        Set(bar, "statusEffectDisplayPriority", new List<StatsBar.StatusEffectTypes>((StatsBar.StatusEffectTypes[])Enum.GetValues(typeof(StatsBar.StatusEffectTypes))));
+        Set(bar, "lerpDurationXP", 0.2f);
+        Set(bar, "fadeDurationHealth", 0.5f);
+        return bar.gameObject;
+    }
+
+    static GameObject Ui<T>(string a_name) where T : Component
+    {
+        var p = UiPrefab(a_name);
+        Fill(p.AddComponent<T>());
+        return p;
+    }
+
+    static GameObject UiPrefab(string a_name)
+    {
+        var p = new GameObject(a_name, typeof(RectTransform));
+        EngineHost.RegisterPrefab(a_name, p);
+        return p;
+    }
+
+    // ---- helpers ----
+
+    /// <summary> A networked prefab: a view, then T. </summary>
+    static T Networked<T>(string a_name) where T : Component
+    {
+        var p = EngineHost.CreatePrefab(a_name);
+        var view = p.AddComponent<PhotonView>();
+        return view as T ?? Fill(p.AddComponent<T>());
+    }
+
+    static T Add<T>(GameObject a_go) where T : Component => Fill(a_go.GetComponent<T>() ?? a_go.AddComponent<T>());
+
+    internal static T Set<T>(T a_target, string a_field, object a_value) => SceneKit.Set(a_target, a_field, a_value);
+
+    /// <summary>
+    /// SceneKit's blanks, plus what the inspector would hold for arrays and plain serialized classes:
+    /// a_count blank elements in each empty array of an engine type, and blank engine references
+    /// inside serialized plain classes.
+    /// </summary>
+    internal static T Fill<T>(T a_component, int a_count = 3) where T : Component
+    {
+        for (var t = a_component.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
+        {
+            foreach (var f in t.GetFields(Fields))
+            {
+                if (f.IsStatic || f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                var element = f.FieldType.GetElementType();
+                if (f.FieldType.IsArray && IsEngineObject(element) && ((Array)f.GetValue(a_component))?.Length is null or 0)
+                {
+                    var array = Array.CreateInstance(element, a_count);
+                    for (int i = 0; i < a_count; i++) array.SetValue(Blank(element, f.Name + i, a_component.gameObject), i);
+                    f.SetValue(a_component, array);
+                }
+            }
+        }
+        return SceneKit.Blank(a_component);
+    }
+
+    static bool IsEngineObject(Type a_type) =>
+        a_type != null && typeof(UnityEngine.Object).IsAssignableFrom(a_type) && a_type.Assembly == typeof(GameObject).Assembly && !a_type.IsAbstract;
+
+    static object Blank(Type a_type, string a_name, GameObject a_owner)
+    {
+        GameObject child = a_owner.transform is RectTransform ? SceneKit.UINode(a_name, a_owner) : SceneKit.Node(a_name, a_owner);
+        if (a_type == typeof(GameObject)) return child;
+        if (a_type == typeof(Transform) || a_type == typeof(RectTransform)) return child.transform;
+        if (typeof(Component).IsAssignableFrom(a_type)) return child.AddComponent(a_type);
+        UnityEngine.Object.DestroyImmediate(child);
+        return Activator.CreateInstance(a_type, true);
+    }
 }
