@@ -572,9 +572,8 @@ public class PhotonNetworkManager : MonoBehaviour, IPunCallbacks
 	void UpdateTeamInfo ()
 	{
 
-		// The team stays -1 when there is no friend-party info, leaving the player unassigned for
-		// GetMaxSlot to count against every team.
-		int myTeam = -1;
+		// Without friend-party info the player takes the smallest team, as a party host does.
+		int myTeam = GetTeamForSlot (1);
 
 		if (FriendsManager.Instance.CurrentPlayerInfo != null) {
 			if (FriendsManager.Instance.CurrentPlayerInfo.isHost) {

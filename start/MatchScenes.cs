@@ -413,12 +413,15 @@ public static class MatchScenes
         var chest = SceneKit.UINode("LevelUpChestPanel", go);
         var enemy = SceneKit.UINode("EnemyInfoPanel", go);
         var popup = b.ended = go.AddComponent<GameEndedPopup>();
+        SceneKit.Set(b.hud, "gameEndedPopup", popup);
         popup.startPanel = start;
         popup.enemyInfoPanel = enemy;
         SceneKit.Set(popup, "secondPanel", second);
         SceneKit.Set(popup, "levelUpChestPanel", chest);
-        SceneKit.Set(popup, "playerSpawner", ArtSpawner("PlayerBlob", start));
-        SceneKit.Set(popup, "enemySpawner", ArtSpawner("EnemyBlob", enemy));
+        // the result screen's blobs stand in the world, seen by the results camera
+        var stage = SceneKit.Node("ResultsStage", b.root);
+        SceneKit.Set(popup, "playerSpawner", ArtSpawner("PlayerBlob", stage));
+        SceneKit.Set(popup, "enemySpawner", ArtSpawner("EnemyBlob", stage));
         SceneKit.Set(popup, "playerListParent", SceneKit.UINode("PlayerList", start).transform);
         SceneKit.Set(popup, "playerListEntryPrefab", Prefabs.eorEntry);
         SceneKit.Set(popup, "medalPrefab", Prefabs.medalUI);

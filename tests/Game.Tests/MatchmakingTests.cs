@@ -11,13 +11,27 @@ public class MatchmakingTests
     readonly ITestOutputHelper output;
     public MatchmakingTests(ITestOutputHelper a_output) { output = a_output; }
 
-    [Fact]
-    public void OfflineBotMatch()
+    [Theory]
+    [InlineData(GameModeManager.GameMode.OFFLINE_BOTS, "MatchFFA")]
+    [InlineData(GameModeManager.GameMode.FREE_FOR_ALL, "MatchFFA")]
+    [InlineData(GameModeManager.GameMode.TEAM_2V2, "Match2v2")]
+    [InlineData(GameModeManager.GameMode.TEAM_5V5, "Match5v5")]
+    public void OfflineBotMatch(GameModeManager.GameMode a_mode, string a_scene)
     {
         var log = Shell.Start(output);
-        PhotonNetworkManager.instance.StartSinglePlayerGame();
-        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "MatchFFA", 5f));
+        if (a_mode == GameModeManager.GameMode.OFFLINE_BOTS) PhotonNetworkManager.instance.StartSinglePlayerGame();
+        else PhotonNetworkManager.instance.StartOrFindGame(a_mode);
+        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == a_scene, 15f));
         EngineHost.RunSeconds(20f);
+        output.WriteLine("controllers " + Controller.instances.Count);
+        foreach (var c in Controller.instances) output.WriteLine(c.playerNameString + " team " + c.team + " lvl " + c.level + " kills " + c.kills);
+        Assert.True(EngineHost.RunUntil(() => PhotonGameController.instance.isGameEnded, 200f));
+        output.WriteLine("ended at " + Time.time);
+        Assert.True(EngineHost.RunUntil(() => MatchScenes.last.ended.gameObject.activeSelf, 5f));
+        MatchScenes.last.ended.SwitchToSecondPanel();
+        EngineHost.RunSeconds(10f);
+        MatchScenes.last.exitButton.onClick.Invoke();
+        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 5f));
         output.WriteLine("controllers " + Controller.instances.Count);
         foreach (var c in Controller.instances) output.WriteLine(c.playerNameString + " lvl " + c.level + " kills " + c.kills);
         Assert.Empty(log.FindAll(l => l.StartsWith("[Exception]") || l.StartsWith("[Error]")));
@@ -42,7 +56,13 @@ static class Shell
         };
         Equipment();
         EngineHost.RegisterScene("Splash", Splash);
-        EngineHost.RegisterScene("Menu", () => SceneKit.Node("Menu"));
+        EngineHost.RegisterScene("Menu", () =>
+        {
+            var panels = SceneKit.Make<PanelManager>("Panels");
+            var searching = SceneKit.Make<Panel>("Searching", panels.gameObject);
+            searching.id = PanelID.SearchingForGame;
+            panels.panels = new[] { searching };
+        });
         SceneManager.LoadScene("Splash");
         EngineHost.Step();
         AccountLoginPopup.instance.OnGuestButton();
