@@ -54,7 +54,7 @@ public static class MatchScenes
     {
         var b = last = new Built { mode = a_mode, root = SceneKit.Node("Match") };
         bool teams = a_mode == Mode.TEAM_2V2 || a_mode == Mode.TEAM_5V5 || a_mode == Mode.TEAM_5V5_TUTORIAL;
-        bool tutorial = a_mode == Mode.TUTORIAL || a_mode == Mode.TEAM_5V5_TUTORIAL;
+        bool tutorial = a_mode == Mode.TUTORIAL;
 
         // managers: the mode first, as the game controller's Awake reads it
         b.modeManager = SceneKit.Make<GameModeManager>("GameModeManager", b.root);
@@ -72,7 +72,7 @@ public static class MatchScenes
         abilities.AbilityData = new List<AbilityData>(Abilities()).ToArray();
         SceneKit.Make<ManagerCreator>("ManagerCreator", b.root).managers = new List<GameObject> { Resources.Load<GameObject>("NPCSpawner") };
 
-        Level(b, teams);
+        Level(b, teams, tutorial);
         Cameras(b);
         Hud(b, teams);
         if (tutorial) Tutorial(b);
@@ -87,7 +87,7 @@ public static class MatchScenes
 
     // ---- level ----
 
-    static void Level(Built b, bool a_teams)
+    static void Level(Built b, bool a_teams, bool a_tutorial)
     {
         var bounds = SceneKit.Make<BoundsManager>("Bounds", b.root);
         bounds.mapXWidth = bounds.mapZWidth = 60f;
@@ -104,11 +104,25 @@ public static class MatchScenes
             return points;
         }
         b.spawns = SceneKit.Add<SpawnPosManager>(spawnsGo);
-        SceneKit.Set(b.spawns, "spawnPoints", Points("Spawn", Ring(8, 18f, 0f)));
+        // the tutorial starts the player at one point, with a row of pips ahead of it to collect
+        SceneKit.Set(b.spawns, "spawnPoints", a_tutorial ? Points("Spawn", new Vector3(0f, 0f, -10f)) : Points("Spawn", Ring(8, 18f, 0f)));
         SceneKit.Set(b.spawns, "team0SpawnPoints", Points("Team0_", new Vector3(-22f, 0f, -4f), new Vector3(-22f, 0f, 0f), new Vector3(-22f, 0f, 4f)));
         SceneKit.Set(b.spawns, "team1SpawnPoints", Points("Team1_", new Vector3(22f, 0f, -4f), new Vector3(22f, 0f, 0f), new Vector3(22f, 0f, 4f)));
         SceneKit.Set(b.spawns, "botSpawnPoints", Points("Bot", Ring(4, 8f, 45f)));
         SceneKit.Set(b.spawns, "npcSpawnPoints", Points("Pip", Ring(12, 12f, 15f)));
+
+        if (a_tutorial)
+        {
+            var pips = SceneKit.Node("TutorialPips", b.root);
+            for (int i = 0; i < 3; i++)
+            {
+                var pip = SceneKit.Make<NetworkSpawnObjectOnCreate>("Pip" + i, pips);
+                pip.transform.position = new Vector3(0f, 0f, -6f + 3f * i);
+                pip.prefab = Prefabs.npc;
+                pip.parent = pip.transform;
+            }
+            return;
+        }
 
         var pickups = SceneKit.Node("PickupLocators", b.root);
         Vector3[] at = Ring(4, 14f, 0f);

@@ -11,6 +11,21 @@ public class MatchmakingTests
     readonly ITestOutputHelper output;
     public MatchmakingTests(ITestOutputHelper a_output) { output = a_output; }
 
+    [Fact]
+    public void Tutorial()
+    {
+        var log = Shell.Start(output);
+        PhotonNetworkManager.instance.StartTutorialGame(false, false);
+        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "MatchTutorial", 5f));
+        EngineHost.RunSeconds(2f);
+        var me = PlayerController.localInstance;
+        output.WriteLine("step " + ((TutorialStep)SceneKit.Get(TutorialManager.instance, "step")).name + " pos " + ((Player)SceneKit.Get(me, "controlledPlayer")).position + " bots " + Controller.instances.Count);
+        VirtualStick.controlInstance.direction3D = Vector3.forward;
+        EngineHost.RunSeconds(5f);
+        output.WriteLine("step " + ((TutorialStep)SceneKit.Get(TutorialManager.instance, "step")).name + " pos " + ((Player)SceneKit.Get(me, "controlledPlayer")).position + " lvl " + me.level + " xp " + me.xp);
+        foreach (var l in log) if (l.StartsWith("[")) output.WriteLine(l.Split('\n')[0]);
+    }
+
     [Theory]
     [InlineData(GameModeManager.GameMode.OFFLINE_BOTS, "MatchFFA")]
     [InlineData(GameModeManager.GameMode.FREE_FOR_ALL, "MatchFFA")]
