@@ -83,7 +83,7 @@ public class MenuScene
         EngineHost.RegisterScene("Menu", () => last = new MenuScene());
     }
 
-    /// <summary> The panel of a_id (null when the scene has none). </summary>
+    /// <summary> The panel of a_id once the scene has awoken (null when the scene has none). </summary>
     public Panel this[PanelID a_id] => panelManager.panels[(int)a_id];
 
     MenuScene()
