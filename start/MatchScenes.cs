@@ -26,7 +26,7 @@ public static class MatchScenes
         public DeathPopup deathPopup;
         public GamePreEndedPopup preEnded;
         public GameEndedPopup ended;
-        public Button nextButton, exitButton, pauseQuitButton, levelUpContinueButton;
+        public Button continueButton, nextButton, exitButton, pauseQuitButton, levelUpContinueButton;
         public HUDScoreboard scoreboard;
         public PregameDisplayUI pregame;
         public VirtualStick moveStick, aimStick, abilityStick;
@@ -452,7 +452,7 @@ public static class MatchScenes
         var next = b.nextButton = Button("NextButton", second, popup.AdvanceSecondStage);
         SceneKit.Set(popup, "exitButton", exit.gameObject);
         SceneKit.Set(popup, "nextButton", next.gameObject);
-        Button("Continue", start, popup.SwitchToSecondPanel);
+        b.continueButton = Button("Continue", start, popup.SwitchToSecondPanel);
         b.levelUpContinueButton = Button("Continue", chest, popup.ContinueFromLevelUpChestPanel);
         Button("Close", enemy, popup.CloseSelectedEnemy);
         Button("LeaderboardTab", start, popup.SwitchToLeaderboardTab);

@@ -1,136 +1,131 @@
 using System;
 using System.Collections.Generic;
+using PlayFab;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
+using Mode = GameModeManager.GameMode;
 
-public class MatchmakingTests
+/// <summary> Matchmaking and the match flow: from the menu's play buttons to the match's end and back. </summary>
+public class MatchmakingTests : Game
 {
-    readonly ITestOutputHelper output;
-    public MatchmakingTests(ITestOutputHelper a_output) { output = a_output; }
+    static string Scene => SceneManager.GetActiveScene().name;
+    static MatchScenes.Built Match => MatchScenes.last;
 
-    [Fact]
-    public void Tutorial()
-    {
-        var log = Shell.Start(output);
-        PhotonNetworkManager.instance.StartTutorialGame(false, false);
-        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "MatchTutorial", 5f));
-        EngineHost.RunSeconds(2f);
-        var me = PlayerController.localInstance;
-        output.WriteLine("step " + ((TutorialStep)SceneKit.Get(TutorialManager.instance, "step")).name + " pos " + ((Player)SceneKit.Get(me, "controlledPlayer")).position + " bots " + Controller.instances.Count);
-        VirtualStick.controlInstance.direction3D = Vector3.forward;
-        EngineHost.RunSeconds(5f);
-        output.WriteLine("step " + ((TutorialStep)SceneKit.Get(TutorialManager.instance, "step")).name + " pos " + ((Player)SceneKit.Get(me, "controlledPlayer")).position + " lvl " + me.level + " xp " + me.xp);
-        foreach (var l in log) if (l.StartsWith("[")) output.WriteLine(l.Split('\n')[0]);
-    }
+    /// <summary> The menu of a player in the given tutorial state (a returning player by default). </summary>
+    MenuScene Menu(PlayerProfile.TutorialStates a_state = PlayerProfile.TutorialStates.HasPlayedFakeGame) =>
+        ToMenu(a => a.Statistics["HasPlayedTutorial"] = (int)a_state);
 
     [Theory]
-    [InlineData(GameModeManager.GameMode.OFFLINE_BOTS, "MatchFFA")]
-    [InlineData(GameModeManager.GameMode.FREE_FOR_ALL, "MatchFFA")]
-    [InlineData(GameModeManager.GameMode.TEAM_2V2, "Match2v2")]
-    [InlineData(GameModeManager.GameMode.TEAM_5V5, "Match5v5")]
-    public void OfflineBotMatch(GameModeManager.GameMode a_mode, string a_scene)
+    [InlineData(Mode.TEAM_2V2, "Match2v2", 4)]
+    [InlineData(Mode.TEAM_5V5, "Match5v5", 10)]
+    [InlineData(Mode.FREE_FOR_ALL, "MatchFFA", 8)]
+    [InlineData(Mode.OFFLINE_BOTS, "MatchFFA", 8)]
+    [InlineData(Mode.TEAM_5V5_TUTORIAL, "Match5v5Tutorial", 10)]
+    public void AMatchOfEachModeRunsFromTheMenuToItsEndAndBack(Mode a_mode, string a_scene, int a_players)
     {
-        var log = Shell.Start(output);
-        if (a_mode == GameModeManager.GameMode.OFFLINE_BOTS) PhotonNetworkManager.instance.StartSinglePlayerGame();
-        else PhotonNetworkManager.instance.StartOrFindGame(a_mode);
-        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == a_scene, 15f));
-        EngineHost.RunSeconds(20f);
-        output.WriteLine("controllers " + Controller.instances.Count);
-        foreach (var c in Controller.instances) output.WriteLine(c.playerNameString + " team " + c.team + " lvl " + c.level + " kills " + c.kills);
-        Assert.True(EngineHost.RunUntil(() => PhotonGameController.instance.isGameEnded, 200f));
-        output.WriteLine("ended at " + Time.time);
-        Assert.True(EngineHost.RunUntil(() => MatchScenes.last.ended.gameObject.activeSelf, 5f));
-        MatchScenes.last.ended.SwitchToSecondPanel();
+        var menu = a_mode == Mode.TEAM_5V5_TUTORIAL ? Menu(PlayerProfile.TutorialStates.HasEquippedItem) : Menu();
+        int coins = Inventory.currencies.Get(Inventory.CurrencyTypes.Coins);
+        (a_mode == Mode.TEAM_2V2 ? menu.play2v2 : a_mode == Mode.TEAM_5V5 ? menu.play5v5 : a_mode == Mode.OFFLINE_BOTS ? menu.playOffline : menu.playFFA).onClick.Invoke();
+        bool online = a_mode != Mode.OFFLINE_BOTS && a_mode != Mode.TEAM_5V5_TUTORIAL;
+        Assert.Equal(online, menu.panelManager.IsScreenEnabled(PanelID.SearchingForGame));
+        Assert.True(EngineHost.RunUntil(() => Scene == a_scene, 15f), "no match scene");
+        Assert.Equal(!online, PhotonNetwork.offlineMode);
+
+        // pregame (online), countdown, play until the timer or the score limit ends it
+        var phases = new List<string>();
+        Assert.True(EngineHost.RunUntil(() =>
+        {
+            var game = PhotonGameController.instance;
+            string phase = game.isInPreGame ? "pregame" : game.isInGameStartCountdown ? "countdown" : game.isGamePlaying ? "play" : null;
+            if (phase != null && (phases.Count == 0 || phases[^1] != phase)) phases.Add(phase);
+            return game.isGameEnded;
+        }, 240f), "the match did not end");
+        var me = PlayerController.localInstance;
+        Assert.Equal("pregame countdown play", string.Join(" ", phases));
+        bool teams = a_mode != Mode.FREE_FOR_ALL && a_mode != Mode.OFFLINE_BOTS;
+        Assert.Equal(a_players, Controller.instances.Count);
+        if (teams) Assert.Equal(a_players / 2, Controller.instances.FindAll(c => c.team == me.team).Count);
+        else Assert.True(PhotonGameController.instance.secondsSinceGameStarted >= 180f, "FFA ends on the clock");
+        if (online) Assert.Equal((byte)a_mode, PhotonNetwork.room.CustomProperties["C1"]);
+
+        // the pre-ended banner, then the results with one row a player, the rewards and back to the menu
+        Assert.True((teams ? Match.preEnded.teamWinHierarchy.activeSelf || Match.preEnded.teamLoseHierarchy.activeSelf || Match.preEnded.teamDrawHierarchy.activeSelf : Match.preEnded.ffaHierarchy.activeSelf));
+        Assert.True(EngineHost.RunUntil(() => Match.ended.gameObject.activeSelf, 5f));
+        Assert.Equal(Controller.instances.Count, ((Transform)SceneKit.Get(Match.ended, "playerListParent")).childCount);
+        Assert.Equal(coins + me.coinsGained, Inventory.currencies.Get(Inventory.CurrencyTypes.Coins));
+        var stats = PlayFabHost.accounts[PlayfabManager.instance.UserID].Statistics;
+        Assert.Equal(1, stats["TotalGames"]);
+        Assert.Equal(PlayerProfile.GetStat(PlayerProfile.Stats.Elo), stats["Elo"]);
+        Match.continueButton.onClick.Invoke();
+        Assert.True(EngineHost.RunUntil(() =>
+        {
+            if (Match.levelUpContinueButton.isActiveAndEnabled) Match.levelUpContinueButton.onClick.Invoke();
+            return Match.exitButton.isActiveAndEnabled;
+        }, 30f));
+        Match.exitButton.onClick.Invoke();
+        Assert.True(EngineHost.RunUntil(() => Scene == "Menu", 5f));
+        Assert.False(PhotonNetwork.inRoom);
+    }
+
+    [Fact]
+    public void ACancelledSearchJoinsNoRoom()
+    {
+        var menu = Menu();
+        menu.playFFA.onClick.Invoke();
+        EngineHost.RunSeconds(1f);
+        menu.cancelSearchButton.onClick.Invoke();
         EngineHost.RunSeconds(10f);
-        MatchScenes.last.exitButton.onClick.Invoke();
-        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 5f));
-        output.WriteLine("controllers " + Controller.instances.Count);
-        foreach (var c in Controller.instances) output.WriteLine(c.playerNameString + " lvl " + c.level + " kills " + c.kills);
-        Assert.Empty(log.FindAll(l => l.StartsWith("[Exception]") || l.StartsWith("[Error]")));
-    }
-}
-
-/// <summary> Temporary: splash and menu stand-ins until the shared start's scenes land. </summary>
-static class Shell
-{
-    public static List<string> Start(ITestOutputHelper a_output)
-    {
-        var log = new List<string>();
-        Boot.Prepare();
-        var seen = new HashSet<string>();
-        EngineHost.logHandler = (t, m) =>
-        {
-            string line = t == LogType.Log ? m : "[" + t + "] " + m;
-            log.Add(line);
-            string[] lines = line.Split('\n');
-            string key = lines[0] + (lines.Length > 1 ? lines[1] : "");
-            if (t != LogType.Log && seen.Add(key)) a_output.WriteLine(string.Join("\n", lines, 0, Math.Min(lines.Length, 4)));
-        };
-        Equipment();
-        EngineHost.RegisterScene("Splash", Splash);
-        EngineHost.RegisterScene("Menu", () =>
-        {
-            var panels = SceneKit.Make<PanelManager>("Panels");
-            var searching = SceneKit.Make<Panel>("Searching", panels.gameObject);
-            searching.id = PanelID.SearchingForGame;
-            panels.panels = new[] { searching };
-        });
-        SceneManager.LoadScene("Splash");
-        EngineHost.Step();
-        AccountLoginPopup.instance.OnGuestButton();
-        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 10f), string.Join("\n", log));
-        return log;
+        Assert.Equal("Menu", Scene);
+        Assert.False(PhotonNetwork.connected || PhotonNetwork.inRoom || PhotonNetworkManager.instance.isSearchingForGame);
     }
 
-    static void Equipment()
+    [Fact]
+    public void ANewPlayersTutorialStartsOfflineAndQuitsToTheMenu()
     {
-        foreach (string n in new[] { "Weapon_Sword", "Weapon_Axe", "Weapon_Hammer", "Weapon_Mace", "Shield_Round", "Hat_Cap", "Hat_Crown", "Hat_Helmet", "Face_Glasses", "Face_Mask", "Face_Moustache", "Tail_Fox", "Tail_Cat", "Tail_Dragon" })
-            EngineHost.CreatePrefab(n);
-        var weapon = EngineHost.CreatePrefab("WeaponHolder");
-        weapon.AddComponent<Animator>();
-        SceneKit.Set(weapon.AddComponent<WeaponLocator>(), "meshContainer", SceneKit.Node("Mesh", weapon).transform);
-        foreach (string n in new[] { "LeftHandHolder", "HatHolder", "FaceHolder", "TailHolder" })
-        {
-            var holder = EngineHost.CreatePrefab(n);
-            SceneKit.Set(holder.AddComponent<ArtLocator>(), "meshContainer", SceneKit.Node("Mesh", holder).transform);
-        }
-        foreach (string n in new[] { "Emote_Happy", "Emote_Angry", "Emote_Laugh", "Emote_Sad" })
-        {
-            var e = EngineHost.CreatePrefab(n);
-            e.AddComponent<Animator>();
-            e.AddComponent<Emote>().animator = e.GetComponent<Animator>();
-        }
-        SceneKit.Add<LevelIcon>(EngineHost.CreatePrefab("LevelIcon"));
+        ToMenu();
+        Assert.True(EngineHost.RunUntil(() => Scene == "MatchTutorial", 5f));
+        EngineHost.RunSeconds(1f);
+        Assert.True(PhotonNetwork.offlineMode);
+        Assert.Equal(1 + 3, Controller.instances.Count);
+        Assert.Single(Player.instances);
+        var steps = Match.tutorial.GetComponentsInChildren<TutorialStep>(true);
+        Assert.True(steps[0].transform.GetChild(0).gameObject.activeSelf);
+
+        // walking over the row of pips completes the first step
+        VirtualStick.controlInstance.direction3D = Vector3.forward;
+        EngineHost.RunSeconds(4f);
+        Assert.True(steps[1].transform.GetChild(0).gameObject.activeSelf);
+
+        Match.pauseQuitButton.onClick.Invoke();
+        Assert.True(EngineHost.RunUntil(() => Scene == "Menu", 5f));
+        Assert.False(PhotonNetwork.offlineMode);
     }
 
-    static void Splash()
+    [Fact]
+    public void QuittingAnOnlineMatchLeavesTheRoomAndCountsNoGame()
     {
-        SceneKit.Make<Global>("Global");
-        SceneKit.Make<PlayfabManager>("PlayfabManager");
-        var pnm = SceneKit.Make<PhotonNetworkManager>("PhotonNetworkManager");
-        SceneKit.Set(pnm, "playersPerMode", new[]
-        {
-            new PlayersPerMode { mode = GameModeManager.GameMode.TEAM_2V2, minPlayersPerRoom = 4, maxPlayersPerRoom = 4 },
-            new PlayersPerMode { mode = GameModeManager.GameMode.TEAM_5V5, minPlayersPerRoom = 10, maxPlayersPerRoom = 10 },
-            new PlayersPerMode { mode = GameModeManager.GameMode.FREE_FOR_ALL, minPlayersPerRoom = 8, maxPlayersPerRoom = 8 },
-            new PlayersPerMode { mode = GameModeManager.GameMode.TUTORIAL, minPlayersPerRoom = 1, maxPlayersPerRoom = 4 },
-            new PlayersPerMode { mode = GameModeManager.GameMode.TEAM_5V5_TUTORIAL, minPlayersPerRoom = 10, maxPlayersPerRoom = 10 },
-        });
-        foreach (var (f, v) in new[] { ("room2v2", "Match2v2"), ("room5v5", "Match5v5"), ("roomFFA", "MatchFFA"), ("roomTutorial", "MatchTutorial"), ("room5v5Tutorial", "Match5v5Tutorial") })
-            SceneKit.Set(pnm, f, v);
-        var persistent = pnm.gameObject;
-        SceneKit.Make<MusicManager>("Music", persistent);
-        SceneKit.Make<AudioSnapshotManager>("Snapshots", persistent);
-        SceneKit.Make<ChatManager>("Chat");
-        SceneKit.Make<FriendsManager>("Friends");
-        var panels = SceneKit.Make<PanelManager>("Panels");
-        var login = SceneKit.Make<Panel>("AccountLogin", panels.gameObject);
-        login.id = PanelID.AccountLogin;
-        SceneKit.Add<AccountLoginPopup>(login.gameObject);
-        panels.panels = new[] { login };
-        SceneKit.Make<SplashScreen>("SplashScreen");
+        Menu().play2v2.onClick.Invoke();
+        Assert.True(EngineHost.RunUntil(() => Scene == "Match2v2" && PhotonGameController.instance.isGamePlaying, 30f));
+        Match.pauseQuitButton.onClick.Invoke();
+        Assert.True(EngineHost.RunUntil(() => Scene == "Menu", 5f));
+        Assert.False(PhotonNetwork.inRoom);
+        Assert.Equal(0, PlayerProfile.GetStat(PlayerProfile.Stats.TotalGames));
+        Assert.Equal(1, PlayFabHost.accounts[PlayfabManager.instance.UserID].Statistics["ExitToMenu"]);
+    }
+
+    [Fact]
+    public void TheHostIsTheDeviceWithTheBestScore()
+    {
+        Menu().play5v5.onClick.Invoke();
+        Assert.True(EngineHost.RunUntil(() => Scene == "Match5v5" && PhotonGameController.instance.isGamePlaying, 30f));
+        int score = (int)PhotonNetwork.player.CustomProperties["hostScore"];
+        Assert.InRange(score, 29, 31);
+
+        // a slow connection lowers this device's score; past the limit the game looks for a better host
+        PhotonNetwork.networkingPeer.RoundTripTime = 500;
+        EngineHost.RunSeconds(6f);
+        Assert.InRange((int)PhotonNetwork.player.CustomProperties["hostScore"], score - 501, score - 499);
+        Assert.True(PhotonNetwork.isMasterClient, "no other device scores better");
     }
 }
