@@ -31,7 +31,7 @@ public static class Prefabs
         botController = Controller<BotController>("BotController");
         Fighter("Player", false);
         Fighter("Player_Bot", true);
-        DeadPlayer();
+        DeadBody();
 
         npc = Npc("NPC", npcArt);
         npcFromPlayer = Npc("NPC_FromPlayer", npcArt);
@@ -54,14 +54,14 @@ public static class Prefabs
         Hook();
         Abilities();
 
-        var spin = Networked<SpinAttack>("SpinAttack");
-        Add<SphereCollider>(spin.gameObject);
+        Networked<SpinAttack>("SpinAttack");
         Networked<Spike>("Spike");
         var spinIndicator = EngineHost.CreatePrefab("SpinIndicator");
         Set(Add<CircleIndicator>(spinIndicator), "colorBasedOnFriendly", Friendly(spinIndicator));
         var reach = EngineHost.CreatePrefab("ReachRangeIndicator");
         Set(Add<RectangleIndicator>(reach), "colorBasedOnFriendly", Friendly(reach));
-        EngineHost.CreatePrefab("ReachPFX");
+        foreach (string effect in new[] { "ReachPFX", "SpinAttackPFX1", "SpinAttackPFX2", "SpinAttackPFX3" })
+            EngineHost.CreatePrefab(effect);
 
         Hud();
     }
@@ -158,7 +158,7 @@ public static class Prefabs
         if (a_bot) p.AddComponent<NavMeshAgent>().stoppingDistance = 0.5f;
     }
 
-    static void DeadPlayer()
+    static void DeadBody()
     {
         var p = EngineHost.CreatePrefab("DeadPlayer");
         p.AddComponent<PhotonView>();

@@ -56,7 +56,10 @@ public class MatchmakingTests : Game
         Assert.Equal(coins + me.coinsGained, Inventory.currencies.Get(Inventory.CurrencyTypes.Coins));
         var stats = PlayFabHost.accounts[PlayfabManager.instance.UserID].Statistics;
         Assert.Equal(1, stats["TotalGames"]);
-        Assert.Equal(PlayerProfile.GetStat(PlayerProfile.Stats.Elo), stats["Elo"]);
+        Assert.Equal(a_mode != Mode.TEAM_2V2, me.profileXPGained > 0);
+        foreach (var stat in new[] { PlayerProfile.Stats.Elo, PlayerProfile.Stats.Level, PlayerProfile.Stats.SubLevelProgress, PlayerProfile.Stats.HasPlayedTutorial })
+            Assert.Equal(PlayerProfile.GetStat(stat), stats[stat.ToString()]);
+        Assert.Equal((int)PlayerProfile.TutorialStates.HasPlayedFakeGame, stats["HasPlayedTutorial"]);
         Match.continueButton.onClick.Invoke();
         Assert.True(EngineHost.RunUntil(() =>
         {
