@@ -74,7 +74,7 @@ public static class MatchScenes
 
         Level(b, teams, tutorial);
         Cameras(b);
-        Hud(b, teams);
+        Hud(b);
         if (tutorial) Tutorial(b);
         return b;
     }
@@ -181,7 +181,7 @@ public static class MatchScenes
         return button;
     }
 
-    static void Hud(Built b, bool a_teams)
+    static void Hud(Built b)
     {
         var canvasGo = SceneKit.UINode("Canvas", b.root);
         var uiCamera = SceneKit.Node("UICamera", b.root).AddComponent<Camera>();
@@ -264,7 +264,7 @@ public static class MatchScenes
         var events = Ui<EventTextManager>("EventTextManager", hudGo);
         foreach (string field in new[] { "damageText", "damageAbilityText", "levelUpText", "scoreLossText" })
             SceneKit.Set(events, field, Prefabs.eventText);
-        SceneKit.Set(events, "directionalTextFollowPrefab", Follower());
+        SceneKit.Set(events, "directionalTextFollowPrefab", Prefabs.textFollower);
         SceneKit.Set(events, "damageDisplayDuration", 1f);
         SceneKit.Set(events, "damageAbilityDisplayDuration", 1f);
         SceneKit.Set(events, "levelUpDisplayDuration", 1f);
@@ -304,7 +304,7 @@ public static class MatchScenes
         var go = SceneKit.UINode(a_name, a_parent);
         var button = go.AddComponent<Button>();
         var relay = go.AddComponent<T>();
-        if (SceneKit.Get(relay, "virtualStick") == null) SceneKit.Set(relay, "virtualStick", a_stick);
+        SceneKit.Set(relay, "virtualStick", a_stick);
         if (relay is AbilityButton || relay is PickupButton) SceneKit.Set(relay, "button", button);
         return Prefabs.Fill(relay);
     }
@@ -314,13 +314,6 @@ public static class MatchScenes
         var go = SceneKit.UINode(a_name, a_parent);
         go.AddComponent<Text>();
         Prefabs.Fill(go.AddComponent<T>());
-    }
-
-    static GameObject Follower()
-    {
-        var p = EngineHost.CreatePrefab("DirectionalTextFollow");
-        Prefabs.Fill(p.AddComponent<MoveInDirection>());
-        return p;
     }
 
     static void Skills(Built b, GameObject a_hud)

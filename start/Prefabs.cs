@@ -19,7 +19,7 @@ public static class Prefabs
     public static Dictionary<EAbilityType, GameObject> abilities;
     /// <summary> Referenced prefabs the match scenes hand to their objects. </summary>
     public static GameObject playerArt, botController, npc, npcFromPlayer, pickupSpawner, flagSpawner,
-        statsBarOwn, statsBarBot, statsBarOther, scoreboardEntry, eorEntry, medalUI, youKilledEntry, eventText;
+        statsBarOwn, statsBarBot, statsBarOther, scoreboardEntry, eorEntry, medalUI, youKilledEntry, eventText, textFollower;
 
     public static void Register()
     {
@@ -259,6 +259,8 @@ public static class Prefabs
         youKilledEntry = Ui<YouKilledEntry>("YouKilledEntry");
         eventText = UiPrefab("EventText");
         eventText.AddComponent<Text>();
+        textFollower = EngineHost.CreatePrefab("DirectionalTextFollow");
+        Fill(textFollower.AddComponent<MoveInDirection>());
     }
 
     static GameObject StatsBar(string a_name)
