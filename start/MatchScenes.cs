@@ -160,6 +160,7 @@ public static class MatchScenes
         rig.transform.position = new Vector3(0f, 20f, -12f);
         var camGo = SceneKit.Node("MainCamera", rig);
         camGo.tag = "MainCamera";
+        camGo.transform.localRotation = Quaternion.Euler(59f, 0f, 0f); // looks down at the rig's ground point ahead
         b.camera = camGo.AddComponent<Camera>();
         b.camera.orthographicSize = 10f;
         SceneKit.Add<CameraShake>(camGo);

@@ -23,7 +23,9 @@ public static class MenuPrefabs
         {
             var emote = UIPrefab(name);
             var animator = emote.AddComponent<Animator>();
-            Add<Emote>(emote).animator = animator;
+            var e = Add<Emote>(emote);
+            e.animator = animator;
+            e.displayTime = 2f;
         }
 
         Add<RuneArt>(EngineHost.CreatePrefab("RuneArt"));

@@ -29,6 +29,9 @@ public static class Prefabs
 
         Controller<PlayerController>("PlayerController");
         botController = Controller<BotController>("BotController");
+        // a bot cheers after a kill and sulks after its death (GlobalSettings emotes: Happy, Angry, Laugh, Sad)
+        Set(botController.GetComponent<BotController>(), "onKillEmotes", new byte[] { 0, 2 });
+        Set(botController.GetComponent<BotController>(), "onDeathEmotes", new byte[] { 1, 3 });
         Fighter("Player", false);
         Fighter("Player_Bot", true);
         DeadBody();
