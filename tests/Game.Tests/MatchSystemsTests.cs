@@ -1,0 +1,164 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using PlayFab;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The in-match systems of issue 8 (jobs 5-10) in matches the start's scenes set going: pips, pickups
+/// and the flag, bots, the HUD, emotes and the tutorial. The player's presses are the HUD's own
+/// buttons and handlers; the move stick is steered by its direction, as MatchmakingTests does.
+/// </summary>
+public class MatchSystemsTests : Game
+{
+    static MatchScenes.Built Match => MatchScenes.last;
+    static PlayerController Me => PlayerController.localInstance;
+    static string Scene => SceneManager.GetActiveScene().name;
+    static PointerEventData Touch => new PointerEventData(null);
+
+    /// <summary> A member of any visibility (the game keeps much of its state internal). </summary>
+    static T Get<T>(object a_target, string a_name)
+    {
+        const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        for (var t = a_target.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(a_name, all | BindingFlags.DeclaredOnly);
+            if (f != null) return (T)f.GetValue(a_target);
+            var p = t.GetProperty(a_name, all | BindingFlags.DeclaredOnly);
+            if (p != null) return (T)p.GetValue(a_target);
+        }
+        throw new MissingMemberException(a_target.GetType().Name, a_name);
+    }
+
+    static Player P(Controller a_controller) => a_controller ? Get<Player>(a_controller, "controlledPlayer") : null;
+    static int Score(Controller a_controller) => Get<int>(a_controller, "score");
+    static string Text(Component a_owner, string a_field) => Get<Text>(a_owner, a_field).text;
+
+    /// <summary> A returning player's offline bot match (the menu's offline button), in play. </summary>
+    void Offline()
+    {
+        ToMenu(PlayedTutorial).playOffline.onClick.Invoke();
+        Assert.True(EngineHost.RunUntil(() => Scene == "MatchFFA" && PhotonGameController.instance.isGamePlaying, 30f));
+    }
+
+    static void Steer(Vector3 a_direction) => VirtualStick.controlInstance.direction3D = a_direction;
+
+    /// <summary> Steers the own fighter at a (moving) point each frame until within reach of it. </summary>
+    static bool WalkTo(Func<Vector3> a_at, float a_within = 0.5f, float a_maxSeconds = 20f)
+    {
+        bool reached = EngineHost.RunUntil(() =>
+        {
+            Vector3 to = a_at() - P(Me).position;
+            to.y = 0f;
+            Steer(to.magnitude > a_within ? to.normalized : Vector3.zero);
+            return to.magnitude <= a_within;
+        }, a_maxSeconds);
+        Steer(Vector3.zero);
+        return reached;
+    }
+
+    static NPC NearestPip() => NPC.instances.Where(n => n && Get<bool>(n, "canBeAbsorbed")).OrderBy(n => (n.position - P(Me).position).sqrMagnitude).First();
+
+    // ---- 5. XP pips ----
+
+    [Fact]
+    public void CollectingPipsLevelsTheFighterUp()
+    {
+        Offline();
+        Assert.InRange(NPC.instances.Count, Variables.GetInt("FFAStartupNPCs"), Variables.GetInt("FFAMaxNPCs"));
+        var bar = P(Me).statsBar;
+        int levelXP = Me.currentStats.xp;
+        while (Me.level == 1)
+        {
+            var pip = NearestPip();
+            Assert.True(WalkTo(() => pip ? pip.position : P(Me).position, 0.5f), "a pip out of reach");
+            EngineHost.RunSeconds(0.2f);
+        }
+        // each pip gives its XP and score; the XP past the first level's carries over
+        int eaten = Get<int>(Me, "npcsEaten");
+        Assert.Equal(eaten * Variables.GetInt("PipScore"), Score(Me));
+        Assert.Equal((eaten * Variables.GetInt("PipXP") - levelXP, "2"), (Me.xp, Text(bar, "amountLabel")));
+        Assert.Equal((float)Me.xp / Me.currentStats.xp, Get<Image>(bar, "xpBar").fillAmount, 3);
+        Assert.True(Get<Animator>(bar, "levelAnimator").IsTriggerSet("LevelUp"));
+        // a level up is announced over the fighter, and the second level brings the first skill to pick
+        Assert.Contains(Match.hud.GetComponentsInChildren<Text>(), t => t.name == "EventText(Clone)");
+        Assert.Equal(1, Me.mySkillTree.skillsToAdd);
+        Assert.True(Match.addSkillButtons[0].isActiveAndEnabled);
+    }
+
+    [Fact]
+    public void XpCarriesOverSeveralLevelsAndStopsShortOfTheTop()
+    {
+        Offline();
+        int Xp(int a_level) => PlayerStats.GetPlayerStats(a_level).xp;
+        Me.SetXP(Xp(1) + Xp(2) + Xp(3) + 7);
+        Assert.Equal((4, 7), (Me.level, Me.xp));
+        // a skill to pick at every second level: 2 and 4
+        Assert.Equal(2, Me.mySkillTree.skillsToAdd);
+        int top = PlayerStats.GetMaxPlayerLevel();
+        Me.SetXP(100000);
+        Assert.Equal((top, Xp(top) - 1), (Me.level, Me.xp));
+        Me.SetXP(Me.xp + 50);
+        Assert.Equal((top, Xp(top) - 1), (Me.level, Me.xp));
+        Assert.True(Get<GameObject>(P(Me).statsBar, "maxAmountHierarchy").activeSelf);
+    }
+
+    [Fact]
+    public void AFallenFightersPipsFlyOutAndAreWorthMore()
+    {
+        Offline();
+        EngineHost.RunSeconds(2f);
+        // the bot furthest from the others, so nobody takes its pips where it fell
+        var bot = Controller.instances.Where(c => c.isBot && P(c)).OrderBy(c => -Player.instances.Where(o => o != P(c)).Min(o => (o.position - P(c).position).magnitude)).First();
+        Vector3 at = P(bot).position;
+        P(bot).TakeDamage(1000f, Me, Player.DamageTypes.PlayerAttack);
+        var dropped = NPC.instances.Where(n => n.name.StartsWith("NPC_FromPlayer")).ToList();
+        Assert.Equal(bot.currentStats.npcsToSpawnOnDeath, dropped.Count);
+        // in the air they cannot be taken; each lands within the spread radius, worth a dead fighter's pip
+        Assert.All(dropped, n => Assert.False(Get<bool>(n, "canBeAbsorbed")));
+        Assert.All(dropped, n => Assert.Equal(Variables.GetInt("DeadPlayerPipXP"), Get<int>(n, "xpGain")));
+        Assert.True(EngineHost.RunUntil(() => dropped.All(n => Get<bool>(n, "canBeAbsorbed")), 1f));
+        float radius = Get<float>(NPCSpawner.instance, "playerDeathNPCSpawnRadius");
+        Assert.All(dropped, n => Assert.InRange((n.position - at).magnitude, 0f, radius + 0.01f));
+
+        // a pip asked for a fighter who is gone takes the master client's error
+        Assert.Throws<UnityException>(() => NPCSpawner.instance.photonView.RPC("MasterClientSpawnFromPlayer", PhotonTargets.MasterClient, 12345, false));
+    }
+
+    // ---- 9. Emotes ----
+
+    [Fact]
+    public void AnEmoteFollowsTheFighterUntilItEnds()
+    {
+        Offline();
+        var buttons = Get<EmoteButton[]>(Match.emotes, "emoteButtons");
+        Assert.False(buttons[2].GetComponent<CanvasGroup>().interactable);
+        Match.emotes.GetComponent<Button>().onClick.Invoke();
+        Assert.True(buttons[2].GetComponent<CanvasGroup>().interactable);
+        Assert.Equal("On", buttons[2].GetComponent<Animator>().GetCurrentStateName(0));
+
+        buttons[2].GetComponent<Button>().onClick.Invoke();
+        buttons[0].GetComponent<Button>().onClick.Invoke();
+        var emote = Assert.Single(Match.hud.spawnContainer.GetComponentsInChildren<Emote>());
+        Assert.Equal("Emote_Laugh(Clone)", emote.name);
+        Steer(Vector3.right);
+        EngineHost.RunSeconds(1f);
+        Steer(Vector3.zero);
+        EngineHost.Step();
+        Assert.Equal((Vector3)Helpers.WorldToCanvas(P(Me).position), emote.transform.localPosition);
+        Assert.Equal("On", emote.animator.GetCurrentStateName(0));
+
+        EngineHost.RunSeconds(emote.displayTime);
+        Assert.Equal("Off", emote.animator.GetCurrentStateName(0));
+        EngineHost.RunSeconds(0.5f);
+        Assert.False(emote);
+        buttons[0].GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("Emote_Happy(Clone)", Assert.Single(Match.hud.spawnContainer.GetComponentsInChildren<Emote>()).name);
+        Match.emotes.GetComponent<Button>().onClick.Invoke();
+        Assert.False(buttons[2].GetComponent<CanvasGroup>().interactable);
+    }
+}
