@@ -479,13 +479,22 @@ public static class MatchScenes
     {
         var go = SceneKit.Node("TutorialManager", b.root);
         b.tutorial = go.AddComponent<TutorialManager>();
-        Step<TutorialStep>(go, "CollectPips", "tutorialCollectedPips", ("npcsToCollect", 3));
+        var pipsHint = Step<TutorialStep>(go, "CollectPips", "tutorialCollectedPips", ("npcsToCollect", 3));
         Step<TutorialStep>(go, "SelectSkill", "tutorialSelectedSkill", ("completeOnSkillSelected", true));
         Step<TutorialStep_KillBotWithCharge>(go, "KillBotWithCharge", "tutorialKilledBot");
         Step<TutorialStep_Gameplay>(go, "Gameplay", "tutorialGameplayFinished");
+
+        // the first step's hint opens with a how-to-play card, shown until the player dismisses it once
+        var ftueGo = SceneKit.UINode("HowToPlay", pipsHint);
+        var cards = SceneKit.UINode("Cards", ftueGo);
+        var card = SceneKit.UINode("MoveAndCollect", cards);
+        var ftue = ftueGo.AddComponent<SimpleFTUE>();
+        SceneKit.Set(ftue, "ftueHierarchy", cards);
+        SceneKit.Set(ftue, "ftueSubScreens", new[] { card });
+        Button("GotIt", card, ftue.FTUEComplete);
     }
 
-    static void Step<T>(GameObject a_parent, string a_name, string a_event, params (string field, object value)[] a_settings) where T : TutorialStep
+    static GameObject Step<T>(GameObject a_parent, string a_name, string a_event, params (string field, object value)[] a_settings) where T : TutorialStep
     {
         var go = SceneKit.Node(a_name, a_parent);
         var hint = SceneKit.UINode("Hint", go);
@@ -493,5 +502,6 @@ public static class MatchScenes
         step.onCompleteAnalyticsEventName = a_event;
         SceneKit.Set(step, "objectsToShow", new[] { hint });
         foreach (var (field, value) in a_settings) SceneKit.Set(step, field, value);
+        return hint;
     }
 }

@@ -61,6 +61,9 @@ public class MatchSystemsTests : Game
         return reached;
     }
 
+    /// <summary> An animation event of a fighter's current clip, called where the engine would. </summary>
+    static void ClipEvent(Controller a_fighter, string a_method) => P(a_fighter).artContainer.GetComponentInChildren<AnimationReceiver>().SendMessage(a_method);
+
     static NPC NearestPip() => NPC.instances.Where(n => n && Get<bool>(n, "canBeAbsorbed")).OrderBy(n => (n.position - P(Me).position).sqrMagnitude).First();
 
     // ---- 5. XP pips ----
@@ -160,5 +163,76 @@ public class MatchSystemsTests : Game
         Assert.Equal("Emote_Happy(Clone)", Assert.Single(Match.hud.spawnContainer.GetComponentsInChildren<Emote>()).name);
         Match.emotes.GetComponent<Button>().onClick.Invoke();
         Assert.False(buttons[2].GetComponent<CanvasGroup>().interactable);
+    }
+
+    // ---- 10. The tutorial ----
+
+    static TutorialStep Step => Get<TutorialStep>(TutorialManager.instance, "step");
+
+    /// <summary>
+    /// One charged spin at a_target: press and hold the attack button while chasing it, let go. The
+    /// swing's end (OnAttackFinish) is the clip's event, called as the engine would.
+    /// </summary>
+    static void Spin(Controller a_target)
+    {
+        bool Chase(float a_seconds) => EngineHost.RunUntil(() =>
+        {
+            Vector3 to = P(a_target).position - P(Me).position;
+            Steer(to.magnitude > 1f ? to.normalized : Vector3.zero);
+            return P(a_target).isDead;
+        }, a_seconds);
+        WalkTo(() => P(a_target).position, 1.5f, 10f);
+        Match.attack.OnPointerDown(Touch);
+        Chase(0.2f);
+        ClipEvent(Me, "OnAttackFinish");
+        Chase(0.5f);
+        Match.attack.OnPointerUp(Touch);
+        Chase(1.5f);
+        Steer(Vector3.zero);
+    }
+
+    [Fact]
+    public void TheTutorialRunsFromTheFirstStartToItsChestAndBackToTheMenu()
+    {
+        ToMenu();
+        Assert.True(EngineHost.RunUntil(() => Scene == "MatchTutorial" && P(Me), 10f));
+        var steps = Match.tutorial.GetComponentsInChildren<TutorialStep>(true);
+        Assert.Equal(steps[0], Step);
+
+        // the how-to-play card is dismissed once for good
+        var gotIt = Match.tutorial.GetComponentInChildren<SimpleFTUE>().GetComponentInChildren<Button>();
+        gotIt.onClick.Invoke();
+        Assert.False(gotIt.gameObject.activeInHierarchy);
+        Assert.Equal(1, PlayfabPrefs.GetInt("SimpleFTUE_Shown_Hint/HowToPlay/MoveAndCollect"));
+
+        // 1: the pips ahead; 2: their XP brings the first skill, one of the three charged ones
+        Steer(Vector3.forward);
+        Assert.True(EngineHost.RunUntil(() => Step == steps[1], 6f));
+        Steer(Vector3.zero);
+        Assert.Equal(new[] { SkillType.Reach, SkillType.Spin, SkillType.SpikeDrop }, Match.addSkillButtons.Select(b => Get<SkillType>(b, "typeToAdd")));
+        Match.addSkillButtons[1].GetComponent<Button>().onClick.Invoke();
+
+        // 3: one bot comes in, which only charged attacks hurt
+        Assert.Equal(steps[2], Step);
+        var bot = Assert.Single(Controller.instances, c => c.isBot && P(c));
+        for (int i = 0; i < 40 && !P(bot).isDead; i++) Spin(bot);
+        ClipEvent(bot, "OnDeathAnimationComplete");
+        Assert.Equal(steps[3], Step);
+
+        // 4: free play with every bot until the tutorial's clock runs out; then its chest and the menu
+        EngineHost.RunSeconds(bot.currentStats.respawnTime + 0.5f);
+        Assert.Equal(Variables.GetInt("BotsInTutorialGame"), Controller.instances.Count(c => c.isBot && P(c) && !P(c).isDead));
+        Assert.True(EngineHost.RunUntil(() => Scene == "Menu", Variables.GetFloat("GameTimeTutorial") + 20f));
+        EngineHost.RunSeconds(1f);
+        Assert.Equal(1, Inventory.currencies.Get(Inventory.CurrencyTypes.CommonChests));
+        var account = PlayFabHost.accounts[PlayfabManager.instance.UserID];
+        Assert.Equal((1, (int)PlayerProfile.TutorialStates.HasPlayedTutorialButNotClaimedChest), (account.Currencies["CC"], account.Statistics["HasPlayedTutorial"]));
+        Assert.Equal(new[] { "tutorialCollectedPips", "tutorialSelectedSkill", "tutorialKilledBot", "tutorialGameplayFinished" },
+            PlayFabHost.events.Select(e => e.EventName).Where(n => n.StartsWith("tutorial") && n != "tutorialChestOpen"));
+        Assert.True(MenuScene.last.panelManager.IsScreenEnabled(PanelID.Chest));
+        // opening it claims it
+        MenuScene.last.openChestButton.onClick.Invoke();
+        Assert.True(EngineHost.RunUntil(() => account.Statistics["HasPlayedTutorial"] == (int)PlayerProfile.TutorialStates.HasClaimedChest, 5f));
+        Assert.Equal(0, account.Currencies["CC"]);
     }
 }
