@@ -20,6 +20,7 @@ public static class Boot
         SplashScene.Register();
         MenuScene.Register();
         MatchScenes.Register();
+        AnimationEvents.Install();
         StartServices();
     }
 

@@ -383,6 +383,7 @@ public static class MatchScenes
         {
             var podium = SceneKit.Node("Podium" + i, go);
             var blobParent = SceneKit.Node("BlobParent", podium);
+            SceneKit.Set(blobParent.AddComponent<PregameBlobAnimationReceiver>(), "podiumIndex", i);
             var spawner = SceneKit.Node("BlobSpawner", blobParent).AddComponent<SpawnObjectOnCreate>();
             spawner.prefab = Prefabs.playerArt;
             spawner.parent = blobParent.transform;

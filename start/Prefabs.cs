@@ -155,6 +155,7 @@ public static class Prefabs
         player.aboveHeadPFXParent = SceneKit.Node("AboveHead", p).transform;
         player.aboveHeadPFXParent.localPosition = new Vector3(0f, 2f, 0f);
         Fill(player);
+        p.AddComponent<SphereCollider>().radius = player.preScaleRadius;
         if (a_bot) p.AddComponent<NavMeshAgent>().stoppingDistance = 0.5f;
     }
 

@@ -1,0 +1,147 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The engine's part that the Animator stand-in leaves out, played by the start: each frame it sees
+/// which trigger each fighter's (and each podium blob's) Animator was told to take, plays that state
+/// and, as the state's clip runs, calls the methods the clip's animation events name on the
+/// Animator's object, at the clip times below, as Unity does (e.g. OnAttackCheckContact at the
+/// swing's contact frame, OnDeathAnimationComplete when the death clip ends). It also raises the
+/// one trigger the game handles, the slam radius's OnTriggerEnter, for fighters inside the radius,
+/// as the physics engine would. Not game code: it only calls the game's methods.
+/// </summary>
+public class AnimationEvents : MonoBehaviour
+{
+    /// <summary> A state's clip: its length (seconds at speed 1), the float parameter that scales its
+    /// speed, whether it holds its last frame, and its events (clip time, method, argument). </summary>
+    class Clip
+    {
+        public string state, speedParameter;
+        public float length;
+        public bool holds;
+        public (float time, string method, object argument)[] events;
+    }
+
+    static Clip Make(string a_state, float a_length, params (float, string, object)[] a_events) =>
+        new Clip { state = a_state, length = a_length, events = a_events };
+
+    static Clip Attack(int a_number) => new Clip
+    {
+        state = "Attack" + a_number, length = 0.5f, speedParameter = "AttackSpeedMultiplier",
+        events = new (float, string, object)[] { (0.15f, "PlayAttackParticles", a_number), (0.25f, "OnAttackCheckContact", null), (0.5f, "OnAttackFinish", null) },
+    };
+
+    /// <summary> Trigger → the state it starts; later entries win when several are set in one frame. </summary>
+    static readonly Dictionary<string, Clip> states = new Dictionary<string, Clip>
+    {
+        { "Attack1", Attack(1) },
+        { "Attack2", Attack(2) },
+        { "Attack3", Attack(3) },
+        { "Fireball", Make("Fireball", 0.5f, (0.1f, "PlayFireballOrHookStartPFX", null), (0.25f, "ThrowFireballOrHook", null)) },
+        { "Thrust_Special", Make("Thrust_Special", 0.6f, (0.2f, "ReachAttackImpactMoment", null), (0.5f, "ReachAttackEnd", null)) },
+        { "CounterAttack", Make("CounterAttack", 0.5f, (0.15f, "PlayAttackParticles", 1), (0.5f, "OnAttackFinish", null)) },
+        { "Stun", Make("Stun", 1f) },
+        { "Death", new Clip { state = "Death", length = 1f, holds = true, events = new (float, string, object)[] { (0.5f, "SpawnDeathParticles", null), (1f, "OnDeathAnimationComplete", null) } } },
+        { "Spawn", Make("Spawn", 1f, (0.5f, "PlayLandPFX", null)) },
+    };
+
+    const string DefaultState = "Idle";
+
+    class Running
+    {
+        public Clip clip;
+        public float time;
+        public int next;
+    }
+
+    readonly Dictionary<Animator, Running> running = new Dictionary<Animator, Running>();
+    readonly Dictionary<Slam, HashSet<Player>> slams = new Dictionary<Slam, HashSet<Player>>();
+
+    /// <summary> Puts the driver in the world (kept across scenes); Boot does it after each reset. </summary>
+    public static void Install()
+    {
+        var go = new GameObject("AnimationEvents");
+        DontDestroyOnLoad(go);
+        go.AddComponent<AnimationEvents>();
+    }
+
+    void LateUpdate()
+    {
+        foreach (var animator in FindObjectsOfType<Animator>())
+        {
+            if (animator.GetComponent<AnimationReceiver>() || animator.GetComponent<PregameBlobAnimationReceiver>())
+                Animate(animator);
+        }
+        foreach (var dead in new List<Animator>(running.Keys))
+        {
+            if (!dead) running.Remove(dead);
+        }
+        RaiseSlamTriggers();
+    }
+
+    void Animate(Animator a_animator)
+    {
+        running.TryGetValue(a_animator, out Running run);
+        foreach (var trigger in states)
+        {
+            if (!a_animator.IsTriggerSet(trigger.Key)) continue;
+            a_animator.ResetTrigger(trigger.Key);
+            a_animator.Play(trigger.Value.state, 0);
+            running[a_animator] = run = new Running { clip = trigger.Value };
+        }
+        // a state the game played itself (Animator.Play) ends the running clip
+        if (run == null || run.clip == null || a_animator.GetCurrentStateName(0) != run.clip.state) return;
+
+        Clip clip = run.clip;
+        float speed = a_animator.speed * (clip.speedParameter != null ? a_animator.GetFloat(clip.speedParameter) : 1f);
+        run.time += Time.deltaTime * speed;
+        while (run.next < clip.events.Length && clip.events[run.next].time <= run.time + 1e-5f)
+        {
+            var e = clip.events[run.next++];
+            if (e.argument != null) a_animator.SendMessage(e.method, e.argument);
+            else a_animator.SendMessage(e.method);
+            if (a_animator.GetCurrentStateName(0) != clip.state)
+            {
+                running.Remove(a_animator);
+                return;
+            }
+        }
+        if (run.time >= clip.length && !clip.holds)
+        {
+            a_animator.Play(DefaultState, 0);
+            running.Remove(a_animator);
+        }
+    }
+
+    /// <summary>
+    /// Raises the slam radius's OnTriggerEnter once for each fighter whose collider overlaps its
+    /// sphere, from the frame after it appeared (its Start sets the radius) while it lives.
+    /// </summary>
+    void RaiseSlamTriggers()
+    {
+        foreach (var gone in new List<Slam>(slams.Keys))
+        {
+            if (!gone) slams.Remove(gone);
+        }
+        foreach (var slam in FindObjectsOfType<Slam>())
+        {
+            if (!slams.TryGetValue(slam, out HashSet<Player> entered))
+            {
+                slams[slam] = new HashSet<Player>();
+                continue;
+            }
+            float radius = slam.GetComponent<SphereCollider>().radius * slam.transform.lossyScale.x;
+            if (Player.instances == null) continue;
+            foreach (var player in Player.instances.ToArray())
+            {
+                var body = player ? player.GetComponent<SphereCollider>() : null;
+                if (body == null || entered.Contains(player)) continue;
+                float reach = radius + body.radius * player.transform.lossyScale.x;
+                if ((player.transform.position - slam.transform.position).sqrMagnitude >= reach * reach) continue;
+                entered.Add(player);
+                slam.SendMessage("OnTriggerEnter", body);
+                if (!slam) break;
+            }
+        }
+    }
+}
