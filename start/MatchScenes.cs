@@ -185,6 +185,7 @@ public static class MatchScenes
     static void Hud(Built b)
     {
         var canvasGo = SceneKit.UINode("Canvas", b.root);
+        ((RectTransform)canvasGo.transform).sizeDelta = new Vector2(Screen.width, Screen.height); // a screen-space canvas fills the screen
         var uiCamera = SceneKit.Node("UICamera", b.root).AddComponent<Camera>();
         SceneKit.Set(SceneKit.Add<CanvasAccessor>(canvasGo), "canvasCamera", uiCamera);
 
