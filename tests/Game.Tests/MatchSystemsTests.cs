@@ -61,9 +61,6 @@ public class MatchSystemsTests : Game
         return reached;
     }
 
-    /// <summary> An animation event of a fighter's current clip, called where the engine would. </summary>
-    static void ClipEvent(Controller a_fighter, string a_method) => P(a_fighter).artContainer.GetComponentInChildren<AnimationReceiver>().SendMessage(a_method);
-
     static NPC NearestPip() => NPC.instances.Where(n => n && Get<bool>(n, "canBeAbsorbed")).OrderBy(n => (n.position - P(Me).position).sqrMagnitude).First();
 
     // ---- 5. XP pips ----
@@ -170,24 +167,22 @@ public class MatchSystemsTests : Game
     static TutorialStep Step => Get<TutorialStep>(TutorialManager.instance, "step");
 
     /// <summary>
-    /// One charged spin at a_target: press and hold the attack button while chasing it, let go. The
-    /// swing's end (OnAttackFinish) is the clip's event, called as the engine would.
+    /// One charged spin at a_target: press the attack button on the way to it, hold it while chasing
+    /// until charged and close, let go and keep after it while the spin lasts.
     /// </summary>
     static void Spin(Controller a_target)
     {
-        bool Chase(float a_seconds) => EngineHost.RunUntil(() =>
+        bool Chase(float a_seconds, Func<float, bool> a_until) => EngineHost.RunUntil(() =>
         {
             Vector3 to = P(a_target).position - P(Me).position;
             Steer(to.magnitude > 1f ? to.normalized : Vector3.zero);
-            return P(a_target).isDead;
+            return P(a_target).isDead || a_until(to.magnitude);
         }, a_seconds);
-        WalkTo(() => P(a_target).position, 1.5f, 10f);
+        WalkTo(() => P(a_target).position, 5f, 10f);
         Match.attack.OnPointerDown(Touch);
-        Chase(0.2f);
-        ClipEvent(Me, "OnAttackFinish");
-        Chase(0.5f);
+        Chase(2.5f, d => Me.isChargingAttack && d < 1.5f);
         Match.attack.OnPointerUp(Touch);
-        Chase(1.5f);
+        Chase(1.5f, d => false);
         Steer(Vector3.zero);
     }
 
@@ -216,12 +211,11 @@ public class MatchSystemsTests : Game
         Assert.Equal(steps[2], Step);
         var bot = Assert.Single(Controller.instances, c => c.isBot && P(c));
         for (int i = 0; i < 40 && !P(bot).isDead; i++) Spin(bot);
-        ClipEvent(bot, "OnDeathAnimationComplete");
         Assert.Equal(steps[3], Step);
 
         // 4: free play with every bot until the tutorial's clock runs out; then its chest and the menu
-        EngineHost.RunSeconds(bot.currentStats.respawnTime + 0.5f);
-        Assert.Equal(Variables.GetInt("BotsInTutorialGame"), Controller.instances.Count(c => c.isBot && P(c) && !P(c).isDead));
+        // (the fallen bot is back once its death has played and its respawn time passed)
+        Assert.True(EngineHost.RunUntil(() => Controller.instances.Count(c => c.isBot && P(c) && !P(c).isDead) == Variables.GetInt("BotsInTutorialGame"), bot.currentStats.respawnTime + 2f));
         Assert.True(EngineHost.RunUntil(() => Scene == "Menu", Variables.GetFloat("GameTimeTutorial") + 20f));
         EngineHost.RunSeconds(1f);
         Assert.Equal(1, Inventory.currencies.Get(Inventory.CurrencyTypes.CommonChests));
