@@ -264,8 +264,9 @@ public static class MatchScenes
         SceneKit.Set(medals, "timeToScroll", 0.5f);
 
         var events = Ui<EventTextManager>("EventTextManager", hudGo);
-        foreach (string field in new[] { "damageText", "damageAbilityText", "levelUpText", "scoreLossText" })
+        foreach (string field in new[] { "damageText", "damageAbilityText", "levelUpText" })
             SceneKit.Set(events, field, Prefabs.eventText);
+        SceneKit.Set(events, "scoreLossText", Prefabs.scoreText);
         SceneKit.Set(events, "directionalTextFollowPrefab", Prefabs.textFollower);
         SceneKit.Set(events, "damageDisplayDuration", 1f);
         SceneKit.Set(events, "damageAbilityDisplayDuration", 1f);
@@ -273,10 +274,6 @@ public static class MatchScenes
 
         Counter<KillCountUI>("KillCount", hudGo);
         Counter<DeathCountUI>("DeathCount", hudGo);
-        var score = SceneKit.UINode("ScoreText", hudGo);
-        score.AddComponent<Text>();
-        Prefabs.Animated(score);
-        Prefabs.Fill(score.AddComponent<ScoreText>());
         Counter<TotalScoreToWinUI>("TotalScoreToWin", hudGo);
         Ui<NetworkPingIndicator>("PingIndicator", hudGo);
 

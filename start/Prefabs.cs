@@ -19,7 +19,7 @@ public static class Prefabs
     public static Dictionary<EAbilityType, GameObject> abilities;
     /// <summary> Referenced prefabs the match scenes hand to their objects. </summary>
     public static GameObject playerArt, botController, npc, npcFromPlayer, pickupSpawner, flagSpawner,
-        statsBarOwn, statsBarBot, statsBarOther, scoreboardEntry, eorEntry, medalUI, youKilledEntry, eventText, textFollower;
+        statsBarOwn, statsBarBot, statsBarOther, scoreboardEntry, eorEntry, medalUI, youKilledEntry, eventText, scoreText, textFollower;
 
     public static void Register()
     {
@@ -263,6 +263,11 @@ public static class Prefabs
         youKilledEntry = Ui<YouKilledEntry>("YouKilledEntry");
         eventText = UiPrefab("EventText");
         eventText.AddComponent<Text>();
+        // the floating "+ N SCORE": its clip pauses at a freeze point while more score comes in, then removes it
+        scoreText = UiPrefab("ScoreGainText");
+        scoreText.AddComponent<Text>();
+        Animated(scoreText);
+        Fill(scoreText.AddComponent<ScoreText>());
         textFollower = EngineHost.CreatePrefab("DirectionalTextFollow");
         Fill(textFollower.AddComponent<MoveInDirection>());
     }

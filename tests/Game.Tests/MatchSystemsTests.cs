@@ -71,23 +71,24 @@ public class MatchSystemsTests : Game
         Offline();
         Assert.InRange(NPC.instances.Count, Variables.GetInt("FFAStartupNPCs"), Variables.GetInt("FFAMaxNPCs"));
         var bar = P(Me).statsBar;
-        int levelXP = Me.currentStats.xp;
         while (Me.level == 1)
         {
             var pip = NearestPip();
             Assert.True(WalkTo(() => pip ? pip.position : P(Me).position, 0.5f), "a pip out of reach");
             EngineHost.RunSeconds(0.2f);
         }
-        // each pip gives its XP and score; the XP past the first level's carries over
-        int eaten = Get<int>(Me, "npcsEaten");
+        // each pip gives its XP and score; the XP past a level's carries over
+        int eaten = Get<int>(Me, "npcsEaten"), xp = eaten * Variables.GetInt("PipXP"), level = 1;
+        while (xp >= PlayerStats.GetPlayerStats(level).xp) xp -= PlayerStats.GetPlayerStats(level++).xp;
         Assert.Equal(eaten * Variables.GetInt("PipScore"), Score(Me));
-        Assert.Equal((eaten * Variables.GetInt("PipXP") - levelXP, "2"), (Me.xp, Text(bar, "amountLabel")));
-        Assert.Equal((float)Me.xp / Me.currentStats.xp, Get<Image>(bar, "xpBar").fillAmount, 3);
+        Assert.Equal((xp, level.ToString()), (Me.xp, Text(bar, "amountLabel")));
         Assert.True(Get<Animator>(bar, "levelAnimator").IsTriggerSet("LevelUp"));
         // a level up is announced over the fighter, and the second level brings the first skill to pick
         Assert.Contains(Match.hud.GetComponentsInChildren<Text>(), t => t.name == "EventText(Clone)");
-        Assert.Equal(1, Me.mySkillTree.skillsToAdd);
+        Assert.Equal(level / 2, Me.mySkillTree.skillsToAdd);
         Assert.True(Match.addSkillButtons[0].isActiveAndEnabled);
+        // the bar's XP ring settles on the XP into the level
+        Assert.True(EngineHost.RunUntil(() => Mathf.Abs(Get<Image>(bar, "xpBar").fillAmount - (float)Me.xp / Me.currentStats.xp) < 1e-3f, 1f));
     }
 
     [Fact]
@@ -127,6 +128,79 @@ public class MatchSystemsTests : Game
 
         // a pip asked for a fighter who is gone takes the master client's error
         Assert.Throws<UnityException>(() => NPCSpawner.instance.photonView.RPC("MasterClientSpawnFromPlayer", PhotonTargets.MasterClient, 12345, false));
+    }
+
+    // ---- 8. HUD during play ----
+
+    static bool Alive(Controller a_fighter) => P(a_fighter) && !P(a_fighter).isDead;
+
+    /// <summary>
+    /// Goes for the nearest bot with the attack button (the swing's contact is the clip's event, which
+    /// the start's driver plays) until the own fighter has a_kills kills; after a death, waits to respawn.
+    /// </summary>
+    static bool FightUntil(int a_kills, float a_maxSeconds = 120f)
+    {
+        float end = Time.time + a_maxSeconds;
+        while (Me.kills < a_kills && Time.time < end)
+        {
+            if (!Alive(Me))
+            {
+                EngineHost.RunUntil(() => Alive(Me), 10f);
+                continue;
+            }
+            var target = Controller.instances.Where(c => c.isBot && Alive(c)).OrderBy(c => (P(c).position - P(Me).position).sqrMagnitude).First();
+            bool close = false;
+            EngineHost.RunUntil(() =>
+            {
+                if (!Alive(Me) || !Alive(target) || Me.kills >= a_kills) return true;
+                Vector3 to = P(target).position - P(Me).position;
+                Steer(to.normalized);
+                return close = to.magnitude < Me.currentStats.attackRange + P(target).scaledRadius - 0.2f;
+            }, 3f);
+            Steer(Vector3.zero);
+            if (close)
+            {
+                Match.attack.OnPointerDown(Touch);
+                Match.attack.OnPointerUp(Touch);
+            }
+            EngineHost.RunUntil(() => Me.kills >= a_kills, 0.4f);
+        }
+        return Me.kills >= a_kills;
+    }
+
+    [Fact]
+    public void TheHudFollowsTheFight()
+    {
+        Offline();
+        Assert.True(FightUntil(1), "no kill");
+
+        // the blow shakes the camera and floats its damage; the kill counts and pops the victim's name
+        Assert.True(Get<float>(CameraShake.instance, "timeLeft") > 0f);
+        Assert.Contains(Match.hud.GetComponentsInChildren<Text>(), t => t.name == "EventText(Clone)" && int.TryParse(t.text, out _));
+        Assert.Equal("1", Text(KillCountUI.instance, "text"));
+        var victim = Assert.Single(Match.hud.killStreakPopup.GetComponentsInChildren<YouKilledEntry>()).name.text;
+        Assert.Contains(Controller.instances, c => c.isBot && c.playerNameString == victim);
+        EngineHost.RunSeconds(Get<float>(Match.hud.killStreakPopup, "popupDuration"));
+        Assert.Empty(Match.hud.killStreakPopup.GetComponentsInChildren<YouKilledEntry>());
+
+        // the scoreboard ranks everyone by score, the first five shown, and the own row below them
+        EngineHost.RunSeconds(1.1f);
+        var rows = Match.scoreboard.entries.Values.OrderBy(e => Get<int>(e, "position")).ToList();
+        Assert.Equal(Controller.instances.Count, rows.Count);
+        var shown = rows.Select(e => int.Parse(Text(e, "scoreText"))).ToList();
+        Assert.Equal(shown.OrderByDescending(x => x), shown);
+        Assert.Equal(rows.Select(e => e.controller.playerNameString), rows.Select(e => Text(e, "playerNameText")));
+        Assert.All(rows, e => Assert.Equal(Get<int>(e, "position") < 5 || e.controller == Me, e.gameObject.activeSelf));
+        // the leader arrow points at the highest level's stats bar (of equal levels, the higher ranked)
+        Assert.True(EngineHost.RunUntil(() =>
+        {
+            var ranked = Controller.instances.Where(Alive).ToList();
+            ranked.Sort(HUDScoreboard.ScoreComparison);
+            var leader = ranked.First(c => c.level == ranked.Max(r => r.level));
+            return P(leader).statsBar.GetMainRectTransform() == Get<RectTransform>(LeaderIndicator.instance, "leadersTransform");
+        }, 3f));
+        Assert.All(Controller.instances.Where(Alive), c => Assert.Equal(c.level.ToString(), Text(c.statsBar, "amountLabel")));
+        Assert.Equal((Vector3)Helpers.WorldToCanvas(P(Me).position), P(Me).statsBar.transform.localPosition);
     }
 
     // ---- 9. Emotes ----
