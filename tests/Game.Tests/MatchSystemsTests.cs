@@ -7,6 +7,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using EAbility = Warrior.Ability.EAbilityType;
 
 /// <summary>
 /// The in-match systems of issue 8 (jobs 5-10) in matches the start's scenes set going: pips, pickups
@@ -39,9 +40,13 @@ public class MatchSystemsTests : Game
     static string Text(Component a_owner, string a_field) => Get<Text>(a_owner, a_field).text;
 
     /// <summary> A returning player's offline bot match (the menu's offline button), in play. </summary>
-    void Offline()
+    void Offline(int a_elo = 0)
     {
-        ToMenu(PlayedTutorial).playOffline.onClick.Invoke();
+        ToMenu(a =>
+        {
+            PlayedTutorial(a);
+            a.Statistics["Elo"] = a_elo;
+        }).playOffline.onClick.Invoke();
         Assert.True(EngineHost.RunUntil(() => Scene == "MatchFFA" && PhotonGameController.instance.isGamePlaying, 30f));
     }
 
@@ -128,6 +133,71 @@ public class MatchSystemsTests : Game
 
         // a pip asked for a fighter who is gone takes the master client's error
         Assert.Throws<UnityException>(() => NPCSpawner.instance.photonView.RPC("MasterClientSpawnFromPlayer", PhotonTargets.MasterClient, 12345, false));
+    }
+
+    // ---- 7. Bots fight ----
+
+    static EAbility[] Abilities(Controller a_bot) => new[] { Get<EAbility>(a_bot, "ability1"), Get<EAbility>(a_bot, "ability2") };
+
+    [Fact]
+    public void BotsFightUseAbilitiesAndPickupsLevelUpAndComeBack()
+    {
+        Offline(1000);
+        var bots = Controller.instances.Where(c => c.isBot).ToList();
+        Assert.Equal(7, bots.Count);
+        // each plays the difficulty near the player's Elo, with two different abilities its profile level has unlocked
+        Assert.All(bots, b =>
+        {
+            Assert.Equal(1000, ((BotController)b).stats.eloRating);
+            Assert.Equal(2, Abilities(b).Distinct().Count());
+            Assert.All(Abilities(b), a => Assert.InRange(MetaAbilitiesStats.sortedStats[a].unlockLevel, 1, Get<int>(b, "profileLevel")));
+        });
+
+        bool ability = false, pickup = false, back = false;
+        var held = new System.Collections.Generic.Dictionary<Controller, Pickup>();
+        var fell = new System.Collections.Generic.HashSet<Controller>();
+        Assert.True(EngineHost.RunUntil(() =>
+        {
+            foreach (var b in bots)
+            {
+                ability |= b.abilityComponent.bIsPerformingAbility;
+                if (!Alive(b))
+                {
+                    fell.Add(b);
+                    held[b] = null;
+                    continue;
+                }
+                back |= fell.Contains(b);
+                pickup |= held.TryGetValue(b, out var h) && h != null && b.currentPickup == null;
+                held[b] = b.currentPickup;
+            }
+            return ability && pickup && back && bots.Any(b => b.kills > 0);
+        }, 150f), $"ability {ability}, pickup used {pickup}, respawn {back}, kills {bots.Sum(b => b.kills)}");
+        // they grow on pips and kills, and pick skills on the way: a charged one first, at most five
+        Assert.Contains(bots, b => b.level >= 5);
+        Assert.All(bots.Where(b => b.level >= 2), b => Assert.True(SkillTree.IsSkillCharged(b.mySkillTree.activePlayerSkills[0])));
+        Assert.All(bots, b => Assert.InRange(b.mySkillTree.activePlayerSkills.Count, b.level / 2 > 0 ? 1 : 0, 5));
+    }
+
+    [Fact]
+    public void AStrongPlayerMeetsTheHardestBotsWhoKeepTheirHealthUntilHurt()
+    {
+        Offline(2000);
+        // no profile within the accepted Elo range: the nearest one
+        var bots = Controller.instances.Where(c => c.isBot).Cast<BotController>().ToList();
+        Assert.All(bots, b => Assert.Equal(1300, b.stats.eloRating));
+
+        bool Fit(BotController b) => Alive(b) && !b.IsInvincible() && b.currentPickup == null && !Abilities(b).Contains(EAbility.Heal) && P(b).health > 0.9f * P(b).maxHealth;
+        EngineHost.RunUntil(() => bots.Any(Fit), 10f);
+        var bot = bots.First(Fit);
+        var health = Pickup.instances.OfType<PickupHealth>().First();
+        Assert.True(bot.TryPickupItem(health));
+        EngineHost.RunSeconds(1f);
+        Assert.Same(health, bot.currentPickup);
+        // below its profile's share of health it uses it
+        P(bot).TakeDamage(P(bot).health - P(bot).maxHealth * bot.stats.maxHealthPercentToUseHealthPickup + 1f, Me, Player.DamageTypes.PlayerAttack);
+        Assert.True(EngineHost.RunUntil(() => bot.currentPickup == null, 1f));
+        Assert.True(bot.healPickupPFX.activeSelf);
     }
 
     // ---- 8. HUD during play ----
@@ -284,6 +354,7 @@ public class MatchSystemsTests : Game
         // 3: one bot comes in, which only charged attacks hurt
         Assert.Equal(steps[2], Step);
         var bot = Assert.Single(Controller.instances, c => c.isBot && P(c));
+        Assert.Equal(700, ((BotController)bot).stats.eloRating);
         for (int i = 0; i < 40 && !P(bot).isDead; i++) Spin(bot);
         Assert.Equal(steps[3], Step);
 
