@@ -135,6 +135,83 @@ public class MatchSystemsTests : Game
         Assert.Throws<UnityException>(() => NPCSpawner.instance.photonView.RPC("MasterClientSpawnFromPlayer", PhotonTargets.MasterClient, 12345, false));
     }
 
+    // ---- 6. Pickups and flag ----
+
+    static void PressPickup()
+    {
+        Match.pickup.OnPointerDown(Touch);
+        Match.pickup.OnPointerUp(Touch);
+    }
+
+    [Fact]
+    public void APickupIsTakenAndUsedFromThePickupButton()
+    {
+        Offline();
+        var button = Get<Button>(Match.pickup, "button");
+        Assert.Equal(4, PickupSpawner.instances.Count);
+        Assert.False(button.interactable);
+        // walk to the nearest pickup on show until one is ours
+        Assert.True(EngineHost.RunUntil(() =>
+        {
+            var next = Alive(Me) ? Pickup.instances.Where(p => !p.isDead).OrderBy(p => (p.position - P(Me).position).sqrMagnitude).FirstOrDefault() : null;
+            Steer(next ? (next.position - P(Me).position).normalized : Vector3.zero);
+            return Me.currentPickup != null;
+        }, 120f));
+        Steer(Vector3.zero);
+        var held = Me.currentPickup;
+        Assert.True(held.isDead);
+        Assert.Equal(held.pickupName, Text(Match.pickup, "labelText"));
+        Assert.Same(held.sprite, Get<Image>(Match.pickup, "iconImage").sprite);
+        Assert.True(button.interactable);
+
+        PressPickup();
+        Assert.Null(Me.currentPickup);
+        Assert.False(button.interactable);
+        if (held is PickupBomb)
+        {
+            // thrown ahead; it bursts at its distance, then is gone
+            var bomb = UnityEngine.Object.FindObjectsOfType<Bomb>().Single(x => Get<Controller>(x, "thrower") == Me);
+            Vector3 from = bomb.transform.position;
+            Assert.True(EngineHost.RunUntil(() => !bomb.gameObject.activeSelf, 2f));
+            Assert.InRange((bomb.transform.position - from).magnitude, Variables.GetFloat("BombDistance"), Variables.GetFloat("BombDistance") + 0.5f);
+            EngineHost.RunSeconds(5.1f);
+            Assert.False(bomb);
+        }
+        else
+            Assert.True(Me.healPickupPFX.activeSelf);
+        // its spawner brings a new one after the respawn time
+        Assert.True(EngineHost.RunUntil(() => !held.isDead || Pickup.instances.Any(p => p != held && !p.isDead && p.transform.parent == held.transform.parent), Variables.GetFloat("PickupRespawnTime") + 1f));
+    }
+
+    [Fact]
+    public void ABombHurtsTheFoesWhereItLandsAndTwoKillsEarnAMedal()
+    {
+        Offline();
+        EngineHost.RunSeconds(2f);
+        Assert.True(Me.TryPickupItem(Pickup.instances.OfType<PickupBomb>().First()));
+        Assert.Equal("BOMB", Text(Match.pickup, "labelText"));
+        PressPickup();
+        var bomb = UnityEngine.Object.FindObjectsOfType<Bomb>().Single(x => Get<Controller>(x, "thrower") == Me);
+        Vector3 lands = bomb.transform.position + bomb.transform.forward * Variables.GetFloat("BombDistance");
+
+        // three weakened bots held still (as in the countdown; and none with a heal to hand): two inside its radius, one outside
+        var bots = Controller.instances.Where(c => c.isBot && Alive(c) && !c.IsInvincible() && c.currentPickup == null && !Abilities(c).Contains(EAbility.Heal)).Take(3).ToList();
+        var at = new[] { new Vector3(1f, 0f, 0f), new Vector3(-1f, 0f, 1.5f), new Vector3(0f, 0f, 5f) };
+        for (int i = 0; i < 3; i++)
+        {
+            bots[i].SetMovementLocked(true);
+            P(bots[i]).transform.position = lands + at[i];
+        }
+        EngineHost.RunUntil(() => Get<float>(bomb, "distanceTravelled") > Variables.GetFloat("BombDistance") - 0.3f, 2f);
+        foreach (var b in bots)
+            P(b).TakeDamage(P(b).health - P(b).maxHealth * 0.2f, Me, Player.DamageTypes.PlayerAttack);
+        Assert.True(EngineHost.RunUntil(() => !bomb.gameObject.activeSelf, 1f));
+        Assert.Equal((true, true, false), (P(bots[0]).isDead, P(bots[1]).isDead, P(bots[2]).isDead));
+        Assert.Equal(2, Me.kills);
+        Assert.Equal(1, MedalsManager.instance.medalsObtainedThisGame["Bomber"]);
+        Assert.False(MedalsManager.instance.medalsObtainedThisGame.ContainsKey("Nuclear"));
+    }
+
     // ---- 7. Bots fight ----
 
     static EAbility[] Abilities(Controller a_bot) => new[] { Get<EAbility>(a_bot, "ability1"), Get<EAbility>(a_bot, "ability2") };
