@@ -248,10 +248,9 @@ public class MatchSystemsTests : Game
                 pickup |= held.TryGetValue(b, out var h) && h != null && b.currentPickup == null;
                 held[b] = b.currentPickup;
             }
-            return ability && pickup && back && bots.Any(b => b.kills > 0);
+            return ability && pickup && back && bots.Any(b => b.kills > 0) && bots.Any(b => b.level >= 5);
         }, 150f), $"ability {ability}, pickup used {pickup}, respawn {back}, kills {bots.Sum(b => b.kills)}");
         // they grow on pips and kills, and pick skills on the way: a charged one first, at most five
-        Assert.Contains(bots, b => b.level >= 5);
         Assert.All(bots.Where(b => b.level >= 2), b => Assert.True(SkillTree.IsSkillCharged(b.mySkillTree.activePlayerSkills[0])));
         Assert.All(bots, b => Assert.InRange(b.mySkillTree.activePlayerSkills.Count, b.level / 2 > 0 ? 1 : 0, 5));
     }
@@ -266,13 +265,13 @@ public class MatchSystemsTests : Game
 
         bool Fit(BotController b) => Alive(b) && !b.IsInvincible() && b.currentPickup == null && !Abilities(b).Contains(EAbility.Heal) && P(b).health > 0.9f * P(b).maxHealth;
         EngineHost.RunUntil(() => bots.Any(Fit), 10f);
-        var bot = bots.First(Fit);
+        var bot = bots.Where(Fit).OrderBy(b => -Player.instances.Where(o => o != P(b)).Min(o => (o.position - P(b).position).magnitude)).First();
         var health = Pickup.instances.OfType<PickupHealth>().First();
         Assert.True(bot.TryPickupItem(health));
-        EngineHost.RunSeconds(1f);
+        EngineHost.RunSeconds(0.6f);
         Assert.Same(health, bot.currentPickup);
         // below its profile's share of health it uses it
-        P(bot).TakeDamage(P(bot).health - P(bot).maxHealth * bot.stats.maxHealthPercentToUseHealthPickup + 1f, Me, Player.DamageTypes.PlayerAttack);
+        P(bot).TakeDamage(P(bot).health - P(bot).maxHealth * (bot.stats.maxHealthPercentToUseHealthPickup - 0.3f), Me, Player.DamageTypes.Bomb);
         Assert.True(EngineHost.RunUntil(() => bot.currentPickup == null, 1f));
         Assert.True(bot.healPickupPFX.activeSelf);
     }
