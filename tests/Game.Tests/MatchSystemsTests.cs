@@ -212,6 +212,47 @@ public class MatchSystemsTests : Game
         Assert.False(MedalsManager.instance.medalsObtainedThisGame.ContainsKey("Nuclear"));
     }
 
+    [Fact]
+    public void TheFlagScoresItsHoldersTeamUntilTheHolderFalls()
+    {
+        ToMenu(PlayedTutorial).play2v2.onClick.Invoke();
+        Assert.True(EngineHost.RunUntil(() => Scene == "Match2v2" && PhotonGameController.instance.isGamePlaying, 30f));
+        string Feed() => Text(Match.hud.teamFeed, "messageLabel");
+        // announced, then spawned at the centre; everyone goes for it
+        Assert.True(EngineHost.RunUntil(() => Feed() == "THE GOLDEN PIP WILL SPAWN IN 5 SECONDS!", Variables.GetFloat("FlagSpawnTime")));
+        Assert.True(EngineHost.RunUntil(() => Feed() == "THE GOLDEN PIP HAS SPAWNED!", 6f));
+        var flag = Pickup.instances.OfType<PickupFlag>().Single();
+        Assert.True(EngineHost.RunUntil(() =>
+        {
+            // hands must be free for it
+            if (Alive(Me) && Me.currentPickup != null) PressPickup();
+            Steer(Alive(Me) ? (flag.position - P(Me).position).normalized : Vector3.zero);
+            return Flag.playerHoldingFlag != null;
+        }, 20f));
+        Steer(Vector3.zero);
+        var holder = Flag.playerHoldingFlag.controller;
+        bool ours = holder.team == Me.team;
+        Assert.Equal(ours ? "YOUR TEAM HAS THE PIP!" : "THE ENEMY TEAM HAS THE PIP!", Feed());
+        Assert.True(flag.isDead && holder.flagHeldPFX.activeSelf);
+        Assert.Same(P(holder).statsBar.GetMainRectTransform(), Get<RectTransform>(LeaderIndicator.instance, "leadersTransform"));
+
+        // while held it scores for the holder every period, and the team's score shows it
+        int before = Score(holder);
+        EngineHost.RunSeconds(3f * Variables.GetFloat("FlagScorePeriod") + 0.1f);
+        Assert.Same(P(holder), Flag.playerHoldingFlag);
+        Assert.True(Score(holder) - before >= 3 * Variables.GetInt("FlagScoreAmount"));
+        var board = Match.scoreboard;
+        Assert.Equal(Get<int>(board, ours ? "ownTeamsScore" : "otherTeamsScore").ToString(), Text(board, ours ? "ownTeamsScoreLabel" : "otherTeamsScoreLabel"));
+        Assert.Equal(Controller.instances.Where(c => c.team == holder.team).Sum(Score), Get<int>(board, ours ? "ownTeamsScore" : "otherTeamsScore"));
+
+        // the holder falls: the flag drops (the feed says so, the arrow goes) and comes back at the centre
+        P(holder).TakeDamage(10000f, Controller.instances.First(c => c.team != holder.team), Player.DamageTypes.PlayerAttack);
+        Assert.True(EngineHost.RunUntil(() => Flag.playerHoldingFlag == null, 3f));
+        Assert.Equal(ours ? "YOUR TEAM HAS DROPPED THE PIP!" : "THE ENEMY TEAM HAS DROPPED THE PIP!", Feed());
+        Assert.Null(Get<RectTransform>(LeaderIndicator.instance, "leadersTransform"));
+        Assert.True(EngineHost.RunUntil(() => !flag.isDead || Flag.playerHoldingFlag != null, 2f));
+    }
+
     // ---- 7. Bots fight ----
 
     static EAbility[] Abilities(Controller a_bot) => new[] { Get<EAbility>(a_bot, "ability1"), Get<EAbility>(a_bot, "ability2") };
