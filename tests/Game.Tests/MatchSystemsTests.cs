@@ -390,6 +390,98 @@ public class MatchSystemsTests : Game
         Assert.Equal((Vector3)Helpers.WorldToCanvas(P(Me).position), P(Me).statsBar.transform.localPosition);
     }
 
+    [Fact]
+    public void QuickKillsEarnStreakAndMultiKillMedalsAndRevengeFollowsADeath()
+    {
+        Offline();
+        EngineHost.RunSeconds(2.5f);
+        var medals = MedalsManager.instance.medalsObtainedThisGame;
+        Controller Victim() => Controller.instances.First(c => c.isBot && Alive(c) && !c.IsInvincible() && !Get<bool>(P(c), "isCountering"));
+        void Kill(Controller a_victim, Controller a_killer) => P(a_victim).TakeDamage(100000f, a_killer, Player.DamageTypes.Fireball);
+
+        // three kills within the multi-kill gap in one life
+        for (int i = 0; i < 3; i++) Kill(Victim(), Me);
+        Assert.Equal(3, Me.killsThisLife);
+        Assert.True(new[] { "Double Kill", "Triple Kill", "Killing Spree" }.All(medals.ContainsKey));
+        Assert.Equal(StaticStrings.KillChainStarts.self + "ON A KILLING SPREE", Text(Match.hud.teamFeed, "messageLabel"));
+        Assert.Equal(3, Match.hud.killStreakPopup.GetComponentsInChildren<YouKilledEntry>().Length);
+        // the medals pop in order, the first few at once, and scroll away one by one
+        int awarded = medals.Values.Sum();
+        EngineHost.Step();
+        var shown = MedalsUI.instance.medalUIParent.GetComponentsInChildren<SingleMedalUI>(true);
+        Assert.Equal(awarded, shown.Length);
+        Assert.Equal(Math.Min(awarded, MedalsUI.instance.medalsShownOnScreen), shown.Count(m => m.root.activeSelf && m.cg.alpha == 1f));
+        Assert.True(EngineHost.RunUntil(() => shown.All(m => !m.root.activeSelf), awarded * 2f + 1f));
+
+        // killed by a bot, back after the respawn time; killing that bot is a revenge
+        var killer = Victim();
+        Kill(Me, killer);
+        Assert.True(EngineHost.RunUntil(() => Alive(Me) && !Me.IsInvincible() && Alive(killer) && !killer.IsInvincible(), 15f));
+        Assert.Equal(0, Me.killsThisLife);
+        Kill(killer, Me);
+        Assert.Equal(1, medals["Revenge"]);
+        Assert.Equal(1, medals["Killing Spree"]);
+    }
+
+    [Fact]
+    public void TeamScoresTakeTheLeadNearTheLimitAndEndTheMatch()
+    {
+        ToMenu(PlayedTutorial).play2v2.onClick.Invoke();
+        Assert.True(EngineHost.RunUntil(() => Scene == "Match2v2" && PhotonGameController.instance.isGamePlaying, 30f));
+        var board = Match.scoreboard;
+        var feed = Match.hud.teamFeed;
+        var foe = Controller.instances.First(c => c.team != Me.team);
+        int Own() => Get<int>(board, "ownTeamsScore");
+        int Other() => Get<int>(board, "otherTeamsScore");
+        void Add(Controller a_to, int a_score) => a_to.pv.RPC("AddScore", PhotonTargets.All, (byte)a_score);
+
+        if (Own() > Other()) Add(foe, Own() - Other());
+        Add(Me, Other() - Own() + 5);
+        Assert.Equal("YOUR TEAM HAS GAINED THE LEAD!", Text(feed, "messageLabel"));
+        Add(foe, 10);
+        Assert.Equal("YOUR TEAM HAS LOST THE LEAD!", Text(feed, "messageLabel"));
+        int nearly = GameModeManager.instance.GetScoreToWin() - Variables.GetInt("ScoreBeforeAlmostWinning");
+        Add(Me, nearly - 1 - Own());
+        Assert.Equal("YOUR TEAM HAS GAINED THE LEAD!", Text(feed, "messageLabel"));
+        Add(Me, 1);
+        Assert.Equal("YOUR TEAM IS CLOSE TO VICTORY!", Text(feed, "messageLabel"));
+        Assert.Equal(Own().ToString(), Text(board, "ownTeamsScoreLabel"));
+
+        // the message goes when its time is up and its closing clip has played (the clip's event, called as the engine would)
+        EngineHost.RunSeconds(Get<float>(feed, "displayDuration") + 0.1f);
+        Assert.True(Get<Animator>(feed, "anim").IsTriggerSet("Off"));
+        feed.DisableAnimComplete();
+        Assert.False(feed.gameObject.activeSelf);
+
+        // the limit ends the match, the label capped at it
+        Add(Me, 30);
+        Assert.True(PhotonGameController.instance.isGameEnded);
+        Assert.Equal(GameModeManager.instance.GetScoreToWin().ToString(), Text(board, "ownTeamsScoreLabel"));
+    }
+
+    [Fact]
+    public void ScoreGainsFloatAsOneTextUntilItsClipPassesTheFreezePoint()
+    {
+        Offline();
+        Me.pv.RPC("AddScore", PhotonTargets.All, (byte)2);
+        Me.pv.RPC("AddScore", PhotonTargets.All, (byte)3);
+        var first = ScoreText.instance;
+        Assert.Equal("+ 5 SCORE", first.GetComponent<Text>().text);
+
+        // its clip reaches the freeze point (the clip's events are called as the engine would): it waits
+        // while score keeps coming, then runs on; later gains float a new text, and the clip's end removes it
+        first.SendMessage("FreezePoint");
+        Assert.Equal(0f, first.GetComponent<Animator>().speed);
+        EngineHost.RunSeconds(1.1f);
+        Assert.Equal(1f, first.GetComponent<Animator>().speed);
+        Me.pv.RPC("AddScore", PhotonTargets.All, (byte)4);
+        Assert.NotSame(first, ScoreText.instance);
+        Assert.Equal("+ 5 SCORE", first.GetComponent<Text>().text);
+        first.SendMessage("AnimationFinished");
+        EngineHost.Step();
+        Assert.False(first);
+    }
+
     // ---- 9. Emotes ----
 
     [Fact]
