@@ -271,7 +271,7 @@ public class MatchSystemsTests : Game
             Assert.All(Abilities(b), a => Assert.InRange(MetaAbilitiesStats.sortedStats[a].unlockLevel, 1, Get<int>(b, "profileLevel")));
         });
 
-        bool ability = false, pickup = false, back = false;
+        bool ability = false, pickup = false, back = false, emote = false;
         var held = new System.Collections.Generic.Dictionary<Controller, Pickup>();
         var fell = new System.Collections.Generic.HashSet<Controller>();
         Assert.True(EngineHost.RunUntil(() =>
@@ -289,8 +289,9 @@ public class MatchSystemsTests : Game
                 pickup |= held.TryGetValue(b, out var h) && h != null && b.currentPickup == null;
                 held[b] = b.currentPickup;
             }
-            return ability && pickup && back && bots.Any(b => b.kills > 0) && bots.Any(b => b.level >= 5);
-        }, 150f), $"ability {ability}, pickup used {pickup}, respawn {back}, kills {bots.Sum(b => b.kills)}");
+            emote |= Match.hud.spawnContainer.GetComponentInChildren<Emote>() != null;
+            return ability && pickup && back && emote && bots.Any(b => b.kills > 0) && bots.Any(b => b.level >= 5);
+        }, 150f), $"ability {ability}, pickup used {pickup}, respawn {back}, emote {emote}, kills {bots.Sum(b => b.kills)}");
         // they grow on pips and kills, and pick skills on the way: a charged one first, at most five
         Assert.All(bots.Where(b => b.level >= 2), b => Assert.True(SkillTree.IsSkillCharged(b.mySkillTree.activePlayerSkills[0])));
         Assert.All(bots, b => Assert.InRange(b.mySkillTree.activePlayerSkills.Count, b.level / 2 > 0 ? 1 : 0, 5));
@@ -560,16 +561,33 @@ public class MatchSystemsTests : Game
         Assert.Equal(new[] { SkillType.Reach, SkillType.Spin, SkillType.SpikeDrop }, Match.addSkillButtons.Select(b => Get<SkillType>(b, "typeToAdd")));
         Match.addSkillButtons[1].GetComponent<Button>().onClick.Invoke();
 
-        // 3: one bot comes in, which only charged attacks hurt
+        // 3: one bot comes in (the easiest), which only charged attacks hurt; no pips meanwhile
         Assert.Equal(steps[2], Step);
         var bot = Assert.Single(Controller.instances, c => c.isBot && P(c));
         Assert.Equal(700, ((BotController)bot).stats.eloRating);
+        float full = P(bot).health, pressed = 0f;
+        Assert.True(EngineHost.RunUntil(() =>
+        {
+            Vector3 to = P(bot).position - P(Me).position;
+            Steer(to.normalized);
+            if (to.magnitude < Me.currentStats.attackRange + P(bot).scaledRadius - 0.2f && Time.time > pressed + 0.7f)
+            {
+                pressed = Time.time;
+                Match.attack.OnPointerDown(Touch);
+                Match.attack.OnPointerUp(Touch);
+            }
+            return bot.failedAttackImpactPfx.activeSelf;
+        }, 30f));
+        Steer(Vector3.zero);
+        Assert.Equal(full, P(bot).health);
+        Assert.Empty(NPC.instances);
         for (int i = 0; i < 40 && !P(bot).isDead; i++) Spin(bot);
         Assert.Equal(steps[3], Step);
 
-        // 4: free play with every bot until the tutorial's clock runs out; then its chest and the menu
+        // 4: free play with every bot and pips until the tutorial's clock runs out; then its chest and the menu
         // (the fallen bot is back once its death has played and its respawn time passed)
         Assert.True(EngineHost.RunUntil(() => Controller.instances.Count(c => c.isBot && P(c) && !P(c).isDead) == Variables.GetInt("BotsInTutorialGame"), bot.currentStats.respawnTime + 2f));
+        Assert.NotEmpty(NPC.instances);
         Assert.True(EngineHost.RunUntil(() => Scene == "Menu", Variables.GetFloat("GameTimeTutorial") + 20f));
         EngineHost.RunSeconds(1f);
         Assert.Equal(1, Inventory.currencies.Get(Inventory.CurrencyTypes.CommonChests));
