@@ -237,7 +237,7 @@ public static class Prefabs
             { EAbilityType.Fireball, Ability<FireballAbility>("Ability_Fireball").gameObject },
             { EAbilityType.Heal, Ability<HealAbility>("Ability_Heal").gameObject },
             { EAbilityType.Hook, Ability<HookAbility>("Ability_Hook").gameObject },
-            { EAbilityType.Shield, Ability<ShieldAbility>("Ability_Shield").gameObject },
+            { EAbilityType.Shield, Set(Ability<ShieldAbility>("Ability_Shield"), "damageReduction", 1f).gameObject }, // blocks all damage (TakeDamage's zero-damage branch)
         };
         var slam = Ability<SlamAbility>("Ability_Slam");
         slam.SlamRadiusPrefab = slamRadius.gameObject;

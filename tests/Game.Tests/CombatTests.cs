@@ -6,6 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 using Xunit.Abstractions;
+using Warrior.Ability;
 
 /// <summary> Combat in an offline match started from the menu's play-offline button. </summary>
 public class CombatTests : Game
@@ -23,10 +24,11 @@ public class CombatTests : Game
     /// A returning player's offline match, played until the fighters' spawn guard has passed (random draws seeded, so the bots' spawns and the pips repeat). The
     /// bots are held still (AI off, movement locked) away from the player unless a test uses them.
     /// </summary>
-    void Play(Action<PlayFab.PlayFabAccount> a_account = null)
+    void Play(Action a_inMenu = null)
     {
         UnityEngine.Random.InitState(1);
-        var menu = ToMenu(a => { PlayedTutorial(a); a_account?.Invoke(a); });
+        var menu = ToMenu(PlayedTutorial);
+        a_inMenu?.Invoke();
         menu.playOffline.onClick.Invoke();
         Assert.True(EngineHost.RunUntil(() => PhotonGameController.instance && PhotonGameController.instance.isGamePlaying && Me, 20f), "no offline match");
         EngineHost.RunSeconds(Me.currentStats.spawnInvincibilityTime + 0.1f);
@@ -139,11 +141,8 @@ public class CombatTests : Game
 
         // a bot's blows kill the player: the death screen names the killer, counts down and the player respawns
         var killer = Bot(1);
-        Player enemy = Face(killer);
-        killer.SetMovementLocked(false);
-        ((UnityEngine.AI.NavMeshAgent)SceneKit.Get(killer, "agent")).enabled = false;
-        Player dead = Me;
-        Assert.True(EngineHost.RunUntil(() => { if (dead.isDead) return true; enemy.Attack(); return false; }, 20f));
+        Player enemy = Striker(killer), dead = Me;
+        Assert.True(EngineHost.RunUntil(() => Strike(enemy) || dead.isDead, 20f) && dead.isDead);
         Assert.True(EngineHost.RunUntil(() => Match.deathPopup.gameObject.activeSelf, 3f), "no death screen");
         Assert.Equal(killer.playerNameString, ((UnityEngine.UI.Text)SceneKit.Get(Match.deathPopup, "killerNameText")).text);
         Assert.False(Match.moveStick.gameObject.activeInHierarchy);
@@ -153,5 +152,166 @@ public class CombatTests : Game
         Assert.False(Match.deathPopup.gameObject.activeSelf);
         Assert.True(Match.moveStick.gameObject.activeInHierarchy);
         Assert.Equal(Me.maxHealth, Me.health);
+    }
+
+    /// <summary> A tap of an ability button. </summary>
+    static void Press(AbilityButton a_button)
+    {
+        a_button.OnPointerDown(Pointer(100f, 100f));
+        a_button.OnPointerUp(null);
+    }
+
+    /// <summary> A held bot's fighter set to strike the player (movement unlocked, its AI still off). </summary>
+    static Player Striker(BotController a_bot)
+    {
+        Player fighter = Face(a_bot);
+        a_bot.SetMovementLocked(false);
+        return fighter;
+    }
+
+    /// <summary> What the bot's AI does each frame against a target: walks its agent at it and swings. True once stunned. </summary>
+    static bool Strike(Player a_striker)
+    {
+        ((UnityEngine.AI.NavMeshAgent)SceneKit.Get(a_striker.controller, "agent")).SetDestination(Me.position);
+        a_striker.Attack();
+        return a_striker.controller.stunPFX.activeSelf;
+    }
+
+    [Theory]
+    [InlineData(EAbilityType.Counter, EAbilityType.Slam)]
+    [InlineData(EAbilityType.Dash, EAbilityType.Heal)]
+    [InlineData(EAbilityType.Shield, EAbilityType.Fireball)]
+    [InlineData(EAbilityType.Hook, EAbilityType.Dash)]
+    public void EachAbilityActsOnItsTargetsAndCoolsDownForItsTablesTime(EAbilityType a_first, EAbilityType a_second)
+    {
+        Play(() =>
+        {
+            PlayfabPrefs.SetInt("abilityChoice1", (int)a_first - 1);
+            PlayfabPrefs.SetInt("abilityChoice2", (int)a_second - 1);
+        });
+        var me = PlayerController.localInstance;
+        int level = me.level;
+        Use(a_first, Match.ability1);
+        float cooldown = AbilityStats.GetCooldown(a_first, level);
+        Assert.False(Match.ability1.button.interactable);
+        EngineHost.RunUntil(() => false, cooldown - 0.2f - (Time.time - usedAt));
+        Assert.False(Match.ability1.button.interactable);
+        EngineHost.RunSeconds(0.4f);
+        Assert.True(Match.ability1.button.interactable, "cooled down");
+        Use(a_second, Match.ability2);
+    }
+
+    float usedAt;
+
+    void Use(EAbilityType a_type, AbilityButton a_button)
+    {
+        var me = PlayerController.localInstance;
+        var foe = Bot(0);
+        int level = me.level;
+        switch (a_type)
+        {
+            case EAbilityType.Counter:
+            {
+                // a blow struck at a countering fighter stuns the striker and hurts it instead
+                Player striker = Striker(foe);
+                float health = Me.health, strikerHealth = striker.health;
+                Press(a_button);
+                usedAt = Time.time;
+                Assert.True(me.counterPFX.activeSelf);
+                Assert.True(EngineHost.RunUntil(() => Strike(striker), 2f) && foe.stunPFX.activeSelf, "the striker is stunned");
+                Assert.Equal(health, Me.health);
+                Assert.Equal(strikerHealth - CounterAbilityStats.GetDamage(level), striker.health, 2);
+                EngineHost.RunSeconds(0.3f);
+                Assert.True(me.counterAttackPfx.activeSelf, "the counter-attack clip swings");
+                break;
+            }
+            case EAbilityType.Dash:
+            {
+                // the fighter rushes along the stick, out of reach of input meanwhile
+                WalkNorth();
+                EngineHost.Step();
+                float from = Me.position.z;
+                Press(a_button);
+                usedAt = Time.time;
+                EngineHost.RunUntil(() => !me.abilityComponent.bIsPerformingAbility, 1f);
+                float dash = DashAbilityStats.GetDashTime(level) * DashAbilityStats.GetDashSpeedMultiplier(level) * Me.currentStats.moveSpeed;
+                Assert.InRange(Me.position.z - from, dash * 0.9f, dash * 1.1f + 0.5f);
+                Assert.Equal(Vector3.one, Me.artContainer.artObject.transform.localScale);
+                break;
+            }
+            case EAbilityType.Heal:
+            {
+                Player striker = Striker(foe);
+                float full = Me.health;
+                Assert.True(EngineHost.RunUntil(() => Strike(striker) || Me.health < full, 2f));
+                Hold(foe, new Vector3(25f, 0f, -25f));
+                float hurt = Me.health;
+                Press(a_button);
+                usedAt = Time.time;
+                Assert.Equal(Mathf.Min(Me.maxHealth, hurt + Me.maxHealth * HealAbilityStats.GetHealPercent(level)), Me.health, 2);
+                Assert.True(me.healPFX.activeSelf);
+                break;
+            }
+            case EAbilityType.Shield:
+            {
+                // blows do no harm while the shield lasts
+                Player striker = Striker(foe);
+                Press(a_button);
+                usedAt = Time.time;
+                Assert.True(Me.IsShieldActive());
+                float health = Me.health;
+                EngineHost.RunUntil(() => Strike(striker), ShieldAbilityStats.GetDuration(level) - 0.2f);
+                Assert.Equal(health, Me.health);
+                Assert.True(me.failedAttackImpactPfx.activeSelf);
+                EngineHost.RunSeconds(0.3f);
+                Assert.False(Me.IsShieldActive());
+                break;
+            }
+            case EAbilityType.Slam:
+            {
+                // after its warm-up, slowed, the slam stuns the fighters within its radius
+                Player near = Face(foe);
+                Me.transform.rotation = Quaternion.identity;
+                Press(a_button);
+                usedAt = Time.time;
+                Assert.Equal(SlamAbilityStats.GetMoveSpeedMult(level), me.usingAbilitySpeedMult);
+                Assert.True(EngineHost.RunUntil(() => foe.stunPFX.activeSelf, SlamAbilityStats.GetWarmupTime(level) + 0.3f), "the fighter in reach is stunned");
+                Assert.False(Bot(1).stunPFX.activeSelf);
+                Assert.Equal(1f, me.usingAbilitySpeedMult);
+                Assert.True(EngineHost.RunUntil(() => !foe.stunPFX.activeSelf, SlamAbilityStats.GetStunTime(level) + 0.1f), "the stun ends");
+                break;
+            }
+            case EAbilityType.Fireball:
+            case EAbilityType.Hook:
+            {
+                // the cast's clip throws the projectile at its event
+                Me.transform.rotation = Quaternion.identity;
+                Press(a_button);
+                usedAt = Time.time;
+                Assert.True(EngineHost.RunUntil(() => a_type == EAbilityType.Fireball ? Fireball.instances?.Count > 0 : Hook.instances?.Count > 0, 1f), "nothing thrown");
+                Assert.False(me.abilityComponent.bIsPerformingAbility);
+                if (a_type == EAbilityType.Fireball)
+                {
+                    Fireball ball = Fireball.instances[0];
+                    Vector3 from = ball.transform.position;
+                    EngineHost.RunSeconds(0.5f);
+                    Assert.Equal(FireballAbilityStats.GetSpeed(level) * 0.5f, ball.transform.position.z - from.z, 0);
+                    Assert.True(EngineHost.RunUntil(() => !ball, FireballAbilityStats.GetLifeTime(level)), "the fireball burns out");
+                    break;
+                }
+                // a fighter caught by the hook (the owner's hit RPC) is hurt, stunned, dragged back and slowed
+                Hook hook = Hook.instances[0];
+                Player caught = Fighter(foe);
+                caught.transform.position = hook.transform.position + Vector3.forward;
+                float health = caught.health;
+                hook.photonView.RPC("RpcHitPlayer", PhotonTargets.All, foe.PlayerId, new Vector2(caught.position.x, caught.position.z), PhotonNetwork.time);
+                Assert.Equal(health - HookAbilityStats.GetOnHitDamage(level), caught.health, 2);
+                Assert.True(EngineHost.RunUntil(() => !hook.gameObject.activeSelf, 2f), "the hook comes back");
+                Assert.True((caught.position - Me.position).magnitude < HookAbilityStats.GetStopReturningRadius(level) + 1f, "dragged to the thrower");
+                Assert.Equal(HookAbilityStats.GetOnReturnSlowAmount(level), foe.impactedByAbilitySpeedMult);
+                break;
+            }
+        }
+        Match.moveStick.OnPointerUp(null);
     }
 }
