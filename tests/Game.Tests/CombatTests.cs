@@ -314,4 +314,80 @@ public class CombatTests : Game
         }
         Match.moveStick.OnPointerUp(null);
     }
+
+    /// <summary> Kills a bot held in front of the player with the melee combo. </summary>
+    void KillABot(BotController a_bot)
+    {
+        Player bot = Face(a_bot);
+        WalkNorth();
+        Assert.True(EngineHost.RunUntil(() => { if (bot.isDead) return true; Swing(); return false; }, 15f), "the bot survived");
+        Match.moveStick.OnPointerUp(null);
+    }
+
+    [Theory]
+    [InlineData(SkillType.Spin)]
+    [InlineData(SkillType.SpikeDrop)]
+    [InlineData(SkillType.Reach)]
+    public void ALevelUpOffersTheChargedSkillsAndAHeldAttackReleasesTheChosenOne(SkillType a_skill)
+    {
+        Play();
+        var me = PlayerController.localInstance;
+        var select = (GameObject)SceneKit.Get(Match.skills, "selectSkillsHierarchy");
+        Assert.False(select.activeSelf);
+
+        // the kill and the pips it drops take the player past the level that gives a skill to pick
+        KillABot(Bot(0));
+        Assert.True(EngineHost.RunUntil(() => me.level >= Variables.GetInt("LevelsPerSkill"), 3f), "no level-up");
+        Assert.True(select.activeSelf);
+        Assert.Equal(new[] { SkillType.Reach, SkillType.Spin, SkillType.SpikeDrop }, Match.addSkillButtons.Select(b => (SkillType)SceneKit.Get(b, "typeToAdd")));
+        var button = Match.addSkillButtons.First(b => (SkillType)SceneKit.Get(b, "typeToAdd") == a_skill);
+        button.OnPointerDown(Pointer(0f, 0f));
+        button.OnPointerUp(Pointer(0f, 0f));
+        Assert.Equal(new[] { a_skill }, me.mySkillTree.activePlayerSkills);
+        Assert.False(select.activeSelf);
+
+        // held past the swing and the first hold time, the attack charges; released, the skill strikes
+        var charge = me.mySkillTree.GetChargeSkill();
+        BotController foe = Bot(1);
+        Player target = Face(foe);
+        float health = target.health;
+        Match.attack.OnPointerDown(Pointer(100f, 100f));
+        Assert.True(EngineHost.RunUntil(() => charge.currentCharge == 1, 2f), "no charge");
+        Assert.True(me.chargePFX[0].activeSelf);
+        Match.attack.OnPointerUp(null);
+        switch (a_skill)
+        {
+            case SkillType.Spin:
+                // the spin hurts everyone in its radius by a share of their health, every hit interval
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<SpinAttack>());
+                WalkNorth();
+                EngineHost.RunSeconds(1f);
+                float share = target.maxHealth * 0.08f;
+                Assert.True(health - target.health >= 3 * share - 0.01f, "each hit takes its share");
+                Assert.True(EngineHost.RunUntil(() => !UnityEngine.Object.FindObjectOfType<SpinAttack>(), 1f), "the spin ends");
+                break;
+            case SkillType.SpikeDrop:
+                // spikes trail the player; an enemy touching one takes its damage and the spike goes
+                Assert.True(EngineHost.RunUntil(() => Spike.instances?.Count > 0, 1f), "no spike");
+                Spike spike = Spike.instances[0];
+                target.transform.position = spike.transform.position;
+                Assert.True(EngineHost.RunUntil(() => target.health < health, 0.5f), "the spike did no harm");
+                Assert.Equal(health - spike.damage * target.maxHealth * 0.01f, target.health, 2);
+                Assert.DoesNotContain(spike, Spike.instances);
+                break;
+            case SkillType.Reach:
+                // the thrust's clip reaches its impact, then its end frees the attack again
+                var reach = (ReachSkill)charge;
+                Func<bool> thrusting = () => (bool)SceneKit.Get(reach, "isReachAttacking");
+                Assert.True(thrusting());
+                Assert.True(EngineHost.RunUntil(() => !thrusting(), 1f), "the thrust never ended");
+                Assert.Equal(0, reach.currentCharge);
+                break;
+        }
+
+        // a respec clears the skills and offers the choice again
+        Match.skills.GetComponentInChildren<RespecSkillsButton>().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.Empty(me.mySkillTree.activePlayerSkills);
+        Assert.True(select.activeSelf);
+    }
 }
