@@ -8,7 +8,9 @@ using UnityEngine.SceneManagement;
 /// The start: plays the engine's part for the game. Loads the splash scene and runs frames for the
 /// game time given as the first argument (seconds, default 60), printing the log lines, the scene
 /// loads and each change of the panels PanelManager shows. On a first start (no saved sign-in) it
-/// presses the login panel's guest button, as a player would.
+/// presses the login panel's guest button, as a player would. With a mode as the second argument
+/// (offline, ffa, 2v2, 5v5) it plays a match as a returning player (see MatchRun) and ends back in
+/// the menu.
 /// </summary>
 public static class Program
 {
@@ -16,6 +18,8 @@ public static class Program
     {
         float seconds = args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : 60f;
         Boot.Prepare();
+        MatchRun run = args.Length > 1 ? new MatchRun(args[1], Print) : null;
+        run?.ReturningPlayer();
         EngineHost.logHandler = (type, message) => Print(type == LogType.Log ? message : "[" + type + "] " + message);
         SceneManager.sceneLoaded += (scene, mode) => Print("scene loaded: " + scene.name);
 
@@ -38,10 +42,16 @@ public static class Program
                 menuReached = true;
                 Print("start: the menu is reached (signed in as " + PlayfabManager.instance.UserID + ")");
             }
+            if (menuReached && run != null)
+            {
+                run.Frame();
+                return run.done;
+            }
             return false;
         }, seconds);
         Print("Ran " + seconds + " s of game time; " + (menuReached ? "the menu was reached." : "the menu was NOT reached."));
-        return menuReached ? 0 : 1;
+        if (run != null) Print(run.winner != null ? "The match was played: winner " + run.winner + "." : "The match did NOT end.");
+        return menuReached && (run == null || run.winner != null) ? 0 : 1;
     }
 
     static void Print(string a_line) => Console.WriteLine(Time.time.ToString("0.00", CultureInfo.InvariantCulture).PadLeft(7) + "  " + a_line);
