@@ -33,13 +33,16 @@ public static class MenuPrefabs
         lootBox = EngineHost.CreatePrefab("LootBox");
         var box = Add<LootBox>(lootBox);
         box.lootBoxAnimator = SceneKit.Make<Animator>("Chest", lootBox);
+        // The open clip's event: the chest screen holding the copy is linked as its receiver.
+        box.lootBoxAnimator.gameObject.AddComponent<AnimationEventRelay>();
         var rarities = new GameObject[5];
         for (int i = 0; i < rarities.Length; i++) rarities[i] = SceneKit.Node(((ChestTypes)i).ToString(), lootBox);
         SceneKit.Set(box, "rarityHierarchies", rarities);
 
         blob = Blob();
         rewardCard = EngineHost.CreatePrefab("ChestRewardCard");
-        SceneKit.Set(Add<ChestRewardCard>(rewardCard), "blobSpawner", Spawner("BlobSpawner", rewardCard, blob));
+        var card = SceneKit.Set(Add<ChestRewardCard>(rewardCard), "blobSpawner", Spawner("BlobSpawner", rewardCard, blob));
+        SceneKit.Set(card, "blobPrefab", blob);
 
         equipmentRow = Row<MenuElementEquipment>("EquipmentRow", e => e.OnSelected);
         skillRow = Row<MenuElementSkill>("SkillRow", e => e.OnSelected);

@@ -61,10 +61,17 @@ public class MenuScene
     public Button addFriendButton;
     public InviteDisplayUI invite;
     public NextRewardScreen nextReward;
+    public Button nextRewardButton, closeNextRewardButton;
     // chests
     public ChestRewardScreen chestScreen;
     public Button openChestButton, buyChestButton;
+    public Button chestsButton, chestBackButton, nextChestButton, claimChestButton, previousChestTypeButton, nextChestTypeButton;
     public FreeChestReward freeChestReward;
+    public Button freeChestOkButton;
+    // store: coin packs for gems, gem packs for money
+    public RestorePurchases[] coinPacks, gemPacks;
+    public Button[] coinPackButtons, gemPackButtons, goToStoreButtons;
+    public Button closeStoreButton;
     // popups and screens over the menu
     public PopupWindowUI popup;
     public DialoguePopup dialogue;
@@ -108,6 +115,7 @@ public class MenuScene
             AbilitySelect(), RuneSelect(), Chest(), FreeChest(), Invite(), NextReward(), SetNickNamePanel(), SearchingForGame(),
             ReleaseNotes(), Dialogue(), PopupPanel(), Panel(canvas, PanelID.SpinningAnimator, false),
         };
+        panels.Add(Store());
         panelManager.panels = panels.ToArray();
         scroller.scrollPanelList = panels.GetRange(0, 5);
         chestFadeOut = Make<ChestFadeOut>("ChestFadeOut", canvas);
@@ -138,7 +146,7 @@ public class MenuScene
     void ChestTitles()
     {
         var titles = SceneKit.UINode("ChestTitles", canvas);
-        for (var type = ChestTypes.Common; type <= ChestTypes.Legendary; type++)
+        for (var type = ChestTypes.Common; type < ChestTypes.Free; type++)
             SceneKit.Set(Make<ChestScreenRarityTitle>(type + "Title", titles), "rarity", type);
     }
 
@@ -393,7 +401,27 @@ public class MenuScene
         SceneKit.UINode("Icon", openChestButton.gameObject);
         foreach (var button in new[] { openChestButton, (Button)SceneKit.Get(chestScreen, "backButton") }) button.gameObject.AddComponent<Animator>();
         openChestButton.onClick.AddListener(chestScreen.AdvanceState);
+        chestBackButton = (Button)SceneKit.Get(chestScreen, "backButton");
+        chestBackButton.onClick.AddListener(chestScreen.OnAndroidBackButtonPushed);
+        nextChestButton = Add<Button>((GameObject)SceneKit.Get(chestScreen, "nextChestButton"));
+        nextChestButton.onClick.AddListener(chestScreen.AdvanceState);
+        claimChestButton = Add<Button>((GameObject)SceneKit.Get(chestScreen, "okayButton"));
+        claimChestButton.onClick.AddListener(chestScreen.SetFinishState);
+        previousChestTypeButton = Add<Button>(((Image)SceneKit.Get(chestScreen, "leftChestImage")).gameObject);
+        previousChestTypeButton.onClick.AddListener(chestScreen.PreviousChestType);
+        nextChestTypeButton = Add<Button>(((Image)SceneKit.Get(chestScreen, "rightChestImage")).gameObject);
+        nextChestTypeButton.onClick.AddListener(chestScreen.NextChestType);
+        chestsButton = Opener(PanelID.Chest, "ChestsButton");
         return panel;
+    }
+
+    /// <summary> A main-menu button whose PanelNotifier opens a_panel over the menu. </summary>
+    Button Opener(PanelID a_panel, string a_name)
+    {
+        var button = Button(canvas.transform.Find(PanelID.MainMenu.ToString()).gameObject, a_name);
+        var notifier = SceneKit.Set(Add<PanelNotifier>(button.gameObject), "transitions", new[] { new PanelNotifier.PanelTransition { panel = a_panel } });
+        button.onClick.AddListener(notifier.TransitionAll);
+        return button;
     }
 
     Panel FreeChest()
@@ -404,6 +432,8 @@ public class MenuScene
         SceneKit.Set(freeChestReward, "chestPrefab", MenuPrefabs.lootBox);
         SceneKit.Set(freeChestReward, "rewardCardPrefab", MenuPrefabs.rewardCard);
         freeChestReward.camera3D = camera3D;
+        freeChestOkButton = Add<Button>(freeChestReward.OKButton);
+        freeChestOkButton.onClick.AddListener(freeChestReward.OnAndroidBackButtonPushed);
         return panel;
     }
 
@@ -433,14 +463,58 @@ public class MenuScene
         var go = panel.gameObject;
         nextReward = Add<NextRewardScreen>(go);
         var chestGroups = new List<NextRewardScreen.NextRewardChest>();
-        for (var type = ChestTypes.Common; type <= ChestTypes.Legendary; type++)
+        for (var type = ChestTypes.Common; type < ChestTypes.Free; type++)
             chestGroups.Add(new NextRewardScreen.NextRewardChest { type = type, uiGroup = SceneKit.UINode(type + "Chest", go) });
         var abilityGroups = new List<NextRewardScreen.NextRewardAbility>();
         for (var type = EAbilityType.Counter; type <= EAbilityType.Slam; type++)
             abilityGroups.Add(new NextRewardScreen.NextRewardAbility { type = type, uiGroup = SceneKit.UINode(type + "Ability", go) });
         SceneKit.Set(nextReward, "chestGroups", chestGroups);
         SceneKit.Set(nextReward, "abilityGroups", abilityGroups);
+        // Each group's row names its reward, as the inspector set it.
+        foreach (var group in chestGroups)
+            Make<NextRewardScreenEntry>("Entry", group.uiGroup).Populate(Global.GetChestName(group.type), Resources.Load<Sprite>(group.type + "Chest"));
+        foreach (var group in abilityGroups)
+            Make<NextRewardScreenEntry>("Entry", group.uiGroup).Populate(MetaAbilitiesStats.sortedStats[group.type].playFabItem.DisplayName, MetaAbilitiesStats.sortedStats[group.type].iconSprite);
+        nextRewardButton = Opener(PanelID.NextReward, "NextRewardButton");
+        closeNextRewardButton = Button(go, "Close", SceneKit.Set(Add<PanelSwitchNotifier>(go), "panelsToDisable", new[] { PanelID.NextReward }).Switch);
         return panel;
+    }
+
+    /// <summary>
+    /// The store over the menu (the currency bar's store buttons open it): coin packs bought with
+    /// gems, and gem packs bought with money through the billing SDK.
+    /// </summary>
+    Panel Store()
+    {
+        var panel = Panel(canvas, PanelID.IAP, false);
+        var go = panel.gameObject;
+        Add<StoreUI>(go);
+        string[] sizes = { "Small", "Medium", "Large" };
+        coinPacks = new RestorePurchases[3];
+        gemPacks = new RestorePurchases[3];
+        coinPackButtons = new Button[3];
+        gemPackButtons = new Button[3];
+        for (int i = 0; i < sizes.Length; i++)
+        {
+            coinPacks[i] = Pack(go, "CoinPack_" + sizes[i], true);
+            coinPackButtons[i] = Button(coinPacks[i].gameObject, "Buy", coinPacks[i].PurchaseByGem);
+            gemPacks[i] = Pack(go, "GemPack_" + sizes[i], false);
+            gemPackButtons[i] = Button(gemPacks[i].gameObject, "Buy", gemPacks[i].PurchaseByRM);
+        }
+        closeStoreButton = Button(go, "Close", SceneKit.Set(Add<PanelSwitchNotifier>(go), "panelsToDisable", new[] { PanelID.IAP }).Switch);
+        goToStoreButtons = (Button[])SceneKit.Get(currencyController, "goToStoreButtons");
+        foreach (var button in goToStoreButtons)
+            button.onClick.AddListener(SceneKit.Set(Add<PanelNotifier>(button.gameObject), "transitions", new[] { new PanelNotifier.PanelTransition { panel = PanelID.IAP } }).TransitionAll);
+        return panel;
+    }
+
+    static RestorePurchases Pack(GameObject a_parent, string a_itemId, bool a_byGems)
+    {
+        var pack = Make<RestorePurchases>(a_itemId, a_parent);
+        SceneKit.Set(pack, "m_itemId", a_itemId);
+        SceneKit.Set(pack, "isByGems", a_byGems);
+        SceneKit.Set(pack, "currency", Inventory.CurrencyTypes.Gems);
+        return pack;
     }
 
     Panel SetNickNamePanel()
