@@ -32,5 +32,8 @@ public static class Boot
         }
         LogstashLogger.ServerHostname = "127.0.0.1";
         LogstashLogger.ServerPort = logServer.Port;
+        // The app store's real-money products the billing SDK lists (it still answers unpaid).
+        foreach (var (id, price) in new[] { ("GemPack_Small", "0.99"), ("GemPack_Medium", "4.99"), ("GemPack_Large", "9.99") })
+            Yodo1U3dPayment.hostProducts.Add(new Yodo1U3dProductData { ProductId = id, Price = price });
     }
 }

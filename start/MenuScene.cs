@@ -427,11 +427,17 @@ public class MenuScene
     Panel FreeChest()
     {
         var panel = Panel(canvas, PanelID.FreeChestScreen, false);
-        Add<PanelSwitchNotifier>(panel.gameObject);
+        // A failed open goes back to the main menu through it.
+        var back = SceneKit.Set(Add<PanelSwitchNotifier>(panel.gameObject), "panelsToDisable", new[] { PanelID.FreeChestScreen });
+        SceneKit.Set(back, "panelsToEnable", new[] { PanelID.MainMenu });
         freeChestReward = Add<FreeChestReward>(panel.gameObject);
         SceneKit.Set(freeChestReward, "chestPrefab", MenuPrefabs.lootBox);
         SceneKit.Set(freeChestReward, "rewardCardPrefab", MenuPrefabs.rewardCard);
         freeChestReward.camera3D = camera3D;
+        // The main menu's free chest button opens this screen and hides the menu, so the button
+        // takes its locked state again when ChestFadeOut brings the menu back.
+        SceneKit.Set(freeChestButton.GetComponent<PanelNotifier>(), "transitions", new[]
+            { new PanelNotifier.PanelTransition { panel = PanelID.FreeChestScreen }, new PanelNotifier.PanelTransition { panel = PanelID.MainMenu, transition = "Off" } });
         freeChestOkButton = Add<Button>(freeChestReward.OKButton);
         freeChestOkButton.onClick.AddListener(freeChestReward.OnAndroidBackButtonPushed);
         return panel;

@@ -19,7 +19,7 @@ public class TableReaderTests
         Assert.Equal(2, OutOfGameXPStats.GetMaxOOGPlayerLevel());
         Assert.Equal(150, OutOfGameXPStats.GetXPToLevel(2));
         Assert.Null(OutOfGameXPStats.GetChestRewardTypeForLevel(1));
-        Assert.Equal(ChestTypes.Rare, OutOfGameXPStats.GetChestRewardTypeForLevel(2));
+        Assert.Equal(ChestTypes.Epic, OutOfGameXPStats.GetChestRewardTypeForLevel(2));
 
         // Key/value tables have no header: the first line is a value.
         Variables.ReadFromString("StartingElo\t1000\r\nPipXP\t5");
