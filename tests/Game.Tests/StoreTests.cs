@@ -40,7 +40,7 @@ public class StoreTests : Game
 
     static void PopupOk(MenuScene a_menu) => Press((Button)SceneKit.Get(a_menu.popup.GetComponentsInChildren<PopupWindowContainer>().Single(), "okayButton"));
 
-    static string Text(Component a_label) => a_label.GetComponent<Text>().text;
+    static string Label(Component a_label) => a_label.GetComponent<Text>().text;
 
     static object State(Component a_screen) => SceneKit.Get(a_screen, "state").ToString();
 
@@ -79,7 +79,7 @@ public class StoreTests : Game
         Assert.StartsWith("PURCHASE SUCCESSFUL!", Popup(menu));
         Assert.Equal(250, Local(Coins));
         Assert.Equal(250, Server.Currencies["CO"]);
-        Assert.Equal("00250", Text(menu.coins));
+        Assert.Equal("00250", Label(menu.coins));
         Assert.Contains(Server.Inventory, i => i.ItemId == "COLOR_Red");
         Assert.NotNull(PlayfabManager.instance.GetInventoryItem("COLOR_Red"));
         Assert.False(Row(menu, "COLOR_Red").CanBePurchased());
@@ -100,7 +100,7 @@ public class StoreTests : Game
         Assert.Null(Popup(menu));
         Assert.Equal((300, 1), (Local(Coins), Local(CommonChests)));
         Assert.Equal((300, 1), (Server.Currencies["CO"], Server.Currencies["CC"]));
-        Assert.Equal(("00300", "00001"), (Text(menu.coins), Text(menu.chests[(int)ChestTypes.Common])));
+        Assert.Equal(("00300", "00001"), (Label(menu.coins), Label(menu.chests[(int)ChestTypes.Common])));
         Assert.Equal("1", ((Text)SceneKit.Get(menu.chestScreen, "centerChestAmountText")).text);
         Assert.True(menu.openChestButton.interactable);
     }
@@ -111,7 +111,7 @@ public class StoreTests : Game
         var menu = Menu();
         Press(menu.goToStoreButtons[0]);
         Assert.True(menu.panelManager.IsScreenEnabled(PanelID.IAP));
-        Assert.Equal(("10  GEMS", "500  COINS"), (Text((Text)SceneKit.Get(menu.coinPacks[0], "m_txtPrice")), Text((Text)SceneKit.Get(menu.coinPacks[0], "m_txtReward"))));
+        Assert.Equal(("10  GEMS", "500  COINS"), (Label((Text)SceneKit.Get(menu.coinPacks[0], "m_txtPrice")), Label((Text)SceneKit.Get(menu.coinPacks[0], "m_txtReward"))));
         Press(menu.coinPackButtons[0], 1);
         Assert.StartsWith("MAKE PURCHASE?", Popup(menu));
 
@@ -119,13 +119,20 @@ public class StoreTests : Game
 
         Assert.Equal((40, 1000), (Local(Gems), Local(Coins)));
         Assert.Equal((40, 1000), (Server.Currencies["GE"], Server.Currencies["CO"]));
-        Assert.Equal(("00040", "01000"), (Text(menu.gems), Text(menu.coins)));
+        Assert.Equal(("00040", "01000"), (Label(menu.gems), Label(menu.coins)));
     }
 
     [Fact]
     public void TooLittleCurrencyIsRefusedByTheGameOrElseByTheServer()
     {
         var menu = Menu();
+        Press(menu.navButtons[1].button, 30);
+        Press(menu.equipmentTabs[(int)SelectionMenuEquipment.EquipmentTypes.HAT]);
+        Press(Row(menu, "HAT_Crown").GetComponent<Button>());
+        Press(menu.buyEquipmentButton);
+        Assert.Equal("PURCHASE FAILED! YOU DON'T HAVE ENOUGH <color=#FFEB04FF>GEMS</color> TO PURCHASE THIS!", Popup(menu));
+        PopupOk(menu);
+        Press(menu.navButtons[2].button, 30);
         Press(menu.chestsButton);
         Assert.Equal("CHEST_Legendary", ((PurchaseChestButton)SceneKit.Get(menu.chestScreen, "buyChestButton")).itemId);
         Press(menu.buyChestButton);
@@ -155,7 +162,7 @@ public class StoreTests : Game
     {
         var menu = Menu();
         Press(menu.goToStoreButtons[0]);
-        Assert.Equal(("$ 0.99", "100  GEMS"), (Text((Text)SceneKit.Get(menu.gemPacks[0], "m_txtPrice")), Text((Text)SceneKit.Get(menu.gemPacks[0], "m_txtReward"))));
+        Assert.Equal(("$ 0.99", "100  GEMS"), (Label((Text)SceneKit.Get(menu.gemPacks[0], "m_txtPrice")), Label((Text)SceneKit.Get(menu.gemPacks[0], "m_txtReward"))));
 
         Press(menu.gemPackButtons[0]);
 
@@ -169,7 +176,7 @@ public class StoreTests : Game
 
         Assert.Null(Popup(menu));
         Assert.Equal((150, 150), (Local(Gems), Server.Currencies["GE"]));
-        Assert.Equal("00150", Text(menu.gems));
+        Assert.Equal("00150", Label(menu.gems));
         Assert.Equal(new[] { "order-1" }, Yodo1U3dPayment.goodsSent);
     }
 
@@ -190,7 +197,7 @@ public class StoreTests : Game
         Assert.Equal((1, 1), (Local(CommonChests), Server.Currencies["CC"]));
         Assert.Equal((550, 125), (Local(Coins), Local(PowerBlobs)));
         Assert.Equal((550, 125), (Server.Currencies["CO"], Server.Currencies["PO"]));
-        Assert.Equal(("00550", "00125", "00001"), (Text(menu.coins), Text(menu.powerBlobs), Text(menu.chests[(int)ChestTypes.Common])));
+        Assert.Equal(("00550", "00125", "00001"), (Label(menu.coins), Label(menu.powerBlobs), Label(menu.chests[(int)ChestTypes.Common])));
         Assert.Equal(new[] { "COLOR_Red" }, Server.Inventory.Select(i => i.ItemId));
         Assert.NotNull(PlayfabManager.instance.GetInventoryItem("COLOR_Red"));
         Assert.True(menu.nextChestButton.gameObject.activeSelf && !menu.claimChestButton.gameObject.activeSelf);
