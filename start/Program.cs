@@ -8,7 +8,8 @@ using UnityEngine.SceneManagement;
 /// The start: plays the engine's part for the game. Loads the splash scene and runs frames for the
 /// game time given as the first argument (seconds, default 60), printing the log lines, the scene
 /// loads and each change of the panels PanelManager shows. On a first start (no saved sign-in) it
-/// presses the login panel's guest button, as a player would.
+/// presses the login panel's guest button, as a player would. At the end it prints the match reports
+/// the log-server stand-in received.
 /// </summary>
 public static class Program
 {
@@ -41,6 +42,9 @@ public static class Program
             return false;
         }, seconds);
         Print("Ran " + seconds + " s of game time; " + (menuReached ? "the menu was reached." : "the menu was NOT reached."));
+        List<string> reports = Boot.logServer.Lines;
+        Print("log server: " + reports.Count + " match report line(s) received");
+        foreach (string line in reports) Print("log server: " + line);
         return menuReached ? 0 : 1;
     }
 

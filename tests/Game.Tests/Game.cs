@@ -19,7 +19,7 @@ public abstract class Game : IDisposable
     protected Game()
     {
         Boot.Prepare();
-        EngineHost.logHandler = (type, message) => log.Add(type + ": " + message);
+        EngineHost.logHandler = (type, message) => { lock (log) log.Add(type + ": " + message); }; // the game's sender threads log too
     }
 
     /// <summary>
@@ -50,5 +50,5 @@ public abstract class Game : IDisposable
     /// <summary> A returning player: the tutorial and its chest are behind them. </summary>
     public static void PlayedTutorial(PlayFabAccount a_account) => a_account.Statistics["HasPlayedTutorial"] = 4;
 
-    public void Dispose() => Assert.DoesNotContain(log, line => line.StartsWith("Exception"));
+    public void Dispose() { lock (log) Assert.DoesNotContain(log, line => line.StartsWith("Exception")); }
 }
