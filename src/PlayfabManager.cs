@@ -250,6 +250,8 @@ public class PlayfabManager : MonoBehaviour
     {
         ReadTitleTables();
         PlayfabPrefs.SetStatesFromPlayfab(GetPlayerData("PrefsInt"), GetPlayerData("PrefsString"));
+        // The "new" marks are kept in those prefs; Global read them before the sign-in.
+        NotiIcon.DeserializeItemsNotYetSelected();
         AchievementManager.SetAchievementStatesFromPlayfab(GetPlayerData(StaticStrings.PlayerDataKeys.achievements) ?? string.Empty,
                                                            GetPlayerData(StaticStrings.PlayerDataKeys.achievementProgress));
         PlayerProfile.SetStatsFromPlayfab(storedStatistics);

@@ -15,6 +15,17 @@ public class UIUpgradesScreen : MonoBehaviour
 	/// </summary>
 	[SerializeField] GameObject[] tabHierarchies = new GameObject[0];
 
+	/// <summary>
+	/// The tab icons report to the upgrades icon of the nav bar, as the equipment tabs do to the
+	/// loadout icon.
+	/// </summary>
+	void Start()
+	{
+		abilitiesTabNotiIcon.Init(MenuManager.instance.scrollNav.notiIconUpgrades);
+		skillsTabNotiIcon.Init(MenuManager.instance.scrollNav.notiIconUpgrades);
+		runesTabNotiIcon.Init(MenuManager.instance.scrollNav.notiIconUpgrades);
+	}
+
 	public void SelectTab(int a_tab)
 	{
 		for (int i = 0; i < tabHierarchies.Length; i++)

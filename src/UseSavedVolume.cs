@@ -14,7 +14,7 @@ public class UseSavedVolume : MonoBehaviour
 		// exposed parameters.
 		audioMixer.SetFloat("Sfx", sfxMuted ? -90 : 0);
 		
-		bool musicMuted = PlayerPrefs.GetInt("MusicMuted") > 0;
+		bool musicMuted = PlayfabPrefs.GetInt("MusicMuted", 0) > 0;
 		
 		audioMixer.SetFloat("Music", musicMuted ? -90 : 0);
 	}

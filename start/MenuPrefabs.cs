@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.UI;
 using static SplashScene;
 
@@ -6,11 +7,14 @@ using static SplashScene;
 /// The prefabs the menu loads or spawns: the equipment art named in GlobalSettings (the holders and
 /// items, shared with the match's players), the emotes (used in matches), the rune art, the "new"
 /// badge, the rank icon, the chest, the blob the previews show, the reward card and the list rows.
-/// Each is an asset root; Resources.Load(name) and the fields that hold it clone it.
+/// Each is an asset root; Resources.Load(name) and the fields that hold it clone it. The audio mixer
+/// is the one asset the volume settings of every scene share.
 /// </summary>
 public static class MenuPrefabs
 {
     public static GameObject blob, lootBox, rewardCard, equipmentRow, skillRow, abilityRow, runeRow, friendRow;
+    public static GameObject runeStatRow, achievementRow;
+    public static AudioMixer mixer;
 
     public static void Register()
     {
@@ -50,6 +54,11 @@ public static class MenuPrefabs
         SceneKit.Set(runeRow.GetComponent<RuneListItem>(), "filledAlpha", 1f);
         SceneKit.Set(runeRow.GetComponent<RuneListItem>(), "emptyAlpha", 0.5f);
         friendRow = Row<UIFriendInfoListElement>("FriendRow", null);
+        Add<RuneSkillDescription>(runeStatRow = UIPrefab("RuneStatRow"));
+        achievementRow = UIPrefab("AchievementRow");
+        var achievement = Add<AchievementListItem>(achievementRow);
+        ((GameObject)SceneKit.Get(achievement, "claimButton")).AddComponent<Button>().onClick.AddListener(achievement.Claim);
+        mixer = new AudioMixer { name = "AudioMixer" };
     }
 
     /// <summary> A holder: the locator whose mesh container takes the item. </summary>

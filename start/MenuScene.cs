@@ -44,6 +44,7 @@ public class MenuScene
     public Button buyEquipmentButton;
     // upgrades: abilities, skills, runes
     public UIUpgradesScreen upgrades;
+    public Button[] upgradeTabs;
     public SelectionMenuAbility abilityMenu;
     public Button[] abilitySlotButtons;
     public AbilitySelection abilitySelection;
@@ -53,9 +54,13 @@ public class MenuScene
     public RuneMenu runeMenu;
     public Button[] runeSlotButtons;
     public RuneSelection runeSelection;
-    public Button equipRuneButton, unequipRuneButton, sellRuneButton;
+    public Button equipRuneButton, unequipRuneButton, sellRuneButton, closeRuneSelectButton;
     // profile, friends, invite room, next reward
     public PlayerProfileScreen profile;
+    public AchievementsScreen achievements;
+    public Button achievementsButton, closeAchievementsButton;
+    // sound: the music and effects buttons beside the option buttons
+    public MuteAudioButton muteMusic, muteSfx;
     public UIFriendsPanel friends;
     public UIFriendInfoList friendList;
     public Button addFriendButton;
@@ -108,6 +113,8 @@ public class MenuScene
             AbilitySelect(), RuneSelect(), Chest(), FreeChest(), Invite(), NextReward(), SetNickNamePanel(), SearchingForGame(),
             ReleaseNotes(), Dialogue(), PopupPanel(), Panel(canvas, PanelID.SpinningAnimator, false),
         };
+        panels.Add(Achievements());
+        Sound(panels.Find(p => p.id == PanelID.OptionButtons).gameObject);
         panelManager.panels = panels.ToArray();
         scroller.scrollPanelList = panels.GetRange(0, 5);
         chestFadeOut = Make<ChestFadeOut>("ChestFadeOut", canvas);
@@ -160,6 +167,15 @@ public class MenuScene
         var all = new T[a_count];
         for (int i = 0; i < a_count; i++) all[i] = Make<T>(a_name + i, a_parent);
         return all;
+    }
+
+    /// <summary> a_button also fires a PanelNotifier transition of a_panel, as the inspector wires one. </summary>
+    static Button Notify(Button a_button, PanelID a_panel, string a_transition)
+    {
+        var notifier = SceneKit.Set(Add<PanelNotifier>(a_button.gameObject), "transitions",
+                                    new[] { new PanelNotifier.PanelTransition { panel = a_panel, transition = a_transition } });
+        a_button.onClick.AddListener(notifier.TransitionAll);
+        return a_button;
     }
 
     static T[] Objects<T>(Component[] a_components) where T : Object
@@ -238,9 +254,15 @@ public class MenuScene
         upgrades = Add<UIUpgradesScreen>(panel.gameObject);
         var tabs = new[] { SceneKit.UINode("AbilitiesTab", panel.gameObject), SceneKit.UINode("SkillsTab", panel.gameObject), SceneKit.UINode("RunesTab", panel.gameObject) };
         SceneKit.Set(upgrades, "tabHierarchies", tabs);
-        upgrades.abilitiesTabNotiIcon = Badge(panel.gameObject, NotiIcon.ParentIcons.Upgrades_Abilities);
-        upgrades.skillsTabNotiIcon = Badge(panel.gameObject, NotiIcon.ParentIcons.Upgrades_Skills);
-        upgrades.runesTabNotiIcon = Badge(panel.gameObject, NotiIcon.ParentIcons.Upgrades_Runes);
+        upgradeTabs = new Button[tabs.Length];
+        for (int i = 0; i < tabs.Length; i++)
+        {
+            int tab = i;
+            upgradeTabs[i] = Button(panel.gameObject, tabs[i].name + "Button", () => upgrades.SelectTab(tab));
+        }
+        upgrades.abilitiesTabNotiIcon = Badge(upgradeTabs[0].gameObject, NotiIcon.ParentIcons.Upgrades_Abilities);
+        upgrades.skillsTabNotiIcon = Badge(upgradeTabs[1].gameObject, NotiIcon.ParentIcons.Upgrades_Skills);
+        upgrades.runesTabNotiIcon = Badge(upgradeTabs[2].gameObject, NotiIcon.ParentIcons.Upgrades_Runes);
 
         abilityMenu = Add<SelectionMenuAbility>(tabs[0]);
         SceneKit.Set(abilityMenu, "slotIcons", Many<Image>(tabs[0], "SlotIcon", 2));
@@ -362,12 +384,14 @@ public class MenuScene
         runeSelection = Add<RuneSelection>(panel.gameObject);
         SceneKit.Set(runeSelection, "listHierarchy", list.content);
         SceneKit.Set(runeSelection, "listItemPrefab", MenuPrefabs.runeRow);
+        SceneKit.Set(runeSelection, "runeChangeAmountPrefab", MenuPrefabs.runeStatRow);
         equipRuneButton = (Button)SceneKit.Get(runeSelection, "equipRuneButton");
         equipRuneButton.onClick.AddListener(runeSelection.EquipRune);
         unequipRuneButton = Add<Button>((GameObject)SceneKit.Get(runeSelection, "unequipRuneButton"));
         unequipRuneButton.onClick.AddListener(runeSelection.UnequipRune);
         sellRuneButton = (Button)SceneKit.Get(runeSelection, "sellRuneButton");
         sellRuneButton.onClick.AddListener(runeSelection.SellSelectedRune);
+        closeRuneSelectButton = Notify(Button(panel.gameObject, "Close", runeSelection.OnStartDisable), PanelID.RuneSelect, "Off");
         return panel;
     }
 
@@ -481,6 +505,41 @@ public class MenuScene
         dismissDialogueButton = Add<Button>((GameObject)SceneKit.Get(dialogue, "tapAnywhereToDismiss"));
         dismissDialogueButton.onClick.AddListener(dialogue.Dismiss);
         return panel;
+    }
+
+    /// <summary>
+    /// The achievements, opened from the profile over the menu; the nav bar's profile button
+    /// carries the mark of achievements done but not claimed.
+    /// </summary>
+    Panel Achievements()
+    {
+        var panel = Panel(canvas, PanelID.Achievements, false);
+        var go = panel.gameObject;
+        achievements = Add<AchievementsScreen>(go);
+        SceneKit.Set(achievements, "listHierarchy", List(go, "AchievementList").content);
+        SceneKit.Set(achievements, "listItemPrefab", MenuPrefabs.achievementRow);
+        achievementsButton = Notify(Button(profile.gameObject, "AchievementsButton"), PanelID.Achievements, "On");
+        closeAchievementsButton = Notify(Button(go, "Close"), PanelID.Achievements, "Off");
+        ((GameObject)SceneKit.Get(navNotifications, "achievementNotification")).transform.SetParent(navButtons[0].transform, false);
+        return panel;
+    }
+
+    /// <summary> The mute buttons and the saved volume, both on the shared mixer. </summary>
+    void Sound(GameObject a_parent)
+    {
+        muteMusic = Mute(a_parent, "MuteMusic", false);
+        muteSfx = Mute(a_parent, "MuteSfx", true);
+        SceneKit.Set(Add<UseSavedVolume>(canvas), "audioMixer", MenuPrefabs.mixer);
+    }
+
+    static MuteAudioButton Mute(GameObject a_parent, string a_name, bool a_sfx)
+    {
+        var button = Button(a_parent, a_name);
+        var mute = Add<MuteAudioButton>(button.gameObject);
+        mute.audioMixer = MenuPrefabs.mixer;
+        SceneKit.Set(mute, "isSFX", a_sfx);
+        button.onClick.AddListener(a_sfx ? mute.MuteSFX : mute.MuteMusic);
+        return mute;
     }
 
     Panel PopupPanel()
