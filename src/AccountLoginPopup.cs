@@ -5,7 +5,8 @@ using PlayFab;
 /// <summary>
 /// The account login panel: play as a guest, or sign in to (or create) a named account that can be
 /// recovered on another device. PlayfabManager shows it when this device has no saved sign-in and
-/// hides it once signed in. The buttons call the On...Button methods.
+/// hides it once signed in. The buttons call the On...Button methods; a copy in the menu's
+/// settings holds the logout button.
 /// </summary>
 public class AccountLoginPopup : MonoBehaviour
 {
@@ -54,6 +55,17 @@ public class AccountLoginPopup : MonoBehaviour
     public void OnCreateAccountButton()
     {
         SignIn(true);
+    }
+
+    /// <summary>
+    /// Logout button (in the menu's settings): signs out of chat and KTPlay, then returns to the
+    /// splash with this device's sign-in forgotten, so the login panel asks again.
+    /// </summary>
+    public void OnLogoutButton()
+    {
+        ChatManager.Instance.Logout();
+        KTPlayManager.KTAccountOut();
+        SplashScreen.ReturnToSplashScreen(true);
     }
 
     void SignIn(bool a_createAccount)

@@ -68,13 +68,13 @@ public class PlayfabManager : MonoBehaviour
         DontDestroyOnLoad(gameObject);
     }
 
+    /// <summary>
+    /// The instance is kept until the next copy wakes: after a logout the menu's teardown still
+    /// saves through it (unsigned, so the request fails).
+    /// </summary>
     void OnDestroy()
     {
         Inventory.currencies.amountIncreasedEvent -= OnCurrencyIncreased;
-        if (instance == this)
-        {
-            instance = null;
-        }
     }
 
     void OnApplicationQuit()

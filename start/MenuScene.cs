@@ -32,6 +32,7 @@ public class MenuScene
     public UIMainNavButton[] navButtons;
     // main menu
     public Button play2v2, play5v5, playFFA, playOffline;
+    public Button[] gameModeHelpButtons;
     public FreeChestButton freeChestButton;
     public ProfileNameUI profileName;
     // currency bar
@@ -76,6 +77,10 @@ public class MenuScene
     public Button cancelSearchButton;
     public ReleaseNotesHandler releaseNotes;
     public Button showReleaseNotesButton, closeReleaseNotesButton;
+    // settings: log out, reset the saved data
+    public AccountLoginPopup account;
+    public ResetSaveData resetSaveData;
+    public Button settingsButton, closeSettingsButton, logoutButton, resetButton;
 
     public static void Register()
     {
@@ -106,7 +111,7 @@ public class MenuScene
         {
             Profile(), Equipment(), MainMenu(), Upgrades(), Friends(), Navigation(), OptionButtons(), Currency(),
             AbilitySelect(), RuneSelect(), Chest(), FreeChest(), Invite(), NextReward(), SetNickNamePanel(), SearchingForGame(),
-            ReleaseNotes(), Dialogue(), PopupPanel(), Panel(canvas, PanelID.SpinningAnimator, false),
+            ReleaseNotes(), Dialogue(), PopupPanel(), Panel(canvas, PanelID.SpinningAnimator, false), Settings(),
         };
         panelManager.panels = panels.ToArray();
         scroller.scrollPanelList = panels.GetRange(0, 5);
@@ -229,6 +234,8 @@ public class MenuScene
         freeChestButton = Add<FreeChestButton>(free.gameObject);
         freeChestButton.lootBoxObj = box.gameObject;
         free.onClick.AddListener(freeChestButton.FreeChestButtonClick);
+        gameModeHelpButtons = new[] { Button(go, "Help2v2", menu.ShowGameModeHelp2v2), Button(go, "Help5v5", menu.ShowGameModeHelp5v5),
+                                      Button(go, "HelpFFA", menu.ShowGameModeHelpFFA), Button(go, "HelpOffline", menu.ShowGameModeHelpOffline) };
         return panel;
     }
 
@@ -317,7 +324,18 @@ public class MenuScene
     {
         var panel = Panel(canvas, PanelID.OptionButtons, false);
         showReleaseNotesButton = Button(panel.gameObject, "ReleaseNotesButton", Add<ReleaseNotesButton>(panel.gameObject).ShowReleaseNotes);
+        settingsButton = Switcher(panel.gameObject, "SettingsButton", PanelID.Settings, "On");
         return panel;
+    }
+
+    /// <summary> A button firing one PanelNotifier transition of a_panel. </summary>
+    static Button Switcher(GameObject a_parent, string a_name, PanelID a_panel, string a_transition)
+    {
+        var button = Button(a_parent, a_name);
+        var notifier = SceneKit.Set(Add<PanelNotifier>(button.gameObject), "transitions",
+                                    new[] { new PanelNotifier.PanelTransition { panel = a_panel, transition = a_transition } });
+        button.onClick.AddListener(notifier.TransitionAll);
+        return button;
     }
 
     Panel Currency()
@@ -480,6 +498,22 @@ public class MenuScene
         SceneKit.Set(dialogue, "dialogues", new[] { "TIME FOR A REAL BATTLE! PLAY A 5V5 GAME WITH YOUR TEAM.", "YOU GOT A NEW ITEM! EQUIP IT ON YOUR BLOB." });
         dismissDialogueButton = Add<Button>((GameObject)SceneKit.Get(dialogue, "tapAnywhereToDismiss"));
         dismissDialogueButton.onClick.AddListener(dialogue.Dismiss);
+        return panel;
+    }
+
+    /// <summary>
+    /// Settings, opened from the option buttons: log out through the account panel's logout, and
+    /// reset the saved data.
+    /// </summary>
+    Panel Settings()
+    {
+        var panel = Panel(canvas, PanelID.Settings, false);
+        var go = panel.gameObject;
+        account = Make<AccountLoginPopup>("Account", go);
+        logoutButton = Button(go, "LogoutButton", account.OnLogoutButton);
+        resetSaveData = Add<ResetSaveData>(go);
+        resetButton = Button(go, "ResetButton", resetSaveData.ResetData);
+        closeSettingsButton = Switcher(go, "Close", PanelID.Settings, "Off");
         return panel;
     }
 

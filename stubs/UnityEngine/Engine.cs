@@ -364,7 +364,12 @@ namespace UnityEngine
         internal static void RequestScene(int index)
         {
             if (s_inStep || s_loading) s_pendingScene = index;
-            else LoadScene(index);
+            else
+            {
+                // As at a frame's end: objects already destroyed go before the next scene loads.
+                RunDestroyQueue();
+                LoadScene(index);
+            }
         }
 
         static void LoadScene(int index)
@@ -395,7 +400,9 @@ namespace UnityEngine
         internal static void Reset()
         {
             s_inStep = false;
-            foreach (var go in s_objects.ToArray()) if (go.transform.m_parent == null) DestroyNow(go);
+            // A second pass takes the objects that OnDestroy messages made (e.g. a service's runner).
+            for (int pass = 0; pass < 2; pass++)
+                foreach (var go in s_objects.ToArray()) if (go.transform.m_parent == null) DestroyNow(go);
             foreach (var so in s_scriptables.ToArray()) DestroyNow(so);
             EngineHost.RaiseResetting();
             s_objects.Clear();
