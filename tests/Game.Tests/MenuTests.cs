@@ -31,7 +31,7 @@ public class MenuTests : Game
         return art.weaponLocator.weaponArt.name + " " + ((Transform)SceneKit.Get(art, "spawnedHat"))?.name;
     }
 
-    /// <summary> The rows of a list, by the button a player taps. </summary>
+    /// <summary> The button a player taps on the row of a_list that a_which picks. </summary>
     static Button Row<T>(Component a_list, System.Func<T, bool> a_which) where T : Component =>
         a_list.GetComponentsInChildren<T>().First(a_which).GetComponent<Button>();
 
