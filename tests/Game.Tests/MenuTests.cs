@@ -243,7 +243,7 @@ public class MenuTests : Game
         Row<AbilityListItem>(a_menu.abilitySelection, r => (int)SceneKit.Get(r, "index") == (int)a_type - 1);
 
     [Fact]
-    public void AbilityChosenForASlotIsEquippedAndReadForTheNextMatch()
+    public void AbilityChosenForASlotIsEquippedAndTakenIntoTheNextMatch()
     {
         var menu = ToMenu(Returning);
         menu.navButtons[3].button.onClick.Invoke();
@@ -260,6 +260,11 @@ public class MenuTests : Game
         Assert.Equal((int)EAbilityType.Shield, SelectionMenuAbility.GetCurrentAbility(1));
         Assert.Equal((int)EAbilityType.Dash, SelectionMenuAbility.GetCurrentAbility(2));
         Assert.Contains("abilityChoice1\t5\n", PlayFabHost.accounts[PlayfabManager.instance.UserID].Data["PrefsInt"].Value);
+
+        menu.playOffline.onClick.Invoke();
+        Assert.True(EngineHost.RunUntil(() => PlayerController.localInstance != null, 15f), "no match");
+        Assert.Equal(EAbilityType.Shield, SceneKit.Get(PlayerController.localInstance, "ability1"));
+        Assert.Equal(EAbilityType.Dash, SceneKit.Get(PlayerController.localInstance, "ability2"));
     }
 
     [Fact]
