@@ -45,7 +45,8 @@ public class UIFriendInfoListElement : MonoBehaviour
 		friendButtons.SetActive(a_type == InfoType.FriendList);
 		requestButtons.SetActive(a_type == InfoType.FriendRequest);
 
-		bool online = a_status != ChatManager.UserStatus.OFFLINE;
+		// A friend who left the chat comes back as status 0, which is no member: offline too.
+		bool online = a_status >= ChatManager.UserStatus.ONLINE && a_status <= ChatManager.UserStatus.GAMING;
 		onlineIcon.SetActive(a_type == InfoType.FriendList && online);
 		if (a_type == InfoType.FriendRequest)
 		{

@@ -56,6 +56,10 @@ public class UIFriendsPanel : MonoBehaviour
 	/// </summary>
 	[SerializeField] Text addFriendInput;
 
+	// The statuses the list shows. Presence reaches FriendsManager from the chat, which tells only the
+	// ready room; this screen lists the friends again when one of them changed.
+	readonly Dictionary<string, ChatManager.UserStatus> shownStatus = new Dictionary<string, ChatManager.UserStatus>();
+
 	void Awake()
 	{
 		Instance = this;
@@ -77,6 +81,26 @@ public class UIFriendsPanel : MonoBehaviour
 		RefreshNotification();
 		RefreshMaxFriendsCount();
 		FriendRequestList.Refresh();
+	}
+
+	void Update()
+	{
+		List<GameFriendInfo> friends = FriendsManager.Instance.FriendsList;
+		bool changed = friends.Count != shownStatus.Count;
+		for (int i = 0; i < friends.Count && !changed; i++)
+		{
+			ChatManager.UserStatus status;
+			changed = !shownStatus.TryGetValue(friends[i].playfabID, out status) || status != friends[i].status;
+		}
+		if (changed)
+		{
+			shownStatus.Clear();
+			for (int i = 0; i < friends.Count; i++)
+			{
+				shownStatus[friends[i].playfabID] = friends[i].status;
+			}
+			FriendList.Refresh();
+		}
 	}
 
 	public void ShowRequests(bool a_showRequests)

@@ -10,7 +10,7 @@ using static SplashScene;
 /// </summary>
 public static class MenuPrefabs
 {
-    public static GameObject blob, lootBox, rewardCard, equipmentRow, skillRow, abilityRow, runeRow, friendRow;
+    public static GameObject blob, lootBox, rewardCard, equipmentRow, skillRow, abilityRow, runeRow, friendRow, inviteRow;
 
     public static void Register()
     {
@@ -49,7 +49,29 @@ public static class MenuPrefabs
         runeRow = Row<RuneListItem>("RuneRow", e => e.IconSelected);
         SceneKit.Set(runeRow.GetComponent<RuneListItem>(), "filledAlpha", 1f);
         SceneKit.Set(runeRow.GetComponent<RuneListItem>(), "emptyAlpha", 0.5f);
-        friendRow = Row<UIFriendInfoListElement>("FriendRow", null);
+        friendRow = FriendRow();
+        inviteRow = InviteRow();
+    }
+
+    /// <summary> A friends-screen row: remove under its friend buttons, accept and reject under its request buttons. </summary>
+    static GameObject FriendRow()
+    {
+        var row = Row<UIFriendInfoListElement>("FriendRow", null);
+        var element = row.GetComponent<UIFriendInfoListElement>();
+        Button((GameObject)SceneKit.Get(element, "friendButtons"), "Remove", element.RemoveFriend);
+        Button((GameObject)SceneKit.Get(element, "requestButtons"), "Accept", element.AcceptFriendRequest);
+        Button((GameObject)SceneKit.Get(element, "requestButtons"), "Reject", element.RejectFriendRequest);
+        return row;
+    }
+
+    /// <summary> A row of the ready room's friend list: the default picture, and the invite button. </summary>
+    static GameObject InviteRow()
+    {
+        var row = UIPrefab("FriendInviteRow");
+        var element = Add<FriendListElement>(row);
+        element.icon.sprite = Resources.Load<Sprite>("FriendIcon");
+        element.invite.AddComponent<Button>().onClick.AddListener(element.Invite);
+        return row;
     }
 
     /// <summary> A holder: the locator whose mesh container takes the item. </summary>

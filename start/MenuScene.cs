@@ -60,6 +60,8 @@ public class MenuScene
     public UIFriendInfoList friendList;
     public Button addFriendButton;
     public InviteDisplayUI invite;
+    public InviteFriendMenu inviteFriends;
+    public Button readyButton, leaveRoomButton;
     public NextRewardScreen nextReward;
     // chests
     public ChestRewardScreen chestScreen;
@@ -213,7 +215,7 @@ public class MenuScene
         var panel = Panel(canvas, PanelID.MainMenu, true, PanelID.OptionButtons);
         var go = panel.gameObject;
         play2v2 = Button(go, "Play2v2", menu.Play2v2);
-        play5v5 = Button(go, "Play5v5", menu.Play5v5);
+        play5v5 = Button(go, "Play5v5"); // opens the ready room: see Invite()
         play5v5.gameObject.AddComponent<PanelSwitchNotifier>();
         SceneKit.Set(menuManager, "Btn_5v5", play5v5);
         playFFA = Button(go, "PlayFFA", menu.PlayFreeForAll);
@@ -422,8 +424,22 @@ public class MenuScene
         invite = Add<InviteDisplayUI>(go);
         SceneKit.Set(invite, "podiumData", podiums);
         SceneKit.Set(invite, "podiumExtraData", extras);
-        ((Button)SceneKit.Get(invite, "statusButton")).onClick.AddListener(invite.ClickState);
-        ((Button)SceneKit.Get(invite, "backButton")).onClick.AddListener(invite.LeaveRoom);
+        readyButton = (Button)SceneKit.Get(invite, "statusButton");
+        readyButton.onClick.AddListener(invite.ClickState);
+        leaveRoomButton = (Button)SceneKit.Get(invite, "backButton");
+        leaveRoomButton.onClick.AddListener(invite.LeaveRoom);
+
+        inviteFriends = Make<InviteFriendMenu>("InviteFriends", go);
+        SceneKit.Set(inviteFriends, "friendListItem", MenuPrefabs.inviteRow);
+        var refresh = (Button)SceneKit.Get(inviteFriends, "refreshButton");
+        refresh.onClick.AddListener(inviteFriends.OnRefresh);
+
+        // The main menu's 5v5 button seats the player here as the host, then opens the room with the
+        // switch MenuManager.Click_5v5 uses for an invited player; the host's START plays the 5v5 game.
+        var to5v5 = play5v5.GetComponent<PanelSwitchNotifier>();
+        SceneKit.Set(to5v5, "panelsToEnable", new[] { PanelID.InviteRoom });
+        play5v5.onClick.AddListener(invite.AddSelfToReadyRoom);
+        play5v5.onClick.AddListener(to5v5.Switch);
         return panel;
     }
 

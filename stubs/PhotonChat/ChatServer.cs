@@ -52,8 +52,12 @@ namespace ExitGames.Client.Photon.Chat
         internal static void AddFriends(ChatClient client, string[] users)
         {
             foreach (string user in users)
-                if (user != null && client.friends.Add(user) && s_status.TryGetValue(user, out int status))
-                    client.Post(l => l.OnStatusUpdate(user, status, false, null));
+            {
+                if (user == null) continue;
+                client.friends.Add(user);
+                // the current status of one online comes at once, also when asked for again
+                if (s_status.TryGetValue(user, out int status)) client.Post(l => l.OnStatusUpdate(user, status, false, null));
+            }
         }
 
         internal static void SendPrivate(ChatClient from, string target, object message)
