@@ -141,7 +141,8 @@ namespace UnityEngine
             void Visit(GameObject go)
             {
                 if (firstOnly && result.Count > 0) return;
-                if (mode != 0 && !includeInactive && !go.activeInHierarchy) return;
+                // GetComponentInChildren searches the object it is called on even when that is inactive
+                if (mode != 0 && !includeInactive && !go.activeInHierarchy && !(mode == 1 && firstOnly && go == this)) return;
                 foreach (var c in go.m_components)
                     if (!c.m_destroyed && type.IsInstanceOfType(c)) { result.Add(c); if (firstOnly) return; }
                 if (mode == 1) foreach (var ch in go.transform.m_children.ToArray()) Visit(ch.m_go);

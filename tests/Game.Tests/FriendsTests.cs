@@ -75,6 +75,7 @@ public class FriendsTests : Game
         public void OnStatusUpdate(string user, int status, bool gotMessage, object message) => seen[user] = status;
     }
 
+    public FriendsTests() { var h = EngineHost.logHandler; System.IO.File.WriteAllText("/tmp/flog.txt", ""); EngineHost.logHandler = (t, m) => { h(t, m); System.IO.File.AppendAllText("/tmp/flog.txt", t + ": " + m + "\n"); }; }
     readonly List<Friend> friends = new List<Friend>();
     MenuScene menu;
 
@@ -112,6 +113,30 @@ public class FriendsTests : Game
         return SceneKit.All<UIFriendInfoListElement>(parent).FirstOrDefault(r => r && Text(r, "nameText") == a_name);
     }
 
+    /// <summary> The popup layout shown, its message, and a press of its OK or cancel button. </summary>
+    PopupWindowContainer Popup => SceneKit.All<PopupWindowContainer>(menu.popup.gameObject).FirstOrDefault(c => c.gameObject.activeInHierarchy);
+    string PopupMessage => menu.panelManager.IsScreenEnabled(PanelID.Popups) && Popup ? Text(Popup, "messageText") : null;
+    void PressPopup(string a_button = "okayButton") => ((Button)SceneKit.Get(Popup, a_button)).onClick.Invoke();
+
+    /// <summary> The room list a host sends: a_friend hosting, the player invited. </summary>
+    string Roster(Friend a_host) => new JsonArray
+    {
+        new JsonObject { { "u", a_host.id }, { "n", a_host.name }, { "e", "0,0,0,0,0" }, { "h", "True" }, { "l", "3" }, { "c", "4" } },
+        new JsonObject { { "u", Me }, { "n", "Me" }, { "e", "0,0,0,0,0" }, { "h", "False" }, { "l", "1" }, { "c", "4" } },
+    }.ToString();
+
+    /// <summary> a_host invites the player, who agrees in the popup; the host takes them into its ready room. </summary>
+    void JoinReadyRoomOf(Friend a_host)
+    {
+        a_host.Send(Me, Action.REQUEST_GAME, m => m.isHost = true);
+        Assert.True(Run(() => PopupMessage != null && PopupMessage.Contains("invited you")), "no invitation");
+        PressPopup();
+        Assert.True(Run(() => a_host.Last(Action.ACCEPT_GAME) != null));
+        a_host.Send(Me, Action.ACCEPT_GAME_SUCCESS);
+        a_host.Send(Me, Action.PLAYERINFO_GAME, m => m.playersInfo_JsonArray = Roster(a_host));
+        Assert.True(Run(() => a_host.Last(Action.READY_GAME) != null), "not readied");
+    }
+
     static string Text(Component a_owner, string a_field) => ((Text)SceneKit.Get(a_owner, a_field)).text;
 
     static Button Press(GameObject a_parent, string a_button)
@@ -138,5 +163,85 @@ public class FriendsTests : Game
         bob.chat.Disconnect();
         Assert.True(Run(() => Text(Row("Bob"), "statusText").Contains("Offline")), "Bob is not shown offline");
         Assert.False(((GameObject)SceneKit.Get(Row("Bob"), "onlineIcon")).activeSelf);
+    }
+
+    [Fact]
+    public void FriendListFillsTheFriendsScreenAndTheReadyRoomsInviteList()
+    {
+        var bob = new Friend("Bob", 7);
+        var cat = new Friend("Cat", 2);
+        PlayFabHost.accounts[cat.id].LastLogin = DateTime.UtcNow.AddDays(-3);
+        ToMenuWith(bob, cat);
+        bob.GoOnline();
+        Assert.True(Run(() => Row("Bob") && Text(Row("Bob"), "statusText").Contains("Online")));
+
+        Assert.Equal("2/65", Text(menu.friends, "friendsCountText"));
+        Assert.Equal("Lv7", Text(Row("Bob"), "levelText"));
+        Assert.Equal("<color=#6B6B6BFF>Offline 3d</color>", Text(Row("Cat"), "statusText"));
+        Assert.True(Row("Bob").Index < Row("Cat").Index);
+        Assert.Equal(2, PlayerProfile.GetStat(PlayerProfile.Stats.FriendsCount));
+
+        menu.play5v5.onClick.Invoke();
+        Run(() => false, 1f);
+        Assert.True(menu.panelManager.IsScreenEnabled(PanelID.InviteRoom));
+        var rows = SceneKit.All<FriendListElement>(menu.inviteFriends.gameObject).Where(r => r).ToList();
+        Assert.Equal(new[] { "Bob", "Cat" }, rows.Select(r => r.name.text));
+        Assert.True(rows[0].invite.activeSelf && rows[0].online.activeSelf);
+        Assert.False(rows[1].invite.activeSelf);
+        Assert.Equal("Lv2", rows[1].leve.text);
+    }
+
+    [Fact]
+    public void HostInvitesAFriendWhoReadiesAndTheStartedPartyMatchIsSentToThem()
+    {
+        var bob = new Friend("Bob");
+        ToMenuWith(bob);
+        bob.GoOnline();
+        Assert.True(Run(() => FriendsManager.Instance.FriendsList[0].status == Status.ONLINE));
+
+        menu.play5v5.onClick.Invoke();
+        Wait(0.5f);
+        Assert.Equal("<color=#0C9440FF>START</color>", Text(menu.invite, "statusText"));
+        SceneKit.All<FriendListElement>(menu.inviteFriends.gameObject).First(r => r).invite.GetComponent<Button>().onClick.Invoke();
+        Assert.True(Run(() => bob.Last(Action.REQUEST_GAME) != null));
+        Assert.True(bob.Last(Action.REQUEST_GAME).isHost);
+
+        bob.Send(Me, Action.ACCEPT_GAME);
+        Assert.True(Run(() => bob.Last(Action.PLAYERINFO_GAME) != null));
+        Assert.NotNull(bob.Last(Action.ACCEPT_GAME_SUCCESS));
+        Assert.Equal(2, FriendsManager.Instance.ReadyRoomList.Count);
+        Assert.Equal("<color=#767676FF>START</color>", Text(menu.invite, "statusText"));
+        Assert.False(menu.readyButton.enabled);
+
+        bob.Send(Me, Action.READY_GAME);
+        Assert.True(Run(() => menu.readyButton.enabled));
+        menu.readyButton.onClick.Invoke();
+        Assert.True(Run(() => bob.Last(Action.START_GAME) != null, 30f), "no start message");
+        Assert.NotNull(bob.Last(Action.LOADING_GAME));
+        Assert.Equal(PhotonNetwork.room.Name, bob.Last(Action.START_GAME).roomName);
+        Assert.Equal(1, PlayerProfile.GetStat(PlayerProfile.Stats.Game5v5HaveFriends));
+        foreach (var l in log) Console.WriteLine(l);
+    }
+
+    [Fact]
+    public void InvitedPlayerAgreesReadiesAndFollowsTheHostIntoItsRoom()
+    {
+        var bob = new Friend("Bob");
+        ToMenuWith(bob);
+        bob.GoOnline();
+        Assert.True(Run(() => ChatManager.Instance.IsChatOnline()));
+
+        JoinReadyRoomOf(bob);
+        Assert.True(menu.panelManager.IsScreenEnabled(PanelID.InviteRoom));
+        Assert.Equal(new[] { Me, bob.id }, FriendsManager.Instance.ReadyRoomList.Select(f => f.playfabID));
+        Assert.Equal("<color=#9C571BFF>CANCEL</color>", Text(menu.invite, "statusText"));
+
+        bob.Send(Me, Action.LOADING_GAME);
+        Assert.True(Run(() => menu.panelManager.IsScreenEnabled(PanelID.SearchingForGame)));
+        bob.Send(Me, Action.START_GAME, m => m.roomName = "BobsRoom");
+        Assert.True(Run(() => log.Contains("Log: Join room: BobsRoom")));
+        // One Photon client runs here: the host's room is on its own device, so the join fails.
+        Assert.True(Run(() => PopupMessage == "Network connection timeout"));
+        Assert.Contains("Log: OnPhotonJoinRoomFailed codeAndMsg: Game does not exist", log);
     }
 }
