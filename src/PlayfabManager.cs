@@ -652,14 +652,8 @@ public class PlayfabManager : MonoBehaviour
 
     public void AcceptFriendRequest(string a_playfabId, Action<bool, string> a_onComplete)
     {
-        CallFriendFunction("AcceptFriendRequest", a_playfabId, null, a_onComplete, () =>
-        {
-            if (ChatManager.Instance != null)
-            {
-                ChatManager.Instance.AcceptFriendRequest(a_playfabId);
-            }
-            RefreshFriendList();
-        });
+        // The friends screen tells the new friend over the chat and refreshes the list.
+        CallFriendFunction("AcceptFriendRequest", a_playfabId, null, a_onComplete, null);
     }
 
     public void RejectFriendRequest(string a_playfabId, Action<bool, string> a_onComplete)

@@ -12,6 +12,12 @@ public class KTAccountManager
     public static string gameUserId;
     public static int userProfileLocks;
 
+    // forgotten on EngineHost.Reset
+    static KTAccountManager()
+    {
+        UnityEngine.EngineHost.Resetting += () => { loginStatusChangeDelegate = null; loginDelegate = null; updateProfileDelegate = null; gameUserId = null; };
+    }
+
     public static void SetLoginStatusChangeDelegate(KTLoginStatusChangeDelegate a_delegate) { loginStatusChangeDelegate = a_delegate; }
 
     public static void LoginWithGameUser(string a_gameUserId, KTLoginDelegate a_delegate)

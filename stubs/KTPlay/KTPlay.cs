@@ -26,6 +26,20 @@ public class KTPlay
     public static KTPlayDeepLinkDelegate deepLinkDelegate;
     public static System.Collections.Generic.Dictionary<string, KTPlayInterstitialNotificationDelegate> interstitialNotificationDelegates = new System.Collections.Generic.Dictionary<string, KTPlayInterstitialNotificationDelegate>();
 
+    // what the game registered is forgotten on EngineHost.Reset
+    static KTPlay()
+    {
+        UnityEngine.EngineHost.Resetting += () =>
+        {
+            viewDidAppearDelegate = viewDidDisappearDelegate = soundStartDelegate = soundStopDelegate = null;
+            didDispatchRewardsDelegate = null;
+            activityStatusChangedDelegate = null;
+            availabilityChangedDelegate = null;
+            deepLinkDelegate = null;
+            interstitialNotificationDelegates.Clear();
+        };
+    }
+
     public static void SetViewDidAppearDelegate(KTPlayDelegate a_delegate) { viewDidAppearDelegate = a_delegate; }
     public static void SetViewDidDisappearDelegate(KTPlayDelegate a_delegate) { viewDidDisappearDelegate = a_delegate; }
     public static void SetSoundStartDelegate(KTPlayDelegate a_delegate) { soundStartDelegate = a_delegate; }

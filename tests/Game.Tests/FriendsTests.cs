@@ -7,6 +7,7 @@ using PlayFab.ClientModels;
 using PlayFab.Json;
 using UnityEngine;
 using UnityEngine.UI;
+using Warrior.Ability;
 using Xunit;
 using Status = ChatManager.UserStatus;
 using Action = Message.ActionType;
@@ -44,11 +45,20 @@ public class FriendsTests : Game
             chat.AddFriends(PlayFabHost.accounts[id].Friends.ToArray());
         }
 
-        public void Send(string a_to, Action a_action, Action<Message> a_fill = null)
+        public Dictionary<string, string> Send(string a_to, Action a_action, Action<Message> a_fill = null)
         {
-            var message = new Message { action = a_action, userID = id, userName = name, equip = "0,0,0,0,0", level = 3, eloRating = 1000 };
+            var message = new Message { action = a_action, userID = id, targetID = a_to, userName = name, equip = "0,0,0,0,0", level = 3, eloRating = 1000 };
             a_fill?.Invoke(message);
             chat.SendPrivateMessage(a_to, message.ToDictionary());
+            return message.ToDictionary();
+        }
+
+        /// <summary> A friend request as the game sends one: the cloud-script function, then the chat message. </summary>
+        public void AskToBeFriends(string a_to)
+        {
+            var json = new JsonObject();
+            foreach (var field in Send(a_to, Action.REQUEST_FRIEND)) json.Add(field.Key, field.Value);
+            Cloud("SendFriendRequest", a_to, json);
         }
 
         /// <summary> Runs a PlayFab cloud-script friend function as this friend. </summary>
@@ -75,26 +85,25 @@ public class FriendsTests : Game
         public void OnStatusUpdate(string user, int status, bool gotMessage, object message) => seen[user] = status;
     }
 
-    public FriendsTests() { var h = EngineHost.logHandler; System.IO.File.WriteAllText("/tmp/flog.txt", ""); EngineHost.logHandler = (t, m) => { h(t, m); System.IO.File.AppendAllText("/tmp/flog.txt", t + ": " + m + "\n"); }; }
     readonly List<Friend> friends = new List<Friend>();
     MenuScene menu;
 
     string Me => PlayfabManager.instance.UserID;
 
-    /// <summary> Boots to the menu as a returning player already befriended with a_friends. </summary>
-    MenuScene ToMenuWith(params Friend[] a_friends)
+    /// <summary> Boots to the menu as a returning player (befriended with a_friends when a_befriended) whose chat is on. </summary>
+    void ToMenuWith(bool a_befriended, params Friend[] a_friends)
     {
         friends.AddRange(a_friends);
         menu = ToMenu(a_account =>
         {
             PlayedTutorial(a_account);
-            foreach (var friend in a_friends)
+            foreach (var friend in a_friends.Where(_ => a_befriended))
             {
                 a_account.Friends.Add(friend.id);
                 PlayFabHost.accounts[friend.id].Friends.Add(a_account.PlayFabId);
             }
         });
-        return menu;
+        Assert.True(Run(() => ChatManager.Instance.IsChatOnline()), "the chat did not connect");
     }
 
     /// <summary> Runs frames, servicing the friends' chat clients, until a_done (false after a_seconds). </summary>
@@ -113,17 +122,19 @@ public class FriendsTests : Game
         return SceneKit.All<UIFriendInfoListElement>(parent).FirstOrDefault(r => r && Text(r, "nameText") == a_name);
     }
 
-    /// <summary> The popup layout shown, its message, and a press of its OK or cancel button. </summary>
+    /// <summary> The popup layout shown, its message, and a press of its OK button. </summary>
     PopupWindowContainer Popup => SceneKit.All<PopupWindowContainer>(menu.popup.gameObject).FirstOrDefault(c => c.gameObject.activeInHierarchy);
     string PopupMessage => menu.panelManager.IsScreenEnabled(PanelID.Popups) && Popup ? Text(Popup, "messageText") : null;
-    void PressPopup(string a_button = "okayButton") => ((Button)SceneKit.Get(Popup, a_button)).onClick.Invoke();
+    void PressPopup() => ((Button)SceneKit.Get(Popup, "okayButton")).onClick.Invoke();
 
-    /// <summary> The room list a host sends: a_friend hosting, the player invited. </summary>
-    string Roster(Friend a_host) => new JsonArray
+    /// <summary> The room list a host sends: a_host hosting, the player invited. </summary>
+    string Roster(Friend a_host) => new JsonArray { Seat(a_host.id, a_host.name, true), Seat(Me, "Me", false) }.ToString();
+
+    static JsonObject Seat(string a_id, string a_name, bool a_host) => new JsonObject
     {
-        new JsonObject { { "u", a_host.id }, { "n", a_host.name }, { "e", "0,0,0,0,0" }, { "h", "True" }, { "l", "3" }, { "c", "4" } },
-        new JsonObject { { "u", Me }, { "n", "Me" }, { "e", "0,0,0,0,0" }, { "h", "False" }, { "l", "1" }, { "c", "4" } },
-    }.ToString();
+        { MessageKey.userID, a_id }, { MessageKey.userName, a_name }, { MessageKey.equip, "0,0,0,0,0" },
+        { MessageKey.isHost, a_host.ToString() }, { MessageKey.level, "3" }, { MessageKey.userStatus, ((int)Status.UNREADY_GAME).ToString() },
+    };
 
     /// <summary> a_host invites the player, who agrees in the popup; the host takes them into its ready room. </summary>
     void JoinReadyRoomOf(Friend a_host)
@@ -139,18 +150,13 @@ public class FriendsTests : Game
 
     static string Text(Component a_owner, string a_field) => ((Text)SceneKit.Get(a_owner, a_field)).text;
 
-    static Button Press(GameObject a_parent, string a_button)
-    {
-        var button = a_parent.GetComponentsInChildren<Button>(true).First(b => b.name == a_button);
-        button.onClick.Invoke();
-        return button;
-    }
+    static void Press(GameObject a_row, string a_button) => a_row.GetComponentsInChildren<Button>(true).First(b => b.name == a_button).onClick.Invoke();
 
     [Fact]
     public void ChatConnectsAfterLoginAndFriendPresenceReachesTheLists()
     {
         var bob = new Friend("Bob");
-        ToMenuWith(bob);
+        ToMenuWith(true, bob);
         bob.GoOnline();
 
         Assert.True(Run(() => Row("Bob") && Text(Row("Bob"), "statusText").Contains("Online")), "Bob is not shown online");
@@ -171,7 +177,7 @@ public class FriendsTests : Game
         var bob = new Friend("Bob", 7);
         var cat = new Friend("Cat", 2);
         PlayFabHost.accounts[cat.id].LastLogin = DateTime.UtcNow.AddDays(-3);
-        ToMenuWith(bob, cat);
+        ToMenuWith(true, bob, cat);
         bob.GoOnline();
         Assert.True(Run(() => Row("Bob") && Text(Row("Bob"), "statusText").Contains("Online")));
 
@@ -195,7 +201,7 @@ public class FriendsTests : Game
     public void HostInvitesAFriendWhoReadiesAndTheStartedPartyMatchIsSentToThem()
     {
         var bob = new Friend("Bob");
-        ToMenuWith(bob);
+        ToMenuWith(true, bob);
         bob.GoOnline();
         Assert.True(Run(() => FriendsManager.Instance.FriendsList[0].status == Status.ONLINE));
 
@@ -227,9 +233,8 @@ public class FriendsTests : Game
     public void InvitedPlayerAgreesReadiesAndFollowsTheHostIntoItsRoom()
     {
         var bob = new Friend("Bob");
-        ToMenuWith(bob);
+        ToMenuWith(true, bob);
         bob.GoOnline();
-        Assert.True(Run(() => ChatManager.Instance.IsChatOnline()));
 
         JoinReadyRoomOf(bob);
         Assert.True(menu.panelManager.IsScreenEnabled(PanelID.InviteRoom));
@@ -243,5 +248,176 @@ public class FriendsTests : Game
         // One Photon client runs here: the host's room is on its own device, so the join fails.
         Assert.True(Run(() => PopupMessage == "Network connection timeout"));
         Assert.Contains("Log: OnPhotonJoinRoomFailed codeAndMsg: Game does not exist", log);
+    }
+
+    [Fact]
+    public void AddingFromTheEndOfRoundRowReachesTheFriendWhoseAcceptReachesTheList()
+    {
+        var bob = new Friend("Bob");
+        ToMenuWith(false, bob);
+        bob.GoOnline();
+        // The end-of-round row as the match's end screen holds it: its first add object is the button.
+        var entry = SceneKit.Make<EORScoreboardEntry>("EORScoreboardEntry", menu.canvas);
+        var add = (GameObject)SceneKit.Get(entry, "AddbuttonObjOne");
+        add.AddComponent<Button>().onClick.AddListener(entry.AddFriend);
+        entry.Populate(new GameEndedPopup.EORPlayerData(false, 1, "Bob", EAbilityType.Dash, EAbilityType.Heal, new List<SkillType>(), 2, 1, 30, 0, 0, 0, 0, 0, bob.id));
+        Assert.True(add.activeSelf);
+
+        add.GetComponent<Button>().onClick.Invoke();
+        Assert.True(Run(() => bob.Last(Action.REQUEST_FRIEND) != null && ((GameObject)SceneKit.Get(entry, "AddbuttonObjTwo")).activeSelf));
+        Assert.False(add.activeSelf);
+        Assert.Equal(PlayfabManager.instance.UserDisplayName, bob.Last(Action.REQUEST_FRIEND).userName);
+        Assert.Equal(Me, (string)PlayFabHost.accounts[bob.id].FriendRequests[Me]["u"]);
+
+        bob.Cloud("AcceptFriendRequest", Me);
+        bob.Send(Me, Action.ACCEPT_FRIEND);
+        Assert.True(Run(() => Row("Bob")), "Bob is not in the list");
+        Assert.Equal("1/65", Text(menu.friends, "friendsCountText"));
+    }
+
+    [Fact]
+    public void FriendsRequestAcceptedOnTheFriendsScreenThenRemoved()
+    {
+        var bob = new Friend("Bob");
+        ToMenuWith(false, bob);
+        bob.GoOnline();
+        bob.AskToBeFriends(Me);
+        Assert.True(Run(() => Row("Bob", true)), "no request row");
+        Assert.Equal("WANTS TO BE YOUR FRIEND", Text(Row("Bob", true), "statusText"));
+        Assert.True(((GameObject)SceneKit.Get(menu.friends, "requestNotification")).activeSelf);
+
+        Press(Row("Bob", true).gameObject, "Accept");
+        Assert.True(Run(() => Row("Bob") && !Row("Bob", true)), "Bob did not become a friend");
+        Assert.Contains(Me, PlayFabHost.accounts[bob.id].Friends);
+        Assert.Single(bob.got, m => m.action == Action.ACCEPT_FRIEND);
+
+        Press(Row("Bob").gameObject, "Remove");
+        Assert.True(Run(() => bob.Last(Action.REMOVE_FRIEND) != null && !Row("Bob")));
+        Assert.Empty(PlayFabHost.accounts[bob.id].Friends);
+        Assert.Empty(FriendsManager.Instance.FriendsList);
+        Assert.Equal("0/65", Text(menu.friends, "friendsCountText"));
+    }
+
+    [Fact]
+    public void RejectedRequestIsGoneAndTheFriendLimitStopsAcceptingAndAdding()
+    {
+        var bob = new Friend("Bob");
+        var cat = new Friend("Cat");
+        ToMenuWith(false, bob, cat);
+        bob.GoOnline();
+        cat.GoOnline();
+        bob.AskToBeFriends(Me);
+        cat.AskToBeFriends(Me);
+        Assert.True(Run(() => Row("Bob", true) && Row("Cat", true)));
+
+        Press(Row("Bob", true).gameObject, "Reject");
+        Assert.True(Run(() => !Row("Bob", true)));
+        Assert.False(PlayFabHost.accounts[Me].FriendRequests.ContainsKey(bob.id));
+
+        FriendsManager.Instance.MAX_FRIEND_COUNT = 0;
+        Press(Row("Cat", true).gameObject, "Accept");
+        Run(() => false, 0.5f);
+        Assert.Equal("Friends have reached the upper limit", Text(menu.friends, "tipText"));
+        Assert.True(Row("Cat", true));
+        Assert.Empty(PlayFabHost.accounts[Me].Friends);
+
+        ((Text)SceneKit.Get(menu.friends, "addFriendInput")).text = bob.id;
+        menu.addFriendButton.onClick.Invoke();
+        Assert.Equal("Friends have reached the upper limit", Text(menu.friends, "tipText"));
+        Assert.Empty(PlayFabHost.accounts[bob.id].FriendRequests);
+    }
+
+    [Fact]
+    public void InviteeCancelsReadiesAndLeavesAndIsSentBackWhenTheHostLeaves()
+    {
+        var bob = new Friend("Bob");
+        ToMenuWith(true, bob);
+        bob.GoOnline();
+        JoinReadyRoomOf(bob);
+
+        menu.readyButton.onClick.Invoke();
+        Assert.True(Run(() => bob.Last(Action.UNREADY_GAME) != null));
+        Assert.Equal("<color=#0C9440FF>READY</color>", Text(menu.invite, "statusText"));
+        Assert.True(menu.leaveRoomButton.gameObject.activeSelf);
+        menu.readyButton.onClick.Invoke();
+        Assert.Equal("<color=#767676FF>CANCEL(3)</color>", Text(menu.invite, "statusText"));
+        Assert.False(menu.readyButton.enabled || menu.leaveRoomButton.gameObject.activeSelf);
+        Assert.True(Run(() => menu.readyButton.enabled));
+        Assert.Equal("<color=#9C571BFF>CANCEL</color>", Text(menu.invite, "statusText"));
+
+        menu.readyButton.onClick.Invoke();
+        menu.leaveRoomButton.onClick.Invoke();
+        Assert.True(Run(() => bob.Last(Action.LEAVE_GAME) != null && !menu.panelManager.IsScreenEnabled(PanelID.InviteRoom)));
+        Assert.True(menu.panelManager.IsScreenEnabled(PanelID.MainMenu));
+
+        bob.got.Clear();
+        JoinReadyRoomOf(bob);
+        bob.Send(Me, Action.LEAVE_GAME);
+        Assert.True(Run(() => PopupMessage == "Sorry,Host has left the room."));
+        Assert.False(menu.panelManager.IsScreenEnabled(PanelID.InviteRoom));
+        Assert.Empty(FriendsManager.Instance.ReadyRoomList);
+    }
+
+    [Fact]
+    public void AFullRoomTurnsTheNextFriendAwayAndAnInviteeTurnedAwayIsTold()
+    {
+        var crowd = Enumerable.Range(0, 5).Select(i => new Friend("Friend" + i)).ToArray();
+        ToMenuWith(false, crowd);
+        foreach (var friend in crowd) friend.GoOnline();
+        menu.play5v5.onClick.Invoke();
+        foreach (var friend in crowd.Take(4)) friend.Send(Me, Action.ACCEPT_GAME);
+        Assert.True(Run(() => FriendsManager.Instance.ReadyRoomList.Count == 5));
+        crowd[4].Send(Me, Action.ACCEPT_GAME);
+        Assert.True(Run(() => crowd[4].Last(Action.ACCEPT_GAME_FAIL) != null));
+        Assert.Equal(5, FriendsManager.Instance.ReadyRoomList.Count);
+
+        menu.leaveRoomButton.onClick.Invoke();
+        Assert.True(Run(() => crowd.Take(4).All(f => f.Last(Action.LEAVE_GAME) != null) && !menu.panelManager.IsScreenEnabled(PanelID.InviteRoom)));
+        crowd[4].Send(Me, Action.REQUEST_GAME, m => m.isHost = true);
+        Assert.True(Run(() => PopupMessage != null && PopupMessage.Contains("invited you")));
+        PressPopup();
+        Assert.True(Run(() => crowd[4].Last(Action.ACCEPT_GAME) != null));
+        crowd[4].Send(Me, Action.ACCEPT_GAME_FAIL);
+        Assert.True(Run(() => PopupMessage == "Sorry, the room is full!"));
+        Assert.Empty(FriendsManager.Instance.ReadyRoomList);
+    }
+
+    [Fact]
+    public void FriendAvatarsAskFacebookWhereNobodyIsSignedInAndRowsKeepTheirPicture()
+    {
+        var bob = new Friend("Bob", 1, "10001");
+        var cat = new Friend("Cat");
+        ToMenuWith(true, bob, cat);
+        bob.GoOnline();
+        cat.GoOnline();
+        Assert.True(Run(() => Row("Bob") && Row("Cat")));
+        Assert.Contains("Error: " + Facebook.Unity.FB.notSignedInError + ": for friend 10001", log);
+        Assert.Null(((Image)SceneKit.Get(Row("Bob"), "avatarImage")).sprite);
+
+        log.Clear();
+        menu.play5v5.onClick.Invoke();
+        Wait(0.5f);
+        var rows = SceneKit.All<FriendListElement>(menu.inviteFriends.gameObject).Where(r => r).ToDictionary(r => r.name.text);
+        Assert.Contains("Error: " + Facebook.Unity.FB.notSignedInError + ": for friend 10001", log);
+        Assert.Same(MenuPrefabs.inviteRow.GetComponent<FriendListElement>().icon.sprite, rows["Bob"].icon.sprite);
+        Assert.Equal("icon", rows["Cat"].icon.sprite.name);
+    }
+
+    [Fact]
+    public void KTPlayCommunityHasTheGamesDelegatesAndShowsNothing()
+    {
+        ToMenuWith(false);
+        Assert.NotNull(KTPlay.viewDidAppearDelegate);
+        Assert.NotNull(KTPlay.didDispatchRewardsDelegate);
+        Assert.NotNull(KTPlay.deepLinkDelegate);
+        Assert.True(KTPlay.interstitialNotificationDelegates.ContainsKey("fdasf"));
+
+        KTAccountManager.loginStatusChangeDelegate(true, new KTUser { userId = "kt-7", nickname = "Ann" });
+        Assert.Contains("Log: [------Unity------] SetLoginStatusChangeDelegate, user.userId = kt-7", log);
+        var panels = menu.panelManager.panels.Where(p => p && p.gameObject.activeSelf).ToList();
+        KTPlayManager.ShowKTPlay();
+        KTPlayManager.ShowKTPlayInterstital();
+        Wait(0.5f);
+        Assert.Equal(panels, menu.panelManager.panels.Where(p => p && p.gameObject.activeSelf));
     }
 }
