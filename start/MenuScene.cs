@@ -434,12 +434,11 @@ public class MenuScene
         var refresh = (Button)SceneKit.Get(inviteFriends, "refreshButton");
         refresh.onClick.AddListener(inviteFriends.OnRefresh);
 
-        // The main menu's 5v5 button seats the player here as the host, then opens the room with the
-        // switch MenuManager.Click_5v5 uses for an invited player; the host's START plays the 5v5 game.
-        var to5v5 = play5v5.GetComponent<PanelSwitchNotifier>();
-        SceneKit.Set(to5v5, "panelsToEnable", new[] { PanelID.InviteRoom });
+        // The main menu's 5v5 button seats the player here as the host, then opens the room through
+        // MenuManager.Click_5v5 (its switch also brings an invited player here); START plays the 5v5 game.
+        SceneKit.Set(play5v5.GetComponent<PanelSwitchNotifier>(), "panelsToEnable", new[] { PanelID.InviteRoom });
         play5v5.onClick.AddListener(invite.AddSelfToReadyRoom);
-        play5v5.onClick.AddListener(to5v5.Switch);
+        play5v5.onClick.AddListener(menuManager.Click_5v5);
         return panel;
     }
 

@@ -6,6 +6,7 @@ using PlayFab;
 using PlayFab.ClientModels;
 using PlayFab.Json;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Warrior.Ability;
 using Xunit;
@@ -226,7 +227,7 @@ public class FriendsTests : Game
         Assert.NotNull(bob.Last(Action.LOADING_GAME));
         Assert.Equal(PhotonNetwork.room.Name, bob.Last(Action.START_GAME).roomName);
         Assert.Equal(1, PlayerProfile.GetStat(PlayerProfile.Stats.Game5v5HaveFriends));
-        foreach (var l in log) Console.WriteLine(l);
+        Assert.True(Run(() => SceneManager.GetActiveScene().name == "Match5v5"), "the party match did not start");
     }
 
     [Fact]

@@ -27,6 +27,7 @@ public class MatchmakingTests : Game
         var menu = a_mode == Mode.TEAM_5V5_TUTORIAL ? Menu(PlayerProfile.TutorialStates.HasEquippedItem) : Menu();
         int coins = Inventory.currencies.Get(Inventory.CurrencyTypes.Coins);
         (a_mode == Mode.TEAM_2V2 ? menu.play2v2 : a_mode == Mode.TEAM_5V5 ? menu.play5v5 : a_mode == Mode.OFFLINE_BOTS ? menu.playOffline : menu.playFFA).onClick.Invoke();
+        if (a_mode == Mode.TEAM_5V5) menu.readyButton.onClick.Invoke(); // 5v5 opens the ready room, whose host starts the game
         bool online = a_mode != Mode.OFFLINE_BOTS && a_mode != Mode.TEAM_5V5_TUTORIAL;
         Assert.Equal(online, menu.panelManager.IsScreenEnabled(PanelID.SearchingForGame));
         Assert.True(EngineHost.RunUntil(() => Scene == a_scene, 15f), "no match scene");
@@ -120,7 +121,9 @@ public class MatchmakingTests : Game
     [Fact]
     public void TheHostIsTheDeviceWithTheBestScore()
     {
-        Menu().play5v5.onClick.Invoke();
+        var menu = Menu();
+        menu.play5v5.onClick.Invoke();
+        menu.readyButton.onClick.Invoke();
         Assert.True(EngineHost.RunUntil(() => Scene == "Match5v5" && PhotonGameController.instance.isGamePlaying, 30f));
         int score = (int)PhotonNetwork.player.CustomProperties["hostScore"];
         Assert.InRange(score, 29, 31);
