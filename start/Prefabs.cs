@@ -253,6 +253,9 @@ public static class Prefabs
         Set(scoreboardEntry.GetComponent<HUDScoreboardEntry>(), "moveCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
         eorEntry = Ui<EORScoreboardEntry>("EORScoreboardEntry");
         eorEntry.AddComponent<Button>().onClick.AddListener(eorEntry.GetComponent<EORScoreboardEntry>().OnSelect);
+        // another player's row: its first add object is the button that sends a friend request
+        var addFriend = (GameObject)SceneKit.Get(eorEntry.GetComponent<EORScoreboardEntry>(), "AddbuttonObjOne");
+        addFriend.AddComponent<Button>().onClick.AddListener(eorEntry.GetComponent<EORScoreboardEntry>().AddFriend);
         medalUI = Ui<SingleMedalUI>("MedalUI");
         Animated(((Animator)SceneKit.Get(medalUI.GetComponent<SingleMedalUI>(), "animator")).gameObject);
         Set(medalUI.GetComponent<SingleMedalUI>(), "root", medalUI);

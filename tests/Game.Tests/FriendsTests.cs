@@ -257,10 +257,9 @@ public class FriendsTests : Game
         var bob = new Friend("Bob");
         ToMenuWith(false, bob);
         bob.GoOnline();
-        // The end-of-round row as the match's end screen holds it: its first add object is the button.
-        var entry = SceneKit.Make<EORScoreboardEntry>("EORScoreboardEntry", menu.canvas);
+        // A row of the match's end screen, from the prefab the screen fills its list with.
+        var entry = UnityEngine.Object.Instantiate(Prefabs.eorEntry, menu.canvas.transform).GetComponent<EORScoreboardEntry>();
         var add = (GameObject)SceneKit.Get(entry, "AddbuttonObjOne");
-        add.AddComponent<Button>().onClick.AddListener(entry.AddFriend);
         entry.Populate(new GameEndedPopup.EORPlayerData(false, 1, "Bob", EAbilityType.Dash, EAbilityType.Heal, new List<SkillType>(), 2, 1, 30, 0, 0, 0, 0, 0, bob.id));
         Assert.True(add.activeSelf);
 
