@@ -68,13 +68,13 @@ public class PlayfabManager : MonoBehaviour
         DontDestroyOnLoad(gameObject);
     }
 
+    /// <summary>
+    /// The instance is kept until the next copy wakes: after a logout the menu's teardown still
+    /// saves through it (unsigned, so the request fails).
+    /// </summary>
     void OnDestroy()
     {
         Inventory.currencies.amountIncreasedEvent -= OnCurrencyIncreased;
-        if (instance == this)
-        {
-            instance = null;
-        }
     }
 
     void OnApplicationQuit()
@@ -654,14 +654,8 @@ public class PlayfabManager : MonoBehaviour
 
     public void AcceptFriendRequest(string a_playfabId, Action<bool, string> a_onComplete)
     {
-        CallFriendFunction("AcceptFriendRequest", a_playfabId, null, a_onComplete, () =>
-        {
-            if (ChatManager.Instance != null)
-            {
-                ChatManager.Instance.AcceptFriendRequest(a_playfabId);
-            }
-            RefreshFriendList();
-        });
+        // The friends screen tells the new friend over the chat and refreshes the list.
+        CallFriendFunction("AcceptFriendRequest", a_playfabId, null, a_onComplete, null);
     }
 
     public void RejectFriendRequest(string a_playfabId, Action<bool, string> a_onComplete)

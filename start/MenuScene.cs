@@ -32,6 +32,7 @@ public class MenuScene
     public UIMainNavButton[] navButtons;
     // main menu
     public Button play2v2, play5v5, playFFA, playOffline;
+    public Button[] gameModeHelpButtons;
     public FreeChestButton freeChestButton;
     public ProfileNameUI profileName;
     // currency bar
@@ -65,6 +66,8 @@ public class MenuScene
     public UIFriendInfoList friendList;
     public Button addFriendButton;
     public InviteDisplayUI invite;
+    public InviteFriendMenu inviteFriends;
+    public Button readyButton, leaveRoomButton;
     public NextRewardScreen nextReward;
     // chests
     public ChestRewardScreen chestScreen;
@@ -81,6 +84,10 @@ public class MenuScene
     public Button cancelSearchButton;
     public ReleaseNotesHandler releaseNotes;
     public Button showReleaseNotesButton, closeReleaseNotesButton;
+    // settings: log out, reset the saved data
+    public AccountLoginPopup account;
+    public ResetSaveData resetSaveData;
+    public Button settingsButton, closeSettingsButton, logoutButton, resetButton;
 
     public static void Register()
     {
@@ -111,7 +118,7 @@ public class MenuScene
         {
             Profile(), Equipment(), MainMenu(), Upgrades(), Friends(), Navigation(), OptionButtons(), Currency(),
             AbilitySelect(), RuneSelect(), Chest(), FreeChest(), Invite(), NextReward(), SetNickNamePanel(), SearchingForGame(),
-            ReleaseNotes(), Dialogue(), PopupPanel(), Panel(canvas, PanelID.SpinningAnimator, false),
+            ReleaseNotes(), Dialogue(), PopupPanel(), Panel(canvas, PanelID.SpinningAnimator, false), Settings(),
         };
         panels.Add(Achievements());
         Sound(panels.Find(p => p.id == PanelID.OptionButtons).gameObject);
@@ -169,15 +176,6 @@ public class MenuScene
         return all;
     }
 
-    /// <summary> a_button also fires a PanelNotifier transition of a_panel, as the inspector wires one. </summary>
-    static Button Notify(Button a_button, PanelID a_panel, string a_transition)
-    {
-        var notifier = SceneKit.Set(Add<PanelNotifier>(a_button.gameObject), "transitions",
-                                    new[] { new PanelNotifier.PanelTransition { panel = a_panel, transition = a_transition } });
-        a_button.onClick.AddListener(notifier.TransitionAll);
-        return a_button;
-    }
-
     static T[] Objects<T>(Component[] a_components) where T : Object
     {
         var all = new T[a_components.Length];
@@ -229,7 +227,7 @@ public class MenuScene
         var panel = Panel(canvas, PanelID.MainMenu, true, PanelID.OptionButtons);
         var go = panel.gameObject;
         play2v2 = Button(go, "Play2v2", menu.Play2v2);
-        play5v5 = Button(go, "Play5v5", menu.Play5v5);
+        play5v5 = Button(go, "Play5v5"); // opens the ready room: see Invite()
         play5v5.gameObject.AddComponent<PanelSwitchNotifier>();
         SceneKit.Set(menuManager, "Btn_5v5", play5v5);
         playFFA = Button(go, "PlayFFA", menu.PlayFreeForAll);
@@ -245,6 +243,8 @@ public class MenuScene
         freeChestButton = Add<FreeChestButton>(free.gameObject);
         freeChestButton.lootBoxObj = box.gameObject;
         free.onClick.AddListener(freeChestButton.FreeChestButtonClick);
+        gameModeHelpButtons = new[] { Button(go, "Help2v2", menu.ShowGameModeHelp2v2), Button(go, "Help5v5", menu.ShowGameModeHelp5v5),
+                                      Button(go, "HelpFFA", menu.ShowGameModeHelpFFA), Button(go, "HelpOffline", menu.ShowGameModeHelpOffline) };
         return panel;
     }
 
@@ -339,7 +339,18 @@ public class MenuScene
     {
         var panel = Panel(canvas, PanelID.OptionButtons, false);
         showReleaseNotesButton = Button(panel.gameObject, "ReleaseNotesButton", Add<ReleaseNotesButton>(panel.gameObject).ShowReleaseNotes);
+        settingsButton = Switcher(panel.gameObject, "SettingsButton", PanelID.Settings, "On");
         return panel;
+    }
+
+    /// <summary> A button firing one PanelNotifier transition of a_panel. </summary>
+    static Button Switcher(GameObject a_parent, string a_name, PanelID a_panel, string a_transition)
+    {
+        var button = Button(a_parent, a_name);
+        var notifier = SceneKit.Set(Add<PanelNotifier>(button.gameObject), "transitions",
+                                    new[] { new PanelNotifier.PanelTransition { panel = a_panel, transition = a_transition } });
+        button.onClick.AddListener(notifier.TransitionAll);
+        return button;
     }
 
     Panel Currency()
@@ -391,7 +402,8 @@ public class MenuScene
         unequipRuneButton.onClick.AddListener(runeSelection.UnequipRune);
         sellRuneButton = (Button)SceneKit.Get(runeSelection, "sellRuneButton");
         sellRuneButton.onClick.AddListener(runeSelection.SellSelectedRune);
-        closeRuneSelectButton = Notify(Button(panel.gameObject, "Close", runeSelection.OnStartDisable), PanelID.RuneSelect, "Off");
+        closeRuneSelectButton = Switcher(panel.gameObject, "Close", PanelID.RuneSelect, "Off");
+        closeRuneSelectButton.onClick.AddListener(runeSelection.OnStartDisable);
         return panel;
     }
 
@@ -446,8 +458,21 @@ public class MenuScene
         invite = Add<InviteDisplayUI>(go);
         SceneKit.Set(invite, "podiumData", podiums);
         SceneKit.Set(invite, "podiumExtraData", extras);
-        ((Button)SceneKit.Get(invite, "statusButton")).onClick.AddListener(invite.ClickState);
-        ((Button)SceneKit.Get(invite, "backButton")).onClick.AddListener(invite.LeaveRoom);
+        readyButton = (Button)SceneKit.Get(invite, "statusButton");
+        readyButton.onClick.AddListener(invite.ClickState);
+        leaveRoomButton = (Button)SceneKit.Get(invite, "backButton");
+        leaveRoomButton.onClick.AddListener(invite.LeaveRoom);
+
+        inviteFriends = Make<InviteFriendMenu>("InviteFriends", go);
+        SceneKit.Set(inviteFriends, "friendListItem", MenuPrefabs.inviteRow);
+        var refresh = (Button)SceneKit.Get(inviteFriends, "refreshButton");
+        refresh.onClick.AddListener(inviteFriends.OnRefresh);
+
+        // The main menu's 5v5 button seats the player here as the host, then opens the room through
+        // MenuManager.Click_5v5 (its switch also brings an invited player here); START plays the 5v5 game.
+        SceneKit.Set(play5v5.GetComponent<PanelSwitchNotifier>(), "panelsToEnable", new[] { PanelID.InviteRoom });
+        play5v5.onClick.AddListener(invite.AddSelfToReadyRoom);
+        play5v5.onClick.AddListener(menuManager.Click_5v5);
         return panel;
     }
 
@@ -508,6 +533,22 @@ public class MenuScene
     }
 
     /// <summary>
+    /// Settings, opened from the option buttons: log out through the account panel's logout, and
+    /// reset the saved data.
+    /// </summary>
+    Panel Settings()
+    {
+        var panel = Panel(canvas, PanelID.Settings, false);
+        var go = panel.gameObject;
+        account = Make<AccountLoginPopup>("Account", go);
+        logoutButton = Button(go, "LogoutButton", account.OnLogoutButton);
+        resetSaveData = Add<ResetSaveData>(go);
+        resetButton = Button(go, "ResetButton", resetSaveData.ResetData);
+        closeSettingsButton = Switcher(go, "Close", PanelID.Settings, "Off");
+        return panel;
+    }
+
+    /// <summary>
     /// The achievements, opened from the profile over the menu; the nav bar's profile button
     /// carries the mark of achievements done but not claimed.
     /// </summary>
@@ -518,8 +559,8 @@ public class MenuScene
         achievements = Add<AchievementsScreen>(go);
         SceneKit.Set(achievements, "listHierarchy", List(go, "AchievementList").content);
         SceneKit.Set(achievements, "listItemPrefab", MenuPrefabs.achievementRow);
-        achievementsButton = Notify(Button(profile.gameObject, "AchievementsButton"), PanelID.Achievements, "On");
-        closeAchievementsButton = Notify(Button(go, "Close"), PanelID.Achievements, "Off");
+        achievementsButton = Switcher(profile.gameObject, "AchievementsButton", PanelID.Achievements, "On");
+        closeAchievementsButton = Switcher(go, "Close", PanelID.Achievements, "Off");
         ((GameObject)SceneKit.Get(navNotifications, "achievementNotification")).transform.SetParent(navButtons[0].transform, false);
         return panel;
     }
