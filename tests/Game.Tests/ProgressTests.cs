@@ -291,9 +291,11 @@ public class ProgressTests : Game
         EngineHost.RunFrames(1);
         Assert.False(Marked(Rune(menu, "FURY RUNE").notiIcon) || Marked(menu.upgrades.runesTabNotiIcon) || Marked(menu.scrollNav.notiIconUpgrades));
 
-        menu = NextLogin();
-        Assert.Contains("CatalogueItemsNotYetSelected\t\n", Account.Data["PrefsString"].Value);
-        Assert.False(Marked(menu.scrollNav.notiIconUpgrades) || Marked(menu.upgrades.runesTabNotiIcon));
+        // Leaving the menu (for a match, here straight back) saves what was seen.
+        SceneManager.LoadScene("Menu");
+        EngineHost.RunFrames(3);
+        Assert.Contains("CatalogueItemsNotYetSelected\t\nParentItemsNotYetSelected\t\n", Account.Data["PrefsString"].Value);
+        Assert.False(Marked(MenuScene.last.scrollNav.notiIconUpgrades) || Marked(MenuScene.last.upgrades.runesTabNotiIcon));
     }
 
     // ---- 8. profile ----
@@ -370,6 +372,7 @@ public class ProgressTests : Game
             a.Currencies["CO"] = 1234;
             a.Data["Achievements"] = new UserDataRecord { Value = "ACH_PROFILE_5\t1\n" };
         });
+        EngineHost.RunFrames(3);
         var chestCount = (GameObject)SceneKit.Get(menu[PanelID.Currency].GetComponentInChildren<HUDInvShowIfNonZero>(), "hierarchyToToggle");
         Assert.Equal(new[] { "01234", "00050", "00100", "00000" }, new[] { Label(menu.coins), Label(menu.gems), Label(menu.powerBlobs), Label(menu.chests[1]) });
         Assert.False(chestCount.activeSelf);
