@@ -8,7 +8,7 @@ using static SplashScene;
 /// items, shared with the match's players), the emotes (used in matches), the rune art, the "new"
 /// badge, the rank icon, the chest, the blob the previews show, the reward card and the list rows.
 /// Each is an asset root; Resources.Load(name) and the fields that hold it clone it. The audio mixer
-/// is the one asset the volume settings of every scene share.
+/// is the asset the mute buttons and the saved volume share.
 /// </summary>
 public static class MenuPrefabs
 {

@@ -30,7 +30,7 @@ public class ProgressTests : Game
 
     static string Title() => TextOf(Popup(), "titleText").text;
 
-    static void Yes()
+    static void Okay()
     {
         ((Button)SceneKit.Get(Popup(), "okayButton")).onClick.Invoke();
         EngineHost.RunFrames(3);
@@ -87,7 +87,7 @@ public class ProgressTests : Game
 
         menu.upgradeSkillButton.onClick.Invoke();
         Assert.Equal("PURCHASE SKILL UPGRADE?", Title());
-        Yes();
+        Okay();
 
         Assert.Equal("PURCHASE SUCCESSFUL!", Title());
         Assert.Equal(50, Inventory.currencies.Get(Inventory.CurrencyTypes.PowerBlobs));
@@ -111,13 +111,13 @@ public class ProgressTests : Game
         menu.upgradeSkillButton.onClick.Invoke();
         Assert.Equal("PURCHASE FAILED!", Title());
         Assert.Contains("YOU DON'T HAVE ENOUGH <color=#00FF00FF>POWER GEL</color> TO PURCHASE THIS!", TextOf(Popup(), "messageText").text);
-        Yes();
+        Okay();
         Assert.Equal(40, Account.Currencies["PO"]);
 
         // The menu believes it has enough; the server, whose balance is lower, refuses.
         Inventory.currencies.Set(Inventory.CurrencyTypes.PowerBlobs, 60);
         menu.upgradeSkillButton.onClick.Invoke();
-        Yes();
+        Okay();
         Assert.Equal("PURCHASE FAILED!", Title());
         Assert.Contains("THERE WAS A PROBLEM PURCHASING", TextOf(Popup(), "messageText").text);
         Assert.Equal(60, Inventory.currencies.Get(Inventory.CurrencyTypes.PowerBlobs));
@@ -209,15 +209,15 @@ public class ProgressTests : Game
         menu.runeSlotButtons[0].onClick.Invoke();
         Press(Rune(menu, "HEALTH RUNE"));
         menu.sellRuneButton.onClick.Invoke();
-        Yes();
+        Okay();
         Assert.Equal("SELL FAILED!", Title());
         Assert.Equal(3, RuneManager.ownedRunes.Count);
-        Yes();
+        Okay();
 
         Press(Rune(menu, "FURY RUNE"));
         menu.sellRuneButton.onClick.Invoke();
         Assert.Equal("SELL RUNE?", Title());
-        Yes();
+        Okay();
 
         Assert.Equal(110, Inventory.currencies.Get(Inventory.CurrencyTypes.Gems));
         Assert.Equal(110, Account.Currencies["GE"]);
@@ -246,7 +246,7 @@ public class ProgressTests : Game
         menu.equipmentTabs[(int)SelectionMenuEquipment.EquipmentTypes.HAT].onClick.Invoke();
         Press(Row<MenuElementEquipment>(menu.equipMenu, e => e.playFabItem.ItemId == "HAT_Cap"));
         menu.buyEquipmentButton.onClick.Invoke();
-        Yes();
+        Okay();
         Assert.True(mark.activeSelf);
         Assert.Same(menu.navButtons[0].transform, mark.transform.parent);
 
@@ -387,7 +387,7 @@ public class ProgressTests : Game
         Upgrades(menu, 1);
         Press(Skill(menu, SkillType.Reach));
         menu.upgradeSkillButton.onClick.Invoke();
-        Yes();
+        Okay();
         Assert.Equal("00050", Label(menu.powerBlobs));
         Assert.Equal((70, 1, 50), (Account.Currencies["GE"], Account.Currencies["RC"], Account.Currencies["PO"]));
     }
