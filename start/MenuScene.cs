@@ -32,6 +32,7 @@ public class MenuScene
     public UIMainNavButton[] navButtons;
     // main menu
     public Button play2v2, play5v5, playFFA, playOffline;
+    public Button[] gameModeHelpButtons;
     public FreeChestButton freeChestButton;
     public ProfileNameUI profileName;
     // currency bar
@@ -44,6 +45,7 @@ public class MenuScene
     public Button buyEquipmentButton;
     // upgrades: abilities, skills, runes
     public UIUpgradesScreen upgrades;
+    public Button[] upgradeTabs;
     public SelectionMenuAbility abilityMenu;
     public Button[] abilitySlotButtons;
     public AbilitySelection abilitySelection;
@@ -53,13 +55,19 @@ public class MenuScene
     public RuneMenu runeMenu;
     public Button[] runeSlotButtons;
     public RuneSelection runeSelection;
-    public Button equipRuneButton, unequipRuneButton, sellRuneButton;
+    public Button equipRuneButton, unequipRuneButton, sellRuneButton, closeRuneSelectButton;
     // profile, friends, invite room, next reward
     public PlayerProfileScreen profile;
+    public AchievementsScreen achievements;
+    public Button achievementsButton, closeAchievementsButton;
+    // sound: the music and effects buttons beside the option buttons
+    public MuteAudioButton muteMusic, muteSfx;
     public UIFriendsPanel friends;
     public UIFriendInfoList friendList;
     public Button addFriendButton;
     public InviteDisplayUI invite;
+    public InviteFriendMenu inviteFriends;
+    public Button readyButton, leaveRoomButton;
     public NextRewardScreen nextReward;
     public Button nextRewardButton, closeNextRewardButton;
     // chests
@@ -83,6 +91,10 @@ public class MenuScene
     public Button cancelSearchButton;
     public ReleaseNotesHandler releaseNotes;
     public Button showReleaseNotesButton, closeReleaseNotesButton;
+    // settings: log out, reset the saved data
+    public AccountLoginPopup account;
+    public ResetSaveData resetSaveData;
+    public Button settingsButton, closeSettingsButton, logoutButton, resetButton;
 
     public static void Register()
     {
@@ -113,9 +125,11 @@ public class MenuScene
         {
             Profile(), Equipment(), MainMenu(), Upgrades(), Friends(), Navigation(), OptionButtons(), Currency(),
             AbilitySelect(), RuneSelect(), Chest(), FreeChest(), Invite(), NextReward(), SetNickNamePanel(), SearchingForGame(),
-            ReleaseNotes(), Dialogue(), PopupPanel(), Panel(canvas, PanelID.SpinningAnimator, false),
+            ReleaseNotes(), Dialogue(), PopupPanel(), Panel(canvas, PanelID.SpinningAnimator, false), Settings(),
         };
+        panels.Add(Achievements());
         panels.Add(Store());
+        Sound(panels.Find(p => p.id == PanelID.OptionButtons).gameObject);
         panelManager.panels = panels.ToArray();
         scroller.scrollPanelList = panels.GetRange(0, 5);
         chestFadeOut = Make<ChestFadeOut>("ChestFadeOut", canvas);
@@ -221,7 +235,7 @@ public class MenuScene
         var panel = Panel(canvas, PanelID.MainMenu, true, PanelID.OptionButtons);
         var go = panel.gameObject;
         play2v2 = Button(go, "Play2v2", menu.Play2v2);
-        play5v5 = Button(go, "Play5v5", menu.Play5v5);
+        play5v5 = Button(go, "Play5v5"); // opens the ready room: see Invite()
         play5v5.gameObject.AddComponent<PanelSwitchNotifier>();
         SceneKit.Set(menuManager, "Btn_5v5", play5v5);
         playFFA = Button(go, "PlayFFA", menu.PlayFreeForAll);
@@ -237,6 +251,8 @@ public class MenuScene
         freeChestButton = Add<FreeChestButton>(free.gameObject);
         freeChestButton.lootBoxObj = box.gameObject;
         free.onClick.AddListener(freeChestButton.FreeChestButtonClick);
+        gameModeHelpButtons = new[] { Button(go, "Help2v2", menu.ShowGameModeHelp2v2), Button(go, "Help5v5", menu.ShowGameModeHelp5v5),
+                                      Button(go, "HelpFFA", menu.ShowGameModeHelpFFA), Button(go, "HelpOffline", menu.ShowGameModeHelpOffline) };
         return panel;
     }
 
@@ -246,9 +262,15 @@ public class MenuScene
         upgrades = Add<UIUpgradesScreen>(panel.gameObject);
         var tabs = new[] { SceneKit.UINode("AbilitiesTab", panel.gameObject), SceneKit.UINode("SkillsTab", panel.gameObject), SceneKit.UINode("RunesTab", panel.gameObject) };
         SceneKit.Set(upgrades, "tabHierarchies", tabs);
-        upgrades.abilitiesTabNotiIcon = Badge(panel.gameObject, NotiIcon.ParentIcons.Upgrades_Abilities);
-        upgrades.skillsTabNotiIcon = Badge(panel.gameObject, NotiIcon.ParentIcons.Upgrades_Skills);
-        upgrades.runesTabNotiIcon = Badge(panel.gameObject, NotiIcon.ParentIcons.Upgrades_Runes);
+        upgradeTabs = new Button[tabs.Length];
+        for (int i = 0; i < tabs.Length; i++)
+        {
+            int tab = i;
+            upgradeTabs[i] = Button(panel.gameObject, tabs[i].name + "Button", () => upgrades.SelectTab(tab));
+        }
+        upgrades.abilitiesTabNotiIcon = Badge(upgradeTabs[0].gameObject, NotiIcon.ParentIcons.Upgrades_Abilities);
+        upgrades.skillsTabNotiIcon = Badge(upgradeTabs[1].gameObject, NotiIcon.ParentIcons.Upgrades_Skills);
+        upgrades.runesTabNotiIcon = Badge(upgradeTabs[2].gameObject, NotiIcon.ParentIcons.Upgrades_Runes);
 
         abilityMenu = Add<SelectionMenuAbility>(tabs[0]);
         SceneKit.Set(abilityMenu, "slotIcons", Many<Image>(tabs[0], "SlotIcon", 2));
@@ -325,7 +347,18 @@ public class MenuScene
     {
         var panel = Panel(canvas, PanelID.OptionButtons, false);
         showReleaseNotesButton = Button(panel.gameObject, "ReleaseNotesButton", Add<ReleaseNotesButton>(panel.gameObject).ShowReleaseNotes);
+        settingsButton = Switcher(panel.gameObject, "SettingsButton", PanelID.Settings, "On");
         return panel;
+    }
+
+    /// <summary> A button firing one PanelNotifier transition of a_panel. </summary>
+    static Button Switcher(GameObject a_parent, string a_name, PanelID a_panel, string a_transition)
+    {
+        var button = Button(a_parent, a_name);
+        var notifier = SceneKit.Set(Add<PanelNotifier>(button.gameObject), "transitions",
+                                    new[] { new PanelNotifier.PanelTransition { panel = a_panel, transition = a_transition } });
+        button.onClick.AddListener(notifier.TransitionAll);
+        return button;
     }
 
     Panel Currency()
@@ -370,12 +403,15 @@ public class MenuScene
         runeSelection = Add<RuneSelection>(panel.gameObject);
         SceneKit.Set(runeSelection, "listHierarchy", list.content);
         SceneKit.Set(runeSelection, "listItemPrefab", MenuPrefabs.runeRow);
+        SceneKit.Set(runeSelection, "runeChangeAmountPrefab", MenuPrefabs.runeStatRow);
         equipRuneButton = (Button)SceneKit.Get(runeSelection, "equipRuneButton");
         equipRuneButton.onClick.AddListener(runeSelection.EquipRune);
         unequipRuneButton = Add<Button>((GameObject)SceneKit.Get(runeSelection, "unequipRuneButton"));
         unequipRuneButton.onClick.AddListener(runeSelection.UnequipRune);
         sellRuneButton = (Button)SceneKit.Get(runeSelection, "sellRuneButton");
         sellRuneButton.onClick.AddListener(runeSelection.SellSelectedRune);
+        closeRuneSelectButton = Switcher(panel.gameObject, "Close", PanelID.RuneSelect, "Off");
+        closeRuneSelectButton.onClick.AddListener(runeSelection.OnStartDisable);
         return panel;
     }
 
@@ -458,8 +494,21 @@ public class MenuScene
         invite = Add<InviteDisplayUI>(go);
         SceneKit.Set(invite, "podiumData", podiums);
         SceneKit.Set(invite, "podiumExtraData", extras);
-        ((Button)SceneKit.Get(invite, "statusButton")).onClick.AddListener(invite.ClickState);
-        ((Button)SceneKit.Get(invite, "backButton")).onClick.AddListener(invite.LeaveRoom);
+        readyButton = (Button)SceneKit.Get(invite, "statusButton");
+        readyButton.onClick.AddListener(invite.ClickState);
+        leaveRoomButton = (Button)SceneKit.Get(invite, "backButton");
+        leaveRoomButton.onClick.AddListener(invite.LeaveRoom);
+
+        inviteFriends = Make<InviteFriendMenu>("InviteFriends", go);
+        SceneKit.Set(inviteFriends, "friendListItem", MenuPrefabs.inviteRow);
+        var refresh = (Button)SceneKit.Get(inviteFriends, "refreshButton");
+        refresh.onClick.AddListener(inviteFriends.OnRefresh);
+
+        // The main menu's 5v5 button seats the player here as the host, then opens the room through
+        // MenuManager.Click_5v5 (its switch also brings an invited player here); START plays the 5v5 game.
+        SceneKit.Set(play5v5.GetComponent<PanelSwitchNotifier>(), "panelsToEnable", new[] { PanelID.InviteRoom });
+        play5v5.onClick.AddListener(invite.AddSelfToReadyRoom);
+        play5v5.onClick.AddListener(menuManager.Click_5v5);
         return panel;
     }
 
@@ -561,6 +610,57 @@ public class MenuScene
         dismissDialogueButton = Add<Button>((GameObject)SceneKit.Get(dialogue, "tapAnywhereToDismiss"));
         dismissDialogueButton.onClick.AddListener(dialogue.Dismiss);
         return panel;
+    }
+
+    /// <summary>
+    /// Settings, opened from the option buttons: log out through the account panel's logout, and
+    /// reset the saved data.
+    /// </summary>
+    Panel Settings()
+    {
+        var panel = Panel(canvas, PanelID.Settings, false);
+        var go = panel.gameObject;
+        account = Make<AccountLoginPopup>("Account", go);
+        logoutButton = Button(go, "LogoutButton", account.OnLogoutButton);
+        resetSaveData = Add<ResetSaveData>(go);
+        resetButton = Button(go, "ResetButton", resetSaveData.ResetData);
+        closeSettingsButton = Switcher(go, "Close", PanelID.Settings, "Off");
+        return panel;
+    }
+
+    /// <summary>
+    /// The achievements, opened from the profile over the menu; the nav bar's profile button
+    /// carries the mark of achievements done but not claimed.
+    /// </summary>
+    Panel Achievements()
+    {
+        var panel = Panel(canvas, PanelID.Achievements, false);
+        var go = panel.gameObject;
+        achievements = Add<AchievementsScreen>(go);
+        SceneKit.Set(achievements, "listHierarchy", List(go, "AchievementList").content);
+        SceneKit.Set(achievements, "listItemPrefab", MenuPrefabs.achievementRow);
+        achievementsButton = Switcher(profile.gameObject, "AchievementsButton", PanelID.Achievements, "On");
+        closeAchievementsButton = Switcher(go, "Close", PanelID.Achievements, "Off");
+        ((GameObject)SceneKit.Get(navNotifications, "achievementNotification")).transform.SetParent(navButtons[0].transform, false);
+        return panel;
+    }
+
+    /// <summary> The mute buttons and the saved volume, both on the shared mixer. </summary>
+    void Sound(GameObject a_parent)
+    {
+        muteMusic = Mute(a_parent, "MuteMusic", false);
+        muteSfx = Mute(a_parent, "MuteSfx", true);
+        SceneKit.Set(Add<UseSavedVolume>(canvas), "audioMixer", MenuPrefabs.mixer);
+    }
+
+    static MuteAudioButton Mute(GameObject a_parent, string a_name, bool a_sfx)
+    {
+        var button = Button(a_parent, a_name);
+        var mute = Add<MuteAudioButton>(button.gameObject);
+        mute.audioMixer = MenuPrefabs.mixer;
+        SceneKit.Set(mute, "isSFX", a_sfx);
+        button.onClick.AddListener(a_sfx ? mute.MuteSFX : mute.MuteMusic);
+        return mute;
     }
 
     Panel PopupPanel()
