@@ -42,7 +42,7 @@ public class StoreTests : Game
 
     static string Label(Component a_label) => a_label.GetComponent<Text>().text;
 
-    static object State(Component a_screen) => SceneKit.Get(a_screen, "state").ToString();
+    static string State(Component a_screen) => SceneKit.Get(a_screen, "state").ToString();
 
     /// <summary>
     /// After the server's answer the chest waits for a tap, then opens when its clip's event comes;
@@ -55,7 +55,7 @@ public class StoreTests : Game
         EngineHost.RunFrames(2);
         Input.SetMouseButton(0, false);
         a_screen.GetComponentInChildren<AnimationEventRelay>().AnimationEvent("AdvanceState");
-        Assert.True(EngineHost.RunUntil(() => State(a_screen).Equals("NextChestOrClaimPrompt"), 10f));
+        Assert.True(EngineHost.RunUntil(() => State(a_screen) == "NextChestOrClaimPrompt", 10f));
     }
 
     static MenuElementEquipment Row(MenuScene a_menu, string a_itemId) =>
@@ -262,7 +262,7 @@ public class StoreTests : Game
         TapAndOpen(menu.chestScreen);
 
         Press(menu.nextChestButton);
-        Assert.True(EngineHost.RunUntil(() => State(menu.chestScreen).Equals("Idle"), 5f));
+        Assert.True(EngineHost.RunUntil(() => State(menu.chestScreen) == "Idle", 5f));
         Assert.Equal((0, 0), (Local(CommonChests), Server.Currencies["CC"]));
         TapAndOpen(menu.chestScreen);
         Press(menu.claimChestButton);
