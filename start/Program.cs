@@ -10,7 +10,7 @@ using UnityEngine.SceneManagement;
 /// loads and each change of the panels PanelManager shows. On a first start (no saved sign-in) it
 /// presses the login panel's guest button, as a player would. With a mode as the second argument
 /// (offline, ffa, 2v2, 5v5) it plays a match as a returning player (see MatchRun) and ends back in
-/// the menu.
+/// the menu. At the end it prints the match reports the log-server stand-in received.
 /// </summary>
 public static class Program
 {
@@ -50,6 +50,9 @@ public static class Program
             return false;
         }, seconds);
         Print("Ran " + seconds + " s of game time; " + (menuReached ? "the menu was reached." : "the menu was NOT reached."));
+        List<string> reports = Boot.logServer.Lines;
+        Print("log server: " + reports.Count + " match report line(s) received");
+        foreach (string line in reports) Print("log server: " + line);
         if (run != null) Print(run.winner != null ? "The match was played: winner " + run.winner + "." : "The match did NOT end.");
         return menuReached && (run == null || run.winner != null) ? 0 : 1;
     }
