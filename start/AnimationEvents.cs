@@ -43,7 +43,11 @@ public class AnimationEvents : MonoBehaviour
         { "Stun", Make("Stun", 1f) },
         { "Death", new Clip { state = "Death", length = 1f, holds = true, events = new (float, string, object)[] { (0.5f, "SpawnDeathParticles", null), (1f, "OnDeathAnimationComplete", null) } } },
         { "Spawn", Make("Spawn", 1f, (0.5f, "PlayLandPFX", null)) },
+        { "FidgetTrigger", Make("Fidget", 1.5f, (1.5f, "FidgetEnd", null)) },
     };
+
+    /// <summary> The locomotion loop, played while the MoveSpeed parameter is up and no other clip runs: a bounce a cycle. </summary>
+    static readonly Clip locomotion = Make("Run", 0.5f, (0.25f, "PlayBounceAudio", null));
 
     const string DefaultState = "Idle";
 
@@ -89,8 +93,24 @@ public class AnimationEvents : MonoBehaviour
             a_animator.Play(trigger.Value.state, 0);
             running[a_animator] = run = new Running { clip = trigger.Value };
         }
+        string current = a_animator.GetCurrentStateName(0);
+        if (run == null && (current == null || current == DefaultState) && a_animator.GetFloat("MoveSpeed") > 0f)
+        {
+            a_animator.Play(locomotion.state, 0);
+            running[a_animator] = run = new Running { clip = locomotion };
+        }
         // a state the game played itself (Animator.Play) ends the running clip
-        if (run == null || run.clip == null || a_animator.GetCurrentStateName(0) != run.clip.state) return;
+        if (run == null || a_animator.GetCurrentStateName(0) != run.clip.state)
+        {
+            running.Remove(a_animator);
+            return;
+        }
+        if (run.clip == locomotion && a_animator.GetFloat("MoveSpeed") <= 0f)
+        {
+            a_animator.Play(DefaultState, 0);
+            running.Remove(a_animator);
+            return;
+        }
 
         Clip clip = run.clip;
         float speed = a_animator.speed * (clip.speedParameter != null ? a_animator.GetFloat(clip.speedParameter) : 1f);
