@@ -1,19 +1,13 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
-using Xunit;
-using Xunit.Abstractions;
 using Warrior.Ability;
+using Xunit;
 
 /// <summary> Combat in an offline match started from the menu's play-offline button. </summary>
 public class CombatTests : Game
 {
-    readonly ITestOutputHelper output;
-    public CombatTests(ITestOutputHelper a_output) { output = a_output; }
-
     static MatchScenes.Built Match => MatchScenes.last;
     static Player Me => Fighter(PlayerController.localInstance);
 
@@ -21,8 +15,9 @@ public class CombatTests : Game
     static Player Fighter(Controller a_controller) => (Player)SceneKit.Get(a_controller, "controlledPlayer");
 
     /// <summary>
-    /// A returning player's offline match, played until the fighters' spawn guard has passed (random draws seeded, so the bots' spawns and the pips repeat). The
-    /// bots are held still (AI off, movement locked) away from the player unless a test uses them.
+    /// A returning player's offline match, played until the fighters' spawn guard has passed (random
+    /// draws seeded, so spawns and pips repeat), with the player at the map's centre and the bots held
+    /// still (AI off, movement locked) far north of it until a test brings one in.
     /// </summary>
     void Play(Action a_inMenu = null)
     {
@@ -227,12 +222,13 @@ public class CombatTests : Game
             }
             case EAbilityType.Dash:
             {
-                // the fighter rushes along the stick, out of reach of input meanwhile
+                // the fighter, hidden, rushes along the stick at the table's speed for the table's time
                 WalkNorth();
                 EngineHost.Step();
                 float from = Me.position.z;
                 Press(a_button);
                 usedAt = Time.time;
+                Assert.Equal(Vector3.zero, Me.artContainer.artObject.transform.localScale);
                 EngineHost.RunUntil(() => !me.abilityComponent.bIsPerformingAbility, 1f);
                 float dash = DashAbilityStats.GetDashTime(level) * DashAbilityStats.GetDashSpeedMultiplier(level) * Me.currentStats.moveSpeed;
                 Assert.InRange(Me.position.z - from, dash * 0.9f, dash * 1.1f + 0.5f);
@@ -241,6 +237,7 @@ public class CombatTests : Game
             }
             case EAbilityType.Heal:
             {
+                // hurt by a blow, the fighter heals the table's share of its full health
                 Player striker = Striker(foe);
                 float full = Me.health;
                 Assert.True(EngineHost.RunUntil(() => Strike(striker) || Me.health < full, 2f));
@@ -270,7 +267,7 @@ public class CombatTests : Game
             case EAbilityType.Slam:
             {
                 // after its warm-up, slowed, the slam stuns the fighters within its radius
-                Player near = Face(foe);
+                Face(foe);
                 Me.transform.rotation = Quaternion.identity;
                 Press(a_button);
                 usedAt = Time.time;
@@ -376,7 +373,8 @@ public class CombatTests : Game
                 Assert.DoesNotContain(spike, Spike.instances);
                 break;
             case SkillType.Reach:
-                // the thrust's clip reaches its impact, then its end frees the attack again
+                // the thrust's clip reaches its impact (whose sphere cast finds nobody: the stand-in's
+                // queries hit nothing), then its end frees the attack again
                 var reach = (ReachSkill)charge;
                 Func<bool> thrusting = () => (bool)SceneKit.Get(reach, "isReachAttacking");
                 Assert.True(thrusting());
