@@ -17,6 +17,7 @@ public class MatchRun
     readonly string mode;
     readonly Action<string> print;
     bool pressed, resultsShown, continued, exited;
+    int menuFrames;
     string phase;
     readonly Dictionary<Controller, int> levels = new Dictionary<Controller, int>();
     readonly HashSet<Player> dead = new HashSet<Player>();
@@ -50,11 +51,19 @@ public class MatchRun
     {
         if (!pressed)
         {
+            // the menu's objects start on the frame after it loads
+            if (menuFrames++ < 2) return;
             pressed = true;
             var menu = MenuScene.last;
             var button = mode == "offline" ? menu.playOffline : mode == "ffa" ? menu.playFFA : mode == "2v2" ? menu.play2v2 : menu.play5v5;
             print("start: pressing the menu's " + button.name + " button");
             button.onClick.Invoke();
+            if (mode == "5v5")
+            {
+                // 5v5 opens the ready room, whose host starts the game
+                print("start: pressing the ready room's " + menu.readyButton.name + " button");
+                menu.readyButton.onClick.Invoke();
+            }
             return;
         }
         var game = PhotonGameController.instance;
@@ -95,16 +104,18 @@ public class MatchRun
         resultsShown = true;
         var popup = GameEndedPopup.instance;
         var rows = (GameEndedPopup.EORPlayerData[])SceneKit.Get(popup, "playerData");
+        bool teams = (bool)SceneKit.Get(GameModeManager.instance, "teamsEnabled");
         print("results:");
         // SetPlayerData sorted Controller.instances into the rows' order
         for (int i = 0; i < rows.Length; i++)
         {
             var row = rows[i];
             var controller = i < Controller.instances.Count && Controller.instances[i].playerNameString == row.name ? Controller.instances[i] : null;
-            print(string.Format("  {0,2}. {1,-16} kills {2,2}  deaths {3,2}  score {4,4}  highest level {5,2}",
-                row.placing + 1, row.name + (row.isMine ? " (you)" : ""), row.kills, row.deaths, row.score, controller ? controller.highestLevel : 0));
+            string team = teams && controller ? (controller.team == PlayerController.localInstance.team ? "  your team" : "  other team") : "";
+            print(string.Format("  {0,2}. {1,-16} kills {2,2}  deaths {3,2}  score {4,4}  highest level {5,2}{6}",
+                row.placing + 1, row.name + (row.isMine ? " (you)" : ""), row.kills, row.deaths, row.score, controller ? controller.highestLevel : 0, team));
         }
-        if ((bool)SceneKit.Get(GameModeManager.instance, "teamsEnabled"))
+        if (teams)
         {
             string own = ((UnityEngine.UI.Text)SceneKit.Get(popup, "blueTeamScore")).text, other = ((UnityEngine.UI.Text)SceneKit.Get(popup, "redTeamScore")).text;
             winner = ((GameObject)SceneKit.Get(popup, "ownTeamWonHierarchy")).activeSelf ? "your team"
