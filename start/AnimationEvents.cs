@@ -31,19 +31,22 @@ public class AnimationEvents : MonoBehaviour
         events = new (float, string, object)[] { (0.15f, "PlayAttackParticles", a_number), (0.25f, "OnAttackCheckContact", null), (0.5f, "OnAttackFinish", null) },
     };
 
-    /// <summary> Trigger → the state it starts; later entries win when several are set in one frame. </summary>
-    static readonly Dictionary<string, Clip> states = new Dictionary<string, Clip>
+    /// <summary>
+    /// Trigger → the state it starts. Later entries win when several are set in one frame; a state
+    /// that holds its last frame (death) takes no other.
+    /// </summary>
+    static readonly (string trigger, Clip clip)[] states =
     {
-        { "Attack1", Attack(1) },
-        { "Attack2", Attack(2) },
-        { "Attack3", Attack(3) },
-        { "Fireball", Make("Fireball", 0.5f, (0.1f, "PlayFireballOrHookStartPFX", null), (0.25f, "ThrowFireballOrHook", null)) },
-        { "Thrust_Special", Make("Thrust_Special", 0.6f, (0.2f, "ReachAttackImpactMoment", null), (0.5f, "ReachAttackEnd", null)) },
-        { "CounterAttack", Make("CounterAttack", 0.5f, (0.15f, "PlayAttackParticles", 1), (0.5f, "OnAttackFinish", null)) },
-        { "Stun", Make("Stun", 1f) },
-        { "Death", new Clip { state = "Death", length = 1f, holds = true, events = new (float, string, object)[] { (0.5f, "SpawnDeathParticles", null), (1f, "OnDeathAnimationComplete", null) } } },
-        { "Spawn", Make("Spawn", 1f, (0.5f, "PlayLandPFX", null)) },
-        { "FidgetTrigger", Make("Fidget", 1.5f, (1.5f, "FidgetEnd", null)) },
+        ("Attack1", Attack(1)),
+        ("Attack2", Attack(2)),
+        ("Attack3", Attack(3)),
+        ("Fireball", Make("Fireball", 0.5f, (0.1f, "PlayFireballOrHookStartPFX", null), (0.25f, "ThrowFireballOrHook", null))),
+        ("Thrust_Special", Make("Thrust_Special", 0.6f, (0.2f, "ReachAttackImpactMoment", null), (0.5f, "ReachAttackEnd", null))),
+        ("CounterAttack", Make("CounterAttack", 0.5f, (0.15f, "PlayAttackParticles", 1), (0.5f, "OnAttackFinish", null))),
+        ("Stun", Make("Stun", 1f)),
+        ("Death", new Clip { state = "Death", length = 1f, holds = true, events = new (float, string, object)[] { (0.5f, "SpawnDeathParticles", null), (1f, "OnDeathAnimationComplete", null) } }),
+        ("Spawn", Make("Spawn", 1f, (0.5f, "PlayLandPFX", null))),
+        ("FidgetTrigger", Make("Fidget", 1.5f, (1.5f, "FidgetEnd", null))),
     };
 
     /// <summary> The locomotion loop, played while the MoveSpeed parameter is up and no other clip runs: a bounce a cycle. </summary>
@@ -86,12 +89,13 @@ public class AnimationEvents : MonoBehaviour
     void Animate(Animator a_animator)
     {
         running.TryGetValue(a_animator, out Running run);
-        foreach (var trigger in states)
+        foreach (var (trigger, taken) in states)
         {
-            if (!a_animator.IsTriggerSet(trigger.Key)) continue;
-            a_animator.ResetTrigger(trigger.Key);
-            a_animator.Play(trigger.Value.state, 0);
-            running[a_animator] = run = new Running { clip = trigger.Value };
+            if (run != null && run.clip.holds) break;
+            if (!a_animator.IsTriggerSet(trigger)) continue;
+            a_animator.ResetTrigger(trigger);
+            a_animator.Play(taken.state, 0);
+            running[a_animator] = run = new Running { clip = taken };
         }
         string current = a_animator.GetCurrentStateName(0);
         if (run == null && (current == null || current == DefaultState) && a_animator.GetFloat("MoveSpeed") > 0f)
