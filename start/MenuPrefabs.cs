@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.UI;
 using static SplashScene;
 
@@ -6,11 +7,14 @@ using static SplashScene;
 /// The prefabs the menu loads or spawns: the equipment art named in GlobalSettings (the holders and
 /// items, shared with the match's players), the emotes (used in matches), the rune art, the "new"
 /// badge, the rank icon, the chest, the blob the previews show, the reward card and the list rows.
-/// Each is an asset root; Resources.Load(name) and the fields that hold it clone it.
+/// Each is an asset root; Resources.Load(name) and the fields that hold it clone it. The audio mixer
+/// is the asset the mute buttons and the saved volume share.
 /// </summary>
 public static class MenuPrefabs
 {
-    public static GameObject blob, lootBox, rewardCard, equipmentRow, skillRow, abilityRow, runeRow, friendRow;
+    public static GameObject blob, lootBox, rewardCard, equipmentRow, skillRow, abilityRow, runeRow, friendRow, inviteRow;
+    public static GameObject runeStatRow, achievementRow;
+    public static AudioMixer mixer;
 
     public static void Register()
     {
@@ -35,13 +39,16 @@ public static class MenuPrefabs
         lootBox = EngineHost.CreatePrefab("LootBox");
         var box = Add<LootBox>(lootBox);
         box.lootBoxAnimator = SceneKit.Make<Animator>("Chest", lootBox);
+        // The open clip's event: the chest screen holding the copy is linked as its receiver.
+        box.lootBoxAnimator.gameObject.AddComponent<AnimationEventRelay>();
         var rarities = new GameObject[5];
         for (int i = 0; i < rarities.Length; i++) rarities[i] = SceneKit.Node(((ChestTypes)i).ToString(), lootBox);
         SceneKit.Set(box, "rarityHierarchies", rarities);
 
         blob = Blob();
         rewardCard = EngineHost.CreatePrefab("ChestRewardCard");
-        SceneKit.Set(Add<ChestRewardCard>(rewardCard), "blobSpawner", Spawner("BlobSpawner", rewardCard, blob));
+        var card = SceneKit.Set(Add<ChestRewardCard>(rewardCard), "blobSpawner", Spawner("BlobSpawner", rewardCard, blob));
+        SceneKit.Set(card, "blobPrefab", blob);
 
         equipmentRow = Row<MenuElementEquipment>("EquipmentRow", e => e.OnSelected);
         skillRow = Row<MenuElementSkill>("SkillRow", e => e.OnSelected);
@@ -51,7 +58,34 @@ public static class MenuPrefabs
         runeRow = Row<RuneListItem>("RuneRow", e => e.IconSelected);
         SceneKit.Set(runeRow.GetComponent<RuneListItem>(), "filledAlpha", 1f);
         SceneKit.Set(runeRow.GetComponent<RuneListItem>(), "emptyAlpha", 0.5f);
-        friendRow = Row<UIFriendInfoListElement>("FriendRow", null);
+        friendRow = FriendRow();
+        inviteRow = InviteRow();
+        Add<RuneSkillDescription>(runeStatRow = UIPrefab("RuneStatRow"));
+        achievementRow = UIPrefab("AchievementRow");
+        var achievement = Add<AchievementListItem>(achievementRow);
+        ((GameObject)SceneKit.Get(achievement, "claimButton")).AddComponent<Button>().onClick.AddListener(achievement.Claim);
+        mixer = new AudioMixer { name = "AudioMixer" };
+    }
+
+    /// <summary> A friends-screen row: remove under its friend buttons, accept and reject under its request buttons. </summary>
+    static GameObject FriendRow()
+    {
+        var row = Row<UIFriendInfoListElement>("FriendRow", null);
+        var element = row.GetComponent<UIFriendInfoListElement>();
+        Button((GameObject)SceneKit.Get(element, "friendButtons"), "Remove", element.RemoveFriend);
+        Button((GameObject)SceneKit.Get(element, "requestButtons"), "Accept", element.AcceptFriendRequest);
+        Button((GameObject)SceneKit.Get(element, "requestButtons"), "Reject", element.RejectFriendRequest);
+        return row;
+    }
+
+    /// <summary> A row of the ready room's friend list: the default picture, and the invite button. </summary>
+    static GameObject InviteRow()
+    {
+        var row = UIPrefab("FriendInviteRow");
+        var element = Add<FriendListElement>(row);
+        element.icon.sprite = Resources.Load<Sprite>("FriendIcon");
+        element.invite.AddComponent<Button>().onClick.AddListener(element.Invite);
+        return row;
     }
 
     /// <summary> A holder: the locator whose mesh container takes the item. </summary>

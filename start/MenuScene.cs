@@ -32,6 +32,7 @@ public class MenuScene
     public UIMainNavButton[] navButtons;
     // main menu
     public Button play2v2, play5v5, playFFA, playOffline;
+    public Button[] gameModeHelpButtons;
     public FreeChestButton freeChestButton;
     public ProfileNameUI profileName;
     // currency bar
@@ -44,6 +45,7 @@ public class MenuScene
     public Button buyEquipmentButton;
     // upgrades: abilities, skills, runes
     public UIUpgradesScreen upgrades;
+    public Button[] upgradeTabs;
     public SelectionMenuAbility abilityMenu;
     public Button[] abilitySlotButtons;
     public AbilitySelection abilitySelection;
@@ -53,18 +55,31 @@ public class MenuScene
     public RuneMenu runeMenu;
     public Button[] runeSlotButtons;
     public RuneSelection runeSelection;
-    public Button equipRuneButton, unequipRuneButton, sellRuneButton;
+    public Button equipRuneButton, unequipRuneButton, sellRuneButton, closeRuneSelectButton;
     // profile, friends, invite room, next reward
     public PlayerProfileScreen profile;
+    public AchievementsScreen achievements;
+    public Button achievementsButton, closeAchievementsButton;
+    // sound: the music and effects buttons beside the option buttons
+    public MuteAudioButton muteMusic, muteSfx;
     public UIFriendsPanel friends;
     public UIFriendInfoList friendList;
     public Button addFriendButton;
     public InviteDisplayUI invite;
+    public InviteFriendMenu inviteFriends;
+    public Button readyButton, leaveRoomButton;
     public NextRewardScreen nextReward;
+    public Button nextRewardButton, closeNextRewardButton;
     // chests
     public ChestRewardScreen chestScreen;
     public Button openChestButton, buyChestButton;
+    public Button chestsButton, chestBackButton, nextChestButton, claimChestButton, previousChestTypeButton, nextChestTypeButton;
     public FreeChestReward freeChestReward;
+    public Button freeChestOkButton;
+    // store: coin packs for gems, gem packs for money
+    public RestorePurchases[] coinPacks, gemPacks;
+    public Button[] coinPackButtons, gemPackButtons, goToStoreButtons;
+    public Button closeStoreButton;
     // popups and screens over the menu
     public PopupWindowUI popup;
     public DialoguePopup dialogue;
@@ -76,6 +91,10 @@ public class MenuScene
     public Button cancelSearchButton;
     public ReleaseNotesHandler releaseNotes;
     public Button showReleaseNotesButton, closeReleaseNotesButton;
+    // settings: log out, reset the saved data
+    public AccountLoginPopup account;
+    public ResetSaveData resetSaveData;
+    public Button settingsButton, closeSettingsButton, logoutButton, resetButton;
 
     public static void Register()
     {
@@ -106,8 +125,11 @@ public class MenuScene
         {
             Profile(), Equipment(), MainMenu(), Upgrades(), Friends(), Navigation(), OptionButtons(), Currency(),
             AbilitySelect(), RuneSelect(), Chest(), FreeChest(), Invite(), NextReward(), SetNickNamePanel(), SearchingForGame(),
-            ReleaseNotes(), Dialogue(), PopupPanel(), Panel(canvas, PanelID.SpinningAnimator, false),
+            ReleaseNotes(), Dialogue(), PopupPanel(), Panel(canvas, PanelID.SpinningAnimator, false), Settings(),
         };
+        panels.Add(Achievements());
+        panels.Add(Store());
+        Sound(panels.Find(p => p.id == PanelID.OptionButtons).gameObject);
         panelManager.panels = panels.ToArray();
         scroller.scrollPanelList = panels.GetRange(0, 5);
         chestFadeOut = Make<ChestFadeOut>("ChestFadeOut", canvas);
@@ -138,7 +160,7 @@ public class MenuScene
     void ChestTitles()
     {
         var titles = SceneKit.UINode("ChestTitles", canvas);
-        for (var type = ChestTypes.Common; type <= ChestTypes.Legendary; type++)
+        for (var type = ChestTypes.Common; type < ChestTypes.Free; type++)
             SceneKit.Set(Make<ChestScreenRarityTitle>(type + "Title", titles), "rarity", type);
     }
 
@@ -213,7 +235,7 @@ public class MenuScene
         var panel = Panel(canvas, PanelID.MainMenu, true, PanelID.OptionButtons);
         var go = panel.gameObject;
         play2v2 = Button(go, "Play2v2", menu.Play2v2);
-        play5v5 = Button(go, "Play5v5", menu.Play5v5);
+        play5v5 = Button(go, "Play5v5"); // opens the ready room: see Invite()
         play5v5.gameObject.AddComponent<PanelSwitchNotifier>();
         SceneKit.Set(menuManager, "Btn_5v5", play5v5);
         playFFA = Button(go, "PlayFFA", menu.PlayFreeForAll);
@@ -229,6 +251,8 @@ public class MenuScene
         freeChestButton = Add<FreeChestButton>(free.gameObject);
         freeChestButton.lootBoxObj = box.gameObject;
         free.onClick.AddListener(freeChestButton.FreeChestButtonClick);
+        gameModeHelpButtons = new[] { Button(go, "Help2v2", menu.ShowGameModeHelp2v2), Button(go, "Help5v5", menu.ShowGameModeHelp5v5),
+                                      Button(go, "HelpFFA", menu.ShowGameModeHelpFFA), Button(go, "HelpOffline", menu.ShowGameModeHelpOffline) };
         return panel;
     }
 
@@ -238,9 +262,15 @@ public class MenuScene
         upgrades = Add<UIUpgradesScreen>(panel.gameObject);
         var tabs = new[] { SceneKit.UINode("AbilitiesTab", panel.gameObject), SceneKit.UINode("SkillsTab", panel.gameObject), SceneKit.UINode("RunesTab", panel.gameObject) };
         SceneKit.Set(upgrades, "tabHierarchies", tabs);
-        upgrades.abilitiesTabNotiIcon = Badge(panel.gameObject, NotiIcon.ParentIcons.Upgrades_Abilities);
-        upgrades.skillsTabNotiIcon = Badge(panel.gameObject, NotiIcon.ParentIcons.Upgrades_Skills);
-        upgrades.runesTabNotiIcon = Badge(panel.gameObject, NotiIcon.ParentIcons.Upgrades_Runes);
+        upgradeTabs = new Button[tabs.Length];
+        for (int i = 0; i < tabs.Length; i++)
+        {
+            int tab = i;
+            upgradeTabs[i] = Button(panel.gameObject, tabs[i].name + "Button", () => upgrades.SelectTab(tab));
+        }
+        upgrades.abilitiesTabNotiIcon = Badge(upgradeTabs[0].gameObject, NotiIcon.ParentIcons.Upgrades_Abilities);
+        upgrades.skillsTabNotiIcon = Badge(upgradeTabs[1].gameObject, NotiIcon.ParentIcons.Upgrades_Skills);
+        upgrades.runesTabNotiIcon = Badge(upgradeTabs[2].gameObject, NotiIcon.ParentIcons.Upgrades_Runes);
 
         abilityMenu = Add<SelectionMenuAbility>(tabs[0]);
         SceneKit.Set(abilityMenu, "slotIcons", Many<Image>(tabs[0], "SlotIcon", 2));
@@ -317,7 +347,18 @@ public class MenuScene
     {
         var panel = Panel(canvas, PanelID.OptionButtons, false);
         showReleaseNotesButton = Button(panel.gameObject, "ReleaseNotesButton", Add<ReleaseNotesButton>(panel.gameObject).ShowReleaseNotes);
+        settingsButton = Switcher(panel.gameObject, "SettingsButton", PanelID.Settings, "On");
         return panel;
+    }
+
+    /// <summary> A button firing one PanelNotifier transition of a_panel. </summary>
+    static Button Switcher(GameObject a_parent, string a_name, PanelID a_panel, string a_transition)
+    {
+        var button = Button(a_parent, a_name);
+        var notifier = SceneKit.Set(Add<PanelNotifier>(button.gameObject), "transitions",
+                                    new[] { new PanelNotifier.PanelTransition { panel = a_panel, transition = a_transition } });
+        button.onClick.AddListener(notifier.TransitionAll);
+        return button;
     }
 
     Panel Currency()
@@ -362,12 +403,15 @@ public class MenuScene
         runeSelection = Add<RuneSelection>(panel.gameObject);
         SceneKit.Set(runeSelection, "listHierarchy", list.content);
         SceneKit.Set(runeSelection, "listItemPrefab", MenuPrefabs.runeRow);
+        SceneKit.Set(runeSelection, "runeChangeAmountPrefab", MenuPrefabs.runeStatRow);
         equipRuneButton = (Button)SceneKit.Get(runeSelection, "equipRuneButton");
         equipRuneButton.onClick.AddListener(runeSelection.EquipRune);
         unequipRuneButton = Add<Button>((GameObject)SceneKit.Get(runeSelection, "unequipRuneButton"));
         unequipRuneButton.onClick.AddListener(runeSelection.UnequipRune);
         sellRuneButton = (Button)SceneKit.Get(runeSelection, "sellRuneButton");
         sellRuneButton.onClick.AddListener(runeSelection.SellSelectedRune);
+        closeRuneSelectButton = Switcher(panel.gameObject, "Close", PanelID.RuneSelect, "Off");
+        closeRuneSelectButton.onClick.AddListener(runeSelection.OnStartDisable);
         return panel;
     }
 
@@ -393,17 +437,45 @@ public class MenuScene
         SceneKit.UINode("Icon", openChestButton.gameObject);
         foreach (var button in new[] { openChestButton, (Button)SceneKit.Get(chestScreen, "backButton") }) button.gameObject.AddComponent<Animator>();
         openChestButton.onClick.AddListener(chestScreen.AdvanceState);
+        chestBackButton = (Button)SceneKit.Get(chestScreen, "backButton");
+        chestBackButton.onClick.AddListener(chestScreen.OnAndroidBackButtonPushed);
+        nextChestButton = Add<Button>((GameObject)SceneKit.Get(chestScreen, "nextChestButton"));
+        nextChestButton.onClick.AddListener(chestScreen.AdvanceState);
+        claimChestButton = Add<Button>((GameObject)SceneKit.Get(chestScreen, "okayButton"));
+        claimChestButton.onClick.AddListener(chestScreen.SetFinishState);
+        previousChestTypeButton = Add<Button>(((Image)SceneKit.Get(chestScreen, "leftChestImage")).gameObject);
+        previousChestTypeButton.onClick.AddListener(chestScreen.PreviousChestType);
+        nextChestTypeButton = Add<Button>(((Image)SceneKit.Get(chestScreen, "rightChestImage")).gameObject);
+        nextChestTypeButton.onClick.AddListener(chestScreen.NextChestType);
+        chestsButton = Opener(PanelID.Chest, "ChestsButton");
         return panel;
+    }
+
+    /// <summary> A main-menu button whose PanelNotifier opens a_panel over the menu. </summary>
+    Button Opener(PanelID a_panel, string a_name)
+    {
+        var button = Button(canvas.transform.Find(PanelID.MainMenu.ToString()).gameObject, a_name);
+        var notifier = SceneKit.Set(Add<PanelNotifier>(button.gameObject), "transitions", new[] { new PanelNotifier.PanelTransition { panel = a_panel } });
+        button.onClick.AddListener(notifier.TransitionAll);
+        return button;
     }
 
     Panel FreeChest()
     {
         var panel = Panel(canvas, PanelID.FreeChestScreen, false);
-        Add<PanelSwitchNotifier>(panel.gameObject);
+        // A failed open goes back to the main menu through it.
+        var back = SceneKit.Set(Add<PanelSwitchNotifier>(panel.gameObject), "panelsToDisable", new[] { PanelID.FreeChestScreen });
+        SceneKit.Set(back, "panelsToEnable", new[] { PanelID.MainMenu });
         freeChestReward = Add<FreeChestReward>(panel.gameObject);
         SceneKit.Set(freeChestReward, "chestPrefab", MenuPrefabs.lootBox);
         SceneKit.Set(freeChestReward, "rewardCardPrefab", MenuPrefabs.rewardCard);
         freeChestReward.camera3D = camera3D;
+        // The main menu's free chest button opens this screen and hides the menu, so the button
+        // takes its locked state again when ChestFadeOut brings the menu back.
+        SceneKit.Set(freeChestButton.GetComponent<PanelNotifier>(), "transitions", new[]
+            { new PanelNotifier.PanelTransition { panel = PanelID.FreeChestScreen }, new PanelNotifier.PanelTransition { panel = PanelID.MainMenu, transition = "Off" } });
+        freeChestOkButton = Add<Button>(freeChestReward.OKButton);
+        freeChestOkButton.onClick.AddListener(freeChestReward.OnAndroidBackButtonPushed);
         return panel;
     }
 
@@ -422,8 +494,21 @@ public class MenuScene
         invite = Add<InviteDisplayUI>(go);
         SceneKit.Set(invite, "podiumData", podiums);
         SceneKit.Set(invite, "podiumExtraData", extras);
-        ((Button)SceneKit.Get(invite, "statusButton")).onClick.AddListener(invite.ClickState);
-        ((Button)SceneKit.Get(invite, "backButton")).onClick.AddListener(invite.LeaveRoom);
+        readyButton = (Button)SceneKit.Get(invite, "statusButton");
+        readyButton.onClick.AddListener(invite.ClickState);
+        leaveRoomButton = (Button)SceneKit.Get(invite, "backButton");
+        leaveRoomButton.onClick.AddListener(invite.LeaveRoom);
+
+        inviteFriends = Make<InviteFriendMenu>("InviteFriends", go);
+        SceneKit.Set(inviteFriends, "friendListItem", MenuPrefabs.inviteRow);
+        var refresh = (Button)SceneKit.Get(inviteFriends, "refreshButton");
+        refresh.onClick.AddListener(inviteFriends.OnRefresh);
+
+        // The main menu's 5v5 button seats the player here as the host, then opens the room through
+        // MenuManager.Click_5v5 (its switch also brings an invited player here); START plays the 5v5 game.
+        SceneKit.Set(play5v5.GetComponent<PanelSwitchNotifier>(), "panelsToEnable", new[] { PanelID.InviteRoom });
+        play5v5.onClick.AddListener(invite.AddSelfToReadyRoom);
+        play5v5.onClick.AddListener(menuManager.Click_5v5);
         return panel;
     }
 
@@ -433,14 +518,58 @@ public class MenuScene
         var go = panel.gameObject;
         nextReward = Add<NextRewardScreen>(go);
         var chestGroups = new List<NextRewardScreen.NextRewardChest>();
-        for (var type = ChestTypes.Common; type <= ChestTypes.Legendary; type++)
+        for (var type = ChestTypes.Common; type < ChestTypes.Free; type++)
             chestGroups.Add(new NextRewardScreen.NextRewardChest { type = type, uiGroup = SceneKit.UINode(type + "Chest", go) });
         var abilityGroups = new List<NextRewardScreen.NextRewardAbility>();
         for (var type = EAbilityType.Counter; type <= EAbilityType.Slam; type++)
             abilityGroups.Add(new NextRewardScreen.NextRewardAbility { type = type, uiGroup = SceneKit.UINode(type + "Ability", go) });
         SceneKit.Set(nextReward, "chestGroups", chestGroups);
         SceneKit.Set(nextReward, "abilityGroups", abilityGroups);
+        // Each group's row names its reward, as the inspector set it.
+        foreach (var group in chestGroups)
+            Make<NextRewardScreenEntry>("Entry", group.uiGroup).Populate(Global.GetChestName(group.type), Resources.Load<Sprite>(group.type + "Chest"));
+        foreach (var group in abilityGroups)
+            Make<NextRewardScreenEntry>("Entry", group.uiGroup).Populate(MetaAbilitiesStats.sortedStats[group.type].playFabItem.DisplayName, MetaAbilitiesStats.sortedStats[group.type].iconSprite);
+        nextRewardButton = Opener(PanelID.NextReward, "NextRewardButton");
+        closeNextRewardButton = Button(go, "Close", SceneKit.Set(Add<PanelSwitchNotifier>(go), "panelsToDisable", new[] { PanelID.NextReward }).Switch);
         return panel;
+    }
+
+    /// <summary>
+    /// The store over the menu (the currency bar's store buttons open it): coin packs bought with
+    /// gems, and gem packs bought with money through the billing SDK.
+    /// </summary>
+    Panel Store()
+    {
+        var panel = Panel(canvas, PanelID.IAP, false);
+        var go = panel.gameObject;
+        Add<StoreUI>(go);
+        string[] sizes = { "Small", "Medium", "Large" };
+        coinPacks = new RestorePurchases[3];
+        gemPacks = new RestorePurchases[3];
+        coinPackButtons = new Button[3];
+        gemPackButtons = new Button[3];
+        for (int i = 0; i < sizes.Length; i++)
+        {
+            coinPacks[i] = Pack(go, "CoinPack_" + sizes[i], true);
+            coinPackButtons[i] = Button(coinPacks[i].gameObject, "Buy", coinPacks[i].PurchaseByGem);
+            gemPacks[i] = Pack(go, "GemPack_" + sizes[i], false);
+            gemPackButtons[i] = Button(gemPacks[i].gameObject, "Buy", gemPacks[i].PurchaseByRM);
+        }
+        closeStoreButton = Button(go, "Close", SceneKit.Set(Add<PanelSwitchNotifier>(go), "panelsToDisable", new[] { PanelID.IAP }).Switch);
+        goToStoreButtons = (Button[])SceneKit.Get(currencyController, "goToStoreButtons");
+        foreach (var button in goToStoreButtons)
+            button.onClick.AddListener(SceneKit.Set(Add<PanelNotifier>(button.gameObject), "transitions", new[] { new PanelNotifier.PanelTransition { panel = PanelID.IAP } }).TransitionAll);
+        return panel;
+    }
+
+    static RestorePurchases Pack(GameObject a_parent, string a_itemId, bool a_byGems)
+    {
+        var pack = Make<RestorePurchases>(a_itemId, a_parent);
+        SceneKit.Set(pack, "m_itemId", a_itemId);
+        SceneKit.Set(pack, "isByGems", a_byGems);
+        SceneKit.Set(pack, "currency", Inventory.CurrencyTypes.Gems);
+        return pack;
     }
 
     Panel SetNickNamePanel()
@@ -481,6 +610,57 @@ public class MenuScene
         dismissDialogueButton = Add<Button>((GameObject)SceneKit.Get(dialogue, "tapAnywhereToDismiss"));
         dismissDialogueButton.onClick.AddListener(dialogue.Dismiss);
         return panel;
+    }
+
+    /// <summary>
+    /// Settings, opened from the option buttons: log out through the account panel's logout, and
+    /// reset the saved data.
+    /// </summary>
+    Panel Settings()
+    {
+        var panel = Panel(canvas, PanelID.Settings, false);
+        var go = panel.gameObject;
+        account = Make<AccountLoginPopup>("Account", go);
+        logoutButton = Button(go, "LogoutButton", account.OnLogoutButton);
+        resetSaveData = Add<ResetSaveData>(go);
+        resetButton = Button(go, "ResetButton", resetSaveData.ResetData);
+        closeSettingsButton = Switcher(go, "Close", PanelID.Settings, "Off");
+        return panel;
+    }
+
+    /// <summary>
+    /// The achievements, opened from the profile over the menu; the nav bar's profile button
+    /// carries the mark of achievements done but not claimed.
+    /// </summary>
+    Panel Achievements()
+    {
+        var panel = Panel(canvas, PanelID.Achievements, false);
+        var go = panel.gameObject;
+        achievements = Add<AchievementsScreen>(go);
+        SceneKit.Set(achievements, "listHierarchy", List(go, "AchievementList").content);
+        SceneKit.Set(achievements, "listItemPrefab", MenuPrefabs.achievementRow);
+        achievementsButton = Switcher(profile.gameObject, "AchievementsButton", PanelID.Achievements, "On");
+        closeAchievementsButton = Switcher(go, "Close", PanelID.Achievements, "Off");
+        ((GameObject)SceneKit.Get(navNotifications, "achievementNotification")).transform.SetParent(navButtons[0].transform, false);
+        return panel;
+    }
+
+    /// <summary> The mute buttons and the saved volume, both on the shared mixer. </summary>
+    void Sound(GameObject a_parent)
+    {
+        muteMusic = Mute(a_parent, "MuteMusic", false);
+        muteSfx = Mute(a_parent, "MuteSfx", true);
+        SceneKit.Set(Add<UseSavedVolume>(canvas), "audioMixer", MenuPrefabs.mixer);
+    }
+
+    static MuteAudioButton Mute(GameObject a_parent, string a_name, bool a_sfx)
+    {
+        var button = Button(a_parent, a_name);
+        var mute = Add<MuteAudioButton>(button.gameObject);
+        mute.audioMixer = MenuPrefabs.mixer;
+        SceneKit.Set(mute, "isSFX", a_sfx);
+        button.onClick.AddListener(a_sfx ? mute.MuteSFX : mute.MuteMusic);
+        return mute;
     }
 
     Panel PopupPanel()
