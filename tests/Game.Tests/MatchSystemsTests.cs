@@ -179,29 +179,31 @@ public class MatchSystemsTests : Game
         }
         else
             Assert.True(Me.healPickupPFX.activeSelf);
-        // its spawner brings a new one after the respawn time
-        Assert.True(EngineHost.RunUntil(() => !held.isDead || Pickup.instances.Any(p => p != held && !p.isDead && p.transform.parent == held.transform.parent), Variables.GetFloat("PickupRespawnTime") + 1f));
+        // its spawner brings a new one after the respawn time (which may be taken at once)
+        var spawner = Get<PickupSpawner>(held, "spawner");
+        double due = Get<double>(spawner, "respawnTime");
+        Assert.True(EngineHost.RunUntil(() => Get<double>(spawner, "respawnTime") != due, (float)(due - PhotonNetwork.time) + 0.2f));
+        Assert.True(PhotonNetwork.time >= due);
     }
 
     [Fact]
     public void ABombHurtsTheFoesWhereItLandsAndTwoKillsEarnAMedal()
     {
         Offline();
-        EngineHost.RunSeconds(2f);
+        // three bots held still (as in the countdown; none with a heal to hand or a shield up)
+        bool Fit(Controller c) => c.isBot && Alive(c) && !c.IsInvincible() && !(c.currentPickup is PickupHealth) && !Abilities(c).Contains(EAbility.Heal) && P(c).damageReduction == 0f;
+        Assert.True(EngineHost.RunUntil(() => Controller.instances.Count(Fit) >= 3, 20f));
+        var bots = Controller.instances.Where(Fit).Take(3).ToList();
+        bots.ForEach(b => b.SetMovementLocked(true));
+
         Assert.True(Me.TryPickupItem(Pickup.instances.OfType<PickupBomb>().First()));
         Assert.Equal("BOMB", Text(Match.pickup, "labelText"));
         PressPickup();
         var bomb = UnityEngine.Object.FindObjectsOfType<Bomb>().Single(x => Get<Controller>(x, "thrower") == Me);
         Vector3 lands = bomb.transform.position + bomb.transform.forward * Variables.GetFloat("BombDistance");
-
-        // three weakened bots held still (as in the countdown; and none with a heal to hand): two inside its radius, one outside
-        var bots = Controller.instances.Where(c => c.isBot && Alive(c) && !c.IsInvincible() && c.currentPickup == null && !Abilities(c).Contains(EAbility.Heal)).Take(3).ToList();
+        // where it lands: two inside its radius, one outside; all weakened just before
         var at = new[] { new Vector3(1f, 0f, 0f), new Vector3(-1f, 0f, 1.5f), new Vector3(0f, 0f, 5f) };
-        for (int i = 0; i < 3; i++)
-        {
-            bots[i].SetMovementLocked(true);
-            P(bots[i]).transform.position = lands + at[i];
-        }
+        for (int i = 0; i < 3; i++) P(bots[i]).transform.position = lands + at[i];
         EngineHost.RunUntil(() => Get<float>(bomb, "distanceTravelled") > Variables.GetFloat("BombDistance") - 0.3f, 2f);
         foreach (var b in bots)
             P(b).TakeDamage(P(b).health - P(b).maxHealth * 0.2f, Me, Player.DamageTypes.PlayerAttack);
@@ -246,7 +248,8 @@ public class MatchSystemsTests : Game
         Assert.Equal(Controller.instances.Where(c => c.team == holder.team).Sum(Score), Get<int>(board, ours ? "ownTeamsScore" : "otherTeamsScore"));
 
         // the holder falls: the flag drops (the feed says so, the arrow goes) and comes back at the centre
-        P(holder).TakeDamage(10000f, Controller.instances.First(c => c.team != holder.team), Player.DamageTypes.PlayerAttack);
+        EngineHost.RunUntil(() => P(holder).damageReduction == 0f, 10f);
+        P(holder).TakeDamage(10000f, Controller.instances.First(c => c.team != holder.team), Player.DamageTypes.Fireball);
         Assert.True(EngineHost.RunUntil(() => Flag.playerHoldingFlag == null, 3f));
         Assert.Equal(ours ? "YOUR TEAM HAS DROPPED THE PIP!" : "THE ENEMY TEAM HAS DROPPED THE PIP!", Feed());
         Assert.Null(Get<RectTransform>(LeaderIndicator.instance, "leadersTransform"));
@@ -397,11 +400,16 @@ public class MatchSystemsTests : Game
         Offline();
         EngineHost.RunSeconds(2.5f);
         var medals = MedalsManager.instance.medalsObtainedThisGame;
-        Controller Victim() => Controller.instances.First(c => c.isBot && Alive(c) && !c.IsInvincible() && !Get<bool>(P(c), "isCountering"));
+        bool Fit(Controller c) => c.isBot && Alive(c) && !c.IsInvincible() && P(c).damageReduction == 0f;
+        Controller[] Victims(int a_count)
+        {
+            Assert.True(EngineHost.RunUntil(() => Controller.instances.Count(Fit) >= a_count, 20f));
+            return Controller.instances.Where(Fit).Take(a_count).ToArray();
+        }
         void Kill(Controller a_victim, Controller a_killer) => P(a_victim).TakeDamage(100000f, a_killer, Player.DamageTypes.Fireball);
 
         // three kills within the multi-kill gap in one life
-        for (int i = 0; i < 3; i++) Kill(Victim(), Me);
+        foreach (var victim in Victims(3)) Kill(victim, Me);
         Assert.Equal(3, Me.killsThisLife);
         Assert.True(new[] { "Double Kill", "Triple Kill", "Killing Spree" }.All(medals.ContainsKey));
         Assert.Equal(StaticStrings.KillChainStarts.self + "ON A KILLING SPREE", Text(Match.hud.teamFeed, "messageLabel"));
@@ -415,9 +423,9 @@ public class MatchSystemsTests : Game
         Assert.True(EngineHost.RunUntil(() => shown.All(m => !m.root.activeSelf), awarded * 2f + 1f));
 
         // killed by a bot, back after the respawn time; killing that bot is a revenge
-        var killer = Victim();
+        var killer = Victims(1)[0];
         Kill(Me, killer);
-        Assert.True(EngineHost.RunUntil(() => Alive(Me) && !Me.IsInvincible() && Alive(killer) && !killer.IsInvincible(), 15f));
+        Assert.True(EngineHost.RunUntil(() => Alive(Me) && !Me.IsInvincible() && Fit(killer), 20f));
         Assert.Equal(0, Me.killsThisLife);
         Kill(killer, Me);
         Assert.Equal(1, medals["Revenge"]);
