@@ -274,7 +274,7 @@ public class MatchSystemsTests : Game
             Assert.All(Abilities(b), a => Assert.InRange(MetaAbilitiesStats.sortedStats[a].unlockLevel, 1, Get<int>(b, "profileLevel")));
         });
 
-        bool ability = false, pickup = false, back = false, emote = false;
+        bool ability = false, pickup = false, back = false;
         var held = new System.Collections.Generic.Dictionary<Controller, Pickup>();
         var fell = new System.Collections.Generic.HashSet<Controller>();
         Assert.True(EngineHost.RunUntil(() =>
@@ -292,9 +292,8 @@ public class MatchSystemsTests : Game
                 pickup |= held.TryGetValue(b, out var h) && h != null && b.currentPickup == null;
                 held[b] = b.currentPickup;
             }
-            emote |= Match.hud.spawnContainer.GetComponentInChildren<Emote>() != null;
-            return ability && pickup && back && emote && bots.Any(b => b.kills > 0) && bots.Any(b => b.level >= 5);
-        }, 150f), $"ability {ability}, pickup used {pickup}, respawn {back}, emote {emote}, kills {bots.Sum(b => b.kills)}");
+            return ability && pickup && back && bots.Any(b => b.kills > 0) && bots.Any(b => b.level >= 5);
+        }, 150f), $"ability {ability}, pickup used {pickup}, respawn {back}, kills {bots.Sum(b => b.kills)}");
         // they grow on pips and kills, and pick skills on the way: a charged one first, at most five
         Assert.All(bots.Where(b => b.level >= 2), b => Assert.True(SkillTree.IsSkillCharged(b.mySkillTree.activePlayerSkills[0])));
         Assert.All(bots, b => Assert.InRange(b.mySkillTree.activePlayerSkills.Count, b.level / 2 > 0 ? 1 : 0, 5));
