@@ -502,9 +502,11 @@ public class MatchSystemsTests : Game
         Assert.True(buttons[2].GetComponent<CanvasGroup>().interactable);
         Assert.Equal("On", buttons[2].GetComponent<Animator>().GetCurrentStateName(0));
 
+        // (bots emote too, over their own fighters)
+        Emote[] Mine() => Match.hud.spawnContainer.GetComponentsInChildren<Emote>().Where(e => Get<Player>(e, "playerToTrack") == P(Me)).ToArray();
         buttons[2].GetComponent<Button>().onClick.Invoke();
         buttons[0].GetComponent<Button>().onClick.Invoke();
-        var emote = Assert.Single(Match.hud.spawnContainer.GetComponentsInChildren<Emote>());
+        var emote = Assert.Single(Mine());
         Assert.Equal("Emote_Laugh(Clone)", emote.name);
         Steer(Vector3.right);
         EngineHost.RunSeconds(1f);
@@ -518,7 +520,7 @@ public class MatchSystemsTests : Game
         EngineHost.RunSeconds(0.5f);
         Assert.False(emote);
         buttons[0].GetComponent<Button>().onClick.Invoke();
-        Assert.Equal("Emote_Happy(Clone)", Assert.Single(Match.hud.spawnContainer.GetComponentsInChildren<Emote>()).name);
+        Assert.Equal("Emote_Happy(Clone)", Assert.Single(Mine()).name);
         Match.emotes.GetComponent<Button>().onClick.Invoke();
         Assert.False(buttons[2].GetComponent<CanvasGroup>().interactable);
     }
