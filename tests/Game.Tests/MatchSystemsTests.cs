@@ -52,11 +52,14 @@ public class MatchSystemsTests : Game
 
     static void Steer(Vector3 a_direction) => VirtualStick.controlInstance.direction3D = a_direction;
 
-    /// <summary> Steers the own fighter at a (moving) point each frame until within reach of it. </summary>
+    static bool Alive(Controller a_fighter) => P(a_fighter) && !P(a_fighter).isDead;
+
+    /// <summary> Steers the own fighter at a (moving) point each frame until within reach of it (waiting out a death). </summary>
     static bool WalkTo(Func<Vector3> a_at, float a_within = 0.5f, float a_maxSeconds = 20f)
     {
         bool reached = EngineHost.RunUntil(() =>
         {
+            if (!Alive(Me)) return false;
             Vector3 to = a_at() - P(Me).position;
             to.y = 0f;
             Steer(to.magnitude > a_within ? to.normalized : Vector3.zero);
@@ -78,6 +81,7 @@ public class MatchSystemsTests : Game
         var bar = P(Me).statsBar;
         while (Me.level == 1)
         {
+            EngineHost.RunUntil(() => Alive(Me), 10f);
             var pip = NearestPip();
             Assert.True(WalkTo(() => pip ? pip.position : P(Me).position, 0.5f), "a pip out of reach");
             EngineHost.RunSeconds(0.2f);
@@ -119,9 +123,9 @@ public class MatchSystemsTests : Game
         Offline();
         EngineHost.RunSeconds(2f);
         // the bot furthest from the others, so nobody takes its pips where it fell
-        var bot = Controller.instances.Where(c => c.isBot && P(c)).OrderBy(c => -Player.instances.Where(o => o != P(c)).Min(o => (o.position - P(c).position).magnitude)).First();
+        var bot = Controller.instances.Where(c => c.isBot && Alive(c) && P(c).damageReduction == 0f).OrderBy(c => -Player.instances.Where(o => o != P(c)).Min(o => (o.position - P(c).position).magnitude)).First();
         Vector3 at = P(bot).position;
-        P(bot).TakeDamage(1000f, Me, Player.DamageTypes.PlayerAttack);
+        P(bot).TakeDamage(1000f, Me, Player.DamageTypes.Fireball);
         var dropped = NPC.instances.Where(n => n.name.StartsWith("NPC_FromPlayer")).ToList();
         Assert.Equal(bot.currentStats.npcsToSpawnOnDeath, dropped.Count);
         // in the air they cannot be taken; each lands within the spread radius, worth a dead fighter's pip
@@ -321,8 +325,6 @@ public class MatchSystemsTests : Game
     }
 
     // ---- 8. HUD during play ----
-
-    static bool Alive(Controller a_fighter) => P(a_fighter) && !P(a_fighter).isDead;
 
     /// <summary>
     /// Goes for the nearest bot with the attack button (the swing's contact is the clip's event, which
