@@ -210,7 +210,7 @@ public class MatchSystemsTests : Game
         for (int i = 0; i < 3; i++) P(bots[i]).transform.position = lands + at[i];
         EngineHost.RunUntil(() => Get<float>(bomb, "distanceTravelled") > Variables.GetFloat("BombDistance") - 0.3f, 2f);
         foreach (var b in bots)
-            P(b).TakeDamage(P(b).health - P(b).maxHealth * 0.2f, Me, Player.DamageTypes.PlayerAttack);
+            P(b).TakeDamage(P(b).health - P(b).maxHealth * 0.2f, Me, Player.DamageTypes.Fireball);
         Assert.True(EngineHost.RunUntil(() => !bomb.gameObject.activeSelf, 1f));
         Assert.Equal((true, true, false), (P(bots[0]).isDead, P(bots[1]).isDead, P(bots[2]).isDead));
         Assert.Equal(2, Me.kills);
@@ -559,11 +559,14 @@ public class MatchSystemsTests : Game
         var steps = Match.tutorial.GetComponentsInChildren<TutorialStep>(true);
         Assert.Equal(steps[0], Step);
 
-        // the how-to-play card is dismissed once for good
+        // the how-to-play card is dismissed once for good (kept with the account's saved prefs)
         var gotIt = Match.tutorial.GetComponentInChildren<SimpleFTUE>().GetComponentInChildren<Button>();
+        Assert.True(gotIt.gameObject.activeInHierarchy);
         gotIt.onClick.Invoke();
         Assert.False(gotIt.gameObject.activeInHierarchy);
-        Assert.Equal(1, PlayfabPrefs.GetInt("SimpleFTUE_Shown_Hint/HowToPlay/MoveAndCollect"));
+        EngineHost.Step();
+        var account = PlayFabHost.accounts[PlayfabManager.instance.UserID];
+        Assert.Contains("SimpleFTUE_Shown_Hint/HowToPlay/MoveAndCollect", account.Data["PrefsInt"].Value);
 
         // 1: the pips ahead; 2: their XP brings the first skill, one of the three charged ones
         Steer(Vector3.forward);
@@ -602,7 +605,6 @@ public class MatchSystemsTests : Game
         Assert.True(EngineHost.RunUntil(() => Scene == "Menu", Variables.GetFloat("GameTimeTutorial") + 20f));
         EngineHost.RunSeconds(1f);
         Assert.Equal(1, Inventory.currencies.Get(Inventory.CurrencyTypes.CommonChests));
-        var account = PlayFabHost.accounts[PlayfabManager.instance.UserID];
         Assert.Equal((1, (int)PlayerProfile.TutorialStates.HasPlayedTutorialButNotClaimedChest), (account.Currencies["CC"], account.Statistics["HasPlayedTutorial"]));
         Assert.Equal(new[] { "tutorialCollectedPips", "tutorialSelectedSkill", "tutorialKilledBot", "tutorialGameplayFinished" },
             PlayFabHost.events.Select(e => e.EventName).Where(n => n.StartsWith("tutorial") && n != "tutorialChestOpen"));
