@@ -1,5 +1,9 @@
 // Stand-in for Unity's physics (engine, not rebuilt): colliders and bodies hold their settings; queries
 // hit nothing and no trigger or collision message is raised by itself (the host calls OnTriggerEnter etc.).
+// Host-only (not Unity's API): Physics.hostQuery, when the host (a test or the start) sets it, answers every
+// query below with the hits it decides: (origin, radius (0 for a ray), normalised direction, max distance
+// (0 for an overlap), layer mask, trigger rule) → hits with collider, point and distance. Null (the default,
+// and again after EngineHost.Reset) → queries hit nothing. The single-hit forms return the nearest hit.
 namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
@@ -36,36 +40,58 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = -5;
 
+        public delegate RaycastHit[] Query(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction);
+
+        public static Query hostQuery;
+
+        static Physics()
+        {
+            EngineHost.Resetting += () => hostQuery = null;
+        }
+
+        static RaycastHit[] Ask(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction triggers)
+        {
+            return hostQuery?.Invoke(origin, radius, direction.normalized, maxDistance, layerMask, triggers) ?? new RaycastHit[0];
+        }
+
+        static bool Nearest(RaycastHit[] hits, out RaycastHit hitInfo)
+        {
+            hitInfo = default;
+            for (int i = 0; i < hits.Length; i++)
+            {
+                if (i == 0 || hits[i].distance < hitInfo.distance) hitInfo = hits[i];
+            }
+            return hits.Length > 0;
+        }
+
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return false;
+            return Ask(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction).Length > 0;
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            hitInfo = default;
-            return false;
+            return Nearest(Ask(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
         }
 
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return new RaycastHit[0];
+            return Ask(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            hitInfo = default;
-            return false;
+            return Nearest(Ask(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
         }
 
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return new RaycastHit[0];
+            return Ask(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return new Collider[0];
+            return System.Array.ConvertAll(Ask(position, radius, Vector3.zero, 0f, layerMask, queryTriggerInteraction), h => h.collider);
         }
     }
 }

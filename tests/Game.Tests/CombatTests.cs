@@ -79,6 +79,22 @@ public class CombatTests : Game
         return bot;
     }
 
+    /// <summary>
+    /// Answers the game's physics queries as the engine would for one fighter's body: a query of the
+    /// fighters' layer (8) hits it where the swept sphere (or ray) passes within the body's radius.
+    /// </summary>
+    static void Answer(Player a_fighter)
+    {
+        var body = a_fighter.GetComponent<SphereCollider>();
+        Physics.hostQuery = (a_from, a_radius, a_direction, a_distance, a_mask, a_triggers) =>
+        {
+            Vector3 to = a_fighter.transform.position - a_from;
+            float along = Mathf.Clamp(Vector3.Dot(to, a_direction), 0f, a_distance);
+            if ((a_mask & 256) == 0 || (to - a_direction * along).magnitude > a_radius + body.radius * a_fighter.transform.lossyScale.x) return null;
+            return new[] { new RaycastHit { collider = body, point = a_from + a_direction * along, distance = along } };
+        };
+    }
+
     /// <summary> The player's finger on the move stick, pushing north. </summary>
     void WalkNorth() => Match.moveStick.OnPointerDown(Pointer(Screen.width * 0.5f, Screen.height * 0.5f + 100f));
 
@@ -287,21 +303,26 @@ public class CombatTests : Game
                 usedAt = Time.time;
                 Assert.True(EngineHost.RunUntil(() => a_type == EAbilityType.Fireball ? Fireball.instances?.Count > 0 : Hook.instances?.Count > 0, 1f), "nothing thrown");
                 Assert.False(me.abilityComponent.bIsPerformingAbility);
+                Player caught = Fighter(foe);
+                float health = caught.health;
                 if (a_type == EAbilityType.Fireball)
                 {
+                    // it flies at the table's speed; a fighter in its path takes the table's damage and puts it out
                     Fireball ball = Fireball.instances[0];
                     Vector3 from = ball.transform.position;
                     EngineHost.RunSeconds(0.5f);
                     Assert.Equal(FireballAbilityStats.GetSpeed(level) * 0.5f, ball.transform.position.z - from.z, 0);
-                    Assert.True(EngineHost.RunUntil(() => !ball, FireballAbilityStats.GetLifeTime(level)), "the fireball burns out");
+                    Hold(foe, ball.transform.position + new Vector3(0f, 0f, 2f));
+                    Answer(caught);
+                    Assert.True(EngineHost.RunUntil(() => !ball.gameObject.activeSelf, 0.5f), "the fireball missed");
+                    Assert.Equal(health - FireballAbilityStats.GetDamage(level), caught.health, 2);
                     break;
                 }
-                // a fighter caught by the hook (the owner's hit RPC) is hurt, stunned, dragged back and slowed
+                // a fighter in the hook's path (the owner's sphere cast) is hurt, stunned, dragged back and slowed
                 Hook hook = Hook.instances[0];
-                Player caught = Fighter(foe);
-                caught.transform.position = hook.transform.position + Vector3.forward;
-                float health = caught.health;
-                hook.photonView.RPC("RpcHitPlayer", PhotonTargets.All, foe.PlayerId, new Vector2(caught.position.x, caught.position.z), PhotonNetwork.time);
+                caught.transform.position = hook.transform.position + new Vector3(0f, 0f, 2f);
+                Answer(caught);
+                Assert.True(EngineHost.RunUntil(() => caught.health < health, 0.5f), "the hook missed");
                 Assert.Equal(health - HookAbilityStats.GetOnHitDamage(level), caught.health, 2);
                 Assert.True(EngineHost.RunUntil(() => !hook.gameObject.activeSelf, 2f), "the hook comes back");
                 Assert.True((caught.position - Me.position).magnitude < HookAbilityStats.GetStopReturningRadius(level) + 1f, "dragged to the thrower");
@@ -373,13 +394,14 @@ public class CombatTests : Game
                 Assert.DoesNotContain(spike, Spike.instances);
                 break;
             case SkillType.Reach:
-                // the thrust's clip reaches its impact (whose sphere cast finds nobody: the stand-in's
-                // queries hit nothing), then its end frees the attack again
+                // the thrust's clip reaches its impact: the fighter in its reach takes the charge's damage; its end frees the attack again
                 var reach = (ReachSkill)charge;
                 Func<bool> thrusting = () => (bool)SceneKit.Get(reach, "isReachAttacking");
                 Assert.True(thrusting());
+                Answer(target);
                 Assert.True(EngineHost.RunUntil(() => !thrusting(), 1f), "the thrust never ended");
                 Assert.Equal(0, reach.currentCharge);
+                Assert.Equal(health - ((float[])SceneKit.Get(reach, "damagePerCharge"))[0], target.health, 2);
                 break;
         }
 
