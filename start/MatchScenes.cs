@@ -173,15 +173,6 @@ public static class MatchScenes
 
     // ---- HUD ----
 
-    static T Ui<T>(string a_name, GameObject a_parent) where T : Component => Prefabs.Fill(SceneKit.UINode(a_name, a_parent).AddComponent<T>());
-
-    static Button Button(string a_name, GameObject a_parent, UnityEngine.Events.UnityAction a_onClick)
-    {
-        var button = Ui<Button>(a_name, a_parent);
-        button.onClick.AddListener(a_onClick);
-        return button;
-    }
-
     static void Hud(Built b)
     {
         var canvasGo = SceneKit.UINode("Canvas", b.root);
@@ -199,7 +190,7 @@ public static class MatchScenes
         b.moveStick = Stick("MoveStick", controls, VirtualStick.StickTypes.PlayerControl);
         b.aimStick = Stick("AimStick", controls, VirtualStick.StickTypes.WeaponAim);
         b.abilityStick = Stick("AbilityStick", controls, VirtualStick.StickTypes.AbilityOrPickupAim);
-        SceneKit.Set(Ui<VirtualStickCollisionArea>("StickArea", controls), "virtualStick", b.moveStick);
+        SceneKit.Set(SceneKit.Make<VirtualStickCollisionArea>("StickArea", controls, Prefabs.Elements), "virtualStick", b.moveStick);
         SceneKit.UINode("CancelAim", controls).AddComponent<SphereCollider>().gameObject.AddComponent<CancelStickAimButton>();
 
         b.attack = Relay<AttackButton>("AttackButton", buttons, b.aimStick);
@@ -226,27 +217,27 @@ public static class MatchScenes
 
         // pause
         var pause = SceneKit.UINode("PauseWindow", hudGo);
-        Button("Resume", pause, () => wrapper.PauseGame(false));
-        b.pauseQuitButton = Button("Quit", pause, wrapper.QuitToMenu);
+        SceneKit.Button(pause, "Resume", () => wrapper.PauseGame(false));
+        b.pauseQuitButton = SceneKit.Button(pause, "Quit", wrapper.QuitToMenu);
         SceneKit.Set(hud, "pauseWindowHeirarchy", pause);
-        SceneKit.Set(hud, "pauseButton", Button("PauseButton", hudGo, () => wrapper.PauseGame(true)));
+        SceneKit.Set(hud, "pauseButton", SceneKit.Button(hudGo, "PauseButton", () => wrapper.PauseGame(true)));
 
-        var host = Ui<HostIcon>("HostIcon", hudGo);
+        var host = SceneKit.Make<HostIcon>("HostIcon", hudGo, Prefabs.Elements);
         hud.hostIcon = host;
-        b.timer = Ui<GameTimer>("GameTimer", hudGo);
+        b.timer = SceneKit.Make<GameTimer>("GameTimer", hudGo, Prefabs.Elements);
         Prefabs.Animated(((Animator)SceneKit.Get(b.timer, "countdownAnimator")).gameObject);
         Prefabs.Animated(((Animator)SceneKit.Get(b.timer, "countdownEORAnimator")).gameObject);
         SceneKit.Set(hud, "gameTimer", b.timer);
 
         var streakGo = SceneKit.UINode("KillStreakPopup", hudGo);
         Prefabs.Animated(streakGo);
-        var streak = hud.killStreakPopup = Prefabs.Fill(streakGo.AddComponent<KillStreakPopup>());
+        var streak = hud.killStreakPopup = SceneKit.Add<KillStreakPopup>(streakGo, Prefabs.Elements);
         SceneKit.Set(streak, "entryPrefab", Prefabs.youKilledEntry);
         SceneKit.Set(streak, "popupDuration", 2f);
 
         var feedGo = SceneKit.UINode("TeamFeed", hudGo);
         Prefabs.Animated(feedGo);
-        var feed = hud.teamFeed = Prefabs.Fill(feedGo.AddComponent<TeamFeed>());
+        var feed = hud.teamFeed = SceneKit.Add<TeamFeed>(feedGo, Prefabs.Elements);
         SceneKit.Set(feed, "anim", feedGo.GetComponent<Animator>());
         SceneKit.Set(feed, "displayDuration", 3f);
         SceneKit.Set(feed, "enableAnimationName", "On");
@@ -256,14 +247,14 @@ public static class MatchScenes
         hud.skillsDisplay = b.skills.gameObject;
         Scoreboard(b, hudGo);
 
-        var medals = Ui<MedalsUI>("MedalsUI", hudGo);
+        var medals = SceneKit.Make<MedalsUI>("MedalsUI", hudGo, Prefabs.Elements);
         SceneKit.Set(medals, "medalUIPrefab", Prefabs.medalUI);
         medals.positionOffsetPerMedal = 100f;
         medals.medalsShownOnScreen = 3;
         SceneKit.Set(medals, "delayOnShowing", 1f);
         SceneKit.Set(medals, "timeToScroll", 0.5f);
 
-        var events = Ui<EventTextManager>("EventTextManager", hudGo);
+        var events = SceneKit.Make<EventTextManager>("EventTextManager", hudGo, Prefabs.Elements);
         foreach (string field in new[] { "damageText", "damageAbilityText", "levelUpText" })
             SceneKit.Set(events, field, Prefabs.eventText);
         SceneKit.Set(events, "scoreLossText", Prefabs.scoreText);
@@ -275,15 +266,15 @@ public static class MatchScenes
         Counter<KillCountUI>("KillCount", hudGo);
         Counter<DeathCountUI>("DeathCount", hudGo);
         Counter<TotalScoreToWinUI>("TotalScoreToWin", hudGo);
-        Ui<NetworkPingIndicator>("PingIndicator", hudGo);
+        SceneKit.Make<NetworkPingIndicator>("PingIndicator", hudGo, Prefabs.Elements);
 
         var leaderGo = SceneKit.UINode("LeaderIndicator", hudGo);
-        var leader = Prefabs.Fill(leaderGo.AddComponent<LeaderIndicator>());
+        var leader = SceneKit.Add<LeaderIndicator>(leaderGo, Prefabs.Elements);
         SceneKit.Set(leader, "parentRectTransform", (RectTransform)hudGo.transform);
 
         Emotes(b, hudGo);
 
-        var death = b.deathPopup = hud.deathPopup = Ui<DeathPopup>("DeathPopup", hudGo);
+        var death = b.deathPopup = hud.deathPopup = SceneKit.Make<DeathPopup>("DeathPopup", hudGo, Prefabs.Elements);
         death.popupDelay = 1f;
         Pregame(b, canvasGo);
         PreEnded(b, hudGo);
@@ -295,7 +286,7 @@ public static class MatchScenes
         var go = SceneKit.UINode(a_name, a_parent);
         var stick = go.AddComponent<VirtualStick>();
         stick.stickType = a_type;
-        return Prefabs.Fill(stick);
+        return SceneKit.Blank(stick, Prefabs.Elements);
     }
 
     static T Relay<T>(string a_name, GameObject a_parent, VirtualStick a_stick) where T : VirtualStickRelay
@@ -305,14 +296,14 @@ public static class MatchScenes
         var relay = go.AddComponent<T>();
         SceneKit.Set(relay, "virtualStick", a_stick);
         if (relay is AbilityButton || relay is PickupButton) SceneKit.Set(relay, "button", button);
-        return Prefabs.Fill(relay);
+        return SceneKit.Blank(relay, Prefabs.Elements);
     }
 
     static void Counter<T>(string a_name, GameObject a_parent) where T : Component
     {
         var go = SceneKit.UINode(a_name, a_parent);
         go.AddComponent<Text>();
-        Prefabs.Fill(go.AddComponent<T>());
+        SceneKit.Add<T>(go, Prefabs.Elements);
     }
 
     static void Skills(Built b, GameObject a_hud)
@@ -327,21 +318,21 @@ public static class MatchScenes
         {
             var buttonGo = SceneKit.UINode("AddSkill" + i, select);
             var button = buttonGo.AddComponent<Button>();
-            b.addSkillButtons[i] = Prefabs.Fill(buttonGo.AddComponent<AddSkillButton>());
+            b.addSkillButtons[i] = SceneKit.Add<AddSkillButton>(buttonGo, Prefabs.Elements);
             SceneKit.Set(b.addSkillButtons[i], "timeToHoldBeforeTooltip", 0.5f);
             button.onClick.AddListener(b.addSkillButtons[i].AddSkill);
         }
         SceneKit.Set(skills, "addSkillButtons", b.addSkillButtons);
-        Prefabs.Fill(skills);
+        SceneKit.Blank(skills, Prefabs.Elements);
         var respecGo = SceneKit.UINode("Respec", go);
         var respecButton = respecGo.AddComponent<Button>();
-        var respec = Prefabs.Fill(respecGo.AddComponent<RespecSkillsButton>());
+        var respec = SceneKit.Add<RespecSkillsButton>(respecGo, Prefabs.Elements);
         respecButton.onClick.AddListener(respec.Respec);
     }
 
     static void Scoreboard(Built b, GameObject a_hud)
     {
-        var board = b.scoreboard = Ui<HUDScoreboard>("Scoreboard", a_hud);
+        var board = b.scoreboard = SceneKit.Make<HUDScoreboard>("Scoreboard", a_hud, Prefabs.Elements);
         SceneKit.Set(board, "entryPrefab", Prefabs.scoreboardEntry);
         SceneKit.Set(board, "refreshRateFreeForAll", 1f);
         SceneKit.Set(board, "refreshRateTeamMode", 1f);
@@ -361,7 +352,7 @@ public static class MatchScenes
             go.AddComponent<CanvasGroup>();
             Prefabs.Animated(go);
             var button = go.AddComponent<Button>();
-            emoteButtons[i] = Prefabs.Fill(go.AddComponent<EmoteButton>());
+            emoteButtons[i] = SceneKit.Add<EmoteButton>(go, Prefabs.Elements);
             SceneKit.Set(emoteButtons[i], "emote", (byte)i);
             button.onClick.AddListener(emoteButtons[i].PlayEmote);
         }
@@ -372,7 +363,7 @@ public static class MatchScenes
 
     static void Pregame(Built b, GameObject a_canvas)
     {
-        var inFront = Ui<PregameDisplayInFront>("PregameInFront", a_canvas);
+        var inFront = SceneKit.Make<PregameDisplayInFront>("PregameInFront", a_canvas, Prefabs.Elements);
         Prefabs.Animated(((Animator)SceneKit.Get(inFront, "countdownAnimator")).gameObject);
         Prefabs.Animated(((Animator)SceneKit.Get(inFront, "timerAnimator")).gameObject);
 
@@ -403,13 +394,13 @@ public static class MatchScenes
         var display = b.pregame = go.AddComponent<PregameDisplayUI>();
         SceneKit.Set(display, "podiumData", podiums);
         SceneKit.Set(display, "waitingElipseChangeTime", 0.5f);
-        Prefabs.Fill(display);
-        Button("Back", go, display.Back);
+        SceneKit.Blank(display, Prefabs.Elements);
+        SceneKit.Button(go, "Back", display.Back);
     }
 
     static void PreEnded(Built b, GameObject a_hud)
     {
-        b.preEnded = Ui<GamePreEndedPopup>("GamePreEndedPopup", a_hud);
+        b.preEnded = SceneKit.Make<GamePreEndedPopup>("GamePreEndedPopup", a_hud, Prefabs.Elements);
     }
 
     static void Ended(Built b, GameObject a_hud)
@@ -438,19 +429,19 @@ public static class MatchScenes
         SceneKit.Set(popup, "medalParent", medalParent.transform);
         var scroll = medalParent.AddComponent<ScrollRect>();
         SceneKit.Set(popup, "medalScroll", scroll);
-        SceneKit.Set(popup, "medalScrollCenter", Prefabs.Fill(medalParent.AddComponent<ScrollRectEnsureVisible>()));
+        SceneKit.Set(popup, "medalScrollCenter", SceneKit.Add<ScrollRectEnsureVisible>(medalParent, Prefabs.Elements));
         SceneKit.Set(popup, "skillsImages", Images("Skill", start, 6));
         SceneKit.Set(popup, "enemySkillsImages", Images("EnemySkill", enemy, 6));
-        var exit = b.exitButton = Button("ExitButton", second, popup.QuitToMenu);
-        var next = b.nextButton = Button("NextButton", second, popup.AdvanceSecondStage);
+        var exit = b.exitButton = SceneKit.Button(second, "ExitButton", popup.QuitToMenu);
+        var next = b.nextButton = SceneKit.Button(second, "NextButton", popup.AdvanceSecondStage);
         SceneKit.Set(popup, "exitButton", exit.gameObject);
         SceneKit.Set(popup, "nextButton", next.gameObject);
-        b.continueButton = Button("Continue", start, popup.SwitchToSecondPanel);
-        b.levelUpContinueButton = Button("Continue", chest, popup.ContinueFromLevelUpChestPanel);
-        Button("Close", enemy, popup.CloseSelectedEnemy);
-        Button("LeaderboardTab", start, popup.SwitchToLeaderboardTab);
-        Button("StatsTab", start, popup.SwitchToStatsTab);
-        Prefabs.Fill(popup);
+        b.continueButton = SceneKit.Button(start, "Continue", popup.SwitchToSecondPanel);
+        b.levelUpContinueButton = SceneKit.Button(chest, "Continue", popup.ContinueFromLevelUpChestPanel);
+        SceneKit.Button(enemy, "Close", popup.CloseSelectedEnemy);
+        SceneKit.Button(start, "LeaderboardTab", popup.SwitchToLeaderboardTab);
+        SceneKit.Button(start, "StatsTab", popup.SwitchToStatsTab);
+        SceneKit.Blank(popup, Prefabs.Elements);
         second.SetActive(false);
         chest.SetActive(false);
         enemy.SetActive(false);
@@ -490,7 +481,7 @@ public static class MatchScenes
         var ftue = ftueGo.AddComponent<SimpleFTUE>();
         SceneKit.Set(ftue, "ftueHierarchy", cards);
         SceneKit.Set(ftue, "ftueSubScreens", new[] { card });
-        Button("GotIt", card, ftue.FTUEComplete);
+        SceneKit.Button(card, "GotIt", ftue.FTUEComplete);
     }
 
     static GameObject Step<T>(GameObject a_parent, string a_name, string a_event, params (string field, object value)[] a_settings) where T : TutorialStep

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
+using static SceneKit;
 using static SplashScene;
 
 /// <summary>

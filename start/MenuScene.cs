@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Warrior.Ability;
+using static SceneKit;
 using static SplashScene;
 
 /// <summary>

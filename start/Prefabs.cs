@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.UI;
 using Warrior.Ability;
+using static SceneKit;
 
 /// <summary>
 /// The prefabs the match code loads by name (PhotonNetwork.Instantiate, PhotonWrapper, Resources.Load),
@@ -13,7 +14,8 @@ using Warrior.Ability;
 /// </summary>
 public static class Prefabs
 {
-    const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+    /// <summary> Blank elements each empty engine-type array of a match object gets (SceneKit.Blank), as its inspector list held. </summary>
+    internal const int Elements = 3;
 
     /// <summary> Ability prefabs by type, for the scene's AbilityManager. </summary>
     public static Dictionary<EAbilityType, GameObject> abilities;
@@ -60,9 +62,9 @@ public static class Prefabs
         Networked<SpinAttack>("SpinAttack");
         Networked<Spike>("Spike");
         var spinIndicator = EngineHost.CreatePrefab("SpinIndicator");
-        Set(Add<CircleIndicator>(spinIndicator), "colorBasedOnFriendly", Friendly(spinIndicator));
+        Set(Add<CircleIndicator>(spinIndicator, Elements), "colorBasedOnFriendly", Friendly(spinIndicator));
         var reach = EngineHost.CreatePrefab("ReachRangeIndicator");
-        Set(Add<RectangleIndicator>(reach), "colorBasedOnFriendly", Friendly(reach));
+        Set(Add<RectangleIndicator>(reach, Elements), "colorBasedOnFriendly", Friendly(reach));
         foreach (string effect in new[] { "ReachPFX", "SpinAttackPFX1", "SpinAttackPFX2", "SpinAttackPFX3" })
             EngineHost.CreatePrefab(effect);
 
@@ -89,8 +91,8 @@ public static class Prefabs
         Set(container, "renderersToNotFlashOnHit", new Renderer[] { container.reticleRenderer });
         if (a_npc) container.npcAnimator = unit.playerAnimator;
         container.deathPFXPrefab = EngineHost.CreatePrefab(a_name + "DeathPFX");
-        Fill(container);
-        Set(Fill(art.AddComponent<AnimateAtImportedFramerate>()), "artContainer", container);
+        Blank(container, Elements);
+        Set(Add<AnimateAtImportedFramerate>(art, Elements), "artContainer", container);
         art.AddComponent<AnimationReceiver>().art = container;
         return root;
     }
@@ -114,7 +116,7 @@ public static class Prefabs
     {
         var go = SceneKit.Node("Tint", a_parent);
         go.AddComponent<SpriteRenderer>();
-        return Fill(go.AddComponent<ColourBasedOnFriendly>());
+        return Add<ColourBasedOnFriendly>(go, Elements);
     }
 
     /// <summary>
@@ -132,12 +134,12 @@ public static class Prefabs
             if (f.FieldType == typeof(GameObject)) f.SetValue(controller, EngineHost.CreatePrefab(a_name + "_" + f.Name));
         }
         controller.chargePFX = new[] { EngineHost.CreatePrefab(a_name + "_charge1"), EngineHost.CreatePrefab(a_name + "_charge2"), EngineHost.CreatePrefab(a_name + "_charge3") };
-        Fill(controller.flagHeldPFX.AddComponent<Flag>());
-        Fill(controller.shieldPFX.AddComponent<PFXPauseResume>());
+        Add<Flag>(controller.flagHeldPFX, Elements);
+        Add<PFXPauseResume>(controller.shieldPFX, Elements);
         var warmup = EngineHost.CreatePrefab(a_name + "_slamWarmupPFX");
-        controller.slamWarmupPFX = Fill(warmup.AddComponent<SlamWarmupDisplay>());
+        controller.slamWarmupPFX = Add<SlamWarmupDisplay>(warmup, Elements);
         Friendly(warmup);
-        Fill(controller);
+        Blank(controller, Elements);
         return p;
     }
 
@@ -157,7 +159,7 @@ public static class Prefabs
         Set(player, "fallDuration", 1f);
         player.aboveHeadPFXParent = SceneKit.Node("AboveHead", p).transform;
         player.aboveHeadPFXParent.localPosition = new Vector3(0f, 2f, 0f);
-        Fill(player);
+        Blank(player, Elements);
         p.AddComponent<SphereCollider>().radius = player.preScaleRadius;
         if (a_bot) p.AddComponent<NavMeshAgent>().stoppingDistance = 0.5f;
     }
@@ -167,7 +169,7 @@ public static class Prefabs
         var p = EngineHost.CreatePrefab("DeadPlayer");
         p.AddComponent<PhotonView>();
         p.AddComponent<DeadPlayer>();
-        Fill(p.AddComponent<ColourBasedOnBlob>());
+        Add<ColourBasedOnBlob>(p, Elements);
     }
 
     static GameObject Npc(string a_name, GameObject a_art)
@@ -179,7 +181,7 @@ public static class Prefabs
         Set(npc, "artPrefab", a_art);
         Set(npc, "minAnimIdleSpeed", 0.8f);
         Set(npc, "maxAnimIdleSpeed", 1.2f);
-        Fill(npc);
+        Blank(npc, Elements);
         return p;
     }
 
@@ -202,7 +204,7 @@ public static class Prefabs
         var pickup = p.AddComponent<T>();
         if (pickup is PickupHealth) Set(pickup, "healthType", a_type);
         Set(pickup, "artPrefab", a_art);
-        Fill(pickup);
+        Blank(pickup, Elements);
     }
 
     static void Bomb()
@@ -216,20 +218,19 @@ public static class Prefabs
         Set(bomb, "colorsBasedOnFriendly", new[] { Friendly(p) });
         Set(bomb, "throwAnimCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f)));
         Set(bomb, "scalingAnimCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
-        Fill(bomb, 1);
+        Blank(bomb, 1);
     }
 
     static void Hook()
     {
         var hook = Networked<Hook>("Hook");
         Set(hook, "chain", Mesh("Chain", hook.gameObject));
-        Fill(hook, 1);
+        Blank(hook, 1);
     }
 
     static void Abilities()
     {
-        var slamRadius = Networked<Slam>("SlamRadius");
-        Add<SphereCollider>(slamRadius.gameObject);
+        var slamRadius = Networked<Slam>("SlamRadius"); // its SphereCollider comes with Slam (RequireComponent)
         abilities = new Dictionary<EAbilityType, GameObject>
         {
             { EAbilityType.Counter, Ability<CounterAbility>("Ability_Counter").gameObject },
@@ -244,7 +245,7 @@ public static class Prefabs
         abilities[EAbilityType.Slam] = slam.gameObject;
     }
 
-    static T Ability<T>(string a_name) where T : Ability => Fill(EngineHost.CreatePrefab(a_name).AddComponent<T>());
+    static T Ability<T>(string a_name) where T : Ability => Add<T>(EngineHost.CreatePrefab(a_name), Elements);
 
     // ---- HUD rows ----
 
@@ -264,15 +265,15 @@ public static class Prefabs
         Animated(((Animator)SceneKit.Get(medalUI.GetComponent<SingleMedalUI>(), "animator")).gameObject);
         Set(medalUI.GetComponent<SingleMedalUI>(), "root", medalUI);
         youKilledEntry = Ui<YouKilledEntry>("YouKilledEntry");
-        eventText = UiPrefab("EventText");
+        eventText = UIPrefab("EventText");
         eventText.AddComponent<Text>();
         // the floating "+ N SCORE": its clip pauses at a freeze point while more score comes in, then removes it
-        scoreText = UiPrefab("ScoreGainText");
+        scoreText = UIPrefab("ScoreGainText");
         scoreText.AddComponent<Text>();
         Animated(scoreText);
-        Fill(scoreText.AddComponent<ScoreText>());
+        Add<ScoreText>(scoreText, Elements);
         textFollower = EngineHost.CreatePrefab("DirectionalTextFollow");
-        Fill(textFollower.AddComponent<MoveInDirection>());
+        Add<MoveInDirection>(textFollower, Elements);
     }
 
     static GameObject StatsBar(string a_name)
@@ -284,19 +285,7 @@ public static class Prefabs
         return bar.gameObject;
     }
 
-    static GameObject Ui<T>(string a_name) where T : Component
-    {
-        var p = UiPrefab(a_name);
-        Fill(p.AddComponent<T>());
-        return p;
-    }
-
-    static GameObject UiPrefab(string a_name)
-    {
-        var p = new GameObject(a_name, typeof(RectTransform));
-        EngineHost.RegisterPrefab(a_name, p);
-        return p;
-    }
+    static GameObject Ui<T>(string a_name) where T : Component => Add<T>(UIPrefab(a_name), Elements).gameObject;
 
     // ---- helpers ----
 
@@ -305,47 +294,6 @@ public static class Prefabs
     {
         var p = EngineHost.CreatePrefab(a_name);
         var view = p.AddComponent<PhotonView>();
-        return view as T ?? Fill(p.AddComponent<T>());
-    }
-
-    static T Add<T>(GameObject a_go) where T : Component => Fill(a_go.GetComponent<T>() ?? a_go.AddComponent<T>());
-
-    internal static T Set<T>(T a_target, string a_field, object a_value) => SceneKit.Set(a_target, a_field, a_value);
-
-    /// <summary>
-    /// SceneKit's blanks, plus what the inspector would hold for arrays and plain serialized classes:
-    /// a_count blank elements in each empty array of an engine type, and blank engine references
-    /// inside serialized plain classes.
-    /// </summary>
-    internal static T Fill<T>(T a_component, int a_count = 3) where T : Component
-    {
-        for (var t = a_component.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
-        {
-            foreach (var f in t.GetFields(Fields))
-            {
-                if (f.IsStatic || f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
-                var element = f.FieldType.GetElementType();
-                if (f.FieldType.IsArray && IsEngineObject(element) && ((Array)f.GetValue(a_component))?.Length is null or 0)
-                {
-                    var array = Array.CreateInstance(element, a_count);
-                    for (int i = 0; i < a_count; i++) array.SetValue(Blank(element, f.Name + i, a_component.gameObject), i);
-                    f.SetValue(a_component, array);
-                }
-            }
-        }
-        return SceneKit.Blank(a_component);
-    }
-
-    static bool IsEngineObject(Type a_type) =>
-        a_type != null && typeof(UnityEngine.Object).IsAssignableFrom(a_type) && a_type.Assembly == typeof(GameObject).Assembly && !a_type.IsAbstract;
-
-    static object Blank(Type a_type, string a_name, GameObject a_owner)
-    {
-        GameObject child = a_owner.transform is RectTransform ? SceneKit.UINode(a_name, a_owner) : SceneKit.Node(a_name, a_owner);
-        if (a_type == typeof(GameObject)) return child;
-        if (a_type == typeof(Transform) || a_type == typeof(RectTransform)) return child.transform;
-        if (typeof(Component).IsAssignableFrom(a_type)) return child.AddComponent(a_type);
-        UnityEngine.Object.DestroyImmediate(child);
-        return Activator.CreateInstance(a_type, true);
+        return view as T ?? Add<T>(p, Elements);
     }
 }

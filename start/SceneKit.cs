@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// What the scene builders use in place of the editor: make objects, add the game's components, set
@@ -29,14 +30,34 @@ public static class SceneKit
         return go;
     }
 
-    /// <summary> Adds T to a_go and gives its unset engine-type fields blank placeholders. </summary>
-    public static T Add<T>(GameObject a_go) where T : Component => Blank(a_go.AddComponent<T>());
+    /// <summary> A UI prefab (an asset root with a RectTransform) registered under a_name. </summary>
+    public static GameObject UIPrefab(string a_name)
+    {
+        var prefab = UINode(a_name);
+        EngineHost.RegisterPrefab(a_name, prefab);
+        return prefab;
+    }
 
-    /// <summary> A new object named a_name under a_parent holding T (with blank placeholders). </summary>
-    public static T Make<T>(string a_name, GameObject a_parent = null) where T : Component
+    /// <summary>
+    /// Adds T to a_go and gives its unset engine-type fields blank placeholders (see <see cref="Blank"/>).
+    /// The engine's AddComponent has already given it the serializer's defaults (empty strings, arrays,
+    /// lists, new serializable objects).
+    /// </summary>
+    public static T Add<T>(GameObject a_go, int a_elements = 0) where T : Component => Blank(a_go.AddComponent<T>(), a_elements);
+
+    /// <summary> A new object named a_name (a UI one under a UI parent) under a_parent holding T, as by Add. </summary>
+    public static T Make<T>(string a_name, GameObject a_parent = null, int a_elements = 0) where T : Component
     {
         bool ui = typeof(T).Namespace == "UnityEngine.UI" || (a_parent != null && a_parent.transform is RectTransform);
-        return Add<T>(ui ? UINode(a_name, a_parent) : Node(a_name, a_parent));
+        return Add<T>(ui ? UINode(a_name, a_parent) : Node(a_name, a_parent), a_elements);
+    }
+
+    /// <summary> A button wired as the inspector would. </summary>
+    public static Button Button(GameObject a_parent, string a_name, UnityEngine.Events.UnityAction a_onClick = null)
+    {
+        var button = Make<Button>(a_name, a_parent);
+        if (a_onClick != null) button.onClick.AddListener(a_onClick);
+        return button;
     }
 
     /// <summary> Sets a serialized field (public or private) as the inspector would; returns the target. </summary>
@@ -61,22 +82,41 @@ public static class SceneKit
 
     /// <summary>
     /// Gives each null serialized field of an engine type a blank placeholder: a child object holding that
-    /// component (or the object itself), or a blank asset. Fields of the game's own types stay as they
-    /// are: the builder sets those a job needs.
+    /// component (or the object itself), or a blank asset; with a_elements, each empty array of an engine
+    /// object type first gets that many such elements, as the inspector's lists held. Fields of the
+    /// game's own types stay as they are: the builder sets those a job needs.
     /// </summary>
-    public static T Blank<T>(T a_component) where T : Component
+    public static T Blank<T>(T a_component, int a_elements = 0) where T : Component => Blank(a_component, a_component.gameObject, a_elements);
+
+    /// <summary> Blank placeholders under a_owner for a plain serialized object (a row of an inspector list). </summary>
+    public static T Fill<T>(T a_row, GameObject a_owner) where T : class => Blank(a_row, a_owner, 0);
+
+    static T Blank<T>(T a_target, GameObject a_owner, int a_elements)
     {
-        for (var t = a_component.GetType(); t != null && t.Assembly != engine; t = t.BaseType)
+        var fields = new List<FieldInfo>();
+        for (var t = a_target.GetType(); t != null && t.Assembly != engine; t = t.BaseType)
         {
             foreach (var f in t.GetFields(Instance | BindingFlags.DeclaredOnly))
             {
-                if (f.IsStatic || f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
-                if (f.FieldType.Assembly != engine || f.GetValue(a_component) as UnityEngine.Object != null) continue;
-                object blank = Placeholder(f.FieldType, f.Name, a_component.gameObject);
-                if (blank != null) f.SetValue(a_component, blank);
+                if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)))) fields.Add(f);
             }
         }
-        return a_component;
+        foreach (var f in fields)
+        {
+            var element = f.FieldType.GetElementType();
+            if (a_elements == 0 || !f.FieldType.IsArray || element.Assembly != engine || !typeof(UnityEngine.Object).IsAssignableFrom(element)
+                || element.IsAbstract || ((Array)f.GetValue(a_target))?.Length > 0) continue;
+            var array = Array.CreateInstance(element, a_elements);
+            for (int i = 0; i < a_elements; i++) array.SetValue(Placeholder(element, f.Name + i, a_owner), i);
+            f.SetValue(a_target, array);
+        }
+        foreach (var f in fields)
+        {
+            if (f.FieldType.Assembly != engine || f.GetValue(a_target) as UnityEngine.Object != null) continue;
+            object blank = Placeholder(f.FieldType, f.Name, a_owner);
+            if (blank != null) f.SetValue(a_target, blank);
+        }
+        return a_target;
     }
 
     static object Placeholder(Type a_type, string a_name, GameObject a_owner)

@@ -1,8 +1,6 @@
-using System;
-using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
+using static SceneKit;
 
 /// <summary>
 /// The splash scene ("Splash", build index 0): the managers kept for the whole run (Global with the
@@ -99,53 +97,6 @@ public class SplashScene
 
     // ---- pieces the menu scene builds the same way ----
 
-    /// <summary>
-    /// SceneKit.Add, then what Unity's serializer gives every serialized field the inspector left
-    /// empty: an empty array or list, an empty string, a new instance of a serializable class.
-    /// </summary>
-    public static T Add<T>(GameObject a_go) where T : Component
-    {
-        var component = SceneKit.Add<T>(a_go);
-        for (var t = component.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
-        {
-            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                var type = f.FieldType;
-                if (f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0 || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))
-                    || f.GetValue(component) != null) continue;
-                object value = type == typeof(string) ? "" : type.IsArray ? Array.CreateInstance(type.GetElementType(), 0)
-                    : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(type)
-                    : type.IsClass && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && type.Namespace?.StartsWith("System") != true
-                      && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
-                if (value != null) f.SetValue(component, value);
-            }
-        }
-        return component;
-    }
-
-    /// <summary> A new object (a UI one under a UI parent) holding T, filled as by Add. </summary>
-    public static T Make<T>(string a_name, GameObject a_parent = null) where T : Component
-    {
-        bool ui = typeof(T).Namespace == "UnityEngine.UI" || (a_parent != null && a_parent.transform is RectTransform);
-        return Add<T>(ui ? SceneKit.UINode(a_name, a_parent) : SceneKit.Node(a_name, a_parent));
-    }
-
-    /// <summary>
-    /// Gives each empty public engine-type field of a plain serialized object (a row of an
-    /// inspector list) a placeholder under a_owner: a child with that component, or the child itself.
-    /// </summary>
-    public static T Fill<T>(T a_data, GameObject a_owner)
-    {
-        foreach (var f in a_data.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-        {
-            var type = f.FieldType;
-            if (f.GetValue(a_data) != null || !(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) || type.IsAbstract) continue;
-            var child = a_owner.transform is RectTransform ? SceneKit.UINode(f.Name, a_owner) : SceneKit.Node(f.Name, a_owner);
-            f.SetValue(a_data, type == typeof(GameObject) ? child : type == typeof(Transform) || type == typeof(RectTransform) ? child.transform : child.AddComponent(type));
-        }
-        return a_data;
-    }
-
     /// <summary> A spawner of a_prefab that puts the copy under itself. </summary>
     public static SpawnObjectOnCreate Spawner(string a_name, GameObject a_parent, GameObject a_prefab)
     {
@@ -153,14 +104,6 @@ public class SplashScene
         spawner.prefab = a_prefab;
         spawner.parent = spawner.transform;
         return spawner;
-    }
-
-    /// <summary> A UI prefab (an asset root with a RectTransform) registered under a_name. </summary>
-    public static GameObject UIPrefab(string a_name)
-    {
-        var prefab = new GameObject(a_name, typeof(RectTransform));
-        EngineHost.RegisterPrefab(a_name, prefab);
-        return prefab;
     }
 
     /// <summary> A panel (an inactive one starts hidden) showing a_others with it. </summary>
@@ -171,14 +114,6 @@ public class SplashScene
         panel.otherPanelsToShow = a_others;
         panel.gameObject.SetActive(a_active);
         return panel;
-    }
-
-    /// <summary> A button wired as the inspector would. </summary>
-    public static Button Button(GameObject a_parent, string a_name, UnityEngine.Events.UnityAction a_onClick = null)
-    {
-        var button = Make<Button>(a_name, a_parent);
-        if (a_onClick != null) button.onClick.AddListener(a_onClick);
-        return button;
     }
 
     /// <summary> The Popups panel holding the popup window and one container a layout. </summary>
