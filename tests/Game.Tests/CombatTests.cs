@@ -1,18 +1,13 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Warrior.Ability;
 using Xunit;
 
 /// <summary> Combat in an offline match started from the menu's play-offline button. </summary>
 public class CombatTests : Game
 {
-    static MatchScenes.Built Match => MatchScenes.last;
     static Player Me => Fighter(PlayerController.localInstance);
-
-    /// <summary> A controller's fighter (the game keeps it internal). </summary>
-    static Player Fighter(Controller a_controller) => (Player)SceneKit.Get(a_controller, "controlledPlayer");
 
     /// <summary>
     /// A returning player's offline match, played until the fighters' spawn guard has passed (random
@@ -38,8 +33,6 @@ public class CombatTests : Game
         a_bot.SetMovementLocked(true);
         Fighter(a_bot).transform.position = a_at;
     }
-
-    static PointerEventData Pointer(float a_x, float a_y) => new PointerEventData(null) { position = new Vector2(a_x, a_y) };
 
     [Fact]
     public void TheStickMovesTheFighterWithinTheMapAndTheCameraFollows()

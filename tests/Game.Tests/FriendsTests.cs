@@ -120,13 +120,11 @@ public class FriendsTests : Game
     UIFriendInfoListElement Row(string a_name, bool a_request = false)
     {
         var parent = a_request ? menu.friends.FriendRequestList.listParent.gameObject : menu.friendList.m_infoParent.gameObject;
-        return SceneKit.All<UIFriendInfoListElement>(parent).FirstOrDefault(r => r && Text(r, "nameText") == a_name);
+        return SceneKit.All<UIFriendInfoListElement>(parent).FirstOrDefault(r => r && TextOf(r, "nameText").text == a_name);
     }
 
-    /// <summary> The popup layout shown, its message, and a press of its OK button. </summary>
-    PopupWindowContainer Popup => SceneKit.All<PopupWindowContainer>(menu.popup.gameObject).FirstOrDefault(c => c.gameObject.activeInHierarchy);
-    string PopupMessage => menu.panelManager.IsScreenEnabled(PanelID.Popups) && Popup ? Text(Popup, "messageText") : null;
-    void PressPopup() => ((Button)SceneKit.Get(Popup, "okayButton")).onClick.Invoke();
+    /// <summary> The message of the popup shown. </summary>
+    string PopupMessage => menu.panelManager.IsScreenEnabled(PanelID.Popups) && Popup ? TextOf(Popup, "messageText").text : null;
 
     /// <summary> The room list a host sends: a_host hosting, the player invited. </summary>
     string Roster(Friend a_host) => new JsonArray { Seat(a_host.id, a_host.name, true), Seat(Me, "Me", false) }.ToString();
@@ -142,14 +140,12 @@ public class FriendsTests : Game
     {
         a_host.Send(Me, Action.REQUEST_GAME, m => m.isHost = true);
         Assert.True(Run(() => PopupMessage != null && PopupMessage.Contains("invited you")), "no invitation");
-        PressPopup();
+        Okay(0);
         Assert.True(Run(() => a_host.Last(Action.ACCEPT_GAME) != null));
         a_host.Send(Me, Action.ACCEPT_GAME_SUCCESS);
         a_host.Send(Me, Action.PLAYERINFO_GAME, m => m.playersInfo_JsonArray = Roster(a_host));
         Assert.True(Run(() => a_host.Last(Action.READY_GAME) != null), "not readied");
     }
-
-    static string Text(Component a_owner, string a_field) => ((Text)SceneKit.Get(a_owner, a_field)).text;
 
     static void Press(GameObject a_row, string a_button) => a_row.GetComponentsInChildren<Button>(true).First(b => b.name == a_button).onClick.Invoke();
 
@@ -160,15 +156,15 @@ public class FriendsTests : Game
         ToMenuWith(true, bob);
         bob.GoOnline();
 
-        Assert.True(Run(() => Row("Bob") && Text(Row("Bob"), "statusText").Contains("Online")), "Bob is not shown online");
+        Assert.True(Run(() => Row("Bob") && TextOf(Row("Bob"), "statusText").text.Contains("Online")), "Bob is not shown online");
         Assert.True(ChatManager.Instance.IsChatOnline());
         Assert.Equal(Status.ONLINE, FriendsManager.Instance.FriendsList.Single().status);
         Assert.Equal((int)Status.ONLINE, bob.seen[Me]);
 
         bob.chat.SetOnlineStatus((int)Status.GAMING);
-        Assert.True(Run(() => Text(Row("Bob"), "statusText").Contains("Fighting")), "Bob is not shown in a game");
+        Assert.True(Run(() => TextOf(Row("Bob"), "statusText").text.Contains("Fighting")), "Bob is not shown in a game");
         bob.chat.Disconnect();
-        Assert.True(Run(() => Text(Row("Bob"), "statusText").Contains("Offline")), "Bob is not shown offline");
+        Assert.True(Run(() => TextOf(Row("Bob"), "statusText").text.Contains("Offline")), "Bob is not shown offline");
         Assert.False(((GameObject)SceneKit.Get(Row("Bob"), "onlineIcon")).activeSelf);
     }
 
@@ -180,11 +176,11 @@ public class FriendsTests : Game
         PlayFabHost.accounts[cat.id].LastLogin = DateTime.UtcNow.AddDays(-3);
         ToMenuWith(true, bob, cat);
         bob.GoOnline();
-        Assert.True(Run(() => Row("Bob") && Text(Row("Bob"), "statusText").Contains("Online")));
+        Assert.True(Run(() => Row("Bob") && TextOf(Row("Bob"), "statusText").text.Contains("Online")));
 
-        Assert.Equal("2/65", Text(menu.friends, "friendsCountText"));
-        Assert.Equal("Lv7", Text(Row("Bob"), "levelText"));
-        Assert.Equal("<color=#6B6B6BFF>Offline 3d</color>", Text(Row("Cat"), "statusText"));
+        Assert.Equal("2/65", TextOf(menu.friends, "friendsCountText").text);
+        Assert.Equal("Lv7", TextOf(Row("Bob"), "levelText").text);
+        Assert.Equal("<color=#6B6B6BFF>Offline 3d</color>", TextOf(Row("Cat"), "statusText").text);
         Assert.True(Row("Bob").Index < Row("Cat").Index);
         Assert.Equal(2, PlayerProfile.GetStat(PlayerProfile.Stats.FriendsCount));
 
@@ -208,7 +204,7 @@ public class FriendsTests : Game
 
         menu.play5v5.onClick.Invoke();
         Wait(0.5f);
-        Assert.Equal("<color=#0C9440FF>START</color>", Text(menu.invite, "statusText"));
+        Assert.Equal("<color=#0C9440FF>START</color>", TextOf(menu.invite, "statusText").text);
         SceneKit.All<FriendListElement>(menu.inviteFriends.gameObject).First(r => r).invite.GetComponent<Button>().onClick.Invoke();
         Assert.True(Run(() => bob.Last(Action.REQUEST_GAME) != null));
         Assert.True(bob.Last(Action.REQUEST_GAME).isHost);
@@ -217,7 +213,7 @@ public class FriendsTests : Game
         Assert.True(Run(() => bob.Last(Action.PLAYERINFO_GAME) != null));
         Assert.NotNull(bob.Last(Action.ACCEPT_GAME_SUCCESS));
         Assert.Equal(2, FriendsManager.Instance.ReadyRoomList.Count);
-        Assert.Equal("<color=#767676FF>START</color>", Text(menu.invite, "statusText"));
+        Assert.Equal("<color=#767676FF>START</color>", TextOf(menu.invite, "statusText").text);
         Assert.False(menu.readyButton.enabled);
 
         bob.Send(Me, Action.READY_GAME);
@@ -240,7 +236,7 @@ public class FriendsTests : Game
         JoinReadyRoomOf(bob);
         Assert.True(menu.panelManager.IsScreenEnabled(PanelID.InviteRoom));
         Assert.Equal(new[] { Me, bob.id }, FriendsManager.Instance.ReadyRoomList.Select(f => f.playfabID));
-        Assert.Equal("<color=#9C571BFF>CANCEL</color>", Text(menu.invite, "statusText"));
+        Assert.Equal("<color=#9C571BFF>CANCEL</color>", TextOf(menu.invite, "statusText").text);
 
         bob.Send(Me, Action.LOADING_GAME);
         Assert.True(Run(() => menu.panelManager.IsScreenEnabled(PanelID.SearchingForGame)));
@@ -272,7 +268,7 @@ public class FriendsTests : Game
         bob.Cloud("AcceptFriendRequest", Me);
         bob.Send(Me, Action.ACCEPT_FRIEND);
         Assert.True(Run(() => Row("Bob")), "Bob is not in the list");
-        Assert.Equal("1/65", Text(menu.friends, "friendsCountText"));
+        Assert.Equal("1/65", TextOf(menu.friends, "friendsCountText").text);
     }
 
     [Fact]
@@ -283,7 +279,7 @@ public class FriendsTests : Game
         bob.GoOnline();
         bob.AskToBeFriends(Me);
         Assert.True(Run(() => Row("Bob", true)), "no request row");
-        Assert.Equal("WANTS TO BE YOUR FRIEND", Text(Row("Bob", true), "statusText"));
+        Assert.Equal("WANTS TO BE YOUR FRIEND", TextOf(Row("Bob", true), "statusText").text);
         Assert.True(((GameObject)SceneKit.Get(menu.friends, "requestNotification")).activeSelf);
 
         Press(Row("Bob", true).gameObject, "Accept");
@@ -295,7 +291,7 @@ public class FriendsTests : Game
         Assert.True(Run(() => bob.Last(Action.REMOVE_FRIEND) != null && !Row("Bob")));
         Assert.Empty(PlayFabHost.accounts[bob.id].Friends);
         Assert.Empty(FriendsManager.Instance.FriendsList);
-        Assert.Equal("0/65", Text(menu.friends, "friendsCountText"));
+        Assert.Equal("0/65", TextOf(menu.friends, "friendsCountText").text);
     }
 
     [Fact]
@@ -317,13 +313,13 @@ public class FriendsTests : Game
         FriendsManager.Instance.MAX_FRIEND_COUNT = 0;
         Press(Row("Cat", true).gameObject, "Accept");
         Run(() => false, 0.5f);
-        Assert.Equal("Friends have reached the upper limit", Text(menu.friends, "tipText"));
+        Assert.Equal("Friends have reached the upper limit", TextOf(menu.friends, "tipText").text);
         Assert.True(Row("Cat", true));
         Assert.Empty(PlayFabHost.accounts[Me].Friends);
 
         ((Text)SceneKit.Get(menu.friends, "addFriendInput")).text = bob.id;
         menu.addFriendButton.onClick.Invoke();
-        Assert.Equal("Friends have reached the upper limit", Text(menu.friends, "tipText"));
+        Assert.Equal("Friends have reached the upper limit", TextOf(menu.friends, "tipText").text);
         Assert.Empty(PlayFabHost.accounts[bob.id].FriendRequests);
     }
 
@@ -337,13 +333,13 @@ public class FriendsTests : Game
 
         menu.readyButton.onClick.Invoke();
         Assert.True(Run(() => bob.Last(Action.UNREADY_GAME) != null));
-        Assert.Equal("<color=#0C9440FF>READY</color>", Text(menu.invite, "statusText"));
+        Assert.Equal("<color=#0C9440FF>READY</color>", TextOf(menu.invite, "statusText").text);
         Assert.True(menu.leaveRoomButton.gameObject.activeSelf);
         menu.readyButton.onClick.Invoke();
-        Assert.Equal("<color=#767676FF>CANCEL(3)</color>", Text(menu.invite, "statusText"));
+        Assert.Equal("<color=#767676FF>CANCEL(3)</color>", TextOf(menu.invite, "statusText").text);
         Assert.False(menu.readyButton.enabled || menu.leaveRoomButton.gameObject.activeSelf);
         Assert.True(Run(() => menu.readyButton.enabled));
-        Assert.Equal("<color=#9C571BFF>CANCEL</color>", Text(menu.invite, "statusText"));
+        Assert.Equal("<color=#9C571BFF>CANCEL</color>", TextOf(menu.invite, "statusText").text);
 
         menu.readyButton.onClick.Invoke();
         menu.leaveRoomButton.onClick.Invoke();
@@ -375,7 +371,7 @@ public class FriendsTests : Game
         Assert.True(Run(() => crowd.Take(4).All(f => f.Last(Action.LEAVE_GAME) != null) && !menu.panelManager.IsScreenEnabled(PanelID.InviteRoom)));
         crowd[4].Send(Me, Action.REQUEST_GAME, m => m.isHost = true);
         Assert.True(Run(() => PopupMessage != null && PopupMessage.Contains("invited you")));
-        PressPopup();
+        Okay(0);
         Assert.True(Run(() => crowd[4].Last(Action.ACCEPT_GAME) != null));
         crowd[4].Send(Me, Action.ACCEPT_GAME_FAIL);
         Assert.True(Run(() => PopupMessage == "Sorry, the room is full!"));

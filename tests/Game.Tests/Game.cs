@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using PlayFab;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -49,6 +52,52 @@ public abstract class Game : IDisposable
 
     /// <summary> A returning player: the tutorial and its chest are behind them. </summary>
     public static void PlayedTutorial(PlayFabAccount a_account) => a_account.Statistics["HasPlayedTutorial"] = 4;
+
+    /// <summary> A returning player with a nickname: the menu opens with no nickname screen. </summary>
+    public static void Returning(PlayFabAccount a_account)
+    {
+        PlayedTutorial(a_account);
+        a_account.DisplayName = "Blob";
+    }
+
+    /// <summary> This device's account on the server. </summary>
+    public static PlayFabAccount Account => PlayFabHost.accounts[PlayfabManager.instance.UserID];
+
+    /// <summary> Back to the splash and signed in again the way this device did, as after a return to it. </summary>
+    public static MenuScene NextLogin()
+    {
+        SplashScreen.ReturnToSplashScreen(false);
+        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 10f), "the menu did not open again");
+        EngineHost.Step();
+        return MenuScene.last;
+    }
+
+    public static string Scene => SceneManager.GetActiveScene().name;
+    public static MatchScenes.Built Match => MatchScenes.last;
+
+    /// <summary> A controller's fighter (the game keeps it internal), or null. </summary>
+    public static Player Fighter(Controller a_controller) => a_controller ? (Player)SceneKit.Get(a_controller, "controlledPlayer") : null;
+
+    /// <summary> A finger (or mouse) at a screen point, for a pointer handler. </summary>
+    public static PointerEventData Pointer(float a_x = 0f, float a_y = 0f) => new PointerEventData(null) { position = new Vector2(a_x, a_y) };
+
+    /// <summary> The Text a component's field holds. </summary>
+    public static Text TextOf(object a_owner, string a_field) => (Text)SceneKit.Get(a_owner, a_field);
+
+    /// <summary> The text of the label on a_label's object. </summary>
+    public static string Label(Component a_label) => a_label.GetComponent<Text>().text;
+
+    /// <summary> The row of a_list that a_which picks, and a tap on a row's button. </summary>
+    public static T Row<T>(Component a_list, Func<T, bool> a_which) where T : Component => a_list.GetComponentsInChildren<T>().First(a_which);
+    public static void Press(Component a_row) => a_row.GetComponent<Button>().onClick.Invoke();
+
+    /// <summary> The popup window's layout showing (null when none), and a press of its OK button, then a_frames frames. </summary>
+    public static PopupWindowContainer Popup => UnityEngine.Object.FindObjectsOfType<PopupWindowContainer>().SingleOrDefault();
+    public static void Okay(int a_frames = 3)
+    {
+        ((Button)SceneKit.Get(Popup, "okayButton")).onClick.Invoke();
+        EngineHost.RunFrames(a_frames);
+    }
 
     public void Dispose() { lock (log) Assert.DoesNotContain(log, line => line.StartsWith("Exception")); }
 }

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Reflection;
 using PlayFab;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using EAbility = Warrior.Ability.EAbilityType;
@@ -16,10 +14,7 @@ using EAbility = Warrior.Ability.EAbilityType;
 /// </summary>
 public class MatchSystemsTests : Game
 {
-    static MatchScenes.Built Match => MatchScenes.last;
     static PlayerController Me => PlayerController.localInstance;
-    static string Scene => SceneManager.GetActiveScene().name;
-    static PointerEventData Touch => new PointerEventData(null);
 
     /// <summary> A member of any visibility (the game keeps much of its state internal). </summary>
     static T Get<T>(object a_target, string a_name)
@@ -35,9 +30,7 @@ public class MatchSystemsTests : Game
         throw new MissingMemberException(a_target.GetType().Name, a_name);
     }
 
-    static Player P(Controller a_controller) => a_controller ? Get<Player>(a_controller, "controlledPlayer") : null;
     static int Score(Controller a_controller) => Get<int>(a_controller, "score");
-    static string Text(Component a_owner, string a_field) => Get<Text>(a_owner, a_field).text;
 
     /// <summary> A returning player's offline bot match (the menu's offline button), in play. </summary>
     void Offline(int a_elo = 0)
@@ -52,7 +45,7 @@ public class MatchSystemsTests : Game
 
     static void Steer(Vector3 a_direction) => VirtualStick.controlInstance.direction3D = a_direction;
 
-    static bool Alive(Controller a_fighter) => P(a_fighter) && !P(a_fighter).isDead;
+    static bool Alive(Controller a_fighter) => Fighter(a_fighter) && !Fighter(a_fighter).isDead;
 
     /// <summary> Steers the own fighter at a (moving) point each frame until within reach of it (waiting out a death). </summary>
     static bool WalkTo(Func<Vector3> a_at, float a_within = 0.5f, float a_maxSeconds = 20f)
@@ -60,7 +53,7 @@ public class MatchSystemsTests : Game
         bool reached = EngineHost.RunUntil(() =>
         {
             if (!Alive(Me)) return false;
-            Vector3 to = a_at() - P(Me).position;
+            Vector3 to = a_at() - Fighter(Me).position;
             to.y = 0f;
             Steer(to.magnitude > a_within ? to.normalized : Vector3.zero);
             return to.magnitude <= a_within;
@@ -69,7 +62,7 @@ public class MatchSystemsTests : Game
         return reached;
     }
 
-    static NPC NearestPip() => NPC.instances.Where(n => n && Get<bool>(n, "canBeAbsorbed")).OrderBy(n => (n.position - P(Me).position).sqrMagnitude).First();
+    static NPC NearestPip() => NPC.instances.Where(n => n && Get<bool>(n, "canBeAbsorbed")).OrderBy(n => (n.position - Fighter(Me).position).sqrMagnitude).First();
 
     // ---- 5. XP pips ----
 
@@ -78,19 +71,19 @@ public class MatchSystemsTests : Game
     {
         Offline();
         Assert.InRange(NPC.instances.Count, Variables.GetInt("FFAStartupNPCs"), Variables.GetInt("FFAMaxNPCs"));
-        var bar = P(Me).statsBar;
+        var bar = Fighter(Me).statsBar;
         while (Me.level == 1)
         {
             EngineHost.RunUntil(() => Alive(Me), 10f);
             var pip = NearestPip();
-            Assert.True(WalkTo(() => pip ? pip.position : P(Me).position, 0.5f), "a pip out of reach");
+            Assert.True(WalkTo(() => pip ? pip.position : Fighter(Me).position, 0.5f), "a pip out of reach");
             EngineHost.RunSeconds(0.2f);
         }
         // each pip gives its XP and score; the XP past a level's carries over
         int eaten = Get<int>(Me, "npcsEaten"), xp = eaten * Variables.GetInt("PipXP"), level = 1;
         while (xp >= PlayerStats.GetPlayerStats(level).xp) xp -= PlayerStats.GetPlayerStats(level++).xp;
         Assert.Equal(eaten * Variables.GetInt("PipScore"), Score(Me));
-        Assert.Equal((xp, level.ToString()), (Me.xp, Text(bar, "amountLabel")));
+        Assert.Equal((xp, level.ToString()), (Me.xp, TextOf(bar, "amountLabel").text));
         Assert.True(Get<Animator>(bar, "levelAnimator").IsTriggerSet("LevelUp"));
         // a level up is announced over the fighter, and the second level brings the first skill to pick
         Assert.Contains(Match.hud.GetComponentsInChildren<Text>(), t => t.name == "EventText(Clone)");
@@ -114,7 +107,7 @@ public class MatchSystemsTests : Game
         Assert.Equal((top, Xp(top) - 1), (Me.level, Me.xp));
         Me.SetXP(Me.xp + 50);
         Assert.Equal((top, Xp(top) - 1), (Me.level, Me.xp));
-        Assert.True(Get<GameObject>(P(Me).statsBar, "maxAmountHierarchy").activeSelf);
+        Assert.True(Get<GameObject>(Fighter(Me).statsBar, "maxAmountHierarchy").activeSelf);
     }
 
     [Fact]
@@ -123,9 +116,9 @@ public class MatchSystemsTests : Game
         Offline();
         EngineHost.RunSeconds(2f);
         // the bot furthest from the others, so nobody takes its pips where it fell
-        var bot = Controller.instances.Where(c => c.isBot && Alive(c) && P(c).damageReduction == 0f).OrderBy(c => -Player.instances.Where(o => o != P(c)).Min(o => (o.position - P(c).position).magnitude)).First();
-        Vector3 at = P(bot).position;
-        P(bot).TakeDamage(1000f, Me, Player.DamageTypes.Fireball);
+        var bot = Controller.instances.Where(c => c.isBot && Alive(c) && Fighter(c).damageReduction == 0f).OrderBy(c => -Player.instances.Where(o => o != Fighter(c)).Min(o => (o.position - Fighter(c).position).magnitude)).First();
+        Vector3 at = Fighter(bot).position;
+        Fighter(bot).TakeDamage(1000f, Me, Player.DamageTypes.Fireball);
         var dropped = NPC.instances.Where(n => n.name.StartsWith("NPC_FromPlayer")).ToList();
         Assert.Equal(bot.currentStats.npcsToSpawnOnDeath, dropped.Count);
         // in the air they cannot be taken; each lands within the spread radius, worth a dead fighter's pip
@@ -143,8 +136,8 @@ public class MatchSystemsTests : Game
 
     static void PressPickup()
     {
-        Match.pickup.OnPointerDown(Touch);
-        Match.pickup.OnPointerUp(Touch);
+        Match.pickup.OnPointerDown(Pointer());
+        Match.pickup.OnPointerUp(Pointer());
     }
 
     [Fact]
@@ -157,14 +150,14 @@ public class MatchSystemsTests : Game
         // walk to the nearest pickup on show until one is ours
         Assert.True(EngineHost.RunUntil(() =>
         {
-            var next = Alive(Me) ? Pickup.instances.Where(p => !p.isDead).OrderBy(p => (p.position - P(Me).position).sqrMagnitude).FirstOrDefault() : null;
-            Steer(next ? (next.position - P(Me).position).normalized : Vector3.zero);
+            var next = Alive(Me) ? Pickup.instances.Where(p => !p.isDead).OrderBy(p => (p.position - Fighter(Me).position).sqrMagnitude).FirstOrDefault() : null;
+            Steer(next ? (next.position - Fighter(Me).position).normalized : Vector3.zero);
             return Me.currentPickup != null;
         }, 120f));
         Steer(Vector3.zero);
         var held = Me.currentPickup;
         Assert.True(held.isDead);
-        Assert.Equal(held.pickupName, Text(Match.pickup, "labelText"));
+        Assert.Equal(held.pickupName, TextOf(Match.pickup, "labelText").text);
         Assert.Same(held.sprite, Get<Image>(Match.pickup, "iconImage").sprite);
         Assert.True(button.interactable);
 
@@ -195,24 +188,24 @@ public class MatchSystemsTests : Game
     {
         Offline();
         // three bots held still (as in the countdown; none with a heal to hand or a shield up)
-        bool Fit(Controller c) => c.isBot && Alive(c) && !c.IsInvincible() && !(c.currentPickup is PickupHealth) && !Abilities(c).Contains(EAbility.Heal) && P(c).damageReduction == 0f;
+        bool Fit(Controller c) => c.isBot && Alive(c) && !c.IsInvincible() && !(c.currentPickup is PickupHealth) && !Abilities(c).Contains(EAbility.Heal) && Fighter(c).damageReduction == 0f;
         Assert.True(EngineHost.RunUntil(() => Controller.instances.Count(Fit) >= 3, 20f));
         var bots = Controller.instances.Where(Fit).Take(3).ToList();
         bots.ForEach(b => b.SetMovementLocked(true));
 
         Assert.True(Me.TryPickupItem(Pickup.instances.OfType<PickupBomb>().First()));
-        Assert.Equal("BOMB", Text(Match.pickup, "labelText"));
+        Assert.Equal("BOMB", TextOf(Match.pickup, "labelText").text);
         PressPickup();
         var bomb = UnityEngine.Object.FindObjectsOfType<Bomb>().Single(x => Get<Controller>(x, "thrower") == Me);
         Vector3 lands = bomb.transform.position + bomb.transform.forward * Variables.GetFloat("BombDistance");
         // where it lands: two inside its radius, one outside; all weakened just before
         var at = new[] { new Vector3(1f, 0f, 0f), new Vector3(-1f, 0f, 1.5f), new Vector3(0f, 0f, 5f) };
-        for (int i = 0; i < 3; i++) P(bots[i]).transform.position = lands + at[i];
+        for (int i = 0; i < 3; i++) Fighter(bots[i]).transform.position = lands + at[i];
         EngineHost.RunUntil(() => Get<float>(bomb, "distanceTravelled") > Variables.GetFloat("BombDistance") - 0.3f, 2f);
         foreach (var b in bots)
-            P(b).TakeDamage(P(b).health - P(b).maxHealth * 0.2f, Me, Player.DamageTypes.Fireball);
+            Fighter(b).TakeDamage(Fighter(b).health - Fighter(b).maxHealth * 0.2f, Me, Player.DamageTypes.Fireball);
         Assert.True(EngineHost.RunUntil(() => !bomb.gameObject.activeSelf, 1f));
-        Assert.Equal((true, true, false), (P(bots[0]).isDead, P(bots[1]).isDead, P(bots[2]).isDead));
+        Assert.Equal((true, true, false), (Fighter(bots[0]).isDead, Fighter(bots[1]).isDead, Fighter(bots[2]).isDead));
         Assert.Equal(2, Me.kills);
         Assert.Equal(1, MedalsManager.instance.medalsObtainedThisGame["Bomber"]);
         Assert.False(MedalsManager.instance.medalsObtainedThisGame.ContainsKey("Nuclear"));
@@ -223,7 +216,7 @@ public class MatchSystemsTests : Game
     {
         ToMenu(PlayedTutorial).play2v2.onClick.Invoke();
         Assert.True(EngineHost.RunUntil(() => Scene == "Match2v2" && PhotonGameController.instance.isGamePlaying, 30f));
-        string Feed() => Text(Match.hud.teamFeed, "messageLabel");
+        string Feed() => TextOf(Match.hud.teamFeed, "messageLabel").text;
         // announced, then spawned at the centre; everyone goes for it
         Assert.True(EngineHost.RunUntil(() => Feed() == "THE GOLDEN PIP WILL SPAWN IN 5 SECONDS!", Variables.GetFloat("FlagSpawnTime")));
         Assert.True(EngineHost.RunUntil(() => Feed() == "THE GOLDEN PIP HAS SPAWNED!", 6f));
@@ -232,7 +225,7 @@ public class MatchSystemsTests : Game
         {
             // hands must be free for it
             if (Alive(Me) && Me.currentPickup != null) PressPickup();
-            Steer(Alive(Me) ? (flag.position - P(Me).position).normalized : Vector3.zero);
+            Steer(Alive(Me) ? (flag.position - Fighter(Me).position).normalized : Vector3.zero);
             return Flag.playerHoldingFlag != null;
         }, 20f));
         Steer(Vector3.zero);
@@ -240,20 +233,20 @@ public class MatchSystemsTests : Game
         bool ours = holder.team == Me.team;
         Assert.Equal(ours ? "YOUR TEAM HAS THE PIP!" : "THE ENEMY TEAM HAS THE PIP!", Feed());
         Assert.True(flag.isDead && holder.flagHeldPFX.activeSelf);
-        Assert.Same(P(holder).statsBar.GetMainRectTransform(), Get<RectTransform>(LeaderIndicator.instance, "leadersTransform"));
+        Assert.Same(Fighter(holder).statsBar.GetMainRectTransform(), Get<RectTransform>(LeaderIndicator.instance, "leadersTransform"));
 
         // while held it scores for the holder every period, and the team's score shows it
         int before = Score(holder);
         EngineHost.RunSeconds(3f * Variables.GetFloat("FlagScorePeriod") + 0.1f);
-        Assert.Same(P(holder), Flag.playerHoldingFlag);
+        Assert.Same(Fighter(holder), Flag.playerHoldingFlag);
         Assert.True(Score(holder) - before >= 3 * Variables.GetInt("FlagScoreAmount"));
         var board = Match.scoreboard;
-        Assert.Equal(Get<int>(board, ours ? "ownTeamsScore" : "otherTeamsScore").ToString(), Text(board, ours ? "ownTeamsScoreLabel" : "otherTeamsScoreLabel"));
+        Assert.Equal(Get<int>(board, ours ? "ownTeamsScore" : "otherTeamsScore").ToString(), TextOf(board, ours ? "ownTeamsScoreLabel" : "otherTeamsScoreLabel").text);
         Assert.Equal(Controller.instances.Where(c => c.team == holder.team).Sum(Score), Get<int>(board, ours ? "ownTeamsScore" : "otherTeamsScore"));
 
         // the holder falls: the flag drops (the feed says so, the arrow goes) and comes back at the centre
-        EngineHost.RunUntil(() => P(holder).damageReduction == 0f, 10f);
-        P(holder).TakeDamage(10000f, Controller.instances.First(c => c.team != holder.team), Player.DamageTypes.Fireball);
+        EngineHost.RunUntil(() => Fighter(holder).damageReduction == 0f, 10f);
+        Fighter(holder).TakeDamage(10000f, Controller.instances.First(c => c.team != holder.team), Player.DamageTypes.Fireball);
         Assert.True(EngineHost.RunUntil(() => Flag.playerHoldingFlag == null, 3f));
         Assert.Equal(ours ? "YOUR TEAM HAS DROPPED THE PIP!" : "THE ENEMY TEAM HAS DROPPED THE PIP!", Feed());
         Assert.Null(Get<RectTransform>(LeaderIndicator.instance, "leadersTransform"));
@@ -311,15 +304,15 @@ public class MatchSystemsTests : Game
         var bots = Controller.instances.Where(c => c.isBot).Cast<BotController>().ToList();
         Assert.All(bots, b => Assert.Equal(1300, b.stats.eloRating));
 
-        bool Fit(BotController b) => Alive(b) && !b.IsInvincible() && b.currentPickup == null && !Abilities(b).Contains(EAbility.Heal) && P(b).health > 0.9f * P(b).maxHealth;
+        bool Fit(BotController b) => Alive(b) && !b.IsInvincible() && b.currentPickup == null && !Abilities(b).Contains(EAbility.Heal) && Fighter(b).health > 0.9f * Fighter(b).maxHealth;
         EngineHost.RunUntil(() => bots.Any(Fit), 10f);
-        var bot = bots.Where(Fit).OrderBy(b => -Player.instances.Where(o => o != P(b)).Min(o => (o.position - P(b).position).magnitude)).First();
+        var bot = bots.Where(Fit).OrderBy(b => -Player.instances.Where(o => o != Fighter(b)).Min(o => (o.position - Fighter(b).position).magnitude)).First();
         var health = Pickup.instances.OfType<PickupHealth>().First();
         Assert.True(bot.TryPickupItem(health));
         EngineHost.RunSeconds(0.6f);
         Assert.Same(health, bot.currentPickup);
         // below its profile's share of health it uses it
-        P(bot).TakeDamage(P(bot).health - P(bot).maxHealth * (bot.stats.maxHealthPercentToUseHealthPickup - 0.3f), Me, Player.DamageTypes.Bomb);
+        Fighter(bot).TakeDamage(Fighter(bot).health - Fighter(bot).maxHealth * (bot.stats.maxHealthPercentToUseHealthPickup - 0.3f), Me, Player.DamageTypes.Bomb);
         Assert.True(EngineHost.RunUntil(() => bot.currentPickup == null, 1f));
         Assert.True(bot.healPickupPFX.activeSelf);
     }
@@ -340,20 +333,20 @@ public class MatchSystemsTests : Game
                 EngineHost.RunUntil(() => Alive(Me), 10f);
                 continue;
             }
-            var target = Controller.instances.Where(c => c.isBot && Alive(c)).OrderBy(c => (P(c).position - P(Me).position).sqrMagnitude).First();
+            var target = Controller.instances.Where(c => c.isBot && Alive(c)).OrderBy(c => (Fighter(c).position - Fighter(Me).position).sqrMagnitude).First();
             bool close = false;
             EngineHost.RunUntil(() =>
             {
                 if (!Alive(Me) || !Alive(target) || Me.kills >= a_kills) return true;
-                Vector3 to = P(target).position - P(Me).position;
+                Vector3 to = Fighter(target).position - Fighter(Me).position;
                 Steer(to.normalized);
-                return close = to.magnitude < Me.currentStats.attackRange + P(target).scaledRadius - 0.2f;
+                return close = to.magnitude < Me.currentStats.attackRange + Fighter(target).scaledRadius - 0.2f;
             }, 3f);
             Steer(Vector3.zero);
             if (close)
             {
-                Match.attack.OnPointerDown(Touch);
-                Match.attack.OnPointerUp(Touch);
+                Match.attack.OnPointerDown(Pointer());
+                Match.attack.OnPointerUp(Pointer());
             }
             EngineHost.RunUntil(() => Me.kills >= a_kills, 0.4f);
         }
@@ -369,7 +362,7 @@ public class MatchSystemsTests : Game
         // the blow shakes the camera and floats its damage; the kill counts and pops the victim's name
         Assert.True(Get<float>(CameraShake.instance, "timeLeft") > 0f);
         Assert.Contains(Match.hud.GetComponentsInChildren<Text>(), t => t.name == "EventText(Clone)" && int.TryParse(t.text, out _));
-        Assert.Equal("1", Text(KillCountUI.instance, "text"));
+        Assert.Equal("1", TextOf(KillCountUI.instance, "text").text);
         var victim = Assert.Single(Match.hud.killStreakPopup.GetComponentsInChildren<YouKilledEntry>()).name.text;
         Assert.Contains(Controller.instances, c => c.isBot && c.playerNameString == victim);
         EngineHost.RunSeconds(Get<float>(Match.hud.killStreakPopup, "popupDuration"));
@@ -379,9 +372,9 @@ public class MatchSystemsTests : Game
         EngineHost.RunSeconds(1.1f);
         var rows = Match.scoreboard.entries.Values.OrderBy(e => Get<int>(e, "position")).ToList();
         Assert.Equal(Controller.instances.Count, rows.Count);
-        var shown = rows.Select(e => int.Parse(Text(e, "scoreText"))).ToList();
+        var shown = rows.Select(e => int.Parse(TextOf(e, "scoreText").text)).ToList();
         Assert.Equal(shown.OrderByDescending(x => x), shown);
-        Assert.Equal(rows.Select(e => e.controller.playerNameString), rows.Select(e => Text(e, "playerNameText")));
+        Assert.Equal(rows.Select(e => e.controller.playerNameString), rows.Select(e => TextOf(e, "playerNameText").text));
         Assert.All(rows, e => Assert.Equal(Get<int>(e, "position") < 5 || e.controller == Me, e.gameObject.activeSelf));
         // the leader arrow points at the highest level's stats bar (of equal levels, the higher ranked)
         Assert.True(EngineHost.RunUntil(() =>
@@ -389,10 +382,10 @@ public class MatchSystemsTests : Game
             var ranked = Controller.instances.Where(Alive).ToList();
             ranked.Sort(HUDScoreboard.ScoreComparison);
             var leader = ranked.First(c => c.level == ranked.Max(r => r.level));
-            return P(leader).statsBar.GetMainRectTransform() == Get<RectTransform>(LeaderIndicator.instance, "leadersTransform");
+            return Fighter(leader).statsBar.GetMainRectTransform() == Get<RectTransform>(LeaderIndicator.instance, "leadersTransform");
         }, 3f));
-        Assert.All(Controller.instances.Where(Alive), c => Assert.Equal(c.level.ToString(), Text(c.statsBar, "amountLabel")));
-        Assert.Equal((Vector3)Helpers.WorldToCanvas(P(Me).position), P(Me).statsBar.transform.localPosition);
+        Assert.All(Controller.instances.Where(Alive), c => Assert.Equal(c.level.ToString(), TextOf(c.statsBar, "amountLabel").text));
+        Assert.Equal((Vector3)Helpers.WorldToCanvas(Fighter(Me).position), Fighter(Me).statsBar.transform.localPosition);
     }
 
     [Fact]
@@ -401,19 +394,19 @@ public class MatchSystemsTests : Game
         Offline();
         EngineHost.RunSeconds(2.5f);
         var medals = MedalsManager.instance.medalsObtainedThisGame;
-        bool Fit(Controller c) => c.isBot && Alive(c) && !c.IsInvincible() && P(c).damageReduction == 0f;
+        bool Fit(Controller c) => c.isBot && Alive(c) && !c.IsInvincible() && Fighter(c).damageReduction == 0f;
         Controller[] Victims(int a_count)
         {
             Assert.True(EngineHost.RunUntil(() => Controller.instances.Count(Fit) >= a_count, 20f));
             return Controller.instances.Where(Fit).Take(a_count).ToArray();
         }
-        void Kill(Controller a_victim, Controller a_killer) => P(a_victim).TakeDamage(100000f, a_killer, Player.DamageTypes.Fireball);
+        void Kill(Controller a_victim, Controller a_killer) => Fighter(a_victim).TakeDamage(100000f, a_killer, Player.DamageTypes.Fireball);
 
         // three kills within the multi-kill gap in one life
         foreach (var victim in Victims(3)) Kill(victim, Me);
         Assert.Equal(3, Me.killsThisLife);
         Assert.True(new[] { "Double Kill", "Triple Kill", "Killing Spree" }.All(medals.ContainsKey));
-        Assert.Equal(StaticStrings.KillChainStarts.self + "ON A KILLING SPREE", Text(Match.hud.teamFeed, "messageLabel"));
+        Assert.Equal(StaticStrings.KillChainStarts.self + "ON A KILLING SPREE", TextOf(Match.hud.teamFeed, "messageLabel").text);
         Assert.Equal(3, Match.hud.killStreakPopup.GetComponentsInChildren<YouKilledEntry>().Length);
         // the medals pop in order, the first few at once, and scroll away one by one
         int awarded = medals.Values.Sum();
@@ -447,15 +440,15 @@ public class MatchSystemsTests : Game
 
         if (Own() > Other()) Add(foe, Own() - Other());
         Add(Me, Other() - Own() + 5);
-        Assert.Equal("YOUR TEAM HAS GAINED THE LEAD!", Text(feed, "messageLabel"));
+        Assert.Equal("YOUR TEAM HAS GAINED THE LEAD!", TextOf(feed, "messageLabel").text);
         Add(foe, 10);
-        Assert.Equal("YOUR TEAM HAS LOST THE LEAD!", Text(feed, "messageLabel"));
+        Assert.Equal("YOUR TEAM HAS LOST THE LEAD!", TextOf(feed, "messageLabel").text);
         int nearly = GameModeManager.instance.GetScoreToWin() - Variables.GetInt("ScoreBeforeAlmostWinning");
         Add(Me, nearly - 1 - Own());
-        Assert.Equal("YOUR TEAM HAS GAINED THE LEAD!", Text(feed, "messageLabel"));
+        Assert.Equal("YOUR TEAM HAS GAINED THE LEAD!", TextOf(feed, "messageLabel").text);
         Add(Me, 1);
-        Assert.Equal("YOUR TEAM IS CLOSE TO VICTORY!", Text(feed, "messageLabel"));
-        Assert.Equal(Own().ToString(), Text(board, "ownTeamsScoreLabel"));
+        Assert.Equal("YOUR TEAM IS CLOSE TO VICTORY!", TextOf(feed, "messageLabel").text);
+        Assert.Equal(Own().ToString(), TextOf(board, "ownTeamsScoreLabel").text);
 
         // the message goes when its time is up and its closing clip has played (the clip's event, called as the engine would)
         EngineHost.RunSeconds(Get<float>(feed, "displayDuration") + 0.1f);
@@ -466,7 +459,7 @@ public class MatchSystemsTests : Game
         // the limit ends the match, the label capped at it
         Add(Me, 30);
         Assert.True(PhotonGameController.instance.isGameEnded);
-        Assert.Equal(GameModeManager.instance.GetScoreToWin().ToString(), Text(board, "ownTeamsScoreLabel"));
+        Assert.Equal(GameModeManager.instance.GetScoreToWin().ToString(), TextOf(board, "ownTeamsScoreLabel").text);
     }
 
     [Fact]
@@ -505,7 +498,7 @@ public class MatchSystemsTests : Game
         Assert.Equal("On", buttons[2].GetComponent<Animator>().GetCurrentStateName(0));
 
         // (bots emote too, over their own fighters)
-        Emote[] Mine() => Match.hud.spawnContainer.GetComponentsInChildren<Emote>().Where(e => Get<Player>(e, "playerToTrack") == P(Me)).ToArray();
+        Emote[] Mine() => Match.hud.spawnContainer.GetComponentsInChildren<Emote>().Where(e => Get<Player>(e, "playerToTrack") == Fighter(Me)).ToArray();
         buttons[2].GetComponent<Button>().onClick.Invoke();
         buttons[0].GetComponent<Button>().onClick.Invoke();
         var emote = Assert.Single(Mine());
@@ -514,7 +507,7 @@ public class MatchSystemsTests : Game
         EngineHost.RunSeconds(1f);
         Steer(Vector3.zero);
         EngineHost.Step();
-        Assert.Equal((Vector3)Helpers.WorldToCanvas(P(Me).position), emote.transform.localPosition);
+        Assert.Equal((Vector3)Helpers.WorldToCanvas(Fighter(Me).position), emote.transform.localPosition);
         Assert.Equal("On", emote.animator.GetCurrentStateName(0));
 
         EngineHost.RunSeconds(emote.displayTime);
@@ -539,14 +532,14 @@ public class MatchSystemsTests : Game
     {
         bool Chase(float a_seconds, Func<float, bool> a_until) => EngineHost.RunUntil(() =>
         {
-            Vector3 to = P(a_target).position - P(Me).position;
+            Vector3 to = Fighter(a_target).position - Fighter(Me).position;
             Steer(to.magnitude > 1f ? to.normalized : Vector3.zero);
-            return P(a_target).isDead || a_until(to.magnitude);
+            return Fighter(a_target).isDead || a_until(to.magnitude);
         }, a_seconds);
-        WalkTo(() => P(a_target).position, 5f, 10f);
-        Match.attack.OnPointerDown(Touch);
+        WalkTo(() => Fighter(a_target).position, 5f, 10f);
+        Match.attack.OnPointerDown(Pointer());
         Chase(2.5f, d => Me.isChargingAttack && d < 1.5f);
-        Match.attack.OnPointerUp(Touch);
+        Match.attack.OnPointerUp(Pointer());
         Chase(1.5f, d => false);
         Steer(Vector3.zero);
     }
@@ -555,7 +548,7 @@ public class MatchSystemsTests : Game
     public void TheTutorialRunsFromTheFirstStartToItsChestAndBackToTheMenu()
     {
         ToMenu();
-        Assert.True(EngineHost.RunUntil(() => Scene == "MatchTutorial" && P(Me), 10f));
+        Assert.True(EngineHost.RunUntil(() => Scene == "MatchTutorial" && Fighter(Me), 10f));
         var steps = Match.tutorial.GetComponentsInChildren<TutorialStep>(true);
         Assert.Equal(steps[0], Step);
 
@@ -577,30 +570,30 @@ public class MatchSystemsTests : Game
 
         // 3: one bot comes in (the easiest), which only charged attacks hurt; no pips meanwhile
         Assert.Equal(steps[2], Step);
-        var bot = Assert.Single(Controller.instances, c => c.isBot && P(c));
+        var bot = Assert.Single(Controller.instances, c => c.isBot && Fighter(c));
         Assert.Equal(700, ((BotController)bot).stats.eloRating);
-        float full = P(bot).health, pressed = 0f;
+        float full = Fighter(bot).health, pressed = 0f;
         Assert.True(EngineHost.RunUntil(() =>
         {
-            Vector3 to = P(bot).position - P(Me).position;
+            Vector3 to = Fighter(bot).position - Fighter(Me).position;
             Steer(to.normalized);
-            if (to.magnitude < Me.currentStats.attackRange + P(bot).scaledRadius - 0.2f && Time.time > pressed + 0.7f)
+            if (to.magnitude < Me.currentStats.attackRange + Fighter(bot).scaledRadius - 0.2f && Time.time > pressed + 0.7f)
             {
                 pressed = Time.time;
-                Match.attack.OnPointerDown(Touch);
-                Match.attack.OnPointerUp(Touch);
+                Match.attack.OnPointerDown(Pointer());
+                Match.attack.OnPointerUp(Pointer());
             }
             return bot.failedAttackImpactPfx.activeSelf;
         }, 30f));
         Steer(Vector3.zero);
-        Assert.Equal(full, P(bot).health);
+        Assert.Equal(full, Fighter(bot).health);
         Assert.Empty(NPC.instances);
-        for (int i = 0; i < 40 && !P(bot).isDead; i++) Spin(bot);
+        for (int i = 0; i < 40 && !Fighter(bot).isDead; i++) Spin(bot);
         Assert.Equal(steps[3], Step);
 
         // 4: free play with every bot and pips until the tutorial's clock runs out; then its chest and the menu
         // (the fallen bot is back once its death has played and its respawn time passed)
-        Assert.True(EngineHost.RunUntil(() => Controller.instances.Count(c => c.isBot && P(c) && !P(c).isDead) == Variables.GetInt("BotsInTutorialGame"), bot.currentStats.respawnTime + 2f));
+        Assert.True(EngineHost.RunUntil(() => Controller.instances.Count(c => c.isBot && Fighter(c) && !Fighter(c).isDead) == Variables.GetInt("BotsInTutorialGame"), bot.currentStats.respawnTime + 2f));
         Assert.NotEmpty(NPC.instances);
         Assert.True(EngineHost.RunUntil(() => Scene == "Menu", Variables.GetFloat("GameTimeTutorial") + 20f));
         EngineHost.RunSeconds(1f);

@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using PlayFab;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using Mode = GameModeManager.GameMode;
 
 /// <summary> Matchmaking and the match flow: from the menu's play buttons to the match's end and back. </summary>
 public class MatchmakingTests : Game
 {
-    static string Scene => SceneManager.GetActiveScene().name;
-    static MatchScenes.Built Match => MatchScenes.last;
 
     /// <summary> The menu of a player in the given tutorial state (a returning player by default). </summary>
     MenuScene Menu(PlayerProfile.TutorialStates a_state = PlayerProfile.TutorialStates.HasPlayedFakeGame) =>

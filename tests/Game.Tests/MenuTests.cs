@@ -13,15 +13,6 @@ using Xunit;
 /// </summary>
 public class MenuTests : Game
 {
-    /// <summary> A returning player with a nickname: the menu opens with no nickname screen. </summary>
-    static void Returning(PlayFabAccount a_account)
-    {
-        PlayedTutorial(a_account);
-        a_account.DisplayName = "Blob";
-    }
-
-    static Text TextOf(object a_owner, string a_field) => (Text)SceneKit.Get(a_owner, a_field);
-
     static bool Shown(PanelID a_id) => PanelManager.Instance.IsScreenEnabled(a_id);
 
     /// <summary> The weapon and hat a preview blob wears. </summary>
@@ -29,19 +20,6 @@ public class MenuTests : Game
     {
         var art = a_preview.GetComponentInChildren<ArtContainer>();
         return art.weaponLocator.weaponArt.name + " " + ((Transform)SceneKit.Get(art, "spawnedHat"))?.name;
-    }
-
-    /// <summary> The button a player taps on the row of a_list that a_which picks. </summary>
-    static Button Row<T>(Component a_list, System.Func<T, bool> a_which) where T : Component =>
-        a_list.GetComponentsInChildren<T>().First(a_which).GetComponent<Button>();
-
-    /// <summary> Signs in again the way this device did, as the splash does after a return to it. </summary>
-    static MenuScene NextLogin()
-    {
-        SplashScreen.ReturnToSplashScreen(false);
-        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 10f), "the menu did not open again");
-        EngineHost.Step();
-        return MenuScene.last;
     }
 
     // ---- 1. nickname ----
@@ -56,7 +34,7 @@ public class MenuTests : Game
         menu.submitNickNameButton.onClick.Invoke();
         EngineHost.RunFrames(2);
 
-        Assert.Equal("Blobby", PlayFabHost.accounts[PlayfabManager.instance.UserID].DisplayName);
+        Assert.Equal("Blobby", Account.DisplayName);
         Assert.Equal("Blobby", menu.profileName.GetComponent<Text>().text);
         Assert.Equal("Blobby", PhotonNetwork.playerName);
         Assert.False(Shown(PanelID.SetNickName));
@@ -78,7 +56,7 @@ public class MenuTests : Game
             Assert.StartsWith(message, error.text);
             Assert.True(error.gameObject.activeSelf && Shown(PanelID.SetNickName));
         }
-        Assert.Null(PlayFabHost.accounts[PlayfabManager.instance.UserID].DisplayName);
+        Assert.Null(Account.DisplayName);
         Assert.False(PlayfabManager.instance.isSetNickName);
     }
 
@@ -221,17 +199,17 @@ public class MenuTests : Game
         EngineHost.RunSeconds(1f);
 
         menu.equipmentTabs[(int)SelectionMenuEquipment.EquipmentTypes.WEAPON].onClick.Invoke();
-        Row<MenuElementEquipment>(menu.equipMenu, e => e.playFabItem.ItemId == "WEAPON_Axe").onClick.Invoke();
+        Press(Row<MenuElementEquipment>(menu.equipMenu, e => e.playFabItem.ItemId == "WEAPON_Axe"));
         Assert.Equal("Weapon_Axe(Clone) ", Worn(menu.previews[0]));
         Assert.True(menu.buyEquipmentButton.gameObject.activeSelf);
         Assert.Equal("300", TextOf(menu.equipMenu, "buyButtonCostText").text);
 
         menu.equipmentTabs[(int)SelectionMenuEquipment.EquipmentTypes.HAT].onClick.Invoke();
-        Row<MenuElementEquipment>(menu.equipMenu, e => e.playFabItem.ItemId == "HAT_Crown").onClick.Invoke();
+        Press(Row<MenuElementEquipment>(menu.equipMenu, e => e.playFabItem.ItemId == "HAT_Crown"));
         Assert.Equal("Weapon_Axe(Clone) Hat_Crown(Clone)", Worn(menu.previews[0]));
         Assert.False(menu.buyEquipmentButton.gameObject.activeSelf);
         EngineHost.RunFrames(2);
-        Assert.Contains("hatChoice\tHAT_Crown\n", PlayFabHost.accounts[PlayfabManager.instance.UserID].Data["PrefsString"].Value);
+        Assert.Contains("hatChoice\tHAT_Crown\n", Account.Data["PrefsString"].Value);
 
         menu = NextLogin();
         Assert.Equal("Weapon_Sword(Clone) Hat_Crown(Clone)", Worn(menu.previews[0]));
@@ -239,7 +217,7 @@ public class MenuTests : Game
 
     // ---- 4. abilities ----
 
-    static Button AbilityRow(MenuScene a_menu, EAbilityType a_type) =>
+    static AbilityListItem AbilityRow(MenuScene a_menu, EAbilityType a_type) =>
         Row<AbilityListItem>(a_menu.abilitySelection, r => (int)SceneKit.Get(r, "index") == (int)a_type - 1);
 
     [Fact]
@@ -250,7 +228,7 @@ public class MenuTests : Game
         menu.abilitySlotButtons[0].onClick.Invoke();
         Assert.True(Shown(PanelID.AbilitySelect));
 
-        AbilityRow(menu, EAbilityType.Shield).onClick.Invoke();
+        Press(AbilityRow(menu, EAbilityType.Shield));
         Assert.Equal("SHIELD", TextOf(menu.abilitySelection, "abilityNameText").text);
         menu.equipAbilityButton.onClick.Invoke();
         EngineHost.RunFrames(2);
@@ -259,7 +237,7 @@ public class MenuTests : Game
         Assert.Equal("SHIELD", ((Text[])SceneKit.Get(menu.abilityMenu, "slotNames"))[0].text);
         Assert.Equal((int)EAbilityType.Shield, SelectionMenuAbility.GetCurrentAbility(1));
         Assert.Equal((int)EAbilityType.Dash, SelectionMenuAbility.GetCurrentAbility(2));
-        Assert.Contains("abilityChoice1\t5\n", PlayFabHost.accounts[PlayfabManager.instance.UserID].Data["PrefsInt"].Value);
+        Assert.Contains("abilityChoice1\t5\n", Account.Data["PrefsInt"].Value);
 
         menu.playOffline.onClick.Invoke();
         Assert.True(EngineHost.RunUntil(() => PlayerController.localInstance != null, 15f), "no match");
@@ -272,13 +250,13 @@ public class MenuTests : Game
     {
         var menu = ToMenu(Returning);
         menu.abilitySlotButtons[0].onClick.Invoke();
-        AbilityRow(menu, EAbilityType.Slam).onClick.Invoke();
+        Press(AbilityRow(menu, EAbilityType.Slam));
         Assert.False(menu.equipAbilityButton.gameObject.activeSelf);
         Assert.True(((GameObject)SceneKit.Get(menu.abilitySelection, "unlockButton")).activeSelf);
         Assert.Equal("6", TextOf(menu.abilitySelection, "requiredLevelText").text);
-        Assert.True(((GameObject)SceneKit.Get(AbilityRow(menu, EAbilityType.Slam).GetComponent<AbilityListItem>(), "lockedHierarchy")).activeSelf);
+        Assert.True(((GameObject)SceneKit.Get(AbilityRow(menu, EAbilityType.Slam), "lockedHierarchy")).activeSelf);
 
-        AbilityRow(menu, EAbilityType.Dash).onClick.Invoke();
+        Press(AbilityRow(menu, EAbilityType.Dash));
         Assert.True(menu.equipAbilityButton.gameObject.activeSelf);
         menu.equipAbilityButton.onClick.Invoke();
         Assert.Equal((int)EAbilityType.Dash, SelectionMenuAbility.GetCurrentAbility(1));

@@ -14,27 +14,7 @@ using Xunit;
 /// </summary>
 public class ProgressTests : Game
 {
-    static void Returning(PlayFabAccount a_account)
-    {
-        PlayedTutorial(a_account);
-        a_account.DisplayName = "Blob";
-    }
-
-    static PlayFabAccount Account => PlayFabHost.accounts[PlayfabManager.instance.UserID];
-
-    static Text TextOf(object a_owner, string a_field) => (Text)SceneKit.Get(a_owner, a_field);
-
-    static string Label(Component a_label) => a_label.GetComponent<Text>().text;
-
-    static PopupWindowContainer Popup() => Object.FindObjectsOfType<PopupWindowContainer>().Single();
-
-    static string Title() => TextOf(Popup(), "titleText").text;
-
-    static void Okay()
-    {
-        ((Button)SceneKit.Get(Popup(), "okayButton")).onClick.Invoke();
-        EngineHost.RunFrames(3);
-    }
+    static string Title() => TextOf(Popup, "titleText").text;
 
     /// <summary> Whether a "new" mark shows on the icon. </summary>
     static bool Marked(NotiIcon a_icon) => (GameObject)SceneKit.Get(a_icon, "spawnedIcon") != null;
@@ -45,19 +25,6 @@ public class ProgressTests : Game
         a_menu.navButtons[3].button.onClick.Invoke();
         a_menu.upgradeTabs[a_tab].onClick.Invoke();
         EngineHost.RunSeconds(1f);
-    }
-
-    static T Row<T>(Component a_list, System.Func<T, bool> a_which) where T : Component => a_list.GetComponentsInChildren<T>().First(a_which);
-
-    static void Press(Component a_row) => a_row.GetComponent<Button>().onClick.Invoke();
-
-    /// <summary> Back to the splash and signed in again the way this device did. </summary>
-    static MenuScene NextLogin()
-    {
-        SplashScreen.ReturnToSplashScreen(false);
-        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 10f), "the menu did not open again");
-        EngineHost.RunFrames(3);
-        return MenuScene.last;
     }
 
     /// <summary> The program started afresh (a new world and mixer) on the same server account. </summary>
@@ -110,7 +77,7 @@ public class ProgressTests : Game
         Press(Skill(menu, SkillType.Spin));
         menu.upgradeSkillButton.onClick.Invoke();
         Assert.Equal("PURCHASE FAILED!", Title());
-        Assert.Contains("YOU DON'T HAVE ENOUGH <color=#00FF00FF>POWER GEL</color> TO PURCHASE THIS!", TextOf(Popup(), "messageText").text);
+        Assert.Contains("YOU DON'T HAVE ENOUGH <color=#00FF00FF>POWER GEL</color> TO PURCHASE THIS!", TextOf(Popup, "messageText").text);
         Okay();
         Assert.Equal(40, Account.Currencies["PO"]);
 
@@ -119,7 +86,7 @@ public class ProgressTests : Game
         menu.upgradeSkillButton.onClick.Invoke();
         Okay();
         Assert.Equal("PURCHASE FAILED!", Title());
-        Assert.Contains("THERE WAS A PROBLEM PURCHASING", TextOf(Popup(), "messageText").text);
+        Assert.Contains("THERE WAS A PROBLEM PURCHASING", TextOf(Popup, "messageText").text);
         Assert.Equal(60, Inventory.currencies.Get(Inventory.CurrencyTypes.PowerBlobs));
         Assert.Equal(0, Skill(menu, SkillType.Spin).skillStats.level);
         Assert.DoesNotContain(Account.Inventory, i => i.ItemId.StartsWith("SKILL_"));

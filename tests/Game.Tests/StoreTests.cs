@@ -13,7 +13,6 @@ using static Inventory.CurrencyTypes;
 /// </summary>
 public class StoreTests : Game
 {
-    static PlayFabAccount Server => PlayFabHost.accounts[PlayfabManager.instance.UserID];
     static int Local(Inventory.CurrencyTypes a_type) => Inventory.currencies.Get(a_type);
 
     /// <summary> A returning player's menu, once its bars are up. </summary>
@@ -32,15 +31,7 @@ public class StoreTests : Game
     }
 
     /// <summary> The title and message of the popup showing, or null. </summary>
-    static string Popup(MenuScene a_menu)
-    {
-        var shown = a_menu.popup.GetComponentsInChildren<PopupWindowContainer>().SingleOrDefault();
-        return shown == null ? null : ((Text)SceneKit.Get(shown, "titleText")).text + " " + ((Text)SceneKit.Get(shown, "messageText")).text;
-    }
-
-    static void PopupOk(MenuScene a_menu) => Press((Button)SceneKit.Get(a_menu.popup.GetComponentsInChildren<PopupWindowContainer>().Single(), "okayButton"));
-
-    static string Label(Component a_label) => a_label.GetComponent<Text>().text;
+    static string PopupText() => Popup == null ? null : TextOf(Popup, "titleText").text + " " + TextOf(Popup, "messageText").text;
 
     static string State(Component a_screen) => SceneKit.Get(a_screen, "state").ToString();
 
@@ -71,16 +62,16 @@ public class StoreTests : Game
         Press(menu.equipmentTabs[(int)SelectionMenuEquipment.EquipmentTypes.COLOR]);
         Press(Row(menu, "COLOR_Red").GetComponent<Button>());
         Press(menu.buyEquipmentButton, 1);
-        Assert.StartsWith("PURCHASE ITEM?", Popup(menu));
+        Assert.StartsWith("PURCHASE ITEM?", PopupText());
         Assert.Equal(500, Local(Coins));
 
-        PopupOk(menu);
+        Okay();
 
-        Assert.StartsWith("PURCHASE SUCCESSFUL!", Popup(menu));
+        Assert.StartsWith("PURCHASE SUCCESSFUL!", PopupText());
         Assert.Equal(250, Local(Coins));
-        Assert.Equal(250, Server.Currencies["CO"]);
+        Assert.Equal(250, Account.Currencies["CO"]);
         Assert.Equal("00250", Label(menu.coins));
-        Assert.Contains(Server.Inventory, i => i.ItemId == "COLOR_Red");
+        Assert.Contains(Account.Inventory, i => i.ItemId == "COLOR_Red");
         Assert.NotNull(PlayfabManager.instance.GetInventoryItem("COLOR_Red"));
         Assert.False(Row(menu, "COLOR_Red").CanBePurchased());
         Assert.False(menu.buyEquipmentButton.gameObject.activeSelf);
@@ -93,13 +84,13 @@ public class StoreTests : Game
         Press(menu.chestsButton);
         Press(menu.nextChestTypeButton, 30);
         Press(menu.buyChestButton, 1);
-        Assert.StartsWith("MAKE PURCHASE? ARE YOU SURE YOU WANT TO PURCHASE A '<color=#FF8000FF>COMMON CHEST</color>' FOR <color=#FFFFFFFF>200</color>", Popup(menu));
+        Assert.StartsWith("MAKE PURCHASE? ARE YOU SURE YOU WANT TO PURCHASE A '<color=#FF8000FF>COMMON CHEST</color>' FOR <color=#FFFFFFFF>200</color>", PopupText());
 
-        PopupOk(menu);
+        Okay();
 
-        Assert.Null(Popup(menu));
+        Assert.Null(PopupText());
         Assert.Equal((300, 1), (Local(Coins), Local(CommonChests)));
-        Assert.Equal((300, 1), (Server.Currencies["CO"], Server.Currencies["CC"]));
+        Assert.Equal((300, 1), (Account.Currencies["CO"], Account.Currencies["CC"]));
         Assert.Equal(("00300", "00001"), (Label(menu.coins), Label(menu.chests[(int)ChestTypes.Common])));
         Assert.Equal("1", ((Text)SceneKit.Get(menu.chestScreen, "centerChestAmountText")).text);
         Assert.True(menu.openChestButton.interactable);
@@ -113,12 +104,12 @@ public class StoreTests : Game
         Assert.True(menu.panelManager.IsScreenEnabled(PanelID.IAP));
         Assert.Equal(("10  GEMS", "500  COINS"), (Label((Text)SceneKit.Get(menu.coinPacks[0], "m_txtPrice")), Label((Text)SceneKit.Get(menu.coinPacks[0], "m_txtReward"))));
         Press(menu.coinPackButtons[0], 1);
-        Assert.StartsWith("MAKE PURCHASE?", Popup(menu));
+        Assert.StartsWith("MAKE PURCHASE?", PopupText());
 
-        PopupOk(menu);
+        Okay();
 
         Assert.Equal((40, 1000), (Local(Gems), Local(Coins)));
-        Assert.Equal((40, 1000), (Server.Currencies["GE"], Server.Currencies["CO"]));
+        Assert.Equal((40, 1000), (Account.Currencies["GE"], Account.Currencies["CO"]));
         Assert.Equal(("00040", "01000"), (Label(menu.gems), Label(menu.coins)));
     }
 
@@ -130,28 +121,28 @@ public class StoreTests : Game
         Press(menu.equipmentTabs[(int)SelectionMenuEquipment.EquipmentTypes.HAT]);
         Press(Row(menu, "HAT_Crown").GetComponent<Button>());
         Press(menu.buyEquipmentButton);
-        Assert.Equal("PURCHASE FAILED! YOU DON'T HAVE ENOUGH <color=#FFEB04FF>GEMS</color> TO PURCHASE THIS!", Popup(menu));
-        PopupOk(menu);
+        Assert.Equal("PURCHASE FAILED! YOU DON'T HAVE ENOUGH <color=#FFEB04FF>GEMS</color> TO PURCHASE THIS!", PopupText());
+        Okay();
         Press(menu.navButtons[2].button, 30);
         Press(menu.chestsButton);
         Assert.Equal("CHEST_Legendary", ((PurchaseChestButton)SceneKit.Get(menu.chestScreen, "buyChestButton")).itemId);
         Press(menu.buyChestButton);
-        Assert.Equal("PURCHASE FAILED! YOU DON'T HAVE ENOUGH <color=#FFEB04FF>GEMS</color> TO PURCHASE THIS!", Popup(menu));
-        PopupOk(menu);
+        Assert.Equal("PURCHASE FAILED! YOU DON'T HAVE ENOUGH <color=#FFEB04FF>GEMS</color> TO PURCHASE THIS!", PopupText());
+        Okay();
         Press(menu.chestBackButton, 30);
         Press(menu.goToStoreButtons[0]);
         Press(menu.coinPackButtons[2]);
-        Assert.Equal("PURCHASE FAILED! YOU DON'T HAVE ENOUGH <color=#FFEB04FF>GEMS</color> TO PURCHASE THIS!", Popup(menu));
-        PopupOk(menu);
+        Assert.Equal("PURCHASE FAILED! YOU DON'T HAVE ENOUGH <color=#FFEB04FF>GEMS</color> TO PURCHASE THIS!", PopupText());
+        Okay();
 
         // Spent on another device: the game still counts 50 gems, the server has 5.
-        Server.Currencies["GE"] = 5;
+        Account.Currencies["GE"] = 5;
         Press(menu.coinPackButtons[0], 1);
-        PopupOk(menu);
+        Okay();
 
-        Assert.Equal("PURCHASE FAILED! THERE WAS A PROBLEM PURCHASING '<color=#FFFFFFFF>500  COIN</color>'.", Popup(menu));
+        Assert.Equal("PURCHASE FAILED! THERE WAS A PROBLEM PURCHASING '<color=#FFFFFFFF>500  COIN</color>'.", PopupText());
         Assert.Equal((50, 500), (Local(Gems), Local(Coins)));
-        Assert.Equal((5, 500, 0), (Server.Currencies["GE"], Server.Currencies["CO"], Server.Currencies["LC"]));
+        Assert.Equal((5, 500, 0), (Account.Currencies["GE"], Account.Currencies["CO"], Account.Currencies["LC"]));
         Assert.False(menu.panelManager.IsScreenEnabled(PanelID.SpinningAnimator));
     }
 
@@ -166,16 +157,16 @@ public class StoreTests : Game
 
         Press(menu.gemPackButtons[0]);
 
-        Assert.Equal("PURCHASE FAILED! PURCHASE FAILED!", Popup(menu));
-        Assert.Equal((50, 50), (Local(Gems), Server.Currencies["GE"]));
+        Assert.Equal("PURCHASE FAILED! PURCHASE FAILED!", PopupText());
+        Assert.Equal((50, 50), (Local(Gems), Account.Currencies["GE"]));
         Assert.Empty(Yodo1U3dPayment.goodsSent);
-        PopupOk(menu);
+        Okay();
 
         Yodo1U3dPayment.hostAnswersPaid = true;
         Press(menu.gemPackButtons[0]);
 
-        Assert.Null(Popup(menu));
-        Assert.Equal((150, 150), (Local(Gems), Server.Currencies["GE"]));
+        Assert.Null(PopupText());
+        Assert.Equal((150, 150), (Local(Gems), Account.Currencies["GE"]));
         Assert.Equal("00150", Label(menu.gems));
         Assert.Equal(new[] { "order-1" }, Yodo1U3dPayment.goodsSent);
     }
@@ -194,11 +185,11 @@ public class StoreTests : Game
 
         var cards = menu.chestScreen.GetComponentsInChildren<ChestRewardCard>();
         Assert.Equal(new[] { "COINS", "POWERGEL", "RED" }, cards.Select(c => ((TextMesh)SceneKit.Get(c, "itemNameLabel")).text).OrderBy(n => n));
-        Assert.Equal((1, 1), (Local(CommonChests), Server.Currencies["CC"]));
+        Assert.Equal((1, 1), (Local(CommonChests), Account.Currencies["CC"]));
         Assert.Equal((550, 125), (Local(Coins), Local(PowerBlobs)));
-        Assert.Equal((550, 125), (Server.Currencies["CO"], Server.Currencies["PO"]));
+        Assert.Equal((550, 125), (Account.Currencies["CO"], Account.Currencies["PO"]));
         Assert.Equal(("00550", "00125", "00001"), (Label(menu.coins), Label(menu.powerBlobs), Label(menu.chests[(int)ChestTypes.Common])));
-        Assert.Equal(new[] { "COLOR_Red" }, Server.Inventory.Select(i => i.ItemId));
+        Assert.Equal(new[] { "COLOR_Red" }, Account.Inventory.Select(i => i.ItemId));
         Assert.NotNull(PlayfabManager.instance.GetInventoryItem("COLOR_Red"));
         Assert.True(menu.nextChestButton.gameObject.activeSelf && !menu.claimChestButton.gameObject.activeSelf);
         Assert.True(menu.scrollNav.notiIconLoadout.ShouldBeVisible());
@@ -231,7 +222,7 @@ public class StoreTests : Game
 
         Press(menu.openChestButton);
         TapAndOpen(menu.chestScreen);
-        Assert.Equal((1, 1), (Local(LegendaryChests), Server.Currencies["LC"]));
+        Assert.Equal((1, 1), (Local(LegendaryChests), Account.Currencies["LC"]));
     }
 
     [Fact]
@@ -248,7 +239,7 @@ public class StoreTests : Game
 
         var card = menu.chestScreen.GetComponentsInChildren<ChestRewardCard>().Single(c => ((GameObject)SceneKit.Get(c, "duplicateHierarchy")).activeSelf);
         Assert.Equal("+25", ((TextMesh)SceneKit.Get(card, "duplicateAmount")).text);
-        Assert.Equal((575, 575), (Local(Coins), Server.Currencies["CO"]));
+        Assert.Equal((575, 575), (Local(Coins), Account.Currencies["CO"]));
         Assert.Single(PlayfabManager.instance.storedInventoryData, i => i.ItemId == "COLOR_Red");
         Assert.True(menu.claimChestButton.gameObject.activeSelf && !menu.nextChestButton.gameObject.activeSelf);
     }
@@ -263,7 +254,7 @@ public class StoreTests : Game
 
         Press(menu.nextChestButton);
         Assert.True(EngineHost.RunUntil(() => State(menu.chestScreen) == "Idle", 5f));
-        Assert.Equal((0, 0), (Local(CommonChests), Server.Currencies["CC"]));
+        Assert.Equal((0, 0), (Local(CommonChests), Account.Currencies["CC"]));
         TapAndOpen(menu.chestScreen);
         Press(menu.claimChestButton);
         Assert.Equal("ChestAppear", State(menu.chestScreen));
@@ -273,7 +264,7 @@ public class StoreTests : Game
         Inventory.currencies.AddInternal(CommonChests, 1);
         Press(menu.openChestButton);
 
-        Assert.Equal("CHEST OPEN FAILED! THERE WAS A PROBLEM OPENING YOUR CHEST.", Popup(menu));
+        Assert.Equal("CHEST OPEN FAILED! THERE WAS A PROBLEM OPENING YOUR CHEST.", PopupText());
         Assert.Equal("ChestAppear", State(menu.chestScreen));
         Assert.Equal(1, Local(CommonChests));
         Assert.False(menu.panelManager.IsScreenEnabled(PanelID.SpinningAnimator));
@@ -293,9 +284,9 @@ public class StoreTests : Game
         Assert.Contains("Log: yodo1sdk------RewardVideoDelegate--adEvent:-----AdEventFinish", log);
         Assert.True(menu.panelManager.IsScreenEnabled(PanelID.FreeChestScreen));
         TapAndOpen(menu.freeChestReward);
-        Assert.Equal(new[] { "COLOR_Red" }, Server.Inventory.Select(i => i.ItemId));
-        Assert.Equal((550, 550), (Local(Coins), Server.Currencies["CO"]));
-        Assert.Equal((0, 0), (Local(FreeChests), Server.Currencies["FC"]));
+        Assert.Equal(new[] { "COLOR_Red" }, Account.Inventory.Select(i => i.ItemId));
+        Assert.Equal((550, 550), (Local(Coins), Account.Currencies["CO"]));
+        Assert.Equal((0, 0), (Local(FreeChests), Account.Currencies["FC"]));
         Assert.InRange(PlayfabManager.instance.nextFreeChestTime - DateTime.UtcNow, TimeSpan.FromHours(4) - TimeSpan.FromMinutes(1), TimeSpan.FromHours(4));
 
         Press(menu.freeChestOkButton, 30);
@@ -317,12 +308,12 @@ public class StoreTests : Game
 
         Press(button);
 
-        Assert.Equal("CHEST OPEN FAILED! THERE WAS A PROBLEM OPENING YOUR CHEST.", Popup(menu));
+        Assert.Equal("CHEST OPEN FAILED! THERE WAS A PROBLEM OPENING YOUR CHEST.", PopupText());
         Assert.False(menu.panelManager.IsScreenEnabled(PanelID.FreeChestScreen));
         Assert.True(menu.panelManager.IsScreenEnabled(PanelID.MainMenu));
         Assert.Equal("ChestAppear", State(menu.freeChestReward));
-        Assert.Empty(Server.Inventory);
-        Assert.Equal(500, Server.Currencies["CO"]);
+        Assert.Empty(Account.Inventory);
+        Assert.Equal(500, Account.Currencies["CO"]);
     }
 
     // ---- the next level's rewards ----

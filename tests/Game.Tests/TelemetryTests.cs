@@ -8,15 +8,12 @@ using System.Reflection;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
 /// <summary> Match telemetry: LogStashData counts a match, LogstashLogger sends it to the log server (Boot.logServer). </summary>
 public class TelemetryTests : Game
 {
-    static MatchScenes.Built Match => MatchScenes.last;
-
     public TelemetryTests() => FreshSender();
 
     /// <summary> A fresh sender, as at the app's start: a send loop cut off by a test's Reset leaves the old one marked busy. </summary>
@@ -64,7 +61,7 @@ public class TelemetryTests : Game
         mine.GetComponentInChildren<AnimationReceiver>().OnAttackCheckContact();
         float dealt = health - bot.health;
         Assert.True(dealt > 0);
-        var touch = new PointerEventData(null) { position = new Vector2(1700, 200) };
+        var touch = Pointer(1700, 200);
         Match.ability2.OnPointerDown(touch);
         Match.ability2.OnPointerUp(touch);
 
