@@ -44,6 +44,21 @@ public static class Helpers
     }
 
     /// <summary>
+    /// The comma-separated numbers of cell a_col (e.g. one a charge level), stored from a_firstIndex
+    /// on; the entries before it stay 0.
+    /// </summary>
+    public static float[] ReadFloats(string[] a_row, int a_col, int a_firstIndex = 0)
+    {
+        string[] values = a_row[a_col].Split(',');
+        float[] result = new float[values.Length + a_firstIndex];
+        for (int i = 0; i < values.Length; i++)
+        {
+            ReadFloat(values, i, out result[i + a_firstIndex]);
+        }
+        return result;
+    }
+
+    /// <summary>
     /// Enum member by name, ignoring case (catalogue classes are written in lower case). Throws on
     /// an unknown name.
     /// </summary>

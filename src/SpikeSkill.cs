@@ -45,22 +45,11 @@ public class SpikeSkill : ButtonChargeSkill
         type = Helpers.ParseEnum<SkillType>(s_data[(int)CSVCols.Type]);
         iconSprite = Resources.Load<Sprite>(s_data[(int)CSVCols.SpritePath]);
         Helpers.ReadInt(s_data, (int)CSVCols.MaximumChargeLevel, out maximumChargeLevel);
-        timesToIncrementCharge = ReadPerCharge(s_data, (int)CSVCols.HoldTimes, 0);
-        spikeDropDurationPerCharge = ReadPerCharge(s_data, (int)CSVCols.DropDurations, 1);
-        damagePerCharge = ReadPerCharge(s_data, (int)CSVCols.Damages, 1);
+        timesToIncrementCharge = Helpers.ReadFloats(s_data, (int)CSVCols.HoldTimes, 0);
+        spikeDropDurationPerCharge = Helpers.ReadFloats(s_data, (int)CSVCols.DropDurations, 1);
+        damagePerCharge = Helpers.ReadFloats(s_data, (int)CSVCols.Damages, 1);
         Helpers.ReadFloat(s_data, (int)CSVCols.DropInterval, out dropInterval);
         Helpers.ReadFloat(s_data, (int)CSVCols.SpikeLifetime, out spikeLifetime);
-    }
-
-    static float[] ReadPerCharge(string[] a_row, int a_column, int a_firstIndex)
-    {
-        string[] values = a_row[a_column].Split(',');
-        float[] result = new float[values.Length + a_firstIndex];
-        for (int i = 0; i < values.Length; i++)
-        {
-            Helpers.ReadFloat(values, i, out result[i + a_firstIndex]);
-        }
-        return result;
     }
 
     public override bool OnChargingUpdate(float a_timeButtonHeld)

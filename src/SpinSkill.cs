@@ -53,9 +53,9 @@ public class SpinSkill : ButtonChargeSkill
         type = Helpers.ParseEnum<SkillType>(s_data[(int)CSVCols.Type]);
         iconSprite = Resources.Load<Sprite>(s_data[(int)CSVCols.SpritePath]);
         Helpers.ReadInt(s_data, (int)CSVCols.MaximumChargeLevel, out maximumChargeLevel);
-        timesToIncrementCharge = ReadPerCharge(s_data, (int)CSVCols.HoldTimes);
-        damagePerCharge = ReadPerCharge(s_data, (int)CSVCols.Damages);
-        durationPerCharge = ReadPerCharge(s_data, (int)CSVCols.Durations);
+        timesToIncrementCharge = Helpers.ReadFloats(s_data, (int)CSVCols.HoldTimes);
+        damagePerCharge = Helpers.ReadFloats(s_data, (int)CSVCols.Damages);
+        durationPerCharge = Helpers.ReadFloats(s_data, (int)CSVCols.Durations);
         Helpers.ReadFloat(s_data, (int)CSVCols.HitInterval, out hitInterval);
         Helpers.ReadFloat(s_data, (int)CSVCols.SpeedMultiplier, out speedMultiplier);
         spinIndicatorResourcePath = s_data[(int)CSVCols.SpinIndicatorResourcePath];
@@ -63,7 +63,7 @@ public class SpinSkill : ButtonChargeSkill
 
         // The reach grows with the player: each level's radius is the charge's radius times that
         // level's size.
-        float[] radii = ReadPerCharge(s_data, (int)CSVCols.Radii);
+        float[] radii = Helpers.ReadFloats(s_data, (int)CSVCols.Radii);
         radiusPerChargePerLevel = new float[radii.Length][];
         for (int i = 0; i < radii.Length; i++)
         {
@@ -73,17 +73,6 @@ public class SpinSkill : ButtonChargeSkill
                 radiusPerChargePerLevel[i][j] = radii[i] * PlayerStats.GetPlayerStats(j + 1).scale.x;
             }
         }
-    }
-
-    static float[] ReadPerCharge(string[] a_row, int a_column)
-    {
-        string[] values = a_row[a_column].Split(',');
-        float[] result = new float[values.Length];
-        for (int i = 0; i < values.Length; i++)
-        {
-            Helpers.ReadFloat(values, i, out result[i]);
-        }
-        return result;
     }
 
     public override bool OnChargingUpdate(float a_timeButtonHeld)
