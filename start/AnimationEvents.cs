@@ -1,12 +1,15 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
 /// The engine's part that the Animator stand-in leaves out, played by the start: each frame it sees
-/// which trigger each fighter's (and each podium blob's) Animator was told to take, plays that state
-/// and, as the state's clip runs, calls the methods the clip's animation events name on the
-/// Animator's object, at the clip times below, as Unity does (e.g. OnAttackCheckContact at the
-/// swing's contact frame, OnDeathAnimationComplete when the death clip ends). It also raises the
+/// which trigger each animated object's Animator (a fighter's, a podium blob's, the HUD's team feed
+/// and floating score texts) was told to take, plays that state (or the default state's clip an
+/// object starts with) and, as the state's clip runs, calls the methods the clip's animation events
+/// name on the Animator's object, at the clip times below, as Unity does (e.g. OnAttackCheckContact
+/// at the swing's contact frame, OnDeathAnimationComplete when the death clip ends, the score text's
+/// FreezePoint and AnimationFinished, the team feed's DisableAnimComplete). It also raises the
 /// one trigger the game handles, the slam radius's OnTriggerEnter, for fighters inside the radius,
 /// as the physics engine would. Not game code: it only calls the game's methods.
 /// </summary>
@@ -32,10 +35,10 @@ public class AnimationEvents : MonoBehaviour
     };
 
     /// <summary>
-    /// Trigger → the state it starts. Later entries win when several are set in one frame; a state
-    /// that holds its last frame (death) takes no other.
+    /// A fighter's trigger → the state it starts. Later entries win when several are set in one frame;
+    /// a state that holds its last frame (death) takes no other.
     /// </summary>
-    static readonly (string trigger, Clip clip)[] states =
+    static readonly (string trigger, Clip clip)[] fighter =
     {
         ("Attack1", Attack(1)),
         ("Attack2", Attack(2)),
@@ -51,6 +54,29 @@ public class AnimationEvents : MonoBehaviour
 
     /// <summary> The locomotion loop, played while the MoveSpeed parameter is up and no other clip runs: a bounce a cycle. </summary>
     static readonly Clip locomotion = Make("Run", 0.5f, (0.25f, "PlayBounceAudio", null));
+
+    /// <summary>
+    /// One kind of animated object, known by the component its clips' events reach on the Animator's
+    /// object: its triggers and the states they start, the clip its default state plays from the start
+    /// (if any), and whether it runs the locomotion loop.
+    /// </summary>
+    class Kind
+    {
+        public Type receiver;
+        public (string trigger, Clip clip)[] states = new (string, Clip)[0];
+        public Clip entry;
+        public bool moves;
+    }
+
+    static readonly Kind[] kinds =
+    {
+        new Kind { receiver = typeof(AnimationReceiver), states = fighter, moves = true },
+        new Kind { receiver = typeof(PregameBlobAnimationReceiver), states = fighter, moves = true },
+        // the feed's closing clip (its disable trigger, "Off" in the match scene) ends by hiding it
+        new Kind { receiver = typeof(TeamFeed), states = new[] { ("Off", Make("Off", 0.5f, (0.5f, "DisableAnimComplete", null))) } },
+        // the floating "+ N SCORE" rises to its freeze point, fades, and removes itself at its end
+        new Kind { receiver = typeof(ScoreText), entry = Make("ScoreGain", 1.5f, (0.5f, "FreezePoint", null), (1.5f, "AnimationFinished", null)) },
+    };
 
     const string DefaultState = "Idle";
 
@@ -76,8 +102,8 @@ public class AnimationEvents : MonoBehaviour
     {
         foreach (var animator in FindObjectsOfType<Animator>())
         {
-            if (animator.GetComponent<AnimationReceiver>() || animator.GetComponent<PregameBlobAnimationReceiver>())
-                Animate(animator);
+            Kind kind = Array.Find(kinds, k => animator.GetComponent(k.receiver));
+            if (kind != null) Animate(animator, kind);
         }
         foreach (var dead in new List<Animator>(running.Keys))
         {
@@ -86,10 +112,15 @@ public class AnimationEvents : MonoBehaviour
         RaiseSlamTriggers();
     }
 
-    void Animate(Animator a_animator)
+    void Animate(Animator a_animator, Kind a_kind)
     {
         running.TryGetValue(a_animator, out Running run);
-        foreach (var (trigger, taken) in states)
+        if (run == null && a_kind.entry != null && a_animator.GetCurrentStateName(0) == null)
+        {
+            a_animator.Play(a_kind.entry.state, 0);
+            running[a_animator] = run = new Running { clip = a_kind.entry };
+        }
+        foreach (var (trigger, taken) in a_kind.states)
         {
             if (run != null && run.clip.holds) break;
             if (!a_animator.IsTriggerSet(trigger)) continue;
@@ -98,7 +129,7 @@ public class AnimationEvents : MonoBehaviour
             running[a_animator] = run = new Running { clip = taken };
         }
         string current = a_animator.GetCurrentStateName(0);
-        if (run == null && (current == null || current == DefaultState) && a_animator.GetFloat("MoveSpeed") > 0f)
+        if (run == null && a_kind.moves && (current == null || current == DefaultState) && a_animator.GetFloat("MoveSpeed") > 0f)
         {
             a_animator.Play(locomotion.state, 0);
             running[a_animator] = run = new Running { clip = locomotion };

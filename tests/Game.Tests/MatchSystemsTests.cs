@@ -450,11 +450,11 @@ public class MatchSystemsTests : Game
         Assert.Equal("YOUR TEAM IS CLOSE TO VICTORY!", TextOf(feed, "messageLabel").text);
         Assert.Equal(Own().ToString(), TextOf(board, "ownTeamsScoreLabel").text);
 
-        // the message goes when its time is up and its closing clip has played (the clip's event, called as the engine would)
+        // the message goes when its time is up and its closing clip has played (the clip's event comes from the start's driver)
         EngineHost.RunSeconds(Get<float>(feed, "displayDuration") + 0.1f);
-        Assert.True(Get<Animator>(feed, "anim").IsTriggerSet("Off"));
-        feed.DisableAnimComplete();
-        Assert.False(feed.gameObject.activeSelf);
+        Assert.Equal("Off", Get<Animator>(feed, "anim").GetCurrentStateName(0));
+        Assert.True(feed.gameObject.activeSelf);
+        Assert.True(EngineHost.RunUntil(() => !feed.gameObject.activeSelf, 1f), "the feed did not hide");
 
         // the limit ends the match, the label capped at it
         Add(Me, 30);
@@ -469,20 +469,18 @@ public class MatchSystemsTests : Game
         Me.pv.RPC("AddScore", PhotonTargets.All, (byte)2);
         Me.pv.RPC("AddScore", PhotonTargets.All, (byte)3);
         var first = ScoreText.instance;
+        var clip = first.GetComponent<Animator>();
         Assert.Equal("+ 5 SCORE", first.GetComponent<Text>().text);
 
-        // its clip reaches the freeze point (the clip's events are called as the engine would): it waits
+        // its clip reaches the freeze point (the clip's events come from the start's driver): it waits
         // while score keeps coming, then runs on; later gains float a new text, and the clip's end removes it
-        first.SendMessage("FreezePoint");
-        Assert.Equal(0f, first.GetComponent<Animator>().speed);
+        Assert.True(EngineHost.RunUntil(() => clip.speed == 0f, 1f), "the clip did not wait at its freeze point");
         EngineHost.RunSeconds(1.1f);
-        Assert.Equal(1f, first.GetComponent<Animator>().speed);
+        Assert.Equal(1f, clip.speed);
         Me.pv.RPC("AddScore", PhotonTargets.All, (byte)4);
         Assert.NotSame(first, ScoreText.instance);
         Assert.Equal("+ 5 SCORE", first.GetComponent<Text>().text);
-        first.SendMessage("AnimationFinished");
-        EngineHost.Step();
-        Assert.False(first);
+        Assert.True(EngineHost.RunUntil(() => !first, 2f), "the clip's end did not remove the text");
     }
 
     // ---- 9. Emotes ----
