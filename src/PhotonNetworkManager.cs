@@ -269,6 +269,7 @@ public class PhotonNetworkManager : MonoBehaviour, IPunCallbacks
 	{
 		// Offline mode makes CreateRoom succeed locally, so OnCreatedRoom loads the scene for
 		// lastMode without a server.
+		beginSearchiTime = DateTime.UtcNow;
 		PhotonNetwork.offlineMode = true;
 		lastMode = GameModeManager.GameMode.FREE_FOR_ALL;
 		byte maxPlayers = playersPerModeSorted[GameModeManager.GameMode.FREE_FOR_ALL].maxPlayersPerRoom;
@@ -288,6 +289,7 @@ public class PhotonNetworkManager : MonoBehaviour, IPunCallbacks
 			return;
 		}
 
+		beginSearchiTime = DateTime.UtcNow;
 		PhotonNetwork.offlineMode = true;
 		lastMode = (a_5v5 ? GameModeManager.GameMode.TEAM_5V5_TUTORIAL : GameModeManager.GameMode.TUTORIAL);
 		byte maxPlayers = playersPerModeSorted [lastMode].maxPlayersPerRoom;
