@@ -192,8 +192,6 @@ public class PregameDisplayUI : MonoBehaviour {
 						// Matching names skip this, so the spawn animation does not replay each
 						// second.
 						podiumData[i].waitingText.SetActive(false);
-						// Shown before equipping: EquipItems finds the weapon's Animator only under an active blob.
-						podiumData[i].playerBlob.gameObject.SetActive(true);
 						// Equip values index the settings arrays directly and must be in range.
 						podiumData[i].playerBlob.EquipItems(
 							Global.settings.weaponPrefabSingleHanded,
@@ -209,6 +207,7 @@ public class PregameDisplayUI : MonoBehaviour {
 						);
 						UnlockableColour colour = Global.settings.colours[ownTeamControllers[i].equip.colour];
 						podiumData[i].playerBlob.SwapMaterial(colour.innerMaterial, colour.outerMaterial);
+                        podiumData[i].playerBlob.gameObject.SetActive(true);
 						podiumData[i].podiumRenderer.sharedMaterial = filledPodiumMat;
 						podiumData[i].reflectionRing.sharedMaterial = reflectionRingFilledMat;
 						podiumData[i].podiumPFX.SetActive(true);
