@@ -13,6 +13,8 @@ public class BotControllerStats
 {
     public const string TITLE_DATA_KEY = "BotControllerStats";
 
+    static List<SingleDifficultyBotControllerStats> profiles;
+
     [Serializable]
     public class SingleDifficultyBotControllerStats
     {
@@ -124,8 +126,6 @@ public class BotControllerStats
 
     public static SingleDifficultyBotControllerStats GetBotStats()
     {
-        List<SingleDifficultyBotControllerStats> profiles = ReadFromString(PlayfabManager.instance.GetCorrectVersionData(TITLE_DATA_KEY));
-
         if (GameModeManager.instance.inTutorial)
         {
             return profiles[0];
@@ -156,9 +156,12 @@ public class BotControllerStats
         return candidates[Random.Range(0, candidates.Count)];
     }
 
-    private static List<SingleDifficultyBotControllerStats> ReadFromString(string a_string)
+    /// <summary>
+    /// Read with the other title tables (PlayfabManager), once for every bot that asks.
+    /// </summary>
+    public static void ReadFromString(string a_string)
     {
-        List<SingleDifficultyBotControllerStats> profiles = new List<SingleDifficultyBotControllerStats>();
+        profiles = new List<SingleDifficultyBotControllerStats>();
         string[] lines = a_string.Replace("\r\n", "\n").Split('\n');
         // Row 0 is the header.
         for (int i = 1; i < lines.Length; i++)
@@ -168,6 +171,5 @@ public class BotControllerStats
                 profiles.Add(SingleDifficultyBotControllerStats.FromRow(lines[i].Split('\t')));
             }
         }
-        return profiles;
     }
 }

@@ -274,6 +274,7 @@ public class PlayfabManager : MonoBehaviour
     {
         AbilityUnlockLevelsStats.ReadFromString(GetCorrectVersionData("AbilityUnlockLevelsStats"));
         AchievementStats.ReadFromString(GetCorrectVersionData("AchievementStats"));
+        BotControllerStats.ReadFromString(GetCorrectVersionData(BotControllerStats.TITLE_DATA_KEY));
         ChestRewardCard.ReadCardTransformsFromString(GetCorrectVersionData("ChestRewardCard"));
         CounterAbilityStats.ReadStatsFromString(GetCorrectVersionData("CounterAbilityStats"));
         DashAbilityStats.ReadStatsFromString(GetCorrectVersionData("DashAbilityStats"));
