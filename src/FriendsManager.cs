@@ -501,6 +501,9 @@ public class FriendsManager : MonoBehaviour
 					break;
 				}
 			}
+			if (UIFriendsPanel.Instance != null) {
+				UIFriendsPanel.Instance.FriendList.Refresh ();
+			}
 		}
 		if (InviteDisplayUI.instance != null && InviteDisplayUI.instance.gameObject.activeInHierarchy) {
 			if (UpdateStatusCallBack != null) 

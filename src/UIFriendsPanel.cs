@@ -20,10 +20,7 @@ public class UIFriendsPanel : MonoBehaviour
 
 		public void Refresh()
 		{
-			for (int i = 0; i < listParent.childCount; i++)
-			{
-				UnityEngine.Object.Destroy(listParent.GetChild(i).gameObject);
-			}
+			Helpers.RemoveAllChildren(listParent);
 
 			List<Message> requests = FriendsManager.Instance.FriendRequestArray;
 			if (requests == null)
@@ -56,10 +53,6 @@ public class UIFriendsPanel : MonoBehaviour
 	/// </summary>
 	[SerializeField] Text addFriendInput;
 
-	// The statuses the list shows. Presence reaches FriendsManager from the chat, which tells only the
-	// ready room; this screen lists the friends again when one of them changed.
-	readonly Dictionary<string, ChatManager.UserStatus> shownStatus = new Dictionary<string, ChatManager.UserStatus>();
-
 	void Awake()
 	{
 		Instance = this;
@@ -81,26 +74,6 @@ public class UIFriendsPanel : MonoBehaviour
 		RefreshNotification();
 		RefreshMaxFriendsCount();
 		FriendRequestList.Refresh();
-	}
-
-	void Update()
-	{
-		List<GameFriendInfo> friends = FriendsManager.Instance.FriendsList;
-		bool changed = friends.Count != shownStatus.Count;
-		for (int i = 0; i < friends.Count && !changed; i++)
-		{
-			ChatManager.UserStatus status;
-			changed = !shownStatus.TryGetValue(friends[i].playfabID, out status) || status != friends[i].status;
-		}
-		if (changed)
-		{
-			shownStatus.Clear();
-			for (int i = 0; i < friends.Count; i++)
-			{
-				shownStatus[friends[i].playfabID] = friends[i].status;
-			}
-			FriendList.Refresh();
-		}
 	}
 
 	public void ShowRequests(bool a_showRequests)
@@ -173,7 +146,6 @@ public class UIFriendsPanel : MonoBehaviour
 			if (a_success)
 			{
 				FriendsManager.Instance.RemoveFriendData(a_playfabId);
-				PlayerProfile.SetStat(PlayerProfile.Stats.FriendsCount, FriendsManager.Instance.FriendsList.Count);
 				FriendList.Refresh();
 			}
 			else
