@@ -38,14 +38,7 @@ public class MedalsManager : MonoBehaviour
     {
         ownKillTimesThisLife.Add(Time.time);
 
-        MedalTypesStats.MedalTypesStat[] stats = MedalTypesStats.stats;
-        for (int i = 0; i < stats.Length; i++)
-        {
-            if (IsEarnedByKill(stats[i], a_damageType, a_killed, a_levelAtTimeOfKill))
-            {
-                AwardMedal(stats[i]);
-            }
-        }
+        AwardWhere(a_stat => IsEarnedByKill(a_stat, a_damageType, a_killed, a_levelAtTimeOfKill));
 
         deathsInARow = 0;
         if (a_killed == lastKiller)
@@ -153,29 +146,15 @@ public class MedalsManager : MonoBehaviour
             return;
         }
 
-        MedalTypesStats.MedalTypesStat[] stats = MedalTypesStats.stats;
-        for (int i = 0; i < stats.Length; i++)
-        {
-            if ((stats[i].MedalType == MedalTypes.Heal && (a_toHealth - a_fromHealth) * 100f >= stats[i].Value1) ||
-                (stats[i].MedalType == MedalTypes.HealFromLowHealth && a_fromHealth * 100f <= stats[i].Value1 && a_toHealth * 100f >= stats[i].Value2))
-            {
-                AwardMedal(stats[i]);
-            }
-        }
+        AwardWhere(a_stat => (a_stat.MedalType == MedalTypes.Heal && (a_toHealth - a_fromHealth) * 100f >= a_stat.Value1) ||
+            (a_stat.MedalType == MedalTypes.HealFromLowHealth && a_fromHealth * 100f <= a_stat.Value1 && a_toHealth * 100f >= a_stat.Value2));
     }
 
     public void OnCounter()
     {
         counters++;
 
-        MedalTypesStats.MedalTypesStat[] stats = MedalTypesStats.stats;
-        for (int i = 0; i < stats.Length; i++)
-        {
-            if (stats[i].MedalType == MedalTypes.Counter && (stats[i].Value1 <= 1 || counters % (int)stats[i].Value1 == 0))
-            {
-                AwardMedal(stats[i]);
-            }
-        }
+        AwardWhere(a_stat => a_stat.MedalType == MedalTypes.Counter && (a_stat.Value1 <= 1 || counters % (int)a_stat.Value1 == 0));
     }
 
     public void OnShieldedDamage(float a_damage)
@@ -183,16 +162,9 @@ public class MedalsManager : MonoBehaviour
         float before = shieldedDamage;
         shieldedDamage += a_damage;
 
-        MedalTypesStats.MedalTypesStat[] stats = MedalTypesStats.stats;
-        for (int i = 0; i < stats.Length; i++)
-        {
-            // One medal each time the total passes another multiple of Value1.
-            if (stats[i].MedalType == MedalTypes.ShieldDamage && stats[i].Value1 > 0 &&
-                Mathf.FloorToInt(shieldedDamage / stats[i].Value1) > Mathf.FloorToInt(before / stats[i].Value1))
-            {
-                AwardMedal(stats[i]);
-            }
-        }
+        // One medal each time the total passes another multiple of Value1.
+        AwardWhere(a_stat => a_stat.MedalType == MedalTypes.ShieldDamage && a_stat.Value1 > 0 &&
+            Mathf.FloorToInt(shieldedDamage / a_stat.Value1) > Mathf.FloorToInt(before / a_stat.Value1));
     }
 
     public void OnBombKills(byte a_kills)
@@ -214,10 +186,18 @@ public class MedalsManager : MonoBehaviour
         }
 
         float distance = (a_hookedPlayer.position - me.position).magnitude;
+        AwardWhere(a_stat => a_stat.MedalType == MedalTypes.HookPlayer && distance >= a_stat.Value1);
+    }
+
+    /// <summary>
+    /// Every medal the condition holds for, in table order.
+    /// </summary>
+    void AwardWhere(System.Predicate<MedalTypesStats.MedalTypesStat> a_condition)
+    {
         MedalTypesStats.MedalTypesStat[] stats = MedalTypesStats.stats;
         for (int i = 0; i < stats.Length; i++)
         {
-            if (stats[i].MedalType == MedalTypes.HookPlayer && distance >= stats[i].Value1)
+            if (a_condition(stats[i]))
             {
                 AwardMedal(stats[i]);
             }
