@@ -34,10 +34,9 @@ public class Panel : MonoBehaviour
 			canvasGroup.interactable = true;
 		}
 
-		Animator animator = GetComponent<Animator>();
-		if (animator != null && !a_instant)
+		if (!a_instant)
 		{
-			animator.SetTrigger("On");
+			PlayTransition("On");
 		}
 	}
 
@@ -49,10 +48,9 @@ public class Panel : MonoBehaviour
 			canvasGroup.interactable = false;
 		}
 
-		Animator animator = GetComponent<Animator>();
-		if (animator != null && !a_instant)
+		if (!a_instant)
 		{
-			animator.SetTrigger("Off");
+			PlayTransition("Off");
 		}
 
 		if (!a_instant && hideDuration > 0f && gameObject.activeInHierarchy)
