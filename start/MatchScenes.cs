@@ -430,8 +430,8 @@ public static class MatchScenes
         var scroll = medalParent.AddComponent<ScrollRect>();
         SceneKit.Set(popup, "medalScroll", scroll);
         SceneKit.Set(popup, "medalScrollCenter", SceneKit.Add<ScrollRectEnsureVisible>(medalParent, Prefabs.Elements));
-        SceneKit.Set(popup, "skillsImages", Images("Skill", start, 6));
-        SceneKit.Set(popup, "enemySkillsImages", Images("EnemySkill", enemy, 6));
+        SceneKit.Set(popup, "skillsImages", SceneKit.Many<Image>(start, "Skill", 6));
+        SceneKit.Set(popup, "enemySkillsImages", SceneKit.Many<Image>(enemy, "EnemySkill", 6));
         var exit = b.exitButton = SceneKit.Button(second, "ExitButton", popup.QuitToMenu);
         var next = b.nextButton = SceneKit.Button(second, "NextButton", popup.AdvanceSecondStage);
         SceneKit.Set(popup, "exitButton", exit.gameObject);
@@ -454,13 +454,6 @@ public static class MatchScenes
         spawner.prefab = Prefabs.playerArt;
         spawner.parent = holder.transform;
         return spawner;
-    }
-
-    static Image[] Images(string a_name, GameObject a_parent, int a_count)
-    {
-        var images = new Image[a_count];
-        for (int i = 0; i < a_count; i++) images[i] = SceneKit.Make<Image>(a_name + i, a_parent);
-        return images;
     }
 
     // ---- tutorial ----

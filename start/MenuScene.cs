@@ -178,13 +178,6 @@ public class MenuScene
     static NotiIconWithChildren Badge(GameObject a_parent, NotiIcon.ParentIcons a_id) =>
         SceneKit.Set(Make<NotiIconWithChildren>(a_id + "Badge", a_parent), "iconId", a_id);
 
-    static T[] Many<T>(GameObject a_parent, string a_name, int a_count) where T : Component
-    {
-        var all = new T[a_count];
-        for (int i = 0; i < a_count; i++) all[i] = Make<T>(a_name + i, a_parent);
-        return all;
-    }
-
     static T[] Objects<T>(Component[] a_components) where T : Object
     {
         var all = new T[a_components.Length];

@@ -52,6 +52,14 @@ public static class SceneKit
         return Add<T>(ui ? UINode(a_name, a_parent) : Node(a_name, a_parent), a_elements);
     }
 
+    /// <summary> a_count new objects holding T (named a_name and their index) under a_parent, as by Make. </summary>
+    public static T[] Many<T>(GameObject a_parent, string a_name, int a_count) where T : Component
+    {
+        var all = new T[a_count];
+        for (int i = 0; i < a_count; i++) all[i] = Make<T>(a_name + i, a_parent);
+        return all;
+    }
+
     /// <summary> A button wired as the inspector would. </summary>
     public static Button Button(GameObject a_parent, string a_name, UnityEngine.Events.UnityAction a_onClick = null)
     {
