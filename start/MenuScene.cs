@@ -97,6 +97,9 @@ public class MenuScene
     public ResetSaveData resetSaveData;
     public Button settingsButton, closeSettingsButton, logoutButton, resetButton;
 
+    // the main menu's panel, which Opener puts its buttons on
+    GameObject mainMenu;
+
     public static void Register()
     {
         MenuPrefabs.Register();
@@ -227,7 +230,7 @@ public class MenuScene
     Panel MainMenu()
     {
         var panel = Panel(canvas, PanelID.MainMenu, true, PanelID.OptionButtons);
-        var go = panel.gameObject;
+        var go = mainMenu = panel.gameObject;
         play2v2 = Button(go, "Play2v2", menu.Play2v2);
         play5v5 = Button(go, "Play5v5"); // opens the ready room: see Invite()
         play5v5.gameObject.AddComponent<PanelSwitchNotifier>();
@@ -239,7 +242,7 @@ public class MenuScene
         SceneKit.Set(Make<OwnPlayerLevelIcon>("LevelIcon", go), "iconType", LevelIconsStats.LevelIconTypes.MAIN_MENU);
 
         var free = Button(go, "FreeChestButton");
-        SceneKit.Set(Add<PanelNotifier>(free.gameObject), "transitions", new[] { new PanelNotifier.PanelTransition { panel = PanelID.FreeChestScreen } });
+        Add<PanelNotifier>(free.gameObject); // its transitions: see FreeChest()
         var box = Make<LootBox>("FreeChest", go);
         box.lootBoxAnimator = Make<Animator>("Chest", box.gameObject);
         freeChestButton = Add<FreeChestButton>(free.gameObject);
@@ -346,14 +349,19 @@ public class MenuScene
     }
 
     /// <summary> A button firing one PanelNotifier transition of a_panel. </summary>
-    static Button Switcher(GameObject a_parent, string a_name, PanelID a_panel, string a_transition)
+    static Button Switcher(GameObject a_parent, string a_name, PanelID a_panel, string a_transition) => Notify(Button(a_parent, a_name), a_panel, a_transition);
+
+    /// <summary> Gives a_button a PanelNotifier that fires one transition of a_panel when it is pressed. </summary>
+    static Button Notify(Button a_button, PanelID a_panel, string a_transition = "On")
     {
-        var button = Button(a_parent, a_name);
-        var notifier = SceneKit.Set(Add<PanelNotifier>(button.gameObject), "transitions",
+        var notifier = SceneKit.Set(Add<PanelNotifier>(a_button.gameObject), "transitions",
                                     new[] { new PanelNotifier.PanelTransition { panel = a_panel, transition = a_transition } });
-        button.onClick.AddListener(notifier.TransitionAll);
-        return button;
+        a_button.onClick.AddListener(notifier.TransitionAll);
+        return a_button;
     }
+
+    /// <summary> A PanelSwitchNotifier on a_go whose switch disables a_panel. </summary>
+    static PanelSwitchNotifier Disabler(GameObject a_go, PanelID a_panel) => SceneKit.Set(Add<PanelSwitchNotifier>(a_go), "panelsToDisable", new[] { a_panel });
 
     Panel Currency()
     {
@@ -446,19 +454,13 @@ public class MenuScene
     }
 
     /// <summary> A main-menu button whose PanelNotifier opens a_panel over the menu. </summary>
-    Button Opener(PanelID a_panel, string a_name)
-    {
-        var button = Button(canvas.transform.Find(PanelID.MainMenu.ToString()).gameObject, a_name);
-        var notifier = SceneKit.Set(Add<PanelNotifier>(button.gameObject), "transitions", new[] { new PanelNotifier.PanelTransition { panel = a_panel } });
-        button.onClick.AddListener(notifier.TransitionAll);
-        return button;
-    }
+    Button Opener(PanelID a_panel, string a_name) => Switcher(mainMenu, a_name, a_panel, "On");
 
     Panel FreeChest()
     {
         var panel = Panel(canvas, PanelID.FreeChestScreen, false);
         // A failed open goes back to the main menu through it.
-        var back = SceneKit.Set(Add<PanelSwitchNotifier>(panel.gameObject), "panelsToDisable", new[] { PanelID.FreeChestScreen });
+        var back = Disabler(panel.gameObject, PanelID.FreeChestScreen);
         SceneKit.Set(back, "panelsToEnable", new[] { PanelID.MainMenu });
         freeChestReward = Add<FreeChestReward>(panel.gameObject);
         SceneKit.Set(freeChestReward, "chestPrefab", MenuPrefabs.lootBox);
@@ -525,7 +527,7 @@ public class MenuScene
         foreach (var group in abilityGroups)
             Make<NextRewardScreenEntry>("Entry", group.uiGroup).Populate(MetaAbilitiesStats.sortedStats[group.type].playFabItem.DisplayName, MetaAbilitiesStats.sortedStats[group.type].iconSprite);
         nextRewardButton = Opener(PanelID.NextReward, "NextRewardButton");
-        closeNextRewardButton = Button(go, "Close", SceneKit.Set(Add<PanelSwitchNotifier>(go), "panelsToDisable", new[] { PanelID.NextReward }).Switch);
+        closeNextRewardButton = Button(go, "Close", Disabler(go, PanelID.NextReward).Switch);
         return panel;
     }
 
@@ -550,10 +552,9 @@ public class MenuScene
             gemPacks[i] = Pack(go, "GemPack_" + sizes[i], false);
             gemPackButtons[i] = Button(gemPacks[i].gameObject, "Buy", gemPacks[i].PurchaseByRM);
         }
-        closeStoreButton = Button(go, "Close", SceneKit.Set(Add<PanelSwitchNotifier>(go), "panelsToDisable", new[] { PanelID.IAP }).Switch);
+        closeStoreButton = Button(go, "Close", Disabler(go, PanelID.IAP).Switch);
         goToStoreButtons = (Button[])SceneKit.Get(currencyController, "goToStoreButtons");
-        foreach (var button in goToStoreButtons)
-            button.onClick.AddListener(SceneKit.Set(Add<PanelNotifier>(button.gameObject), "transitions", new[] { new PanelNotifier.PanelTransition { panel = PanelID.IAP } }).TransitionAll);
+        foreach (var button in goToStoreButtons) Notify(button, PanelID.IAP);
         return panel;
     }
 
@@ -590,7 +591,7 @@ public class MenuScene
         var panel = Panel(canvas, PanelID.ReleaseNotes, false);
         releaseNotes = Add<ReleaseNotesHandler>(panel.gameObject);
         menuManager.releaseNotesHandler = releaseNotes;
-        SceneKit.Set(Add<PanelSwitchNotifier>(panel.gameObject), "panelsToDisable", new[] { PanelID.ReleaseNotes });
+        Disabler(panel.gameObject, PanelID.ReleaseNotes);
         closeReleaseNotesButton = Button(panel.gameObject, "Close", releaseNotes.SetReleaseNotesShown);
         closeReleaseNotesButton.onClick.AddListener(panel.GetComponent<PanelSwitchNotifier>().Switch);
         return panel;
