@@ -54,7 +54,7 @@ public static class Prefabs
         PickupPrefab<PickupFlag>("Pickup_Flag", pickupArt, global::Pickup.Types.Flag);
 
         Bomb();
-        Networked<PhotonView>("Charge");
+        Viewed("Charge");
         Networked<Fireball>("Fireball");
         Hook();
         Abilities();
@@ -125,8 +125,7 @@ public static class Prefabs
     /// </summary>
     static GameObject Controller<T>(string a_name) where T : Controller
     {
-        var p = EngineHost.CreatePrefab(a_name);
-        p.AddComponent<PhotonView>();
+        var p = Viewed(a_name);
         var controller = p.AddComponent<T>();
         p.AddComponent<AbilityComponent>();
         foreach (var f in typeof(Controller).GetFields(BindingFlags.Instance | BindingFlags.Public))
@@ -146,9 +145,8 @@ public static class Prefabs
     /// <summary> The fighter a controller spawns: view, network transform, Player (and a nav agent for bots). </summary>
     static void Fighter(string a_name, bool a_bot)
     {
-        var p = EngineHost.CreatePrefab(a_name);
+        var p = Viewed(a_name);
         p.layer = 8;
-        p.AddComponent<PhotonView>();
         var view = p.AddComponent<WarriorTransformView>();
         ((PhotonTransformViewPositionModel)SceneKit.Get(view, "m_PositionModel")).SynchronizeEnabled = true;
         ((PhotonTransformViewRotationModel)SceneKit.Get(view, "m_RotationModel")).SynchronizeEnabled = true;
@@ -166,16 +164,14 @@ public static class Prefabs
 
     static void DeadBody()
     {
-        var p = EngineHost.CreatePrefab("DeadPlayer");
-        p.AddComponent<PhotonView>();
+        var p = Viewed("DeadPlayer");
         p.AddComponent<DeadPlayer>();
         Add<ColourBasedOnBlob>(p, Elements);
     }
 
     static GameObject Npc(string a_name, GameObject a_art)
     {
-        var p = EngineHost.CreatePrefab(a_name);
-        p.AddComponent<PhotonView>();
+        var p = Viewed(a_name);
         var npc = p.AddComponent<NPC>();
         npc.transform = p.transform;
         Set(npc, "artPrefab", a_art);
@@ -199,8 +195,7 @@ public static class Prefabs
 
     static void PickupPrefab<T>(string a_name, GameObject a_art, global::Pickup.Types a_type) where T : Pickup
     {
-        var p = EngineHost.CreatePrefab(a_name);
-        p.AddComponent<PhotonView>();
+        var p = Viewed(a_name);
         var pickup = p.AddComponent<T>();
         if (pickup is PickupHealth) Set(pickup, "healthType", a_type);
         Set(pickup, "artPrefab", a_art);
@@ -209,8 +204,7 @@ public static class Prefabs
 
     static void Bomb()
     {
-        var p = EngineHost.CreatePrefab("Bomb");
-        p.AddComponent<PhotonView>();
+        var p = Viewed("Bomb");
         p.AddComponent<SphereCollider>().radius = 3f;
         var bomb = p.AddComponent<Bomb>();
         var indicator = SceneKit.Node("Indicator", p).AddComponent<SpriteRenderer>();
@@ -289,11 +283,14 @@ public static class Prefabs
 
     // ---- helpers ----
 
-    /// <summary> A networked prefab: a view, then T. </summary>
-    static T Networked<T>(string a_name) where T : Component
+    /// <summary> A networked prefab's root: its view comes first. </summary>
+    static GameObject Viewed(string a_name)
     {
         var p = EngineHost.CreatePrefab(a_name);
-        var view = p.AddComponent<PhotonView>();
-        return view as T ?? Add<T>(p, Elements);
+        p.AddComponent<PhotonView>();
+        return p;
     }
+
+    /// <summary> A networked prefab: a view, then T. </summary>
+    static T Networked<T>(string a_name) where T : Component => Add<T>(Viewed(a_name), Elements);
 }
