@@ -88,6 +88,8 @@ public class AnimationEvents : MonoBehaviour
     }
 
     readonly Dictionary<Animator, Running> running = new Dictionary<Animator, Running>();
+    /// <summary> Each Animator's kind (null for none), found the first time it is seen: its object's components stay. </summary>
+    readonly Dictionary<Animator, Kind> kindOf = new Dictionary<Animator, Kind>();
     readonly Dictionary<Slam, HashSet<Player>> slams = new Dictionary<Slam, HashSet<Player>>();
 
     /// <summary> Puts the driver in the world (kept across scenes); Boot does it after each reset. </summary>
@@ -102,12 +104,16 @@ public class AnimationEvents : MonoBehaviour
     {
         foreach (var animator in FindObjectsOfType<Animator>())
         {
-            Kind kind = Array.Find(kinds, k => animator.GetComponent(k.receiver));
+            if (!kindOf.TryGetValue(animator, out Kind kind))
+                kindOf[animator] = kind = Array.Find(kinds, k => animator.GetComponent(k.receiver));
             if (kind != null) Animate(animator, kind);
         }
-        foreach (var dead in new List<Animator>(running.Keys))
+        // every running Animator has its kind noted, so this prunes both
+        foreach (var dead in new List<Animator>(kindOf.Keys))
         {
-            if (!dead) running.Remove(dead);
+            if (dead) continue;
+            kindOf.Remove(dead);
+            running.Remove(dead);
         }
         RaiseSlamTriggers();
     }
@@ -178,16 +184,28 @@ public class AnimationEvents : MonoBehaviour
         {
             if (!gone) slams.Remove(gone);
         }
-        foreach (var slam in FindObjectsOfType<Slam>())
+        // the slams of active objects, as FindObjectsOfType finds them (the game deactivates its spawned
+        // abilities at the game's end), copied as a trigger may destroy one
+        var live = new List<Slam>();
+        if (SpawnedAbility.instances != null)
         {
+            foreach (var ability in SpawnedAbility.instances)
+            {
+                if (ability is Slam slam && slam.gameObject.activeInHierarchy) live.Add(slam);
+            }
+        }
+        List<Player> players = Player.instances;
+        foreach (var slam in live)
+        {
+            if (!slam) continue;
             if (!slams.TryGetValue(slam, out HashSet<Player> entered))
             {
                 slams[slam] = new HashSet<Player>();
                 continue;
             }
+            if (players == null) continue;
             float radius = slam.GetComponent<SphereCollider>().radius * slam.transform.lossyScale.x;
-            if (Player.instances == null) continue;
-            foreach (var player in Player.instances.ToArray())
+            foreach (var player in players.ToArray())
             {
                 var body = player ? player.GetComponent<SphereCollider>() : null;
                 if (body == null || entered.Contains(player)) continue;
