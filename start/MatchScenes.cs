@@ -14,10 +14,7 @@ public static class MatchScenes
     /// <summary> What the last built match scene holds, for runs and tests. </summary>
     public class Built
     {
-        public Mode mode;
         public GameObject root;
-        public PhotonGameController game;
-        public GameModeManager modeManager;
         public BotManager bots;
         public SpawnPosManager spawns;
         public Camera camera;
@@ -26,9 +23,8 @@ public static class MatchScenes
         public DeathPopup deathPopup;
         public GamePreEndedPopup preEnded;
         public GameEndedPopup ended;
-        public Button continueButton, nextButton, exitButton, pauseQuitButton, levelUpContinueButton;
+        public Button continueButton, exitButton, pauseQuitButton, levelUpContinueButton;
         public HUDScoreboard scoreboard;
-        public PregameDisplayUI pregame;
         public VirtualStick moveStick, aimStick, abilityStick;
         public AttackButton attack;
         public AbilityButton ability1, ability2;
@@ -52,15 +48,15 @@ public static class MatchScenes
 
     static Built Build(Mode a_mode)
     {
-        var b = last = new Built { mode = a_mode, root = SceneKit.Node("Match") };
+        var b = last = new Built { root = SceneKit.Node("Match") };
         bool teams = a_mode == Mode.TEAM_2V2 || a_mode == Mode.TEAM_5V5 || a_mode == Mode.TEAM_5V5_TUTORIAL;
         bool tutorial = a_mode == Mode.TUTORIAL;
 
         // managers: the mode first, as the game controller's Awake reads it
-        b.modeManager = SceneKit.Make<GameModeManager>("GameModeManager", b.root);
+        SceneKit.Make<GameModeManager>("GameModeManager", b.root);
         var gameGo = SceneKit.Node("PhotonGameController", b.root);
         gameGo.AddComponent<PhotonView>();
-        b.game = SceneKit.Add<PhotonGameController>(gameGo);
+        SceneKit.Add<PhotonGameController>(gameGo);
         b.bots = SceneKit.Make<BotManager>("BotManager", b.root);
         b.bots.botController = Prefabs.botController.GetComponent<BotController>();
         SceneKit.Make<RespawnManager>("RespawnManager", b.root);
@@ -391,7 +387,7 @@ public static class MatchScenes
                 levelIconParent = SceneKit.Node("LevelIcon", podium).transform,
             };
         }
-        var display = b.pregame = go.AddComponent<PregameDisplayUI>();
+        var display = go.AddComponent<PregameDisplayUI>();
         SceneKit.Set(display, "podiumData", podiums);
         SceneKit.Set(display, "waitingElipseChangeTime", 0.5f);
         SceneKit.Blank(display, Prefabs.Elements);
@@ -433,7 +429,7 @@ public static class MatchScenes
         SceneKit.Set(popup, "skillsImages", SceneKit.Many<Image>(start, "Skill", 6));
         SceneKit.Set(popup, "enemySkillsImages", SceneKit.Many<Image>(enemy, "EnemySkill", 6));
         var exit = b.exitButton = SceneKit.Button(second, "ExitButton", popup.QuitToMenu);
-        var next = b.nextButton = SceneKit.Button(second, "NextButton", popup.AdvanceSecondStage);
+        var next = SceneKit.Button(second, "NextButton", popup.AdvanceSecondStage);
         SceneKit.Set(popup, "exitButton", exit.gameObject);
         SceneKit.Set(popup, "nextButton", next.gameObject);
         b.continueButton = SceneKit.Button(start, "Continue", popup.SwitchToSecondPanel);

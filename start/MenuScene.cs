@@ -17,7 +17,6 @@ public class MenuScene
 
     // scene
     public Camera camera3D;
-    public CameraShake cameraShake;
     public SpawnObjectOnCreate[] previews;
     public GameObject canvas;
     public PanelManager panelManager;
@@ -60,7 +59,7 @@ public class MenuScene
     // profile, friends, invite room, next reward
     public PlayerProfileScreen profile;
     public AchievementsScreen achievements;
-    public Button achievementsButton, closeAchievementsButton;
+    public Button achievementsButton;
     // sound: the music and effects buttons beside the option buttons
     public MuteAudioButton muteMusic, muteSfx;
     public UIFriendsPanel friends;
@@ -80,7 +79,6 @@ public class MenuScene
     // store: coin packs for gems, gem packs for money
     public RestorePurchases[] coinPacks, gemPacks;
     public Button[] coinPackButtons, gemPackButtons, goToStoreButtons;
-    public Button closeStoreButton;
     // popups and screens over the menu
     public PopupWindowUI popup;
     public DialoguePopup dialogue;
@@ -155,7 +153,7 @@ public class MenuScene
     {
         camera3D = Make<Camera>("Camera3D");
         camera3D.tag = "MainCamera";
-        cameraShake = Add<CameraShake>(camera3D.gameObject);
+        Add<CameraShake>(camera3D.gameObject);
         var world = SceneKit.Node("Previews");
         previews = new[] { Spawner("MainMenuPreview", world, MenuPrefabs.blob), Spawner("EquipmentPreview", world, MenuPrefabs.blob) };
     }
@@ -552,7 +550,7 @@ public class MenuScene
             gemPacks[i] = Pack(go, "GemPack_" + sizes[i], false);
             gemPackButtons[i] = Button(gemPacks[i].gameObject, "Buy", gemPacks[i].PurchaseByRM);
         }
-        closeStoreButton = Button(go, "Close", Disabler(go, PanelID.IAP).Switch);
+        Button(go, "Close", Disabler(go, PanelID.IAP).Switch);
         goToStoreButtons = (Button[])SceneKit.Get(currencyController, "goToStoreButtons");
         foreach (var button in goToStoreButtons) Notify(button, PanelID.IAP);
         return panel;
@@ -635,7 +633,7 @@ public class MenuScene
         SceneKit.Set(achievements, "listHierarchy", List(go, "AchievementList").content);
         SceneKit.Set(achievements, "listItemPrefab", MenuPrefabs.achievementRow);
         achievementsButton = Switcher(profile.gameObject, "AchievementsButton", PanelID.Achievements, "On");
-        closeAchievementsButton = Switcher(go, "Close", PanelID.Achievements, "Off");
+        Switcher(go, "Close", PanelID.Achievements, "Off");
         ((GameObject)SceneKit.Get(navNotifications, "achievementNotification")).transform.SetParent(navButtons[0].transform, false);
         return panel;
     }

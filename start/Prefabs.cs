@@ -20,7 +20,7 @@ public static class Prefabs
     /// <summary> Ability prefabs by type, for the scene's AbilityManager. </summary>
     public static Dictionary<EAbilityType, GameObject> abilities;
     /// <summary> Referenced prefabs the match scenes hand to their objects. </summary>
-    public static GameObject playerArt, botController, npc, npcFromPlayer, pickupSpawner, flagSpawner,
+    public static GameObject playerArt, botController, npc, pickupSpawner, flagSpawner,
         statsBarOwn, statsBarBot, statsBarOther, scoreboardEntry, eorEntry, medalUI, youKilledEntry, eventText, scoreText, textFollower;
 
     public static void Register()
@@ -39,7 +39,7 @@ public static class Prefabs
         DeadBody();
 
         npc = Npc("NPC", npcArt);
-        npcFromPlayer = Npc("NPC_FromPlayer", npcArt);
+        GameObject npcFromPlayer = Npc("NPC_FromPlayer", npcArt);
         var npcSpawner = Networked<NPCSpawner>("NPCSpawner");
         npcSpawner.npcPrefab = npc;
         npcSpawner.spawnFromPlayerNPC = npcFromPlayer;
