@@ -17,7 +17,6 @@ public class MenuScene
 
     // scene
     public Camera camera3D;
-    public CameraShake cameraShake;
     public SpawnObjectOnCreate[] previews;
     public GameObject canvas;
     public PanelManager panelManager;
@@ -60,7 +59,7 @@ public class MenuScene
     // profile, friends, invite room, next reward
     public PlayerProfileScreen profile;
     public AchievementsScreen achievements;
-    public Button achievementsButton, closeAchievementsButton;
+    public Button achievementsButton;
     // sound: the music and effects buttons beside the option buttons
     public MuteAudioButton muteMusic, muteSfx;
     public UIFriendsPanel friends;
@@ -80,7 +79,6 @@ public class MenuScene
     // store: coin packs for gems, gem packs for money
     public RestorePurchases[] coinPacks, gemPacks;
     public Button[] coinPackButtons, gemPackButtons, goToStoreButtons;
-    public Button closeStoreButton;
     // popups and screens over the menu
     public PopupWindowUI popup;
     public DialoguePopup dialogue;
@@ -96,6 +94,9 @@ public class MenuScene
     public AccountLoginPopup account;
     public ResetSaveData resetSaveData;
     public Button settingsButton, closeSettingsButton, logoutButton, resetButton;
+
+    // the main menu's panel, which Opener puts its buttons on
+    GameObject mainMenu;
 
     public static void Register()
     {
@@ -152,7 +153,7 @@ public class MenuScene
     {
         camera3D = Make<Camera>("Camera3D");
         camera3D.tag = "MainCamera";
-        cameraShake = Add<CameraShake>(camera3D.gameObject);
+        Add<CameraShake>(camera3D.gameObject);
         var world = SceneKit.Node("Previews");
         previews = new[] { Spawner("MainMenuPreview", world, MenuPrefabs.blob), Spawner("EquipmentPreview", world, MenuPrefabs.blob) };
     }
@@ -177,13 +178,6 @@ public class MenuScene
 
     static NotiIconWithChildren Badge(GameObject a_parent, NotiIcon.ParentIcons a_id) =>
         SceneKit.Set(Make<NotiIconWithChildren>(a_id + "Badge", a_parent), "iconId", a_id);
-
-    static T[] Many<T>(GameObject a_parent, string a_name, int a_count) where T : Component
-    {
-        var all = new T[a_count];
-        for (int i = 0; i < a_count; i++) all[i] = Make<T>(a_name + i, a_parent);
-        return all;
-    }
 
     static T[] Objects<T>(Component[] a_components) where T : Object
     {
@@ -234,7 +228,7 @@ public class MenuScene
     Panel MainMenu()
     {
         var panel = Panel(canvas, PanelID.MainMenu, true, PanelID.OptionButtons);
-        var go = panel.gameObject;
+        var go = mainMenu = panel.gameObject;
         play2v2 = Button(go, "Play2v2", menu.Play2v2);
         play5v5 = Button(go, "Play5v5"); // opens the ready room: see Invite()
         play5v5.gameObject.AddComponent<PanelSwitchNotifier>();
@@ -246,7 +240,7 @@ public class MenuScene
         SceneKit.Set(Make<OwnPlayerLevelIcon>("LevelIcon", go), "iconType", LevelIconsStats.LevelIconTypes.MAIN_MENU);
 
         var free = Button(go, "FreeChestButton");
-        SceneKit.Set(Add<PanelNotifier>(free.gameObject), "transitions", new[] { new PanelNotifier.PanelTransition { panel = PanelID.FreeChestScreen } });
+        Add<PanelNotifier>(free.gameObject); // its transitions: see FreeChest()
         var box = Make<LootBox>("FreeChest", go);
         box.lootBoxAnimator = Make<Animator>("Chest", box.gameObject);
         freeChestButton = Add<FreeChestButton>(free.gameObject);
@@ -353,14 +347,19 @@ public class MenuScene
     }
 
     /// <summary> A button firing one PanelNotifier transition of a_panel. </summary>
-    static Button Switcher(GameObject a_parent, string a_name, PanelID a_panel, string a_transition)
+    static Button Switcher(GameObject a_parent, string a_name, PanelID a_panel, string a_transition) => Notify(Button(a_parent, a_name), a_panel, a_transition);
+
+    /// <summary> Gives a_button a PanelNotifier that fires one transition of a_panel when it is pressed. </summary>
+    static Button Notify(Button a_button, PanelID a_panel, string a_transition = "On")
     {
-        var button = Button(a_parent, a_name);
-        var notifier = SceneKit.Set(Add<PanelNotifier>(button.gameObject), "transitions",
+        var notifier = SceneKit.Set(Add<PanelNotifier>(a_button.gameObject), "transitions",
                                     new[] { new PanelNotifier.PanelTransition { panel = a_panel, transition = a_transition } });
-        button.onClick.AddListener(notifier.TransitionAll);
-        return button;
+        a_button.onClick.AddListener(notifier.TransitionAll);
+        return a_button;
     }
+
+    /// <summary> A PanelSwitchNotifier on a_go whose switch disables a_panel. </summary>
+    static PanelSwitchNotifier Disabler(GameObject a_go, PanelID a_panel) => SceneKit.Set(Add<PanelSwitchNotifier>(a_go), "panelsToDisable", new[] { a_panel });
 
     Panel Currency()
     {
@@ -453,19 +452,13 @@ public class MenuScene
     }
 
     /// <summary> A main-menu button whose PanelNotifier opens a_panel over the menu. </summary>
-    Button Opener(PanelID a_panel, string a_name)
-    {
-        var button = Button(canvas.transform.Find(PanelID.MainMenu.ToString()).gameObject, a_name);
-        var notifier = SceneKit.Set(Add<PanelNotifier>(button.gameObject), "transitions", new[] { new PanelNotifier.PanelTransition { panel = a_panel } });
-        button.onClick.AddListener(notifier.TransitionAll);
-        return button;
-    }
+    Button Opener(PanelID a_panel, string a_name) => Switcher(mainMenu, a_name, a_panel, "On");
 
     Panel FreeChest()
     {
         var panel = Panel(canvas, PanelID.FreeChestScreen, false);
         // A failed open goes back to the main menu through it.
-        var back = SceneKit.Set(Add<PanelSwitchNotifier>(panel.gameObject), "panelsToDisable", new[] { PanelID.FreeChestScreen });
+        var back = Disabler(panel.gameObject, PanelID.FreeChestScreen);
         SceneKit.Set(back, "panelsToEnable", new[] { PanelID.MainMenu });
         freeChestReward = Add<FreeChestReward>(panel.gameObject);
         SceneKit.Set(freeChestReward, "chestPrefab", MenuPrefabs.lootBox);
@@ -532,7 +525,7 @@ public class MenuScene
         foreach (var group in abilityGroups)
             Make<NextRewardScreenEntry>("Entry", group.uiGroup).Populate(MetaAbilitiesStats.sortedStats[group.type].playFabItem.DisplayName, MetaAbilitiesStats.sortedStats[group.type].iconSprite);
         nextRewardButton = Opener(PanelID.NextReward, "NextRewardButton");
-        closeNextRewardButton = Button(go, "Close", SceneKit.Set(Add<PanelSwitchNotifier>(go), "panelsToDisable", new[] { PanelID.NextReward }).Switch);
+        closeNextRewardButton = Button(go, "Close", Disabler(go, PanelID.NextReward).Switch);
         return panel;
     }
 
@@ -557,10 +550,9 @@ public class MenuScene
             gemPacks[i] = Pack(go, "GemPack_" + sizes[i], false);
             gemPackButtons[i] = Button(gemPacks[i].gameObject, "Buy", gemPacks[i].PurchaseByRM);
         }
-        closeStoreButton = Button(go, "Close", SceneKit.Set(Add<PanelSwitchNotifier>(go), "panelsToDisable", new[] { PanelID.IAP }).Switch);
+        Button(go, "Close", Disabler(go, PanelID.IAP).Switch);
         goToStoreButtons = (Button[])SceneKit.Get(currencyController, "goToStoreButtons");
-        foreach (var button in goToStoreButtons)
-            button.onClick.AddListener(SceneKit.Set(Add<PanelNotifier>(button.gameObject), "transitions", new[] { new PanelNotifier.PanelTransition { panel = PanelID.IAP } }).TransitionAll);
+        foreach (var button in goToStoreButtons) Notify(button, PanelID.IAP);
         return panel;
     }
 
@@ -597,7 +589,7 @@ public class MenuScene
         var panel = Panel(canvas, PanelID.ReleaseNotes, false);
         releaseNotes = Add<ReleaseNotesHandler>(panel.gameObject);
         menuManager.releaseNotesHandler = releaseNotes;
-        SceneKit.Set(Add<PanelSwitchNotifier>(panel.gameObject), "panelsToDisable", new[] { PanelID.ReleaseNotes });
+        Disabler(panel.gameObject, PanelID.ReleaseNotes);
         closeReleaseNotesButton = Button(panel.gameObject, "Close", releaseNotes.SetReleaseNotesShown);
         closeReleaseNotesButton.onClick.AddListener(panel.GetComponent<PanelSwitchNotifier>().Switch);
         return panel;
@@ -641,7 +633,7 @@ public class MenuScene
         SceneKit.Set(achievements, "listHierarchy", List(go, "AchievementList").content);
         SceneKit.Set(achievements, "listItemPrefab", MenuPrefabs.achievementRow);
         achievementsButton = Switcher(profile.gameObject, "AchievementsButton", PanelID.Achievements, "On");
-        closeAchievementsButton = Switcher(go, "Close", PanelID.Achievements, "Off");
+        Switcher(go, "Close", PanelID.Achievements, "Off");
         ((GameObject)SceneKit.Get(navNotifications, "achievementNotification")).transform.SetParent(navButtons[0].transform, false);
         return panel;
     }
