@@ -3,6 +3,7 @@ using System.IO;
 using System.Text.Json;
 using PlayFab;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary> The start: splash, sign-in and the game's data, up to the menu. </summary>
@@ -37,7 +38,8 @@ public class BootTests : Game
         account.Username = "alice";
         account.Password = "secret1";
 
-        SignIn(() =>
+        SceneManager.LoadScene(SceneID.S_0_SPLASH_SCREEN);
+        AtLoginPanel(() =>
         {
             SplashScene.last.username.text = "alice";
             SplashScene.last.password.text = "wrong";

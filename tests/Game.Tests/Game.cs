@@ -36,18 +36,30 @@ public abstract class Game : IDisposable
             PlayerPrefs.SetString("LoginCustomId", "device");
             a_account(PlayFabHost.accounts[PlayFabHost.CreateAccount("device")]);
         }
-        SignIn(() => SplashScene.last.guestButton.onClick.Invoke());
-        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 10f), "the menu did not open");
-        EngineHost.Step();
-        return MenuScene.last;
+        SceneManager.LoadScene(SceneID.S_0_SPLASH_SCREEN);
+        return Login(() => SplashScene.last.guestButton.onClick.Invoke());
     }
 
-    /// <summary> Loads the splash scene and, once the login panel shows, does a_press. </summary>
-    public void SignIn(Action a_press)
+    /// <summary> Once the splash's login panel shows, does a_press (a sign-in), then waits for the menu as <see cref="MenuOpened"/>. </summary>
+    public static MenuScene Login(Action a_press)
     {
-        SceneManager.LoadScene(SceneID.S_0_SPLASH_SCREEN);
+        AtLoginPanel(a_press);
+        return MenuOpened("the menu did not open");
+    }
+
+    /// <summary> Once the splash's login panel shows, does a_press. </summary>
+    public static void AtLoginPanel(Action a_press)
+    {
         Assert.True(EngineHost.RunUntil(() => SplashScene.last.login.isActiveAndEnabled, 5f), "the login panel did not show");
         a_press();
+    }
+
+    /// <summary> Frames until the menu scene is open, then one more for its objects to start; the menu. </summary>
+    static MenuScene MenuOpened(string a_failure)
+    {
+        Assert.True(EngineHost.RunUntil(() => Scene == "Menu", 10f), a_failure);
+        EngineHost.Step();
+        return MenuScene.last;
     }
 
     /// <summary> A returning player: the tutorial and its chest are behind them. </summary>
@@ -67,9 +79,7 @@ public abstract class Game : IDisposable
     public static MenuScene NextLogin()
     {
         SplashScreen.ReturnToSplashScreen(false);
-        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 10f), "the menu did not open again");
-        EngineHost.Step();
-        return MenuScene.last;
+        return MenuOpened("the menu did not open again");
     }
 
     public static string Scene => SceneManager.GetActiveScene().name;

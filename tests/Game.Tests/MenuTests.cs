@@ -280,14 +280,14 @@ public class MenuTests : Game
         Assert.Equal("Splash", SceneManager.GetActiveScene().name);
         Assert.False(PlayerPrefs.HasKey("LoginType") || PlayerPrefs.HasKey("LoginCustomId"));
 
-        Assert.True(EngineHost.RunUntil(() => SplashScene.last.login.isActiveAndEnabled, 5f));
-        SplashScene.last.username.text = "alice";
-        SplashScene.last.password.text = "secret1";
-        SplashScene.last.loginButton.onClick.Invoke();
-        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 10f));
-        EngineHost.Step();
+        menu = Login(() =>
+        {
+            SplashScene.last.username.text = "alice";
+            SplashScene.last.password.text = "secret1";
+            SplashScene.last.loginButton.onClick.Invoke();
+        });
         Assert.Equal(alice.PlayFabId, PlayfabManager.instance.UserID);
-        Assert.Equal("Alice", MenuScene.last.profileName.GetComponent<Text>().text);
+        Assert.Equal("Alice", menu.profileName.GetComponent<Text>().text);
         Assert.Equal(PlayfabManager.PlayfabLoginType.RECOVERABLE, PlayfabManager.instance.loginType);
     }
 
@@ -305,9 +305,7 @@ public class MenuTests : Game
         // throws); the kept ones go on.
         Assert.Equal(2, log.RemoveAll(l => l.StartsWith("Exception: UnityEngine.UnityException: Singleton instance already exists")));
 
-        Assert.True(EngineHost.RunUntil(() => SplashScene.last.login.isActiveAndEnabled, 5f));
-        SplashScene.last.guestButton.onClick.Invoke();
-        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 10f));
+        Login(() => SplashScene.last.guestButton.onClick.Invoke());
         Assert.NotEqual(before, PlayfabManager.instance.UserID);
         Assert.Equal(0, PlayerProfile.GetStat(PlayerProfile.Stats.HasPlayedTutorial));
     }
