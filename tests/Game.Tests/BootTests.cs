@@ -51,7 +51,7 @@ public class BootTests : Game
         Assert.Equal("Wrong username or password.", splash.error.text);
         Assert.True(splash.error.gameObject.activeInHierarchy && splash.guestButton.interactable);
         Assert.True(splash.panelManager.IsScreenEnabled(PanelID.AccountLogin));
-        Assert.Equal("Splash", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal("Splash", Scene);
         Assert.Null(PlayfabManager.instance.UserID);
         Assert.Contains(log, line => line.StartsWith("Warning: PlayFab sign-in failed"));
     }

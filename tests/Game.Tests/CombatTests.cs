@@ -148,7 +148,7 @@ public class CombatTests : Game
         Player enemy = Striker(killer), dead = Me;
         Assert.True(EngineHost.RunUntil(() => Strike(enemy) || dead.isDead, 20f) && dead.isDead);
         Assert.True(EngineHost.RunUntil(() => Match.deathPopup.gameObject.activeSelf, 3f), "no death screen");
-        Assert.Equal(killer.playerNameString, ((UnityEngine.UI.Text)SceneKit.Get(Match.deathPopup, "killerNameText")).text);
+        Assert.Equal(killer.playerNameString, TextOf(Match.deathPopup, "killerNameText").text);
         Assert.False(Match.moveStick.gameObject.activeInHierarchy);
         Assert.Equal(1, me.deaths);
         Assert.Equal(1, killer.kills);

@@ -6,7 +6,6 @@ using PlayFab;
 using PlayFab.ClientModels;
 using PlayFab.Json;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Warrior.Ability;
 using Xunit;
@@ -185,7 +184,7 @@ public class FriendsTests : Game
         Assert.Equal(2, PlayerProfile.GetStat(PlayerProfile.Stats.FriendsCount));
 
         menu.play5v5.onClick.Invoke();
-        Run(() => false, 1f);
+        Wait(1f);
         Assert.True(menu.panelManager.IsScreenEnabled(PanelID.InviteRoom));
         var rows = SceneKit.All<FriendListElement>(menu.inviteFriends.gameObject).Where(r => r).ToList();
         Assert.Equal(new[] { "Bob", "Cat" }, rows.Select(r => r.name.text));
@@ -223,7 +222,7 @@ public class FriendsTests : Game
         Assert.NotNull(bob.Last(Action.LOADING_GAME));
         Assert.Equal(PhotonNetwork.room.Name, bob.Last(Action.START_GAME).roomName);
         Assert.Equal(1, PlayerProfile.GetStat(PlayerProfile.Stats.Game5v5HaveFriends));
-        Assert.True(Run(() => SceneManager.GetActiveScene().name == "Match5v5"), "the party match did not start");
+        Assert.True(Run(() => Scene == "Match5v5"), "the party match did not start");
     }
 
     [Fact]
@@ -312,12 +311,12 @@ public class FriendsTests : Game
 
         FriendsManager.Instance.MAX_FRIEND_COUNT = 0;
         Press(Row("Cat", true).gameObject, "Accept");
-        Run(() => false, 0.5f);
+        Wait(0.5f);
         Assert.Equal("Friends have reached the upper limit", TextOf(menu.friends, "tipText").text);
         Assert.True(Row("Cat", true));
         Assert.Empty(PlayFabHost.accounts[Me].Friends);
 
-        ((Text)SceneKit.Get(menu.friends, "addFriendInput")).text = bob.id;
+        TextOf(menu.friends, "addFriendInput").text = bob.id;
         menu.addFriendButton.onClick.Invoke();
         Assert.Equal("Friends have reached the upper limit", TextOf(menu.friends, "tipText").text);
         Assert.Empty(PlayFabHost.accounts[bob.id].FriendRequests);

@@ -470,7 +470,7 @@ public class MatchSystemsTests : Game
         Me.pv.RPC("AddScore", PhotonTargets.All, (byte)3);
         var first = ScoreText.instance;
         var clip = first.GetComponent<Animator>();
-        Assert.Equal("+ 5 SCORE", first.GetComponent<Text>().text);
+        Assert.Equal("+ 5 SCORE", Label(first));
 
         // its clip reaches the freeze point (the clip's events come from the start's driver): it waits
         // while score keeps coming, then runs on; later gains float a new text, and the clip's end removes it
@@ -479,7 +479,7 @@ public class MatchSystemsTests : Game
         Assert.Equal(1f, clip.speed);
         Me.pv.RPC("AddScore", PhotonTargets.All, (byte)4);
         Assert.NotSame(first, ScoreText.instance);
-        Assert.Equal("+ 5 SCORE", first.GetComponent<Text>().text);
+        Assert.Equal("+ 5 SCORE", Label(first));
         Assert.True(EngineHost.RunUntil(() => !first, 2f), "the clip's end did not remove the text");
     }
 
@@ -556,7 +556,7 @@ public class MatchSystemsTests : Game
         gotIt.onClick.Invoke();
         Assert.False(gotIt.gameObject.activeInHierarchy);
         EngineHost.Step();
-        var account = PlayFabHost.accounts[PlayfabManager.instance.UserID];
+        var account = Account;
         Assert.Contains("SimpleFTUE_Shown_Hint/HowToPlay/MoveAndCollect", account.Data["PrefsInt"].Value);
 
         // 1: the pips ahead; 2: their XP brings the first skill, one of the three charged ones

@@ -52,7 +52,7 @@ public class MatchmakingTests : Game
         Assert.True(EngineHost.RunUntil(() => Match.ended.gameObject.activeSelf, 5f));
         Assert.Equal(Controller.instances.Count, ((Transform)SceneKit.Get(Match.ended, "playerListParent")).childCount);
         Assert.Equal(coins + me.coinsGained, Inventory.currencies.Get(Inventory.CurrencyTypes.Coins));
-        var stats = PlayFabHost.accounts[PlayfabManager.instance.UserID].Statistics;
+        var stats = Account.Statistics;
         Assert.Equal(1, stats["TotalGames"]);
         Assert.Equal(a_mode != Mode.TEAM_2V2, me.profileXPGained > 0);
         foreach (var stat in new[] { PlayerProfile.Stats.Elo, PlayerProfile.Stats.Level, PlayerProfile.Stats.SubLevelProgress, PlayerProfile.Stats.HasPlayedTutorial })
@@ -112,7 +112,7 @@ public class MatchmakingTests : Game
         Assert.True(EngineHost.RunUntil(() => Scene == "Menu", 5f));
         Assert.False(PhotonNetwork.inRoom);
         Assert.Equal(0, PlayerProfile.GetStat(PlayerProfile.Stats.TotalGames));
-        Assert.Equal(1, PlayFabHost.accounts[PlayfabManager.instance.UserID].Statistics["ExitToMenu"]);
+        Assert.Equal(1, Account.Statistics["ExitToMenu"]);
     }
 
     [Fact]

@@ -35,7 +35,7 @@ public class MenuTests : Game
         EngineHost.RunFrames(2);
 
         Assert.Equal("Blobby", Account.DisplayName);
-        Assert.Equal("Blobby", menu.profileName.GetComponent<Text>().text);
+        Assert.Equal("Blobby", Label(menu.profileName));
         Assert.Equal("Blobby", PhotonNetwork.playerName);
         Assert.False(Shown(PanelID.SetNickName));
     }
@@ -277,7 +277,7 @@ public class MenuTests : Game
 
         menu.settingsButton.onClick.Invoke();
         menu.logoutButton.onClick.Invoke();
-        Assert.Equal("Splash", SceneManager.GetActiveScene().name);
+        Assert.Equal("Splash", Scene);
         Assert.False(PlayerPrefs.HasKey("LoginType") || PlayerPrefs.HasKey("LoginCustomId"));
 
         menu = Login(() =>
@@ -287,7 +287,7 @@ public class MenuTests : Game
             SplashScene.last.loginButton.onClick.Invoke();
         });
         Assert.Equal(alice.PlayFabId, PlayfabManager.instance.UserID);
-        Assert.Equal("Alice", menu.profileName.GetComponent<Text>().text);
+        Assert.Equal("Alice", Label(menu.profileName));
         Assert.Equal(PlayfabManager.PlayfabLoginType.RECOVERABLE, PlayfabManager.instance.loginType);
     }
 
@@ -299,7 +299,7 @@ public class MenuTests : Game
         menu.settingsButton.onClick.Invoke();
         menu.resetButton.onClick.Invoke();
 
-        Assert.Equal("Splash", SceneManager.GetActiveScene().name);
+        Assert.Equal("Splash", Scene);
         Assert.False(PlayerPrefs.HasKey("LoginCustomId"));
         // The reloaded splash's copies of the two audio singletons refuse to wake (their Awake
         // throws); the kept ones go on.

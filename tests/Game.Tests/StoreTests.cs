@@ -92,7 +92,7 @@ public class StoreTests : Game
         Assert.Equal((300, 1), (Local(Coins), Local(CommonChests)));
         Assert.Equal((300, 1), (Account.Currencies["CO"], Account.Currencies["CC"]));
         Assert.Equal(("00300", "00001"), (Label(menu.coins), Label(menu.chests[(int)ChestTypes.Common])));
-        Assert.Equal("1", ((Text)SceneKit.Get(menu.chestScreen, "centerChestAmountText")).text);
+        Assert.Equal("1", TextOf(menu.chestScreen, "centerChestAmountText").text);
         Assert.True(menu.openChestButton.interactable);
     }
 
@@ -102,7 +102,7 @@ public class StoreTests : Game
         var menu = Menu();
         Press(menu.goToStoreButtons[0]);
         Assert.True(menu.panelManager.IsScreenEnabled(PanelID.IAP));
-        Assert.Equal(("10  GEMS", "500  COINS"), (Label((Text)SceneKit.Get(menu.coinPacks[0], "m_txtPrice")), Label((Text)SceneKit.Get(menu.coinPacks[0], "m_txtReward"))));
+        Assert.Equal(("10  GEMS", "500  COINS"), (Label(TextOf(menu.coinPacks[0], "m_txtPrice")), Label(TextOf(menu.coinPacks[0], "m_txtReward"))));
         Press(menu.coinPackButtons[0], 1);
         Assert.StartsWith("MAKE PURCHASE?", PopupText());
 
@@ -153,7 +153,7 @@ public class StoreTests : Game
     {
         var menu = Menu();
         Press(menu.goToStoreButtons[0]);
-        Assert.Equal(("$ 0.99", "100  GEMS"), (Label((Text)SceneKit.Get(menu.gemPacks[0], "m_txtPrice")), Label((Text)SceneKit.Get(menu.gemPacks[0], "m_txtReward"))));
+        Assert.Equal(("$ 0.99", "100  GEMS"), (Label(TextOf(menu.gemPacks[0], "m_txtPrice")), Label(TextOf(menu.gemPacks[0], "m_txtReward"))));
 
         Press(menu.gemPackButtons[0]);
 
@@ -207,7 +207,7 @@ public class StoreTests : Game
     {
         var menu = Menu(a => { a.Currencies["CC"] = 1; a.Currencies["EC"] = 3; a.Currencies["LC"] = 2; });
         string Shown() => SceneKit.Get(menu.chestScreen, "chestType") + " " + string.Join("/", new[] { "left", "center", "right" }
-            .Select(slot => ((Text)SceneKit.Get(menu.chestScreen, slot + "ChestAmountText")).text));
+            .Select(slot => TextOf(menu.chestScreen, slot + "ChestAmountText").text));
 
         Press(menu.chestsButton);
         Assert.Equal("Epic 1/3/2", Shown());
@@ -329,8 +329,8 @@ public class StoreTests : Game
         var abilities = ((System.Collections.Generic.List<NextRewardScreen.NextRewardAbility>)SceneKit.Get(menu.nextReward, "abilityGroups")).Where(g => g.uiGroup.activeSelf);
         Assert.Equal(new[] { ChestTypes.Common }, chests.Select(g => g.type));
         Assert.Equal(new[] { Warrior.Ability.EAbilityType.Counter }, abilities.Select(g => g.type));
-        Assert.Equal("COMMON CHEST", ((Text)SceneKit.Get(chests.Single().uiGroup.GetComponentInChildren<NextRewardScreenEntry>(), "entryName")).text);
-        Assert.Equal(("5", "90"), (((Text)SceneKit.Get(menu.nextReward, "gemsAmountText")).text, ((Text)SceneKit.Get(menu.nextReward, "coinsAmountText")).text));
+        Assert.Equal("COMMON CHEST", TextOf(chests.Single().uiGroup.GetComponentInChildren<NextRewardScreenEntry>(), "entryName").text);
+        Assert.Equal(("5", "90"), (TextOf(menu.nextReward, "gemsAmountText").text, TextOf(menu.nextReward, "coinsAmountText").text));
         Assert.False(((GameObject)SceneKit.Get(menu.nextReward, "runeSlotGroup")).activeSelf);
 
         Press(menu.closeNextRewardButton);

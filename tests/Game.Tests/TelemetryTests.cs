@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary> Match telemetry: LogStashData counts a match, LogstashLogger sends it to the log server (Boot.logServer). </summary>
@@ -75,7 +74,7 @@ public class TelemetryTests : Game
         Assert.Equal(PlayerProfile.GetStat(PlayerProfile.Stats.Level), r.GetProperty("level").GetInt32());
         Assert.Equal(Inventory.currencies.Get(Inventory.CurrencyTypes.Coins), r.GetProperty("coins").GetInt32());
         Assert.Equal(Match.preEnded.teamWinHierarchy.activeSelf ? 1 : -1, r.GetProperty("result5v5").GetInt32());
-        Assert.Equal(((Text)SceneKit.Get(Match.ended, "placementNumberText")).text, "#" + r.GetProperty("rankFFA").GetInt32());
+        Assert.Equal(TextOf(Match.ended, "placementNumberText").text, "#" + r.GetProperty("rankFFA").GetInt32());
         Assert.Equal(SceneKit.Get(me, "score"), r.GetProperty("score").GetInt32());
         Assert.Equal(3, r.GetProperty("AICount").GetInt32());
         Assert.Equal("Dash", SceneKit.Get(me, "ability2").ToString());
