@@ -101,6 +101,26 @@ public abstract class Game : IDisposable
     public static T Row<T>(Component a_list, Func<T, bool> a_which) where T : Component => a_list.GetComponentsInChildren<T>().First(a_which);
     public static void Press(Component a_row) => a_row.GetComponent<Button>().onClick.Invoke();
 
+    /// <summary> The equipment screen's one row of a_itemId. </summary>
+    public static MenuElementEquipment EquipmentRow(MenuScene a_menu, string a_itemId) =>
+        a_menu.equipMenu.GetComponentsInChildren<MenuElementEquipment>().Single(r => r.playFabItem.ItemId == a_itemId);
+
+    /// <summary>
+    /// A purchase begun on the equipment screen: its nav button (then 30 frames for the scroll), a_tab and
+    /// a_itemId's row (3 frames after each), then the buy button and a_frames frames; the popup asks or refuses.
+    /// </summary>
+    public static void BuyEquipment(MenuScene a_menu, SelectionMenuEquipment.EquipmentTypes a_tab, string a_itemId, int a_frames)
+    {
+        a_menu.navButtons[1].button.onClick.Invoke();
+        EngineHost.RunFrames(30);
+        a_menu.equipmentTabs[(int)a_tab].onClick.Invoke();
+        EngineHost.RunFrames(3);
+        Press(EquipmentRow(a_menu, a_itemId));
+        EngineHost.RunFrames(3);
+        a_menu.buyEquipmentButton.onClick.Invoke();
+        EngineHost.RunFrames(a_frames);
+    }
+
     /// <summary> The popup window's layout showing (null when none), and a press of its OK button, then a_frames frames. </summary>
     public static PopupWindowContainer Popup => UnityEngine.Object.FindObjectsOfType<PopupWindowContainer>().SingleOrDefault();
     public static void Okay(int a_frames = 3)

@@ -199,13 +199,13 @@ public class MenuTests : Game
         EngineHost.RunSeconds(1f);
 
         menu.equipmentTabs[(int)SelectionMenuEquipment.EquipmentTypes.WEAPON].onClick.Invoke();
-        Press(Row<MenuElementEquipment>(menu.equipMenu, e => e.playFabItem.ItemId == "WEAPON_Axe"));
+        Press(EquipmentRow(menu, "WEAPON_Axe"));
         Assert.Equal("Weapon_Axe(Clone) ", Worn(menu.previews[0]));
         Assert.True(menu.buyEquipmentButton.gameObject.activeSelf);
         Assert.Equal("300", TextOf(menu.equipMenu, "buyButtonCostText").text);
 
         menu.equipmentTabs[(int)SelectionMenuEquipment.EquipmentTypes.HAT].onClick.Invoke();
-        Press(Row<MenuElementEquipment>(menu.equipMenu, e => e.playFabItem.ItemId == "HAT_Crown"));
+        Press(EquipmentRow(menu, "HAT_Crown"));
         Assert.Equal("Weapon_Axe(Clone) Hat_Crown(Clone)", Worn(menu.previews[0]));
         Assert.False(menu.buyEquipmentButton.gameObject.activeSelf);
         EngineHost.RunFrames(2);

@@ -209,10 +209,7 @@ public class ProgressTests : Game
         var mark = (GameObject)SceneKit.Get(menu.navNotifications, "achievementNotification");
         Assert.False(mark.activeSelf);
 
-        menu.navButtons[1].button.onClick.Invoke();
-        menu.equipmentTabs[(int)SelectionMenuEquipment.EquipmentTypes.HAT].onClick.Invoke();
-        Press(Row<MenuElementEquipment>(menu.equipMenu, e => e.playFabItem.ItemId == "HAT_Cap"));
-        menu.buyEquipmentButton.onClick.Invoke();
+        BuyEquipment(menu, SelectionMenuEquipment.EquipmentTypes.HAT, "HAT_Cap", 0);
         Okay();
         Assert.True(mark.activeSelf);
         Assert.Same(menu.navButtons[0].transform, mark.transform.parent);

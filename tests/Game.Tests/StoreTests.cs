@@ -49,19 +49,13 @@ public class StoreTests : Game
         Assert.True(EngineHost.RunUntil(() => State(a_screen) == "NextChestOrClaimPrompt", 10f));
     }
 
-    static MenuElementEquipment Row(MenuScene a_menu, string a_itemId) =>
-        a_menu.equipMenu.GetComponentsInChildren<MenuElementEquipment>().Single(r => r.playFabItem.ItemId == a_itemId);
-
     // ---- buying with virtual currency ----
 
     [Fact]
     public void EquipmentIsBoughtWithCoinsAfterTheConfirmation()
     {
         var menu = Menu();
-        Press(menu.navButtons[1].button, 30);
-        Press(menu.equipmentTabs[(int)SelectionMenuEquipment.EquipmentTypes.COLOR]);
-        Press(Row(menu, "COLOR_Red").GetComponent<Button>());
-        Press(menu.buyEquipmentButton, 1);
+        BuyEquipment(menu, SelectionMenuEquipment.EquipmentTypes.COLOR, "COLOR_Red", 1);
         Assert.StartsWith("PURCHASE ITEM?", PopupText());
         Assert.Equal(500, Local(Coins));
 
@@ -73,7 +67,7 @@ public class StoreTests : Game
         Assert.Equal("00250", Label(menu.coins));
         Assert.Contains(Account.Inventory, i => i.ItemId == "COLOR_Red");
         Assert.NotNull(PlayfabManager.instance.GetInventoryItem("COLOR_Red"));
-        Assert.False(Row(menu, "COLOR_Red").CanBePurchased());
+        Assert.False(EquipmentRow(menu, "COLOR_Red").CanBePurchased());
         Assert.False(menu.buyEquipmentButton.gameObject.activeSelf);
     }
 
@@ -117,10 +111,7 @@ public class StoreTests : Game
     public void TooLittleCurrencyIsRefusedByTheGameOrElseByTheServer()
     {
         var menu = Menu();
-        Press(menu.navButtons[1].button, 30);
-        Press(menu.equipmentTabs[(int)SelectionMenuEquipment.EquipmentTypes.HAT]);
-        Press(Row(menu, "HAT_Crown").GetComponent<Button>());
-        Press(menu.buyEquipmentButton);
+        BuyEquipment(menu, SelectionMenuEquipment.EquipmentTypes.HAT, "HAT_Crown", 3);
         Assert.Equal("PURCHASE FAILED! YOU DON'T HAVE ENOUGH <color=#FFEB04FF>GEMS</color> TO PURCHASE THIS!", PopupText());
         Okay();
         Press(menu.navButtons[2].button, 30);
@@ -193,7 +184,7 @@ public class StoreTests : Game
         Assert.NotNull(PlayfabManager.instance.GetInventoryItem("COLOR_Red"));
         Assert.True(menu.nextChestButton.gameObject.activeSelf && !menu.claimChestButton.gameObject.activeSelf);
         Assert.True(menu.scrollNav.notiIconLoadout.ShouldBeVisible());
-        Assert.True(Row(menu, "COLOR_Red").GetComponentInChildren<NotiIconWithCatalogItem>(true).ShouldBeVisible());
+        Assert.True(EquipmentRow(menu, "COLOR_Red").GetComponentInChildren<NotiIconWithCatalogItem>(true).ShouldBeVisible());
 
         Press(menu.chestBackButton);
         Assert.Equal("ChestAppear", State(menu.chestScreen));
