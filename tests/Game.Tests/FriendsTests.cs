@@ -122,9 +122,6 @@ public class FriendsTests : Game
         return SceneKit.All<UIFriendInfoListElement>(parent).FirstOrDefault(r => r && TextOf(r, "nameText").text == a_name);
     }
 
-    /// <summary> The message of the popup shown. </summary>
-    string PopupMessage => menu.panelManager.IsScreenEnabled(PanelID.Popups) && Popup ? TextOf(Popup, "messageText").text : null;
-
     /// <summary> The room list a host sends: a_host hosting, the player invited. </summary>
     string Roster(Friend a_host) => new JsonArray { Seat(a_host.id, a_host.name, true), Seat(Me, "Me", false) }.ToString();
 

@@ -121,8 +121,13 @@ public abstract class Game : IDisposable
         EngineHost.RunFrames(a_frames);
     }
 
-    /// <summary> The popup window's layout showing (null when none), and a press of its OK button, then a_frames frames. </summary>
+    /// <summary>
+    /// The popup window's layout showing (null when none), its title and message (null when none), and a
+    /// press of its OK button, then a_frames frames.
+    /// </summary>
     public static PopupWindowContainer Popup => UnityEngine.Object.FindObjectsOfType<PopupWindowContainer>().SingleOrDefault();
+    public static string PopupTitle => Popup ? TextOf(Popup, "titleText").text : null;
+    public static string PopupMessage => Popup ? TextOf(Popup, "messageText").text : null;
     public static void Okay(int a_frames = 3)
     {
         ((Button)SceneKit.Get(Popup, "okayButton")).onClick.Invoke();

@@ -151,7 +151,7 @@ public class MenuTests : Game
         Assert.True(Shown(PanelID.Popups) && window.gameObject.activeSelf);
         Assert.Equal("ABOUT 2V2 MODE", TextOf(window, "titleText").text);
 
-        ((Button)SceneKit.Get(window, "okayButton")).onClick.Invoke();
+        Okay(0);
         Assert.Equal("ABOUT FREE-FOR-ALL MODE", TextOf(window, "titleText").text);
         Assert.True(Shown(PanelID.Popups));
 

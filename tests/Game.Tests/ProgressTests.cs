@@ -14,8 +14,6 @@ using Xunit;
 /// </summary>
 public class ProgressTests : Game
 {
-    static string Title() => TextOf(Popup, "titleText").text;
-
     /// <summary> Whether a "new" mark shows on the icon. </summary>
     static bool Marked(NotiIcon a_icon) => (GameObject)SceneKit.Get(a_icon, "spawnedIcon") != null;
 
@@ -53,10 +51,10 @@ public class ProgressTests : Game
         Assert.Equal("50", TextOf(menu.skillsMenu, "upgradeButtonCostText").text);
 
         menu.upgradeSkillButton.onClick.Invoke();
-        Assert.Equal("PURCHASE SKILL UPGRADE?", Title());
+        Assert.Equal("PURCHASE SKILL UPGRADE?", PopupTitle);
         Okay();
 
-        Assert.Equal("PURCHASE SUCCESSFUL!", Title());
+        Assert.Equal("PURCHASE SUCCESSFUL!", PopupTitle);
         Assert.Equal(50, Inventory.currencies.Get(Inventory.CurrencyTypes.PowerBlobs));
         Assert.Equal(50, Account.Currencies["PO"]);
         Assert.Contains(Account.Inventory, i => i.ItemId == "SKILL_HealthBoostUpgrade1");
@@ -76,8 +74,8 @@ public class ProgressTests : Game
         Upgrades(menu, 1);
         Press(Skill(menu, SkillType.Spin));
         menu.upgradeSkillButton.onClick.Invoke();
-        Assert.Equal("PURCHASE FAILED!", Title());
-        Assert.Contains("YOU DON'T HAVE ENOUGH <color=#00FF00FF>POWER GEL</color> TO PURCHASE THIS!", TextOf(Popup, "messageText").text);
+        Assert.Equal("PURCHASE FAILED!", PopupTitle);
+        Assert.Contains("YOU DON'T HAVE ENOUGH <color=#00FF00FF>POWER GEL</color> TO PURCHASE THIS!", PopupMessage);
         Okay();
         Assert.Equal(40, Account.Currencies["PO"]);
 
@@ -85,8 +83,8 @@ public class ProgressTests : Game
         Inventory.currencies.Set(Inventory.CurrencyTypes.PowerBlobs, 60);
         menu.upgradeSkillButton.onClick.Invoke();
         Okay();
-        Assert.Equal("PURCHASE FAILED!", Title());
-        Assert.Contains("THERE WAS A PROBLEM PURCHASING", TextOf(Popup, "messageText").text);
+        Assert.Equal("PURCHASE FAILED!", PopupTitle);
+        Assert.Contains("THERE WAS A PROBLEM PURCHASING", PopupMessage);
         Assert.Equal(60, Inventory.currencies.Get(Inventory.CurrencyTypes.PowerBlobs));
         Assert.Equal(0, Skill(menu, SkillType.Spin).skillStats.level);
         Assert.DoesNotContain(Account.Inventory, i => i.ItemId.StartsWith("SKILL_"));
@@ -177,13 +175,13 @@ public class ProgressTests : Game
         Press(Rune(menu, "HEALTH RUNE"));
         menu.sellRuneButton.onClick.Invoke();
         Okay();
-        Assert.Equal("SELL FAILED!", Title());
+        Assert.Equal("SELL FAILED!", PopupTitle);
         Assert.Equal(3, RuneManager.ownedRunes.Count);
         Okay();
 
         Press(Rune(menu, "FURY RUNE"));
         menu.sellRuneButton.onClick.Invoke();
-        Assert.Equal("SELL RUNE?", Title());
+        Assert.Equal("SELL RUNE?", PopupTitle);
         Okay();
 
         Assert.Equal(110, Inventory.currencies.Get(Inventory.CurrencyTypes.Gems));

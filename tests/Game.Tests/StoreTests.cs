@@ -31,7 +31,7 @@ public class StoreTests : Game
     }
 
     /// <summary> The title and message of the popup showing, or null. </summary>
-    static string PopupText() => Popup == null ? null : TextOf(Popup, "titleText").text + " " + TextOf(Popup, "messageText").text;
+    static string PopupText() => Popup == null ? null : PopupTitle + " " + PopupMessage;
 
     static string State(Component a_screen) => SceneKit.Get(a_screen, "state").ToString();
 
