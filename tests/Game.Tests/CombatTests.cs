@@ -17,10 +17,11 @@ public class CombatTests : Game
     void Play(Action a_inMenu = null)
     {
         UnityEngine.Random.InitState(1);
-        var menu = ToMenu(PlayedTutorial);
-        a_inMenu?.Invoke();
-        menu.playOffline.onClick.Invoke();
-        Assert.True(EngineHost.RunUntil(() => PhotonGameController.instance && PhotonGameController.instance.isGamePlaying && Me, 20f), "no offline match");
+        Playing(menu =>
+        {
+            a_inMenu?.Invoke();
+            return menu.playOffline;
+        }, "MatchFFA", 20f, a_until: () => Me);
         EngineHost.RunSeconds(Me.currentStats.spawnInvincibilityTime + 0.1f);
         var bots = Controller.instances.OfType<BotController>().ToList();
         for (int i = 0; i < bots.Count; i++) Hold(bots[i], new Vector3(-25f + 7f * i, 0f, 25f));

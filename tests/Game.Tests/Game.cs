@@ -75,6 +75,17 @@ public abstract class Game : IDisposable
     /// <summary> This device's account on the server. </summary>
     public static PlayFabAccount Account => PlayFabHost.accounts[PlayfabManager.instance.UserID];
 
+    /// <summary>
+    /// Boots to the menu (a_account prepares the account, a returning player's by default), presses the
+    /// button a_play picks and runs frames until a_scene's match is in play (and a_until holds, when given).
+    /// </summary>
+    public void Playing(Func<MenuScene, Button> a_play, string a_scene, float a_timeout, Action<PlayFabAccount> a_account = null, Func<bool> a_until = null)
+    {
+        a_play(ToMenu(a_account ?? PlayedTutorial)).onClick.Invoke();
+        Assert.True(EngineHost.RunUntil(() => Scene == a_scene && PhotonGameController.instance && PhotonGameController.instance.isGamePlaying && (a_until == null || a_until()), a_timeout),
+                    "no " + a_scene + " match in play");
+    }
+
     /// <summary> Back to the splash and signed in again the way this device did, as after a return to it. </summary>
     public static MenuScene NextLogin()
     {

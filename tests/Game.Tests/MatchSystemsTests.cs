@@ -35,12 +35,11 @@ public class MatchSystemsTests : Game
     /// <summary> A returning player's offline bot match (the menu's offline button), in play. </summary>
     void Offline(int a_elo = 0)
     {
-        ToMenu(a =>
+        Playing(menu => menu.playOffline, "MatchFFA", 30f, a =>
         {
             PlayedTutorial(a);
             a.Statistics["Elo"] = a_elo;
-        }).playOffline.onClick.Invoke();
-        Assert.True(EngineHost.RunUntil(() => Scene == "MatchFFA" && PhotonGameController.instance.isGamePlaying, 30f));
+        });
     }
 
     static void Steer(Vector3 a_direction) => VirtualStick.controlInstance.direction3D = a_direction;
@@ -214,8 +213,7 @@ public class MatchSystemsTests : Game
     [Fact]
     public void TheFlagScoresItsHoldersTeamUntilTheHolderFalls()
     {
-        ToMenu(PlayedTutorial).play2v2.onClick.Invoke();
-        Assert.True(EngineHost.RunUntil(() => Scene == "Match2v2" && PhotonGameController.instance.isGamePlaying, 30f));
+        Playing(menu => menu.play2v2, "Match2v2", 30f);
         string Feed() => TextOf(Match.hud.teamFeed, "messageLabel").text;
         // announced, then spawned at the centre; everyone goes for it
         Assert.True(EngineHost.RunUntil(() => Feed() == "THE GOLDEN PIP WILL SPAWN IN 5 SECONDS!", Variables.GetFloat("FlagSpawnTime")));
@@ -429,8 +427,7 @@ public class MatchSystemsTests : Game
     [Fact]
     public void TeamScoresTakeTheLeadNearTheLimitAndEndTheMatch()
     {
-        ToMenu(PlayedTutorial).play2v2.onClick.Invoke();
-        Assert.True(EngineHost.RunUntil(() => Scene == "Match2v2" && PhotonGameController.instance.isGamePlaying, 30f));
+        Playing(menu => menu.play2v2, "Match2v2", 30f);
         var board = Match.scoreboard;
         var feed = Match.hud.teamFeed;
         var foe = Controller.instances.First(c => c.team != Me.team);

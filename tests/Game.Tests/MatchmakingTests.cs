@@ -106,8 +106,7 @@ public class MatchmakingTests : Game
     [Fact]
     public void QuittingAnOnlineMatchLeavesTheRoomAndCountsNoGame()
     {
-        Menu().play2v2.onClick.Invoke();
-        Assert.True(EngineHost.RunUntil(() => Scene == "Match2v2" && PhotonGameController.instance.isGamePlaying, 30f));
+        Playing(menu => menu.play2v2, "Match2v2", 30f);
         Match.pauseQuitButton.onClick.Invoke();
         Assert.True(EngineHost.RunUntil(() => Scene == "Menu", 5f));
         Assert.False(PhotonNetwork.inRoom);
@@ -118,10 +117,11 @@ public class MatchmakingTests : Game
     [Fact]
     public void TheHostIsTheDeviceWithTheBestScore()
     {
-        var menu = Menu();
-        menu.play5v5.onClick.Invoke();
-        menu.readyButton.onClick.Invoke();
-        Assert.True(EngineHost.RunUntil(() => Scene == "Match5v5" && PhotonGameController.instance.isGamePlaying, 30f));
+        Playing(menu =>
+        {
+            menu.play5v5.onClick.Invoke();
+            return menu.readyButton; // 5v5 opens the ready room, whose host starts the game
+        }, "Match5v5", 30f);
         int score = (int)PhotonNetwork.player.CustomProperties["hostScore"];
         Assert.InRange(score, 29, 31);
 
