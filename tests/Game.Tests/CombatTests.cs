@@ -95,14 +95,8 @@ public class CombatTests : Game
     /// <summary> A tap of the attack button, then the swing's time. </summary>
     void Swing()
     {
-        Tap();
+        Tap(Match.attack);
         EngineHost.RunSeconds(Me.currentStats.attackSpeed + 0.05f);
-    }
-
-    void Tap()
-    {
-        Match.attack.OnPointerDown(Pointer(100f, 100f));
-        Match.attack.OnPointerUp(null);
     }
 
     /// <summary> XP earned this match: the levels' thresholds passed plus the current level's XP. </summary>
@@ -134,7 +128,7 @@ public class CombatTests : Game
         {
             if (bot.isDead) return true;
             before = TotalXP(me);
-            if (Time.time >= nextTap) { Tap(); nextTap = Time.time + Me.currentStats.attackSpeed + 0.05f; }
+            if (Time.time >= nextTap) { Tap(Match.attack); nextTap = Time.time + Me.currentStats.attackSpeed + 0.05f; }
             return false;
         }, 10f));
         // (the victim's dropped pips may be swallowed on the same frame)
@@ -157,13 +151,6 @@ public class CombatTests : Game
         Assert.False(Match.deathPopup.gameObject.activeSelf);
         Assert.True(Match.moveStick.gameObject.activeInHierarchy);
         Assert.Equal(Me.maxHealth, Me.health);
-    }
-
-    /// <summary> A tap of an ability button. </summary>
-    static void Press(AbilityButton a_button)
-    {
-        a_button.OnPointerDown(Pointer(100f, 100f));
-        a_button.OnPointerUp(null);
     }
 
     /// <summary> A held bot's fighter set to strike the player (movement unlocked, its AI still off). </summary>
@@ -220,7 +207,7 @@ public class CombatTests : Game
                 // a blow struck at a countering fighter stuns the striker and hurts it instead
                 Player striker = Striker(foe);
                 float health = Me.health, strikerHealth = striker.health;
-                Press(a_button);
+                Tap(a_button);
                 usedAt = Time.time;
                 Assert.True(me.counterPFX.activeSelf);
                 Assert.True(EngineHost.RunUntil(() => Strike(striker), 2f) && foe.stunPFX.activeSelf, "the striker is stunned");
@@ -236,7 +223,7 @@ public class CombatTests : Game
                 WalkNorth();
                 EngineHost.Step();
                 float from = Me.position.z;
-                Press(a_button);
+                Tap(a_button);
                 usedAt = Time.time;
                 Assert.Equal(Vector3.zero, Me.artContainer.artObject.transform.localScale);
                 EngineHost.RunUntil(() => !me.abilityComponent.bIsPerformingAbility, 1f);
@@ -253,7 +240,7 @@ public class CombatTests : Game
                 Assert.True(EngineHost.RunUntil(() => Strike(striker) || Me.health < full, 2f));
                 Hold(foe, new Vector3(25f, 0f, -25f));
                 float hurt = Me.health;
-                Press(a_button);
+                Tap(a_button);
                 usedAt = Time.time;
                 Assert.Equal(Mathf.Min(Me.maxHealth, hurt + Me.maxHealth * HealAbilityStats.GetHealPercent(level)), Me.health, 2);
                 Assert.True(me.healPFX.activeSelf);
@@ -263,7 +250,7 @@ public class CombatTests : Game
             {
                 // blows do no harm while the shield lasts
                 Player striker = Striker(foe);
-                Press(a_button);
+                Tap(a_button);
                 usedAt = Time.time;
                 Assert.True(Me.IsShieldActive());
                 float health = Me.health;
@@ -279,7 +266,7 @@ public class CombatTests : Game
                 // after its warm-up, slowed, the slam stuns the fighters within its radius
                 Face(foe);
                 Me.transform.rotation = Quaternion.identity;
-                Press(a_button);
+                Tap(a_button);
                 usedAt = Time.time;
                 Assert.Equal(SlamAbilityStats.GetMoveSpeedMult(level), me.usingAbilitySpeedMult);
                 Assert.True(EngineHost.RunUntil(() => foe.stunPFX.activeSelf, SlamAbilityStats.GetWarmupTime(level) + 0.3f), "the fighter in reach is stunned");
@@ -293,7 +280,7 @@ public class CombatTests : Game
             {
                 // the cast's clip throws the projectile at its event
                 Me.transform.rotation = Quaternion.identity;
-                Press(a_button);
+                Tap(a_button);
                 usedAt = Time.time;
                 Assert.True(EngineHost.RunUntil(() => a_type == EAbilityType.Fireball ? Fireball.instances?.Count > 0 : Hook.instances?.Count > 0, 1f), "nothing thrown");
                 Assert.False(me.abilityComponent.bIsPerformingAbility);

@@ -102,6 +102,16 @@ public abstract class Game : IDisposable
     /// <summary> A finger (or mouse) at a screen point, for a pointer handler. </summary>
     public static PointerEventData Pointer(float a_x = 0f, float a_y = 0f) => new PointerEventData(null) { position = new Vector2(a_x, a_y) };
 
+    /// <summary>
+    /// A tap of a HUD button (attack, ability, pickup): pressed, then released with a_up; the buttons check
+    /// the release's position against the cancel button only when it comes with an event.
+    /// </summary>
+    public static void Tap(VirtualStickRelay a_button, PointerEventData a_up = null)
+    {
+        a_button.OnPointerDown(a_up ?? Pointer());
+        a_button.OnPointerUp(a_up);
+    }
+
     /// <summary> The Text a component's field holds. </summary>
     public static Text TextOf(object a_owner, string a_field) => (Text)SceneKit.Get(a_owner, a_field);
 

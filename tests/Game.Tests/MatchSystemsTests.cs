@@ -133,12 +133,6 @@ public class MatchSystemsTests : Game
 
     // ---- 6. Pickups and flag ----
 
-    static void PressPickup()
-    {
-        Match.pickup.OnPointerDown(Pointer());
-        Match.pickup.OnPointerUp(Pointer());
-    }
-
     [Fact]
     public void APickupIsTakenAndUsedFromThePickupButton()
     {
@@ -160,7 +154,7 @@ public class MatchSystemsTests : Game
         Assert.Same(held.sprite, Get<Image>(Match.pickup, "iconImage").sprite);
         Assert.True(button.interactable);
 
-        PressPickup();
+        Tap(Match.pickup, Pointer());
         Assert.Null(Me.currentPickup);
         Assert.False(button.interactable);
         if (held is PickupBomb)
@@ -194,7 +188,7 @@ public class MatchSystemsTests : Game
 
         Assert.True(Me.TryPickupItem(Pickup.instances.OfType<PickupBomb>().First()));
         Assert.Equal("BOMB", TextOf(Match.pickup, "labelText").text);
-        PressPickup();
+        Tap(Match.pickup, Pointer());
         var bomb = UnityEngine.Object.FindObjectsOfType<Bomb>().Single(x => Get<Controller>(x, "thrower") == Me);
         Vector3 lands = bomb.transform.position + bomb.transform.forward * Variables.GetFloat("BombDistance");
         // where it lands: two inside its radius, one outside; all weakened just before
@@ -222,7 +216,7 @@ public class MatchSystemsTests : Game
         Assert.True(EngineHost.RunUntil(() =>
         {
             // hands must be free for it
-            if (Alive(Me) && Me.currentPickup != null) PressPickup();
+            if (Alive(Me) && Me.currentPickup != null) Tap(Match.pickup, Pointer());
             Steer(Alive(Me) ? (flag.position - Fighter(Me).position).normalized : Vector3.zero);
             return Flag.playerHoldingFlag != null;
         }, 20f));
@@ -341,11 +335,7 @@ public class MatchSystemsTests : Game
                 return close = to.magnitude < Me.currentStats.attackRange + Fighter(target).scaledRadius - 0.2f;
             }, 3f);
             Steer(Vector3.zero);
-            if (close)
-            {
-                Match.attack.OnPointerDown(Pointer());
-                Match.attack.OnPointerUp(Pointer());
-            }
+            if (close) Tap(Match.attack, Pointer());
             EngineHost.RunUntil(() => Me.kills >= a_kills, 0.4f);
         }
         return Me.kills >= a_kills;
@@ -575,8 +565,7 @@ public class MatchSystemsTests : Game
             if (to.magnitude < Me.currentStats.attackRange + Fighter(bot).scaledRadius - 0.2f && Time.time > pressed + 0.7f)
             {
                 pressed = Time.time;
-                Match.attack.OnPointerDown(Pointer());
-                Match.attack.OnPointerUp(Pointer());
+                Tap(Match.attack, Pointer());
             }
             return bot.failedAttackImpactPfx.activeSelf;
         }, 30f));

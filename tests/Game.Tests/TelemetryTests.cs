@@ -60,9 +60,7 @@ public class TelemetryTests : Game
         mine.GetComponentInChildren<AnimationReceiver>().OnAttackCheckContact();
         float dealt = health - bot.health;
         Assert.True(dealt > 0);
-        var touch = Pointer(1700, 200);
-        Match.ability2.OnPointerDown(touch);
-        Match.ability2.OnPointerUp(touch);
+        Tap(Match.ability2, Pointer(1700, 200));
 
         Assert.True(EngineHost.RunUntil(() => PhotonGameController.instance.isGameEnded, 240f));
         Assert.True(Sent(before), "no report reached the log server");
