@@ -21,9 +21,10 @@ public class BootTests : Game
         Assert.Equal(1f, PlayfabManager.instance.loadPercent);
         Assert.Equal(Data("catalog.json").GetArrayLength(), PlayfabManager.instance.storedCatalogueData.Count);
         Assert.Equal("COUNTER", PlayfabManager.instance.GetCatalogItem("ABILITY_CounterUpgrade1").DisplayName);
+        var currencies = Data("currencies.json");
         foreach (Inventory.CurrencyTypes type in Enum.GetValues(typeof(Inventory.CurrencyTypes)))
         {
-            foreach (var currency in Data("currencies.json").EnumerateArray())
+            foreach (var currency in currencies.EnumerateArray())
                 if (currency.GetProperty("CurrencyCode").GetString() == PlayfabManager.CurrencyTypeToString(type))
                     Assert.Equal(currency.GetProperty("InitialDeposit").GetInt32(), Inventory.currencies.Get(type));
         }
