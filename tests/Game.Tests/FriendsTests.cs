@@ -37,11 +37,11 @@ public class FriendsTests : Game
             chat = new ChatClient(this);
         }
 
-        public void GoOnline(Status a_status = Status.ONLINE)
+        public void GoOnline()
         {
             chat.Connect("any", "1.0", new ExitGames.Client.Photon.Chat.AuthenticationValues(id));
             chat.Service();
-            chat.SetOnlineStatus((int)a_status);
+            chat.SetOnlineStatus((int)Status.ONLINE);
             chat.AddFriends(PlayFabHost.accounts[id].Friends.ToArray());
         }
 
@@ -131,13 +131,19 @@ public class FriendsTests : Game
         { MessageKey.isHost, a_host.ToString() }, { MessageKey.level, "3" }, { MessageKey.userStatus, ((int)Status.UNREADY_GAME).ToString() },
     };
 
-    /// <summary> a_host invites the player, who agrees in the popup; the host takes them into its ready room. </summary>
-    void JoinReadyRoomOf(Friend a_host)
+    /// <summary> a_host invites the player, who agrees in the popup. </summary>
+    void AcceptInviteOf(Friend a_host)
     {
         a_host.Send(Me, Action.REQUEST_GAME, m => m.isHost = true);
         Assert.True(Run(() => PopupMessage != null && PopupMessage.Contains("invited you")), "no invitation");
         Okay(0);
         Assert.True(Run(() => a_host.Last(Action.ACCEPT_GAME) != null));
+    }
+
+    /// <summary> <see cref="AcceptInviteOf"/> a_host, who then takes the player into its ready room. </summary>
+    void JoinReadyRoomOf(Friend a_host)
+    {
+        AcceptInviteOf(a_host);
         a_host.Send(Me, Action.ACCEPT_GAME_SUCCESS);
         a_host.Send(Me, Action.PLAYERINFO_GAME, m => m.playersInfo_JsonArray = Roster(a_host));
         Assert.True(Run(() => a_host.Last(Action.READY_GAME) != null), "not readied");
@@ -365,10 +371,7 @@ public class FriendsTests : Game
 
         menu.leaveRoomButton.onClick.Invoke();
         Assert.True(Run(() => crowd.Take(4).All(f => f.Last(Action.LEAVE_GAME) != null) && !menu.panelManager.IsScreenEnabled(PanelID.InviteRoom)));
-        crowd[4].Send(Me, Action.REQUEST_GAME, m => m.isHost = true);
-        Assert.True(Run(() => PopupMessage != null && PopupMessage.Contains("invited you")));
-        Okay(0);
-        Assert.True(Run(() => crowd[4].Last(Action.ACCEPT_GAME) != null));
+        AcceptInviteOf(crowd[4]);
         crowd[4].Send(Me, Action.ACCEPT_GAME_FAIL);
         Assert.True(Run(() => PopupMessage == "Sorry, the room is full!"));
         Assert.Empty(FriendsManager.Instance.ReadyRoomList);
