@@ -10,7 +10,7 @@ using EAbility = Warrior.Ability.EAbilityType;
 /// <summary>
 /// The in-match systems of issue 8 (jobs 5-10) in matches the start's scenes set going: pips, pickups
 /// and the flag, bots, the HUD, emotes and the tutorial. The player's presses are the HUD's own
-/// buttons and handlers; the move stick is steered by its direction, as MatchmakingTests does.
+/// buttons and handlers; the move stick is steered by its direction.
 /// </summary>
 public class MatchSystemsTests : Game
 {
@@ -536,6 +536,7 @@ public class MatchSystemsTests : Game
         Assert.True(EngineHost.RunUntil(() => Scene == "MatchTutorial" && Fighter(Me), 10f));
         var steps = Match.tutorial.GetComponentsInChildren<TutorialStep>(true);
         Assert.Equal(steps[0], Step);
+        Assert.True(steps[0].transform.GetChild(0).gameObject.activeSelf);
 
         // the how-to-play card is dismissed once for good (kept with the account's saved prefs)
         var gotIt = Match.tutorial.GetComponentInChildren<SimpleFTUE>().GetComponentInChildren<Button>();
@@ -549,6 +550,7 @@ public class MatchSystemsTests : Game
         // 1: the pips ahead; 2: their XP brings the first skill, one of the three charged ones
         Steer(Vector3.forward);
         Assert.True(EngineHost.RunUntil(() => Step == steps[1], 6f));
+        Assert.True(steps[1].transform.GetChild(0).gameObject.activeSelf);
         Steer(Vector3.zero);
         Assert.Equal(new[] { SkillType.Reach, SkillType.Spin, SkillType.SpikeDrop }, Match.addSkillButtons.Select(b => Get<SkillType>(b, "typeToAdd")));
         Match.addSkillButtons[1].GetComponent<Button>().onClick.Invoke();

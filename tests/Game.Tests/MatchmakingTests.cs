@@ -90,13 +90,6 @@ public class MatchmakingTests : Game
         Assert.True(PhotonNetwork.offlineMode);
         Assert.Equal(1 + 3, Controller.instances.Count);
         Assert.Single(Player.instances);
-        var steps = Match.tutorial.GetComponentsInChildren<TutorialStep>(true);
-        Assert.True(steps[0].transform.GetChild(0).gameObject.activeSelf);
-
-        // walking over the row of pips completes the first step
-        VirtualStick.controlInstance.direction3D = Vector3.forward;
-        EngineHost.RunSeconds(4f);
-        Assert.True(steps[1].transform.GetChild(0).gameObject.activeSelf);
 
         Match.pauseQuitButton.onClick.Invoke();
         Assert.True(EngineHost.RunUntil(() => Scene == "Menu", 5f));
