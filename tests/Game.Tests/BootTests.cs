@@ -3,6 +3,7 @@ using System.IO;
 using System.Text.Json;
 using PlayFab;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary> The start: splash, sign-in and the game's data, up to the menu. </summary>
@@ -20,9 +21,10 @@ public class BootTests : Game
         Assert.Equal(1f, PlayfabManager.instance.loadPercent);
         Assert.Equal(Data("catalog.json").GetArrayLength(), PlayfabManager.instance.storedCatalogueData.Count);
         Assert.Equal("COUNTER", PlayfabManager.instance.GetCatalogItem("ABILITY_CounterUpgrade1").DisplayName);
+        var currencies = Data("currencies.json");
         foreach (Inventory.CurrencyTypes type in Enum.GetValues(typeof(Inventory.CurrencyTypes)))
         {
-            foreach (var currency in Data("currencies.json").EnumerateArray())
+            foreach (var currency in currencies.EnumerateArray())
                 if (currency.GetProperty("CurrencyCode").GetString() == PlayfabManager.CurrencyTypeToString(type))
                     Assert.Equal(currency.GetProperty("InitialDeposit").GetInt32(), Inventory.currencies.Get(type));
         }
@@ -37,7 +39,8 @@ public class BootTests : Game
         account.Username = "alice";
         account.Password = "secret1";
 
-        SignIn(() =>
+        SceneManager.LoadScene(SceneID.S_0_SPLASH_SCREEN);
+        AtLoginPanel(() =>
         {
             SplashScene.last.username.text = "alice";
             SplashScene.last.password.text = "wrong";
@@ -49,7 +52,7 @@ public class BootTests : Game
         Assert.Equal("Wrong username or password.", splash.error.text);
         Assert.True(splash.error.gameObject.activeInHierarchy && splash.guestButton.interactable);
         Assert.True(splash.panelManager.IsScreenEnabled(PanelID.AccountLogin));
-        Assert.Equal("Splash", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal("Splash", Scene);
         Assert.Null(PlayfabManager.instance.UserID);
         Assert.Contains(log, line => line.StartsWith("Warning: PlayFab sign-in failed"));
     }

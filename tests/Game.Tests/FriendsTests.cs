@@ -6,7 +6,6 @@ using PlayFab;
 using PlayFab.ClientModels;
 using PlayFab.Json;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Warrior.Ability;
 using Xunit;
@@ -38,11 +37,11 @@ public class FriendsTests : Game
             chat = new ChatClient(this);
         }
 
-        public void GoOnline(Status a_status = Status.ONLINE)
+        public void GoOnline()
         {
             chat.Connect("any", "1.0", new ExitGames.Client.Photon.Chat.AuthenticationValues(id));
             chat.Service();
-            chat.SetOnlineStatus((int)a_status);
+            chat.SetOnlineStatus((int)Status.ONLINE);
             chat.AddFriends(PlayFabHost.accounts[id].Friends.ToArray());
         }
 
@@ -123,9 +122,6 @@ public class FriendsTests : Game
         return SceneKit.All<UIFriendInfoListElement>(parent).FirstOrDefault(r => r && TextOf(r, "nameText").text == a_name);
     }
 
-    /// <summary> The message of the popup shown. </summary>
-    string PopupMessage => menu.panelManager.IsScreenEnabled(PanelID.Popups) && Popup ? TextOf(Popup, "messageText").text : null;
-
     /// <summary> The room list a host sends: a_host hosting, the player invited. </summary>
     string Roster(Friend a_host) => new JsonArray { Seat(a_host.id, a_host.name, true), Seat(Me, "Me", false) }.ToString();
 
@@ -135,13 +131,19 @@ public class FriendsTests : Game
         { MessageKey.isHost, a_host.ToString() }, { MessageKey.level, "3" }, { MessageKey.userStatus, ((int)Status.UNREADY_GAME).ToString() },
     };
 
-    /// <summary> a_host invites the player, who agrees in the popup; the host takes them into its ready room. </summary>
-    void JoinReadyRoomOf(Friend a_host)
+    /// <summary> a_host invites the player, who agrees in the popup. </summary>
+    void AcceptInviteOf(Friend a_host)
     {
         a_host.Send(Me, Action.REQUEST_GAME, m => m.isHost = true);
         Assert.True(Run(() => PopupMessage != null && PopupMessage.Contains("invited you")), "no invitation");
         Okay(0);
         Assert.True(Run(() => a_host.Last(Action.ACCEPT_GAME) != null));
+    }
+
+    /// <summary> <see cref="AcceptInviteOf"/> a_host, who then takes the player into its ready room. </summary>
+    void JoinReadyRoomOf(Friend a_host)
+    {
+        AcceptInviteOf(a_host);
         a_host.Send(Me, Action.ACCEPT_GAME_SUCCESS);
         a_host.Send(Me, Action.PLAYERINFO_GAME, m => m.playersInfo_JsonArray = Roster(a_host));
         Assert.True(Run(() => a_host.Last(Action.READY_GAME) != null), "not readied");
@@ -185,7 +187,7 @@ public class FriendsTests : Game
         Assert.Equal(2, PlayerProfile.GetStat(PlayerProfile.Stats.FriendsCount));
 
         menu.play5v5.onClick.Invoke();
-        Run(() => false, 1f);
+        Wait(1f);
         Assert.True(menu.panelManager.IsScreenEnabled(PanelID.InviteRoom));
         var rows = SceneKit.All<FriendListElement>(menu.inviteFriends.gameObject).Where(r => r).ToList();
         Assert.Equal(new[] { "Bob", "Cat" }, rows.Select(r => r.name.text));
@@ -223,7 +225,7 @@ public class FriendsTests : Game
         Assert.NotNull(bob.Last(Action.LOADING_GAME));
         Assert.Equal(PhotonNetwork.room.Name, bob.Last(Action.START_GAME).roomName);
         Assert.Equal(1, PlayerProfile.GetStat(PlayerProfile.Stats.Game5v5HaveFriends));
-        Assert.True(Run(() => SceneManager.GetActiveScene().name == "Match5v5"), "the party match did not start");
+        Assert.True(Run(() => Scene == "Match5v5"), "the party match did not start");
     }
 
     [Fact]
@@ -312,12 +314,12 @@ public class FriendsTests : Game
 
         FriendsManager.Instance.MAX_FRIEND_COUNT = 0;
         Press(Row("Cat", true).gameObject, "Accept");
-        Run(() => false, 0.5f);
+        Wait(0.5f);
         Assert.Equal("Friends have reached the upper limit", TextOf(menu.friends, "tipText").text);
         Assert.True(Row("Cat", true));
         Assert.Empty(PlayFabHost.accounts[Me].Friends);
 
-        ((Text)SceneKit.Get(menu.friends, "addFriendInput")).text = bob.id;
+        TextOf(menu.friends, "addFriendInput").text = bob.id;
         menu.addFriendButton.onClick.Invoke();
         Assert.Equal("Friends have reached the upper limit", TextOf(menu.friends, "tipText").text);
         Assert.Empty(PlayFabHost.accounts[bob.id].FriendRequests);
@@ -369,10 +371,7 @@ public class FriendsTests : Game
 
         menu.leaveRoomButton.onClick.Invoke();
         Assert.True(Run(() => crowd.Take(4).All(f => f.Last(Action.LEAVE_GAME) != null) && !menu.panelManager.IsScreenEnabled(PanelID.InviteRoom)));
-        crowd[4].Send(Me, Action.REQUEST_GAME, m => m.isHost = true);
-        Assert.True(Run(() => PopupMessage != null && PopupMessage.Contains("invited you")));
-        Okay(0);
-        Assert.True(Run(() => crowd[4].Last(Action.ACCEPT_GAME) != null));
+        AcceptInviteOf(crowd[4]);
         crowd[4].Send(Me, Action.ACCEPT_GAME_FAIL);
         Assert.True(Run(() => PopupMessage == "Sorry, the room is full!"));
         Assert.Empty(FriendsManager.Instance.ReadyRoomList);

@@ -10,7 +10,7 @@ using EAbility = Warrior.Ability.EAbilityType;
 /// <summary>
 /// The in-match systems of issue 8 (jobs 5-10) in matches the start's scenes set going: pips, pickups
 /// and the flag, bots, the HUD, emotes and the tutorial. The player's presses are the HUD's own
-/// buttons and handlers; the move stick is steered by its direction, as MatchmakingTests does.
+/// buttons and handlers; the move stick is steered by its direction.
 /// </summary>
 public class MatchSystemsTests : Game
 {
@@ -35,12 +35,11 @@ public class MatchSystemsTests : Game
     /// <summary> A returning player's offline bot match (the menu's offline button), in play. </summary>
     void Offline(int a_elo = 0)
     {
-        ToMenu(a =>
+        Playing(menu => menu.playOffline, "MatchFFA", 30f, a =>
         {
             PlayedTutorial(a);
             a.Statistics["Elo"] = a_elo;
-        }).playOffline.onClick.Invoke();
-        Assert.True(EngineHost.RunUntil(() => Scene == "MatchFFA" && PhotonGameController.instance.isGamePlaying, 30f));
+        });
     }
 
     static void Steer(Vector3 a_direction) => VirtualStick.controlInstance.direction3D = a_direction;
@@ -134,12 +133,6 @@ public class MatchSystemsTests : Game
 
     // ---- 6. Pickups and flag ----
 
-    static void PressPickup()
-    {
-        Match.pickup.OnPointerDown(Pointer());
-        Match.pickup.OnPointerUp(Pointer());
-    }
-
     [Fact]
     public void APickupIsTakenAndUsedFromThePickupButton()
     {
@@ -161,7 +154,7 @@ public class MatchSystemsTests : Game
         Assert.Same(held.sprite, Get<Image>(Match.pickup, "iconImage").sprite);
         Assert.True(button.interactable);
 
-        PressPickup();
+        Tap(Match.pickup, Pointer());
         Assert.Null(Me.currentPickup);
         Assert.False(button.interactable);
         if (held is PickupBomb)
@@ -195,7 +188,7 @@ public class MatchSystemsTests : Game
 
         Assert.True(Me.TryPickupItem(Pickup.instances.OfType<PickupBomb>().First()));
         Assert.Equal("BOMB", TextOf(Match.pickup, "labelText").text);
-        PressPickup();
+        Tap(Match.pickup, Pointer());
         var bomb = UnityEngine.Object.FindObjectsOfType<Bomb>().Single(x => Get<Controller>(x, "thrower") == Me);
         Vector3 lands = bomb.transform.position + bomb.transform.forward * Variables.GetFloat("BombDistance");
         // where it lands: two inside its radius, one outside; all weakened just before
@@ -214,8 +207,7 @@ public class MatchSystemsTests : Game
     [Fact]
     public void TheFlagScoresItsHoldersTeamUntilTheHolderFalls()
     {
-        ToMenu(PlayedTutorial).play2v2.onClick.Invoke();
-        Assert.True(EngineHost.RunUntil(() => Scene == "Match2v2" && PhotonGameController.instance.isGamePlaying, 30f));
+        Playing(menu => menu.play2v2, "Match2v2", 30f);
         string Feed() => TextOf(Match.hud.teamFeed, "messageLabel").text;
         // announced, then spawned at the centre; everyone goes for it
         Assert.True(EngineHost.RunUntil(() => Feed() == "THE GOLDEN PIP WILL SPAWN IN 5 SECONDS!", Variables.GetFloat("FlagSpawnTime")));
@@ -224,7 +216,7 @@ public class MatchSystemsTests : Game
         Assert.True(EngineHost.RunUntil(() =>
         {
             // hands must be free for it
-            if (Alive(Me) && Me.currentPickup != null) PressPickup();
+            if (Alive(Me) && Me.currentPickup != null) Tap(Match.pickup, Pointer());
             Steer(Alive(Me) ? (flag.position - Fighter(Me).position).normalized : Vector3.zero);
             return Flag.playerHoldingFlag != null;
         }, 20f));
@@ -343,11 +335,7 @@ public class MatchSystemsTests : Game
                 return close = to.magnitude < Me.currentStats.attackRange + Fighter(target).scaledRadius - 0.2f;
             }, 3f);
             Steer(Vector3.zero);
-            if (close)
-            {
-                Match.attack.OnPointerDown(Pointer());
-                Match.attack.OnPointerUp(Pointer());
-            }
+            if (close) Tap(Match.attack, Pointer());
             EngineHost.RunUntil(() => Me.kills >= a_kills, 0.4f);
         }
         return Me.kills >= a_kills;
@@ -429,8 +417,7 @@ public class MatchSystemsTests : Game
     [Fact]
     public void TeamScoresTakeTheLeadNearTheLimitAndEndTheMatch()
     {
-        ToMenu(PlayedTutorial).play2v2.onClick.Invoke();
-        Assert.True(EngineHost.RunUntil(() => Scene == "Match2v2" && PhotonGameController.instance.isGamePlaying, 30f));
+        Playing(menu => menu.play2v2, "Match2v2", 30f);
         var board = Match.scoreboard;
         var feed = Match.hud.teamFeed;
         var foe = Controller.instances.First(c => c.team != Me.team);
@@ -470,7 +457,7 @@ public class MatchSystemsTests : Game
         Me.pv.RPC("AddScore", PhotonTargets.All, (byte)3);
         var first = ScoreText.instance;
         var clip = first.GetComponent<Animator>();
-        Assert.Equal("+ 5 SCORE", first.GetComponent<Text>().text);
+        Assert.Equal("+ 5 SCORE", Label(first));
 
         // its clip reaches the freeze point (the clip's events come from the start's driver): it waits
         // while score keeps coming, then runs on; later gains float a new text, and the clip's end removes it
@@ -479,7 +466,7 @@ public class MatchSystemsTests : Game
         Assert.Equal(1f, clip.speed);
         Me.pv.RPC("AddScore", PhotonTargets.All, (byte)4);
         Assert.NotSame(first, ScoreText.instance);
-        Assert.Equal("+ 5 SCORE", first.GetComponent<Text>().text);
+        Assert.Equal("+ 5 SCORE", Label(first));
         Assert.True(EngineHost.RunUntil(() => !first, 2f), "the clip's end did not remove the text");
     }
 
@@ -549,6 +536,7 @@ public class MatchSystemsTests : Game
         Assert.True(EngineHost.RunUntil(() => Scene == "MatchTutorial" && Fighter(Me), 10f));
         var steps = Match.tutorial.GetComponentsInChildren<TutorialStep>(true);
         Assert.Equal(steps[0], Step);
+        Assert.True(steps[0].transform.GetChild(0).gameObject.activeSelf);
 
         // the how-to-play card is dismissed once for good (kept with the account's saved prefs)
         var gotIt = Match.tutorial.GetComponentInChildren<SimpleFTUE>().GetComponentInChildren<Button>();
@@ -556,12 +544,13 @@ public class MatchSystemsTests : Game
         gotIt.onClick.Invoke();
         Assert.False(gotIt.gameObject.activeInHierarchy);
         EngineHost.Step();
-        var account = PlayFabHost.accounts[PlayfabManager.instance.UserID];
+        var account = Account;
         Assert.Contains("SimpleFTUE_Shown_Hint/HowToPlay/MoveAndCollect", account.Data["PrefsInt"].Value);
 
         // 1: the pips ahead; 2: their XP brings the first skill, one of the three charged ones
         Steer(Vector3.forward);
         Assert.True(EngineHost.RunUntil(() => Step == steps[1], 6f));
+        Assert.True(steps[1].transform.GetChild(0).gameObject.activeSelf);
         Steer(Vector3.zero);
         Assert.Equal(new[] { SkillType.Reach, SkillType.Spin, SkillType.SpikeDrop }, Match.addSkillButtons.Select(b => Get<SkillType>(b, "typeToAdd")));
         Match.addSkillButtons[1].GetComponent<Button>().onClick.Invoke();
@@ -578,8 +567,7 @@ public class MatchSystemsTests : Game
             if (to.magnitude < Me.currentStats.attackRange + Fighter(bot).scaledRadius - 0.2f && Time.time > pressed + 0.7f)
             {
                 pressed = Time.time;
-                Match.attack.OnPointerDown(Pointer());
-                Match.attack.OnPointerUp(Pointer());
+                Tap(Match.attack, Pointer());
             }
             return bot.failedAttackImpactPfx.activeSelf;
         }, 30f));

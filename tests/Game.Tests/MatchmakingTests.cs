@@ -52,7 +52,7 @@ public class MatchmakingTests : Game
         Assert.True(EngineHost.RunUntil(() => Match.ended.gameObject.activeSelf, 5f));
         Assert.Equal(Controller.instances.Count, ((Transform)SceneKit.Get(Match.ended, "playerListParent")).childCount);
         Assert.Equal(coins + me.coinsGained, Inventory.currencies.Get(Inventory.CurrencyTypes.Coins));
-        var stats = PlayFabHost.accounts[PlayfabManager.instance.UserID].Statistics;
+        var stats = Account.Statistics;
         Assert.Equal(1, stats["TotalGames"]);
         Assert.Equal(a_mode != Mode.TEAM_2V2, me.profileXPGained > 0);
         foreach (var stat in new[] { PlayerProfile.Stats.Elo, PlayerProfile.Stats.Level, PlayerProfile.Stats.SubLevelProgress, PlayerProfile.Stats.HasPlayedTutorial })
@@ -90,13 +90,6 @@ public class MatchmakingTests : Game
         Assert.True(PhotonNetwork.offlineMode);
         Assert.Equal(1 + 3, Controller.instances.Count);
         Assert.Single(Player.instances);
-        var steps = Match.tutorial.GetComponentsInChildren<TutorialStep>(true);
-        Assert.True(steps[0].transform.GetChild(0).gameObject.activeSelf);
-
-        // walking over the row of pips completes the first step
-        VirtualStick.controlInstance.direction3D = Vector3.forward;
-        EngineHost.RunSeconds(4f);
-        Assert.True(steps[1].transform.GetChild(0).gameObject.activeSelf);
 
         Match.pauseQuitButton.onClick.Invoke();
         Assert.True(EngineHost.RunUntil(() => Scene == "Menu", 5f));
@@ -106,22 +99,22 @@ public class MatchmakingTests : Game
     [Fact]
     public void QuittingAnOnlineMatchLeavesTheRoomAndCountsNoGame()
     {
-        Menu().play2v2.onClick.Invoke();
-        Assert.True(EngineHost.RunUntil(() => Scene == "Match2v2" && PhotonGameController.instance.isGamePlaying, 30f));
+        Playing(menu => menu.play2v2, "Match2v2", 30f);
         Match.pauseQuitButton.onClick.Invoke();
         Assert.True(EngineHost.RunUntil(() => Scene == "Menu", 5f));
         Assert.False(PhotonNetwork.inRoom);
         Assert.Equal(0, PlayerProfile.GetStat(PlayerProfile.Stats.TotalGames));
-        Assert.Equal(1, PlayFabHost.accounts[PlayfabManager.instance.UserID].Statistics["ExitToMenu"]);
+        Assert.Equal(1, Account.Statistics["ExitToMenu"]);
     }
 
     [Fact]
     public void TheHostIsTheDeviceWithTheBestScore()
     {
-        var menu = Menu();
-        menu.play5v5.onClick.Invoke();
-        menu.readyButton.onClick.Invoke();
-        Assert.True(EngineHost.RunUntil(() => Scene == "Match5v5" && PhotonGameController.instance.isGamePlaying, 30f));
+        Playing(menu =>
+        {
+            menu.play5v5.onClick.Invoke();
+            return menu.readyButton; // 5v5 opens the ready room, whose host starts the game
+        }, "Match5v5", 30f);
         int score = (int)PhotonNetwork.player.CustomProperties["hostScore"];
         Assert.InRange(score, 29, 31);
 

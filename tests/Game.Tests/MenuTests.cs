@@ -35,7 +35,7 @@ public class MenuTests : Game
         EngineHost.RunFrames(2);
 
         Assert.Equal("Blobby", Account.DisplayName);
-        Assert.Equal("Blobby", menu.profileName.GetComponent<Text>().text);
+        Assert.Equal("Blobby", Label(menu.profileName));
         Assert.Equal("Blobby", PhotonNetwork.playerName);
         Assert.False(Shown(PanelID.SetNickName));
     }
@@ -151,7 +151,7 @@ public class MenuTests : Game
         Assert.True(Shown(PanelID.Popups) && window.gameObject.activeSelf);
         Assert.Equal("ABOUT 2V2 MODE", TextOf(window, "titleText").text);
 
-        ((Button)SceneKit.Get(window, "okayButton")).onClick.Invoke();
+        Okay(0);
         Assert.Equal("ABOUT FREE-FOR-ALL MODE", TextOf(window, "titleText").text);
         Assert.True(Shown(PanelID.Popups));
 
@@ -199,13 +199,13 @@ public class MenuTests : Game
         EngineHost.RunSeconds(1f);
 
         menu.equipmentTabs[(int)SelectionMenuEquipment.EquipmentTypes.WEAPON].onClick.Invoke();
-        Press(Row<MenuElementEquipment>(menu.equipMenu, e => e.playFabItem.ItemId == "WEAPON_Axe"));
+        Press(EquipmentRow(menu, "WEAPON_Axe"));
         Assert.Equal("Weapon_Axe(Clone) ", Worn(menu.previews[0]));
         Assert.True(menu.buyEquipmentButton.gameObject.activeSelf);
         Assert.Equal("300", TextOf(menu.equipMenu, "buyButtonCostText").text);
 
         menu.equipmentTabs[(int)SelectionMenuEquipment.EquipmentTypes.HAT].onClick.Invoke();
-        Press(Row<MenuElementEquipment>(menu.equipMenu, e => e.playFabItem.ItemId == "HAT_Crown"));
+        Press(EquipmentRow(menu, "HAT_Crown"));
         Assert.Equal("Weapon_Axe(Clone) Hat_Crown(Clone)", Worn(menu.previews[0]));
         Assert.False(menu.buyEquipmentButton.gameObject.activeSelf);
         EngineHost.RunFrames(2);
@@ -277,17 +277,17 @@ public class MenuTests : Game
 
         menu.settingsButton.onClick.Invoke();
         menu.logoutButton.onClick.Invoke();
-        Assert.Equal("Splash", SceneManager.GetActiveScene().name);
+        Assert.Equal("Splash", Scene);
         Assert.False(PlayerPrefs.HasKey("LoginType") || PlayerPrefs.HasKey("LoginCustomId"));
 
-        Assert.True(EngineHost.RunUntil(() => SplashScene.last.login.isActiveAndEnabled, 5f));
-        SplashScene.last.username.text = "alice";
-        SplashScene.last.password.text = "secret1";
-        SplashScene.last.loginButton.onClick.Invoke();
-        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 10f));
-        EngineHost.Step();
+        menu = Login(() =>
+        {
+            SplashScene.last.username.text = "alice";
+            SplashScene.last.password.text = "secret1";
+            SplashScene.last.loginButton.onClick.Invoke();
+        });
         Assert.Equal(alice.PlayFabId, PlayfabManager.instance.UserID);
-        Assert.Equal("Alice", MenuScene.last.profileName.GetComponent<Text>().text);
+        Assert.Equal("Alice", Label(menu.profileName));
         Assert.Equal(PlayfabManager.PlayfabLoginType.RECOVERABLE, PlayfabManager.instance.loginType);
     }
 
@@ -299,15 +299,13 @@ public class MenuTests : Game
         menu.settingsButton.onClick.Invoke();
         menu.resetButton.onClick.Invoke();
 
-        Assert.Equal("Splash", SceneManager.GetActiveScene().name);
+        Assert.Equal("Splash", Scene);
         Assert.False(PlayerPrefs.HasKey("LoginCustomId"));
         // The reloaded splash's copies of the two audio singletons refuse to wake (their Awake
         // throws); the kept ones go on.
         Assert.Equal(2, log.RemoveAll(l => l.StartsWith("Exception: UnityEngine.UnityException: Singleton instance already exists")));
 
-        Assert.True(EngineHost.RunUntil(() => SplashScene.last.login.isActiveAndEnabled, 5f));
-        SplashScene.last.guestButton.onClick.Invoke();
-        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 10f));
+        Login(() => SplashScene.last.guestButton.onClick.Invoke());
         Assert.NotEqual(before, PlayfabManager.instance.UserID);
         Assert.Equal(0, PlayerProfile.GetStat(PlayerProfile.Stats.HasPlayedTutorial));
     }

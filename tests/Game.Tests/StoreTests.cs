@@ -31,7 +31,7 @@ public class StoreTests : Game
     }
 
     /// <summary> The title and message of the popup showing, or null. </summary>
-    static string PopupText() => Popup == null ? null : TextOf(Popup, "titleText").text + " " + TextOf(Popup, "messageText").text;
+    static string PopupText() => Popup == null ? null : PopupTitle + " " + PopupMessage;
 
     static string State(Component a_screen) => SceneKit.Get(a_screen, "state").ToString();
 
@@ -49,19 +49,13 @@ public class StoreTests : Game
         Assert.True(EngineHost.RunUntil(() => State(a_screen) == "NextChestOrClaimPrompt", 10f));
     }
 
-    static MenuElementEquipment Row(MenuScene a_menu, string a_itemId) =>
-        a_menu.equipMenu.GetComponentsInChildren<MenuElementEquipment>().Single(r => r.playFabItem.ItemId == a_itemId);
-
     // ---- buying with virtual currency ----
 
     [Fact]
     public void EquipmentIsBoughtWithCoinsAfterTheConfirmation()
     {
         var menu = Menu();
-        Press(menu.navButtons[1].button, 30);
-        Press(menu.equipmentTabs[(int)SelectionMenuEquipment.EquipmentTypes.COLOR]);
-        Press(Row(menu, "COLOR_Red").GetComponent<Button>());
-        Press(menu.buyEquipmentButton, 1);
+        BuyEquipment(menu, SelectionMenuEquipment.EquipmentTypes.COLOR, "COLOR_Red", 1);
         Assert.StartsWith("PURCHASE ITEM?", PopupText());
         Assert.Equal(500, Local(Coins));
 
@@ -73,7 +67,7 @@ public class StoreTests : Game
         Assert.Equal("00250", Label(menu.coins));
         Assert.Contains(Account.Inventory, i => i.ItemId == "COLOR_Red");
         Assert.NotNull(PlayfabManager.instance.GetInventoryItem("COLOR_Red"));
-        Assert.False(Row(menu, "COLOR_Red").CanBePurchased());
+        Assert.False(EquipmentRow(menu, "COLOR_Red").CanBePurchased());
         Assert.False(menu.buyEquipmentButton.gameObject.activeSelf);
     }
 
@@ -92,7 +86,7 @@ public class StoreTests : Game
         Assert.Equal((300, 1), (Local(Coins), Local(CommonChests)));
         Assert.Equal((300, 1), (Account.Currencies["CO"], Account.Currencies["CC"]));
         Assert.Equal(("00300", "00001"), (Label(menu.coins), Label(menu.chests[(int)ChestTypes.Common])));
-        Assert.Equal("1", ((Text)SceneKit.Get(menu.chestScreen, "centerChestAmountText")).text);
+        Assert.Equal("1", TextOf(menu.chestScreen, "centerChestAmountText").text);
         Assert.True(menu.openChestButton.interactable);
     }
 
@@ -102,7 +96,7 @@ public class StoreTests : Game
         var menu = Menu();
         Press(menu.goToStoreButtons[0]);
         Assert.True(menu.panelManager.IsScreenEnabled(PanelID.IAP));
-        Assert.Equal(("10  GEMS", "500  COINS"), (Label((Text)SceneKit.Get(menu.coinPacks[0], "m_txtPrice")), Label((Text)SceneKit.Get(menu.coinPacks[0], "m_txtReward"))));
+        Assert.Equal(("10  GEMS", "500  COINS"), (Label(TextOf(menu.coinPacks[0], "m_txtPrice")), Label(TextOf(menu.coinPacks[0], "m_txtReward"))));
         Press(menu.coinPackButtons[0], 1);
         Assert.StartsWith("MAKE PURCHASE?", PopupText());
 
@@ -117,10 +111,7 @@ public class StoreTests : Game
     public void TooLittleCurrencyIsRefusedByTheGameOrElseByTheServer()
     {
         var menu = Menu();
-        Press(menu.navButtons[1].button, 30);
-        Press(menu.equipmentTabs[(int)SelectionMenuEquipment.EquipmentTypes.HAT]);
-        Press(Row(menu, "HAT_Crown").GetComponent<Button>());
-        Press(menu.buyEquipmentButton);
+        BuyEquipment(menu, SelectionMenuEquipment.EquipmentTypes.HAT, "HAT_Crown", 3);
         Assert.Equal("PURCHASE FAILED! YOU DON'T HAVE ENOUGH <color=#FFEB04FF>GEMS</color> TO PURCHASE THIS!", PopupText());
         Okay();
         Press(menu.navButtons[2].button, 30);
@@ -153,7 +144,7 @@ public class StoreTests : Game
     {
         var menu = Menu();
         Press(menu.goToStoreButtons[0]);
-        Assert.Equal(("$ 0.99", "100  GEMS"), (Label((Text)SceneKit.Get(menu.gemPacks[0], "m_txtPrice")), Label((Text)SceneKit.Get(menu.gemPacks[0], "m_txtReward"))));
+        Assert.Equal(("$ 0.99", "100  GEMS"), (Label(TextOf(menu.gemPacks[0], "m_txtPrice")), Label(TextOf(menu.gemPacks[0], "m_txtReward"))));
 
         Press(menu.gemPackButtons[0]);
 
@@ -193,7 +184,7 @@ public class StoreTests : Game
         Assert.NotNull(PlayfabManager.instance.GetInventoryItem("COLOR_Red"));
         Assert.True(menu.nextChestButton.gameObject.activeSelf && !menu.claimChestButton.gameObject.activeSelf);
         Assert.True(menu.scrollNav.notiIconLoadout.ShouldBeVisible());
-        Assert.True(Row(menu, "COLOR_Red").GetComponentInChildren<NotiIconWithCatalogItem>(true).ShouldBeVisible());
+        Assert.True(EquipmentRow(menu, "COLOR_Red").GetComponentInChildren<NotiIconWithCatalogItem>(true).ShouldBeVisible());
 
         Press(menu.chestBackButton);
         Assert.Equal("ChestAppear", State(menu.chestScreen));
@@ -207,7 +198,7 @@ public class StoreTests : Game
     {
         var menu = Menu(a => { a.Currencies["CC"] = 1; a.Currencies["EC"] = 3; a.Currencies["LC"] = 2; });
         string Shown() => SceneKit.Get(menu.chestScreen, "chestType") + " " + string.Join("/", new[] { "left", "center", "right" }
-            .Select(slot => ((Text)SceneKit.Get(menu.chestScreen, slot + "ChestAmountText")).text));
+            .Select(slot => TextOf(menu.chestScreen, slot + "ChestAmountText").text));
 
         Press(menu.chestsButton);
         Assert.Equal("Epic 1/3/2", Shown());
@@ -329,8 +320,8 @@ public class StoreTests : Game
         var abilities = ((System.Collections.Generic.List<NextRewardScreen.NextRewardAbility>)SceneKit.Get(menu.nextReward, "abilityGroups")).Where(g => g.uiGroup.activeSelf);
         Assert.Equal(new[] { ChestTypes.Common }, chests.Select(g => g.type));
         Assert.Equal(new[] { Warrior.Ability.EAbilityType.Counter }, abilities.Select(g => g.type));
-        Assert.Equal("COMMON CHEST", ((Text)SceneKit.Get(chests.Single().uiGroup.GetComponentInChildren<NextRewardScreenEntry>(), "entryName")).text);
-        Assert.Equal(("5", "90"), (((Text)SceneKit.Get(menu.nextReward, "gemsAmountText")).text, ((Text)SceneKit.Get(menu.nextReward, "coinsAmountText")).text));
+        Assert.Equal("COMMON CHEST", TextOf(chests.Single().uiGroup.GetComponentInChildren<NextRewardScreenEntry>(), "entryName").text);
+        Assert.Equal(("5", "90"), (TextOf(menu.nextReward, "gemsAmountText").text, TextOf(menu.nextReward, "coinsAmountText").text));
         Assert.False(((GameObject)SceneKit.Get(menu.nextReward, "runeSlotGroup")).activeSelf);
 
         Press(menu.closeNextRewardButton);

@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary> Match telemetry: LogStashData counts a match, LogstashLogger sends it to the log server (Boot.logServer). </summary>
@@ -61,9 +60,7 @@ public class TelemetryTests : Game
         mine.GetComponentInChildren<AnimationReceiver>().OnAttackCheckContact();
         float dealt = health - bot.health;
         Assert.True(dealt > 0);
-        var touch = Pointer(1700, 200);
-        Match.ability2.OnPointerDown(touch);
-        Match.ability2.OnPointerUp(touch);
+        Tap(Match.ability2, Pointer(1700, 200));
 
         Assert.True(EngineHost.RunUntil(() => PhotonGameController.instance.isGameEnded, 240f));
         Assert.True(Sent(before), "no report reached the log server");
@@ -75,7 +72,7 @@ public class TelemetryTests : Game
         Assert.Equal(PlayerProfile.GetStat(PlayerProfile.Stats.Level), r.GetProperty("level").GetInt32());
         Assert.Equal(Inventory.currencies.Get(Inventory.CurrencyTypes.Coins), r.GetProperty("coins").GetInt32());
         Assert.Equal(Match.preEnded.teamWinHierarchy.activeSelf ? 1 : -1, r.GetProperty("result5v5").GetInt32());
-        Assert.Equal(((Text)SceneKit.Get(Match.ended, "placementNumberText")).text, "#" + r.GetProperty("rankFFA").GetInt32());
+        Assert.Equal(TextOf(Match.ended, "placementNumberText").text, "#" + r.GetProperty("rankFFA").GetInt32());
         Assert.Equal(SceneKit.Get(me, "score"), r.GetProperty("score").GetInt32());
         Assert.Equal(3, r.GetProperty("AICount").GetInt32());
         Assert.Equal("Dash", SceneKit.Get(me, "ability2").ToString());
