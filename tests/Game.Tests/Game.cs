@@ -22,6 +22,8 @@ public abstract class Game : IDisposable
     protected Game()
     {
         Boot.Prepare();
+        // the engine's draws (bot profiles and abilities, spawns, pips) repeat from run to run
+        UnityEngine.Random.InitState(1);
         EngineHost.logHandler = (type, message) => { lock (log) log.Add(type + ": " + message); }; // the game's sender threads log too
     }
 
