@@ -51,13 +51,8 @@ namespace PlayFab
             Run(NoAccount, _ =>
             {
                 if (string.IsNullOrEmpty(request.CustomId)) throw PlayFabHost.Error(PlayFabErrorCode.InvalidParams, "CustomId is required");
-                PlayFabAccount account = PlayFabHost.accounts.Values.FirstOrDefault(a => a.CustomId == request.CustomId);
-                if (account == null)
-                {
-                    if (request.CreateAccount != true) throw PlayFabHost.Error(PlayFabErrorCode.AccountNotFound, "User not found");
-                    account = PlayFabHost.NewAccount();
-                    account.CustomId = request.CustomId;
-                }
+                PlayFabAccount account = PlayFabHost.AccountByCustomId(request.CustomId, request.CreateAccount == true);
+                if (account == null) throw PlayFabHost.Error(PlayFabErrorCode.AccountNotFound, "User not found");
                 return SignIn(account);
             }, Signed<LoginResult>(r => r.SessionTicket, resultCallback), errorCallback);
         }

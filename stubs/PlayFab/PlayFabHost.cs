@@ -75,13 +75,8 @@ namespace PlayFab
         /// <summary>Makes (or finds) the account with this custom id without signing the game in; returns its PlayFabId.</summary>
         public static string CreateAccount(string a_customId)
         {
-            PlayFabAccount account = accounts.Values.FirstOrDefault(a => a.CustomId == a_customId);
-            if (account == null)
-            {
-                account = NewAccount();
-                account.CustomId = a_customId;
-            }
-            if (account.SessionTicket == null) account.SessionTicket = NewTicket(account);
+            PlayFabAccount account = AccountByCustomId(a_customId, true);
+            GiveTicket(account);
             return account.PlayFabId;
         }
 
@@ -89,7 +84,7 @@ namespace PlayFab
         public static void As(string a_playFabId, Action a_calls)
         {
             PlayFabAccount account = accounts[a_playFabId];
-            if (account.SessionTicket == null) account.SessionTicket = NewTicket(account);
+            GiveTicket(account);
             string own = PlayFabHttp._internalHttp.AuthKey;
             PlayFabHttp._internalHttp.AuthKey = account.SessionTicket;
             try { a_calls(); }
@@ -128,9 +123,27 @@ namespace PlayFab
             return account;
         }
 
+        /// <summary>The account with this custom id; when there is none, a new one if a_create, else null.</summary>
+        internal static PlayFabAccount AccountByCustomId(string a_customId, bool a_create)
+        {
+            PlayFabAccount account = accounts.Values.FirstOrDefault(a => a.CustomId == a_customId);
+            if (account == null && a_create)
+            {
+                account = NewAccount();
+                account.CustomId = a_customId;
+            }
+            return account;
+        }
+
         internal static string NewTicket(PlayFabAccount a_account)
         {
             return a_account.PlayFabId + "-" + Guid.NewGuid().ToString("N");
+        }
+
+        /// <summary>Gives the account a session ticket if it has none, without signing it in.</summary>
+        static void GiveTicket(PlayFabAccount a_account)
+        {
+            if (a_account.SessionTicket == null) a_account.SessionTicket = NewTicket(a_account);
         }
 
         internal static T Clone<T>(T a_value)
