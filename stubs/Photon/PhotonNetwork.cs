@@ -543,13 +543,8 @@ public static class PhotonNetwork
 
     // ---- callbacks ----
 
-    // a callback message to every active MonoBehaviour's GameObject
-    internal static void Send(string methodName, object value = null)
-    {
-        var done = new HashSet<GameObject>();
-        foreach (UnityEngine.MonoBehaviour mb in Object.FindObjectsOfType<UnityEngine.MonoBehaviour>())
-            if (mb && done.Add(mb.gameObject)) mb.gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-    }
+    // a callback message to every active GameObject (only scripts have the callback methods)
+    internal static void Send(string methodName, object value = null) => UnityEngine.Engine.SendToAll(methodName, value);
 
     // a callback for the next frame
     internal static void Post(string methodName, object value = null) => Post(() => Send(methodName, value));

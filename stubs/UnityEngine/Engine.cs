@@ -111,11 +111,12 @@ namespace UnityEngine
             return any;
         }
 
-        // sends a message (e.g. OnApplicationQuit, OnApplicationPause) to every live component
+        // sends a message (e.g. a Photon callback) to every object live when it starts
         internal static void SendToAll(string name, object value)
         {
-            foreach (var go in s_objects.ToArray())
-                if (go.IsLive) SendMessage(go, name, value);
+            var live = new List<GameObject>();
+            foreach (var go in s_objects) if (go.IsLive) live.Add(go);
+            foreach (var go in live) SendMessage(go, name, value);
         }
 
         // ---- the world ----
