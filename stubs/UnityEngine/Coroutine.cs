@@ -189,6 +189,7 @@ namespace UnityEngine
             public MonoBehaviour target;
             public string method;
             public double due; public float repeat;
+            public bool removed;   // taken out of s_calls (done, cancelled or cleared); never put back
         }
 
         static readonly List<Call> s_calls = new List<Call>();
@@ -203,22 +204,35 @@ namespace UnityEngine
             s_calls.Add(new Call { target = target, method = method, due = Engine.s_time + time, repeat = repeat });
         }
 
-        internal static void Cancel(MonoBehaviour target, string method) =>
-            s_calls.RemoveAll(c => c.target == (object)target && (method == null || c.method == method));
+        internal static void Cancel(MonoBehaviour target, string method)
+        {
+            foreach (var c in s_calls) if (c.target == (object)target && (method == null || c.method == method)) c.removed = true;
+            s_calls.RemoveAll(c => c.removed);
+        }
 
         internal static bool IsInvoking(MonoBehaviour target, string method) =>
             s_calls.Exists(c => c.target == (object)target && (method == null || c.method == method));
 
-        internal static void Clear() => s_calls.Clear();
+        internal static void Clear()
+        {
+            foreach (var c in s_calls) c.removed = true;
+            s_calls.Clear();
+        }
+
+        static void Remove(Call c)
+        {
+            c.removed = true;
+            s_calls.Remove(c);
+        }
 
         internal static void Run()
         {
             foreach (var c in s_calls.ToArray())
             {
-                if (!s_calls.Contains(c)) continue;
-                if (c.target.m_destroyed) { s_calls.Remove(c); continue; }
+                if (c.removed) continue;
+                if (c.target.m_destroyed) { Remove(c); continue; }
                 if (c.due > Engine.s_time) continue;
-                if (c.repeat > 0f) c.due += c.repeat; else s_calls.Remove(c);
+                if (c.repeat > 0f) c.due += c.repeat; else Remove(c);
                 if (c.target.m_go.activeInHierarchy || c.repeat <= 0f)
                     Engine.Call(c.target, Engine.FindMethod(c.target.GetType(), c.method, false), null);
             }

@@ -174,15 +174,20 @@ namespace UnityEngine
             foreach (var t in go.transform.m_children.ToArray()) Activate(t.m_go);
         }
 
+        // an enabled component is no longer: OnDisable
+        static void DisableComponent(Component c)
+        {
+            if (!c.m_enabledState) return;
+            c.m_enabledState = false;
+            Call(c, MessagesOf(c.GetType()).OnDisable, null);
+        }
+
+        // OnDisable down the hierarchy; coroutines stop, invokes are kept
         static void Deactivate(GameObject go)
         {
             foreach (var c in go.m_components.ToArray())
             {
-                if (c.m_enabledState)
-                {
-                    c.m_enabledState = false;
-                    Call(c, MessagesOf(c.GetType()).OnDisable, null);
-                }
+                DisableComponent(c);
                 if (c is MonoBehaviour mb) mb.StopAllCoroutines();
             }
             foreach (var t in go.transform.m_children.ToArray()) Deactivate(t.m_go);
@@ -200,19 +205,16 @@ namespace UnityEngine
         {
             if (b.m_destroyed || !b.m_awoken || !b.m_go.IsLive) return;
             if (b.enabled && !b.m_enabledState) ActivateComponent(b);
-            else if (!b.enabled && b.m_enabledState)
-            {
-                b.m_enabledState = false;
-                Call(b, MessagesOf(b.GetType()).OnDisable, null);
-            }
+            else if (!b.enabled) DisableComponent(b);
         }
 
         internal static void ScriptableCreated(ScriptableObject so, bool awaken = true)
         {
             s_scriptables.Add(so);
             if (!awaken) return;
-            Call(so, FindMethod(so.GetType(), "Awake", false), null);
-            Call(so, FindMethod(so.GetType(), "OnEnable", false), null);
+            var m = MessagesOf(so.GetType());
+            Call(so, m.Awake, null);
+            Call(so, m.OnEnable, null);
         }
 
         // ---- destroying ----
@@ -234,21 +236,15 @@ namespace UnityEngine
                     Debug.LogError($"Destroying the transform component is not permitted. Destroy the GameObject '{t.name}' instead.");
                     break;
                 case Component c:
-                    if (c.m_enabledState)
-                    {
-                        c.m_enabledState = false;
-                        Call(c, MessagesOf(c.GetType()).OnDisable, null);
-                    }
-                    if (c is MonoBehaviour mb) { mb.StopAllCoroutines(); mb.CancelInvoke(); }
-                    if (c.m_awoken) Call(c, MessagesOf(c.GetType()).OnDestroy, null);
-                    c.m_destroyed = true;
+                    DisableComponent(c);
+                    SendDestroy(c);
+                    MarkDestroyed(c);
                     c.m_go.m_components.Remove(c);
-                    s_loop.Remove(c);
-                    s_pendingStart.Remove(c);
                     break;
                 case ScriptableObject so:
-                    Call(so, FindMethod(so.GetType(), "OnDisable", false), null);
-                    Call(so, FindMethod(so.GetType(), "OnDestroy", false), null);
+                    var m = MessagesOf(so.GetType());
+                    Call(so, m.OnDisable, null);
+                    Call(so, m.OnDestroy, null);
                     so.m_destroyed = true;
                     s_scriptables.Remove(so);
                     break;
@@ -258,25 +254,30 @@ namespace UnityEngine
             }
         }
 
+        // a component about to go: its coroutines and invokes stop; OnDestroy if it had its Awake
+        static void SendDestroy(Component c)
+        {
+            if (c is MonoBehaviour mb) { mb.StopAllCoroutines(); mb.CancelInvoke(); }
+            if (c.m_awoken) Call(c, MessagesOf(c.GetType()).OnDestroy, null);
+        }
+
         static void DestroyTree(GameObject go)
         {
-            foreach (var c in go.m_components.ToArray())
-            {
-                if (c is MonoBehaviour mb) { mb.StopAllCoroutines(); mb.CancelInvoke(); }
-                if (c.m_awoken) Call(c, MessagesOf(c.GetType()).OnDestroy, null);
-            }
+            foreach (var c in go.m_components.ToArray()) SendDestroy(c);
             foreach (var t in go.transform.m_children.ToArray()) DestroyTree(t.m_go);
+        }
+
+        static void MarkDestroyed(Component c)
+        {
+            c.m_destroyed = true;
+            s_loop.Remove(c);
+            s_pendingStart.Remove(c);
         }
 
         static void MarkDestroyed(GameObject go)
         {
             foreach (var t in go.transform.m_children.ToArray()) MarkDestroyed(t.m_go);
-            foreach (var c in go.m_components)
-            {
-                c.m_destroyed = true;
-                s_loop.Remove(c);
-                s_pendingStart.Remove(c);
-            }
+            foreach (var c in go.m_components) MarkDestroyed(c);
             go.m_destroyed = true;
             s_objects.Remove(go);
         }
