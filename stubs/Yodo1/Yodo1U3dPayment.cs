@@ -13,7 +13,12 @@ public static class Yodo1U3dPayment
 
     static Yodo1U3dPayment()
     {
-        Yodo1U3dSDK.HookEngineReset();
+        UnityEngine.EngineHost.Resetting += () =>
+        {
+            hostAnswersPaid = false;
+            hostProducts.Clear();
+            goodsSent.Clear();
+        };
     }
 
     public static void requestProductsData()

@@ -25,9 +25,6 @@ public class Yodo1U3dSDK : MonoBehaviour
         EngineHost.Resetting += OnEngineReset;
     }
 
-    // Touching the class runs its static constructor, which hooks the engine reset.
-    internal static void HookEngineReset() { }
-
     public static void InitYodo1U3dSDK(Yodo1U3dInitConfig a_config) { initConfig = a_config; }
     public static void setRewardVideoDelegate(AdDelegate a_delegate) { rewardVideoDelegate = a_delegate; }
     public static void setInterstitialAdDelegate(AdDelegate a_delegate) { interstitialAdDelegate = a_delegate; }
@@ -48,6 +45,7 @@ public class Yodo1U3dSDK : MonoBehaviour
 
     void Update()
     {
+        if (pending.Count == 0) return;
         List<Action> due = new List<Action>();
         for (int i = 0; i < pending.Count; i++)
         {
@@ -71,9 +69,5 @@ public class Yodo1U3dSDK : MonoBehaviour
         purchaseDelegate = null;
         pending.Clear();
         runner = null;
-        Yodo1U3dPayment.hostAnswersPaid = false;
-        Yodo1U3dPayment.hostProducts.Clear();
-        Yodo1U3dPayment.goodsSent.Clear();
-        Yodo1U3dAccount.submittedUser = null;
     }
 }
