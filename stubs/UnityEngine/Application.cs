@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Application (engine, not rebuilt): paths under a per-process folder
-// in the system temp directory, the platform, and Quit (sends OnApplicationQuit to every live script).
+// in the system temp directory, and the platform.
 using System;
 using System.IO;
 
@@ -28,7 +28,6 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
 
-        public static void Quit() => Engine.SendToAll("OnApplicationQuit", null);
         public static void OpenURL(string url) { }
         public static void CaptureScreenshot(string filename) { }
         public static void CaptureScreenshot(string filename, int superSize) { }

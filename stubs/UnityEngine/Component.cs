@@ -34,17 +34,11 @@ namespace UnityEngine
         public T GetComponentInParent<T>() => m_go.GetComponentInParent<T>();
         public T GetComponentInParent<T>(bool includeInactive) => m_go.GetComponentInParent<T>(includeInactive);
         public Component GetComponentInParent(Type type) => m_go.GetComponentInParent(type);
-        public T[] GetComponentsInParent<T>() => m_go.GetComponentsInParent<T>();
-        public T[] GetComponentsInParent<T>(bool includeInactive) => m_go.GetComponentsInParent<T>(includeInactive);
 
         public void SendMessage(string methodName) => m_go.SendMessage(methodName);
         public void SendMessage(string methodName, object value) => m_go.SendMessage(methodName, value);
         public void SendMessage(string methodName, SendMessageOptions options) => m_go.SendMessage(methodName, options);
         public void SendMessage(string methodName, object value, SendMessageOptions options) => m_go.SendMessage(methodName, value, options);
-        public void BroadcastMessage(string methodName) => m_go.BroadcastMessage(methodName);
-        public void BroadcastMessage(string methodName, object parameter) => m_go.BroadcastMessage(methodName, parameter);
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => m_go.BroadcastMessage(methodName, options);
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => m_go.BroadcastMessage(methodName, parameter, options);
     }
 
     public class Behaviour : Component

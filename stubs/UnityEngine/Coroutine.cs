@@ -16,59 +16,17 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_until = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_until < 0f) m_until = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup < m_until) return true;
-                m_until = -1f;
-                return false;
-            }
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => !m_predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => m_predicate();
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
-        internal enum Wait { Frame, Seconds, EndOfFrame, FixedUpdate, Other, Done }
+        internal enum Wait { Frame, Seconds, EndOfFrame, Other, Done }
 
         internal MonoBehaviour m_owner;
         internal IEnumerator m_root;
         internal string m_method;
         internal readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         internal Wait m_wait;
-        internal long m_mark;        // frame, end-of-frame or fixed-step count at the time of the yield
+        internal long m_mark;        // frame or end-of-frame count at the time of the yield
         internal double m_until;     // game time for WaitForSeconds
-        internal Coroutine m_other;  // the coroutine this one waits for
         internal readonly List<Coroutine> m_waiters = new List<Coroutine>();
 
         internal Coroutine() { }
@@ -138,7 +96,6 @@ namespace UnityEngine
                     case Coroutine other:
                         if (other.m_wait == Coroutine.Wait.Done) continue;
                         c.m_wait = Coroutine.Wait.Other;
-                        c.m_other = other;
                         other.m_waiters.Add(c);
                         return;
                     case WaitForSeconds ws:
@@ -149,10 +106,6 @@ namespace UnityEngine
                     case WaitForEndOfFrame _:
                         c.m_wait = Coroutine.Wait.EndOfFrame;
                         c.m_mark = Engine.s_endOfFrames;
-                        return;
-                    case WaitForFixedUpdate _:
-                        c.m_wait = Coroutine.Wait.FixedUpdate;
-                        c.m_mark = Engine.s_fixedSteps;
                         return;
                     default:
                         c.m_wait = Coroutine.Wait.Frame;
@@ -174,7 +127,6 @@ namespace UnityEngine
                     Coroutine.Wait.Frame => (c.m_wait == Coroutine.Wait.Frame && c.m_mark < Engine.s_frame)
                         || (c.m_wait == Coroutine.Wait.Seconds && c.m_mark < Engine.s_frame && Engine.s_time >= c.m_until),
                     Coroutine.Wait.EndOfFrame => c.m_wait == kind && c.m_mark < Engine.s_endOfFrames,
-                    Coroutine.Wait.FixedUpdate => c.m_wait == kind && c.m_mark < Engine.s_fixedSteps,
                     _ => false,
                 };
                 if (ready) Resume(c);
@@ -209,9 +161,6 @@ namespace UnityEngine
             foreach (var c in s_calls) if (c.target == (object)target && (method == null || c.method == method)) c.removed = true;
             s_calls.RemoveAll(c => c.removed);
         }
-
-        internal static bool IsInvoking(MonoBehaviour target, string method) =>
-            s_calls.Exists(c => c.target == (object)target && (method == null || c.method == method));
 
         internal static void Clear()
         {

@@ -13,7 +13,7 @@ namespace UnityEngine
         // clock (Time reads these)
         internal static double s_time, s_unscaledTime, s_fixedTime, s_realtime;
         internal static float s_deltaTime, s_unscaledDeltaTime, s_timeScale = 1f, s_fixedDeltaTime = 0.02f;
-        internal static long s_frame, s_endOfFrames, s_fixedSteps;
+        internal static long s_frame, s_endOfFrames;
         internal static bool s_inFixed, s_inStep;
 
         internal static bool building;   // a scene builder is running: new objects wait for their Awake
@@ -341,8 +341,6 @@ namespace UnityEngine
                     s_inFixed = true;
                     RunLoop(m => m.FixedUpdate);
                     s_inFixed = false;
-                    s_fixedSteps++;
-                    Coroutines.Run(Coroutine.Wait.FixedUpdate);
                     RunStarts();
                 }
                 RunLoop(m => m.Update);
@@ -418,7 +416,7 @@ namespace UnityEngine
             s_deltaTime = s_unscaledDeltaTime = 0f;
             s_timeScale = 1f;
             s_fixedDeltaTime = 0.02f;
-            s_frame = s_endOfFrames = s_fixedSteps = 0;
+            s_frame = s_endOfFrames = 0;
             s_pendingScene = -1;
             building = s_loading = false;
             SceneManager.Reset();

@@ -124,8 +124,6 @@ namespace UnityEngine
             var l = Collect(type, 2, includeInactive, true);
             return l.Count > 0 ? l[0] : null;
         }
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-        public T[] GetComponentsInParent<T>(bool includeInactive) => Cast<T>(Collect(typeof(T), 2, includeInactive));
 
         static T[] Cast<T>(List<Component> l)
         {
@@ -161,22 +159,6 @@ namespace UnityEngine
                 Debug.LogError($"SendMessage {methodName} has no receiver!");
         }
 
-        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            bool any = false;
-            void Visit(GameObject go)
-            {
-                if (!go.activeInHierarchy) return;
-                any |= Engine.SendMessage(go, methodName, parameter);
-                foreach (var ch in go.transform.m_children.ToArray()) Visit(ch.m_go);
-            }
-            Visit(this);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError($"BroadcastMessage {methodName} has no receiver!");
-        }
-
         public static GameObject Find(string name)
         {
             if (string.IsNullOrEmpty(name)) return null;
@@ -194,19 +176,6 @@ namespace UnityEngine
                 if (ok && (name[0] != '/' || t.m_parent == null)) return go;
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            var a = FindGameObjectsWithTag(tag);
-            return a.Length > 0 ? a[0] : null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var l = new List<GameObject>();
-            foreach (var go in Engine.Objects()) if (go.activeInHierarchy && !go.IsAsset && go.m_tag == tag) l.Add(go);
-            return l.ToArray();
         }
     }
 }

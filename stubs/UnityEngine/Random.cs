@@ -5,8 +5,7 @@ namespace UnityEngine
 {
     public static class Random
     {
-        [Serializable]
-        public struct State { internal uint s0, s1, s2, s3; }
+        struct State { internal uint s0, s1, s2, s3; }
 
         static State Seeded(int seed)
         {
@@ -20,7 +19,6 @@ namespace UnityEngine
 
         public static void InitState(int seed) { s_seed = seed; s_state = Seeded(seed); }
         public static int seed { get => s_seed; set => InitState(value); }
-        public static State state { get => s_state; set => s_state = value; }
 
         static uint Next()
         {
@@ -46,18 +44,5 @@ namespace UnityEngine
                 return new Vector2(MathF.Cos(a) * r, MathF.Sin(a) * r);
             }
         }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1f, 1f), a = Range(0f, 2f * Mathf.PI), r = MathF.Sqrt(1f - z * z);
-                return new Vector3(MathF.Cos(a) * r, MathF.Sin(a) * r, z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere => onUnitSphere * MathF.Cbrt(value);
-
-        public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
     }
 }

@@ -12,18 +12,11 @@ namespace UnityEngine.UI
         [SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
         [System.NonSerialized] protected DrivenRectTransformTracker m_Tracker;
         [System.NonSerialized] private List<RectTransform> m_RectChildren = new List<RectTransform>();
-        [System.NonSerialized] private Vector2 m_TotalMinSize, m_TotalPreferredSize, m_TotalFlexibleSize;
 
         public RectOffset padding { get { return m_Padding; } set { SetProperty(ref m_Padding, value); } }
         public TextAnchor childAlignment { get { return m_ChildAlignment; } set { SetProperty(ref m_ChildAlignment, value); } }
         protected RectTransform rectTransform { get { return transform as RectTransform; } }
         protected List<RectTransform> rectChildren { get { return m_RectChildren; } }
-        public float minWidth { get { return m_TotalMinSize.x; } }
-        public float preferredWidth { get { return m_TotalPreferredSize.x; } }
-        public float flexibleWidth { get { return m_TotalFlexibleSize.x; } }
-        public float minHeight { get { return m_TotalMinSize.y; } }
-        public float preferredHeight { get { return m_TotalPreferredSize.y; } }
-        public float flexibleHeight { get { return m_TotalFlexibleSize.y; } }
 
         // Gathers the active RectTransform children that take part in the layout.
         public virtual void CalculateLayoutInputHorizontal()
@@ -45,12 +38,8 @@ namespace UnityEngine.UI
         public abstract void SetLayoutHorizontal();
         public abstract void SetLayoutVertical();
 
-        protected void SetLayoutInputForAxis(float totalMin, float totalPreferred, float totalFlexible, int axis)
-        {
-            m_TotalMinSize[axis] = totalMin;
-            m_TotalPreferredSize[axis] = totalPreferred;
-            m_TotalFlexibleSize[axis] = totalFlexible;
-        }
+        // The group's min, preferred and flexible sizes, which a parent layout would read; no layout here reads them.
+        protected void SetLayoutInputForAxis(float totalMin, float totalPreferred, float totalFlexible, int axis) { }
 
         // Offset of the first child on the axis: padding plus the share of the spare space that the
         // child alignment leaves before the children.
