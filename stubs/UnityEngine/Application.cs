@@ -1,5 +1,5 @@
-// Stand-in for Unity's UnityEngine.Application (engine, not rebuilt): paths under a per-process folder
-// in the system temp directory, and the platform.
+// Stand-in for Unity's UnityEngine.Application (engine, not rebuilt): the cache path under a per-process
+// folder in the system temp directory, and the platform.
 using System;
 using System.IO;
 
@@ -18,7 +18,6 @@ namespace UnityEngine
             return p;
         }
 
-        public static string persistentDataPath => Folder("persistent");
         public static string temporaryCachePath => Folder("cache");
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static bool isPlaying => true;

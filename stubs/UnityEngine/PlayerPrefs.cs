@@ -1,8 +1,6 @@
-// Stand-in for Unity's UnityEngine.PlayerPrefs (engine, not rebuilt): kept in memory for the process;
-// Save writes them to PlayerPrefs.json under Application.persistentDataPath; EngineHost.Reset clears them.
+// Stand-in for Unity's UnityEngine.PlayerPrefs (engine, not rebuilt): kept in memory for the process
+// (nothing reads them back from disk, so Save keeps them where they are); EngineHost.Reset clears them.
 using System.Collections.Generic;
-using System.IO;
-using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -20,14 +18,8 @@ namespace UnityEngine
         public static void DeleteKey(string key) => s_values.Remove(key);
         public static void DeleteAll() => s_values.Clear();
 
-        static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+        public static void Save() { }
 
-        public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(s_values));
-
-        internal static void Reset()
-        {
-            s_values.Clear();
-            if (File.Exists(FilePath)) File.Delete(FilePath);
-        }
+        internal static void Reset() => s_values.Clear();
     }
 }
