@@ -63,6 +63,8 @@ public class TelemetryTests : Game
         Tap(Match.ability2, Pointer(1700, 200));
 
         Assert.True(EngineHost.RunUntil(() => PhotonGameController.instance.isGameEnded, 240f));
+        // the end-of-game banner (win, draw or loss) shows until the results screen takes its place
+        bool won = Match.preEnded.teamWinHierarchy.activeSelf;
         Assert.True(Sent(before), "no report reached the log server");
         var lines = Boot.logServer.Lines;
         Assert.Equal(before + 1, lines.Count);
@@ -71,7 +73,7 @@ public class TelemetryTests : Game
         Assert.Equal(PlayfabManager.instance.UserID, r.GetProperty("userID").GetString());
         Assert.Equal(PlayerProfile.GetStat(PlayerProfile.Stats.Level), r.GetProperty("level").GetInt32());
         Assert.Equal(Inventory.currencies.Get(Inventory.CurrencyTypes.Coins), r.GetProperty("coins").GetInt32());
-        Assert.Equal(Match.preEnded.teamWinHierarchy.activeSelf ? 1 : -1, r.GetProperty("result5v5").GetInt32());
+        Assert.Equal(won ? 1 : -1, r.GetProperty("result5v5").GetInt32());
         Assert.Equal(TextOf(Match.ended, "placementNumberText").text, "#" + r.GetProperty("rankFFA").GetInt32());
         Assert.Equal(SceneKit.Get(me, "score"), r.GetProperty("score").GetInt32());
         Assert.Equal(3, r.GetProperty("AICount").GetInt32());
