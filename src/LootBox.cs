@@ -16,8 +16,6 @@ public class LootBox : MonoBehaviour
 	/// </summary>
 	[SerializeField] GameObject[] rarityHierarchies = new GameObject[0];
 
-	internal ChestTypes chestType;
-
 	void Awake()
 	{
 		if (lootBoxAnimator == null)
@@ -28,7 +26,6 @@ public class LootBox : MonoBehaviour
 
 	public void SetType(ChestTypes a_chestType)
 	{
-		chestType = a_chestType;
 		for (int i = 0; i < rarityHierarchies.Length; i++)
 		{
 			rarityHierarchies[i].SetActive(i == (int)a_chestType);

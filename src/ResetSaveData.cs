@@ -1,15 +1,10 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 public class ResetSaveData : MonoBehaviour {
-	[SerializeField] string sceneToReload = "Splash";
 
 	public void ResetData() {
-		PlayerPrefs.DeleteAll();
-		PlayerPrefs.Save();
-
-		// Reloads so components that read prefs in Awake, such as the profile name, start again
-		// from the wiped data.
-		SceneManager.LoadScene(sceneToReload);
+		// Deletes the prefs and tears down the kept managers, then reloads the splash so components
+		// that read prefs in Awake, such as the profile name, start again from the wiped data.
+		SplashScreen.ReturnToSplashScreen(true);
 	}
 }

@@ -41,8 +41,6 @@ public class UIFriendsPanel : MonoBehaviour
 	public UIFriendInfoList FriendList;
 	public RequestList FriendRequestList = new RequestList();
 
-	[SerializeField] GameObject friendsTab;
-	[SerializeField] GameObject requestsTab;
 	[SerializeField] GameObject loadingHierarchy;
 	[SerializeField] GameObject requestNotification;
 	[SerializeField] Text friendsCountText;
@@ -74,16 +72,6 @@ public class UIFriendsPanel : MonoBehaviour
 		RefreshNotification();
 		RefreshMaxFriendsCount();
 		FriendRequestList.Refresh();
-	}
-
-	public void ShowRequests(bool a_showRequests)
-	{
-		friendsTab.SetActive(!a_showRequests);
-		requestsTab.SetActive(a_showRequests);
-		if (a_showRequests)
-		{
-			FriendRequestList.Refresh();
-		}
 	}
 
 	public void SetLoading(bool a_loading)

@@ -14,8 +14,8 @@ namespace PlayFab.ClientModels
         public CatalogItemContainerInfo Container;
         public CatalogItemConsumableInfo Consumable;
     }
-    public class CatalogItemBundleInfo { public List<string> BundledItems, BundledResultTables; public Dictionary<string, uint> BundledVirtualCurrencies; }
-    public class CatalogItemContainerInfo { public List<string> ItemContents, ResultTableContents; public Dictionary<string, uint> VirtualCurrencyContents; }
+    public class CatalogItemBundleInfo { public Dictionary<string, uint> BundledVirtualCurrencies; }
+    public class CatalogItemContainerInfo { public List<string> ResultTableContents; }
     public class CatalogItemConsumableInfo { public uint? UsageCount; }
 
     public class ItemInstance

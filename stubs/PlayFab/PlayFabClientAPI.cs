@@ -180,7 +180,7 @@ namespace PlayFab
             }, resultCallback, errorCallback);
         }
 
-        /// <summary>Opens one owned container: grants its items, table draws and currencies and removes it.</summary>
+        /// <summary>Opens one owned container: grants its table draws and removes it.</summary>
         public static void UnlockContainerItem(UnlockContainerItemRequest request, Action<UnlockContainerItemResult> resultCallback, Action<PlayFabError> errorCallback)
         {
             Call(a =>
@@ -191,9 +191,7 @@ namespace PlayFab
                 if (contents == null) throw PlayFabHost.Error(PlayFabErrorCode.InvalidParams, request.ContainerItemId + " is not a container");
                 a.Inventory.Remove(container);
                 List<ItemInstance> granted = new List<ItemInstance>();
-                if (contents.ItemContents != null) foreach (string id in contents.ItemContents) PlayFabHost.Grant(a, id, granted);
                 if (contents.ResultTableContents != null) foreach (string table in contents.ResultTableContents) PlayFabHost.Grant(a, PlayFabHost.Draw(table), granted);
-                PlayFabHost.AddCurrencies(a, contents.VirtualCurrencyContents);
                 return new UnlockContainerItemResult { GrantedItems = PlayFabHost.Clone(granted) };
             }, resultCallback, errorCallback);
         }
@@ -301,7 +299,6 @@ namespace PlayFab
                     PlayFabId = a.PlayFabId,
                     EventName = request.EventName,
                     Body = request.Body == null ? new Dictionary<string, object>() : new Dictionary<string, object>(request.Body),
-                    Timestamp = DateTime.UtcNow,
                 });
                 return new WriteEventResponse();
             }, resultCallback, errorCallback);

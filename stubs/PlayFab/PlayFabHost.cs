@@ -34,7 +34,6 @@ namespace PlayFab
     {
         public string PlayFabId, EventName;
         public Dictionary<string, object> Body;
-        public DateTime Timestamp;
     }
 
     public static class PlayFabHost
@@ -264,8 +263,8 @@ namespace PlayFab
         }
 
         /// <summary>
-        /// Grants a catalog item. A bundle hands out its currencies, items and table draws and is
-        /// itself reported but not kept; anything else goes into the inventory.
+        /// Grants a catalog item. A bundle hands out its currencies and is itself reported but not
+        /// kept; anything else goes into the inventory.
         /// </summary>
         internal static void Grant(PlayFabAccount a_account, string a_itemId, List<ItemInstance> a_granted)
         {
@@ -285,8 +284,6 @@ namespace PlayFab
                 return;
             }
             AddCurrencies(a_account, item.Bundle.BundledVirtualCurrencies);
-            if (item.Bundle.BundledItems != null) foreach (string id in item.Bundle.BundledItems) Grant(a_account, id, a_granted);
-            if (item.Bundle.BundledResultTables != null) foreach (string table in item.Bundle.BundledResultTables) Grant(a_account, Draw(table), a_granted);
         }
 
         internal static PlayerProfileModel Profile(PlayFabAccount a_account)

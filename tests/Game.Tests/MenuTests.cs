@@ -301,9 +301,6 @@ public class MenuTests : Game
 
         Assert.Equal("Splash", Scene);
         Assert.False(PlayerPrefs.HasKey("LoginCustomId"));
-        // The reloaded splash's copies of the two audio singletons refuse to wake (their Awake
-        // throws); the kept ones go on.
-        Assert.Equal(2, log.RemoveAll(l => l.StartsWith("Exception: UnityEngine.UnityException: Singleton instance already exists")));
 
         Login(() => SplashScene.last.guestButton.onClick.Invoke());
         Assert.NotEqual(before, PlayfabManager.instance.UserID);
