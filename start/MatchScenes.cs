@@ -251,8 +251,9 @@ public static class MatchScenes
         SceneKit.Set(medals, "timeToScroll", 0.5f);
 
         var events = SceneKit.Make<EventTextManager>("EventTextManager", hudGo, Prefabs.Elements);
-        foreach (string field in new[] { "damageText", "damageAbilityText", "levelUpText" })
+        foreach (string field in new[] { "damageText", "damageAbilityText" })
             SceneKit.Set(events, field, Prefabs.eventText);
+        SceneKit.Set(events, "levelUpText", Prefabs.levelUpText);
         SceneKit.Set(events, "scoreLossText", Prefabs.scoreText);
         SceneKit.Set(events, "directionalTextFollowPrefab", Prefabs.textFollower);
         SceneKit.Set(events, "damageDisplayDuration", 1f);
@@ -421,11 +422,10 @@ public static class MatchScenes
         SceneKit.Set(popup, "medalPrefab", Prefabs.medalUI);
         SceneKit.Set(popup, "barStartValue", 0.1f);
         SceneKit.Set(popup, "barEndValue", 0.9f);
-        var medalParent = SceneKit.UINode("Medals", second);
-        SceneKit.Set(popup, "medalParent", medalParent.transform);
-        var scroll = medalParent.AddComponent<ScrollRect>();
-        SceneKit.Set(popup, "medalScroll", scroll);
-        SceneKit.Set(popup, "medalScrollCenter", SceneKit.Add<ScrollRectEnsureVisible>(medalParent, Prefabs.Elements));
+        var medals = SceneKit.List(second, "Medals");
+        SceneKit.Set(popup, "medalParent", medals.content);
+        SceneKit.Set(popup, "medalScroll", medals);
+        SceneKit.Set(popup, "medalScrollCenter", medals.gameObject.AddComponent<ScrollRectEnsureVisible>()); // its Awake finds the list
         SceneKit.Set(popup, "skillsImages", SceneKit.Many<Image>(start, "Skill", 6));
         SceneKit.Set(popup, "enemySkillsImages", SceneKit.Many<Image>(enemy, "EnemySkill", 6));
         var exit = b.exitButton = SceneKit.Button(second, "ExitButton", popup.QuitToMenu);

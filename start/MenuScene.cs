@@ -89,6 +89,7 @@ public class MenuScene
     public SearchForGameScreen searchForGame;
     public Button cancelSearchButton;
     public ReleaseNotesHandler releaseNotes;
+    public Text releaseNotesText;
     public Button showReleaseNotesButton, closeReleaseNotesButton;
     // settings: log out, reset the saved data
     public AccountLoginPopup account;
@@ -164,16 +165,6 @@ public class MenuScene
         var titles = SceneKit.UINode("ChestTitles", canvas);
         for (var type = ChestTypes.Common; type < ChestTypes.Free; type++)
             SceneKit.Set(Make<ChestScreenRarityTitle>(type + "Title", titles), "rarity", type);
-    }
-
-    /// <summary> A vertical scroll list with its viewport and content. </summary>
-    static ScrollRect List(GameObject a_parent, string a_name)
-    {
-        var list = Make<ScrollRect>(a_name, a_parent);
-        list.horizontal = false;
-        list.viewport = (RectTransform)SceneKit.UINode("Viewport", list.gameObject).transform;
-        list.content = (RectTransform)SceneKit.UINode("Content", list.viewport.gameObject).transform;
-        return list;
     }
 
     static NotiIconWithChildren Badge(GameObject a_parent, NotiIcon.ParentIcons a_id) =>
@@ -358,8 +349,9 @@ public class MenuScene
         return a_button;
     }
 
-    /// <summary> A PanelSwitchNotifier on a_go whose switch disables a_panel. </summary>
-    static PanelSwitchNotifier Disabler(GameObject a_go, PanelID a_panel) => SceneKit.Set(Add<PanelSwitchNotifier>(a_go), "panelsToDisable", new[] { a_panel });
+    /// <summary> A PanelSwitchNotifier on a_go whose switch disables a_panel, then enables a_enable. </summary>
+    static PanelSwitchNotifier Disabler(GameObject a_go, PanelID a_panel, params PanelID[] a_enable) =>
+        SceneKit.Set(SceneKit.Set(Add<PanelSwitchNotifier>(a_go), "panelsToDisable", new[] { a_panel }), "panelsToEnable", a_enable);
 
     Panel Currency()
     {
@@ -458,8 +450,7 @@ public class MenuScene
     {
         var panel = Panel(canvas, PanelID.FreeChestScreen, false);
         // A failed open goes back to the main menu through it.
-        var back = Disabler(panel.gameObject, PanelID.FreeChestScreen);
-        SceneKit.Set(back, "panelsToEnable", new[] { PanelID.MainMenu });
+        Disabler(panel.gameObject, PanelID.FreeChestScreen, PanelID.MainMenu);
         freeChestReward = Add<FreeChestReward>(panel.gameObject);
         SceneKit.Set(freeChestReward, "chestPrefab", MenuPrefabs.lootBox);
         SceneKit.Set(freeChestReward, "rewardCardPrefab", MenuPrefabs.rewardCard);
@@ -581,6 +572,8 @@ public class MenuScene
         searchForGame = Add<SearchForGameScreen>(panel.gameObject);
         cancelSearchButton = Add<Button>((GameObject)SceneKit.Get(searchForGame, "hierarchyCancelButton"));
         cancelSearchButton.onClick.AddListener(menu.StopNetworkDiscovery);
+        // then back to the main menu, as the game's own cancel does (PhotonNetworkManager)
+        cancelSearchButton.onClick.AddListener(Disabler(panel.gameObject, PanelID.SearchingForGame, PanelID.MainMenu).Switch);
         return panel;
     }
 
@@ -589,6 +582,9 @@ public class MenuScene
         var panel = Panel(canvas, PanelID.ReleaseNotes, false);
         releaseNotes = Add<ReleaseNotesHandler>(panel.gameObject);
         menuManager.releaseNotesHandler = releaseNotes;
+        // the notes shipped with this build fill the panel's text
+        releaseNotesText = Make<Text>("Notes", panel.gameObject);
+        SceneKit.Set(Add<PopulateTextFromFile>(releaseNotesText.gameObject), "textFile", Resources.Load<TextAsset>("ReleaseNotes"));
         Disabler(panel.gameObject, PanelID.ReleaseNotes);
         closeReleaseNotesButton = Button(panel.gameObject, "Close", releaseNotes.SetReleaseNotesShown);
         closeReleaseNotesButton.onClick.AddListener(panel.GetComponent<PanelSwitchNotifier>().Switch);

@@ -21,7 +21,7 @@ public static class Prefabs
     public static Dictionary<EAbilityType, GameObject> abilities;
     /// <summary> Referenced prefabs the match scenes hand to their objects. </summary>
     public static GameObject playerArt, botController, npc, pickupSpawner, flagSpawner,
-        statsBarOwn, statsBarBot, statsBarOther, scoreboardEntry, eorEntry, medalUI, youKilledEntry, eventText, scoreText, textFollower;
+        statsBarOwn, statsBarBot, statsBarOther, scoreboardEntry, eorEntry, medalUI, youKilledEntry, eventText, levelUpText, scoreText, textFollower;
 
     public static void Register()
     {
@@ -54,7 +54,6 @@ public static class Prefabs
         PickupPrefab<PickupFlag>("Pickup_Flag", pickupArt, global::Pickup.Types.Flag);
 
         Bomb();
-        Viewed("Charge");
         Networked<Fireball>("Fireball");
         Hook();
         Abilities();
@@ -232,7 +231,7 @@ public static class Prefabs
             { EAbilityType.Fireball, Ability<FireballAbility>("Ability_Fireball").gameObject },
             { EAbilityType.Heal, Ability<HealAbility>("Ability_Heal").gameObject },
             { EAbilityType.Hook, Ability<HookAbility>("Ability_Hook").gameObject },
-            { EAbilityType.Shield, Set(Ability<ShieldAbility>("Ability_Shield"), "damageReduction", 1f).gameObject }, // blocks all damage (TakeDamage's zero-damage branch)
+            { EAbilityType.Shield, Set(Ability<ShieldAbility>("Ability_Shield"), "damageReduction", 1f).gameObject }, // the start's inspector value (no table holds it): blocks all damage
         };
         var slam = Ability<SlamAbility>("Ability_Slam");
         slam.SlamRadiusPrefab = slamRadius.gameObject;
@@ -261,6 +260,9 @@ public static class Prefabs
         youKilledEntry = Ui<YouKilledEntry>("YouKilledEntry");
         eventText = UIPrefab("EventText");
         eventText.AddComponent<Text>();
+        // the level-up text carries its words (the game sets none)
+        levelUpText = UIPrefab("LevelUpText");
+        levelUpText.AddComponent<Text>().text = "LEVEL UP!";
         // the floating "+ N SCORE": its clip pauses at a freeze point while more score comes in, then removes it
         scoreText = UIPrefab("ScoreGainText");
         scoreText.AddComponent<Text>();

@@ -60,6 +60,16 @@ public static class SceneKit
         return all;
     }
 
+    /// <summary> A vertical scroll list with its viewport and content. </summary>
+    public static ScrollRect List(GameObject a_parent, string a_name)
+    {
+        var list = Make<ScrollRect>(a_name, a_parent);
+        list.horizontal = false;
+        list.viewport = (RectTransform)UINode("Viewport", list.gameObject).transform;
+        list.content = (RectTransform)UINode("Content", list.viewport.gameObject).transform;
+        return list;
+    }
+
     /// <summary> A button wired as the inspector would. </summary>
     public static Button Button(GameObject a_parent, string a_name, UnityEngine.Events.UnityAction a_onClick = null)
     {

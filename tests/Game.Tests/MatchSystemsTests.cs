@@ -85,7 +85,7 @@ public class MatchSystemsTests : Game
         Assert.Equal((xp, level.ToString()), (Me.xp, TextOf(bar, "amountLabel").text));
         Assert.True(Get<Animator>(bar, "levelAnimator").IsTriggerSet("LevelUp"));
         // a level up is announced over the fighter, and the second level brings the first skill to pick
-        Assert.Contains(Match.hud.GetComponentsInChildren<Text>(), t => t.name == "EventText(Clone)");
+        Assert.Contains(Match.hud.GetComponentsInChildren<Text>(), t => t.name == "LevelUpText(Clone)" && t.text == "LEVEL UP!");
         Assert.Equal(level / 2, Me.mySkillTree.skillsToAdd);
         Assert.True(Match.addSkillButtons[0].isActiveAndEnabled);
         // the bar's XP ring settles on the XP into the level
@@ -377,7 +377,7 @@ public class MatchSystemsTests : Game
     }
 
     [Fact]
-    public void QuickKillsEarnStreakAndMultiKillMedalsAndRevengeFollowsADeath()
+    public void QuickKillsEarnStreakAndMultiKillMedalsRevengeFollowsADeathAndTheResultsCountTheirXP()
     {
         Offline();
         EngineHost.RunSeconds(2.5f);
@@ -412,6 +412,22 @@ public class MatchSystemsTests : Game
         Kill(killer, Me);
         Assert.Equal(1, medals["Revenge"]);
         Assert.Equal(1, medals["Killing Spree"]);
+
+        // the results show a row a medal and count their XP up to the profile's
+        Assert.True(EngineHost.RunUntil(() => Match.ended.gameObject.activeSelf, 200f));
+        Match.continueButton.onClick.Invoke();
+        var rows = Get<Transform>(Match.ended, "medalParent").GetComponentsInChildren<SingleMedalUI>();
+        Assert.Equal(medals.Count, rows.Length);
+        Assert.True(EngineHost.RunUntil(() =>
+        {
+            if (Match.levelUpContinueButton.isActiveAndEnabled) Match.levelUpContinueButton.onClick.Invoke();
+            return Match.exitButton.isActiveAndEnabled;
+        }, 60f));
+        Assert.All(rows, r => Assert.Equal(1f, r.cg.alpha));
+        Assert.Equal(PlayerProfile.GetStat(PlayerProfile.Stats.SubLevelProgress).ToString(), TextOf(Match.ended, "currentXPText").text);
+        Assert.Equal(PlayerProfile.GetStat(PlayerProfile.Stats.Level).ToString(), TextOf(Match.ended, "dialLevelText").text);
+        Match.exitButton.onClick.Invoke();
+        Assert.True(EngineHost.RunUntil(() => Scene == "Menu", 5f));
     }
 
     [Fact]

@@ -70,15 +70,18 @@ public class MatchmakingTests : Game
     }
 
     [Fact]
-    public void ACancelledSearchJoinsNoRoom()
+    public void ACancelledSearchJoinsNoRoomAndShowsTheMainMenu()
     {
         var menu = Menu();
         menu.playFFA.onClick.Invoke();
         EngineHost.RunSeconds(1f);
+        Assert.True(PanelManager.Instance.IsScreenEnabled(PanelID.SearchingForGame));
         menu.cancelSearchButton.onClick.Invoke();
         EngineHost.RunSeconds(10f);
         Assert.Equal("Menu", Scene);
         Assert.False(PhotonNetwork.connected || PhotonNetwork.inRoom || PhotonNetworkManager.instance.isSearchingForGame);
+        Assert.False(PanelManager.Instance.IsScreenEnabled(PanelID.SearchingForGame) || menu.searchForGame.gameObject.activeInHierarchy);
+        Assert.True(PanelManager.Instance.IsScreenEnabled(PanelID.MainMenu));
     }
 
     [Fact]

@@ -178,6 +178,7 @@ public class MenuTests : Game
     {
         var menu = ToMenu(Returning);
         Assert.True(Shown(PanelID.ReleaseNotes));
+        Assert.StartsWith("WHAT'S NEW\n- ", menu.releaseNotesText.text);
         menu.closeReleaseNotesButton.onClick.Invoke();
         Assert.False(Shown(PanelID.ReleaseNotes));
         Assert.Equal(CurrentBundleVersion.BuildDate, PlayerPrefs.GetString("ReleaseNotesShown"));

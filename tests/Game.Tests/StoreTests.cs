@@ -45,7 +45,6 @@ public class StoreTests : Game
         Input.SetMouseButton(0, true);
         EngineHost.RunFrames(2);
         Input.SetMouseButton(0, false);
-        a_screen.GetComponentInChildren<AnimationEventRelay>().AnimationEvent("AdvanceState");
         Assert.True(EngineHost.RunUntil(() => State(a_screen) == "NextChestOrClaimPrompt", 10f));
     }
 
