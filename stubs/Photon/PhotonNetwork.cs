@@ -2,7 +2,8 @@
 // server: connection, lobby and rooms kept in process for the one local client, matchmaking (with the SQL
 // lobby filter), custom properties, master client, Instantiate/Destroy and RPC. Callbacks are messages to
 // every active MonoBehaviour, as PUN sends them, delivered on the next frame by a hidden runner kept across
-// scenes; after LoadLevel they wait until the new scene has loaded.
+// scenes; after LoadLevel they wait until the new scene has loaded. Host-only (not PUN's API): HostOpenRoom puts
+// another device's room on the server (its master, properties and scene) for FindFriends and JoinRoom to reach.
 using System;
 using IEnumerator = System.Collections.IEnumerator;
 using System.Collections.Generic;
@@ -167,8 +168,8 @@ public static class PhotonNetwork
             foreach (string id in friendsToFind)
             {
                 if (id == null) continue;
-                bool here = id == s_player.UserId;
-                found.Add(new FriendInfo { Name = id, IsInRoom = here && s_room != null, Room = here && s_room != null ? s_room.Name : "" });
+                Room r = s_rooms.Find(x => x.players.Exists(p => p.UserId == id));
+                found.Add(new FriendInfo { Name = id, IsInRoom = r != null, Room = r?.Name ?? "" });
             }
             Friends = found;
             Send("OnUpdatedFriendList");
@@ -211,9 +212,25 @@ public static class PhotonNetwork
             if (r == null) JoinFailed(32758, "Game does not exist");
             else if (!r.IsOpen) JoinFailed(32764, "Game closed");
             else if (r.MaxPlayers > 0 && r.PlayerCount >= r.MaxPlayers) JoinFailed(32765, "Game full");
-            else { EnterRoom(r); Post("OnJoinedRoom"); }
+            else
+            {
+                EnterRoom(r);
+                if (automaticallySyncScene && r.scene != null) LoadLevel(r.scene);
+                Post("OnJoinedRoom");
+            }
         });
         return true;
+    }
+
+    // Host-only (not PUN's API): a room another device opened, with its master (user id and player
+    // properties), its custom properties and the scene its master loaded
+    public static void HostOpenRoom(string roomName, string masterUserId, Hashtable masterProperties, Hashtable roomProperties, string masterScene)
+    {
+        var r = new Room(roomName, new RoomOptions { CustomRoomProperties = roomProperties }, null) { scene = masterScene };
+        var master = new PhotonPlayer(false, r.masterId = r.nextActorId++) { UserId = masterUserId };
+        Merge(master.CustomProperties, masterProperties);
+        r.players.Add(master);
+        s_rooms.Add(r);
     }
 
     static void JoinFailed(short code, string message) => Send("OnPhotonJoinRoomFailed", new object[] { code, message });

@@ -1,5 +1,5 @@
 // Stand-in for PUN classic's PhotonPlayer (Photon Unity Networking, not rebuilt): a client in a room; the
-// only client here is the local one.
+// only client here is the local one; a room another device opened (PhotonNetwork.HostOpenRoom) holds its master too.
 using ExitGames.Client.Photon;
 
 public class PhotonPlayer

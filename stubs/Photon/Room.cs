@@ -9,6 +9,7 @@ public class Room
     internal readonly TypedLobby lobby;
     internal readonly string[] propsListedInLobby;
     internal int masterId, nextActorId = 1;
+    internal string scene;
 
     internal Room(string name, RoomOptions options, TypedLobby typedLobby)
     {

@@ -11,6 +11,7 @@ using Warrior.Ability;
 using Xunit;
 using Status = ChatManager.UserStatus;
 using Action = Message.ActionType;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 /// <summary>
 /// Friends, presence and party invites, from the start's menu scene. The friend plays on another
@@ -242,11 +243,14 @@ public class FriendsTests : Game
 
         bob.Send(Me, Action.LOADING_GAME);
         Assert.True(Run(() => menu.panelManager.IsScreenEnabled(PanelID.SearchingForGame)));
+        // Bob's device creates its 5v5 room (C1: the mode) on team 0, loads the match, then sends the start.
+        PhotonNetwork.HostOpenRoom("BobsRoom", bob.id, new Hashtable { { "team", 0 } }, new Hashtable { { "C1", (byte)GameModeManager.GameMode.TEAM_5V5 } }, "Match5v5");
         bob.Send(Me, Action.START_GAME, m => m.roomName = "BobsRoom");
-        Assert.True(Run(() => log.Contains("Log: Join room: BobsRoom")));
-        // One Photon client runs here: the host's room is on its own device, so the join fails.
-        Assert.True(Run(() => PopupMessage == "Network connection timeout"));
-        Assert.Contains("Log: OnPhotonJoinRoomFailed codeAndMsg: Game does not exist", log);
+        Assert.True(Run(() => Scene == "Match5v5" && PlayerController.localInstance, 10f), "not in the host's match");
+        Assert.Equal("BobsRoom", PhotonNetwork.room.Name);
+        Assert.Equal(bob.id, PhotonNetwork.masterClient.UserId);
+        Assert.Equal(0, PhotonNetworkManager.instance.GetPlayerTeam());
+        Assert.Null(PopupMessage);
     }
 
     [Fact]
