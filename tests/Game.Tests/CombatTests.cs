@@ -73,22 +73,6 @@ public class CombatTests : Game
         return bot;
     }
 
-    /// <summary>
-    /// Answers the game's physics queries as the engine would for one fighter's body: a query of the
-    /// fighters' layer (8) hits it where the swept sphere (or ray) passes within the body's radius.
-    /// </summary>
-    static void Answer(Player a_fighter)
-    {
-        var body = a_fighter.GetComponent<SphereCollider>();
-        Physics.hostQuery = (a_from, a_radius, a_direction, a_distance, a_mask, a_triggers) =>
-        {
-            Vector3 to = a_fighter.transform.position - a_from;
-            float along = Mathf.Clamp(Vector3.Dot(to, a_direction), 0f, a_distance);
-            if ((a_mask & 256) == 0 || (to - a_direction * along).magnitude > a_radius + body.radius * a_fighter.transform.lossyScale.x) return null;
-            return new[] { new RaycastHit { collider = body, point = a_from + a_direction * along, distance = along } };
-        };
-    }
-
     /// <summary> The player's finger on the move stick, pushing north. </summary>
     void WalkNorth() => Match.moveStick.OnPointerDown(Pointer(Screen.width * 0.5f, Screen.height * 0.5f + 100f));
 
@@ -294,7 +278,6 @@ public class CombatTests : Game
                     EngineHost.RunSeconds(0.5f);
                     Assert.Equal(FireballAbilityStats.GetSpeed(level) * 0.5f, ball.transform.position.z - from.z, 0);
                     Hold(foe, ball.transform.position + new Vector3(0f, 0f, 2f));
-                    Answer(caught);
                     Assert.True(EngineHost.RunUntil(() => !ball.gameObject.activeSelf, 0.5f), "the fireball missed");
                     Assert.Equal(health - FireballAbilityStats.GetDamage(level), caught.health, 2);
                     break;
@@ -302,7 +285,6 @@ public class CombatTests : Game
                 // a fighter in the hook's path (the owner's sphere cast) is hurt, stunned, dragged back and slowed
                 Hook hook = Hook.instances[0];
                 caught.transform.position = hook.transform.position + new Vector3(0f, 0f, 2f);
-                Answer(caught);
                 Assert.True(EngineHost.RunUntil(() => caught.health < health, 0.5f), "the hook missed");
                 Assert.Equal(health - HookAbilityStats.GetOnHitDamage(level), caught.health, 2);
                 Assert.True(EngineHost.RunUntil(() => !hook.gameObject.activeSelf, 2f), "the hook comes back");
@@ -379,7 +361,6 @@ public class CombatTests : Game
                 var reach = (ReachSkill)charge;
                 Func<bool> thrusting = () => (bool)SceneKit.Get(reach, "isReachAttacking");
                 Assert.True(thrusting());
-                Answer(target);
                 Assert.True(EngineHost.RunUntil(() => !thrusting(), 1f), "the thrust never ended");
                 Assert.Equal(0, reach.currentCharge);
                 Assert.Equal(health - ((float[])SceneKit.Get(reach, "damagePerCharge"))[0], target.health, 2);

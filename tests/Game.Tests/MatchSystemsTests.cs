@@ -510,10 +510,10 @@ public class MatchSystemsTests : Game
     static TutorialStep Step => Get<TutorialStep>(TutorialManager.instance, "step");
 
     /// <summary>
-    /// One charged spin at a_target: press the attack button on the way to it, hold it while chasing
-    /// until charged and close, let go and keep after it while the spin lasts.
+    /// One charged attack (a spin or a thrust) at a_target: press the attack button on the way to it, hold it
+    /// while chasing until charged and close, let go and keep after it while the skill lasts.
     /// </summary>
-    static void Spin(Controller a_target)
+    static void Charged(Controller a_target)
     {
         bool Chase(float a_seconds, Func<float, bool> a_until) => EngineHost.RunUntil(() =>
         {
@@ -529,8 +529,10 @@ public class MatchSystemsTests : Game
         Steer(Vector3.zero);
     }
 
-    [Fact]
-    public void TheTutorialRunsFromTheFirstStartToItsChestAndBackToTheMenu()
+    [Theory]
+    [InlineData(SkillType.Spin)]
+    [InlineData(SkillType.Reach)]
+    public void TheTutorialRunsFromTheFirstStartToItsChestAndBackToTheMenu(SkillType a_skill)
     {
         ToMenu();
         Assert.True(EngineHost.RunUntil(() => Scene == "MatchTutorial" && Fighter(Me), 10f));
@@ -553,7 +555,7 @@ public class MatchSystemsTests : Game
         Assert.True(steps[1].transform.GetChild(0).gameObject.activeSelf);
         Steer(Vector3.zero);
         Assert.Equal(new[] { SkillType.Reach, SkillType.Spin, SkillType.SpikeDrop }, Match.addSkillButtons.Select(b => Get<SkillType>(b, "typeToAdd")));
-        Match.addSkillButtons[1].GetComponent<Button>().onClick.Invoke();
+        Match.addSkillButtons.First(b => Get<SkillType>(b, "typeToAdd") == a_skill).GetComponent<Button>().onClick.Invoke();
 
         // 3: one bot comes in (the easiest), which only charged attacks hurt; no pips meanwhile
         Assert.Equal(steps[2], Step);
@@ -574,7 +576,7 @@ public class MatchSystemsTests : Game
         Steer(Vector3.zero);
         Assert.Equal(full, Fighter(bot).health);
         Assert.Empty(NPC.instances);
-        for (int i = 0; i < 40 && !Fighter(bot).isDead; i++) Spin(bot);
+        for (int i = 0; i < 40 && !Fighter(bot).isDead; i++) Charged(bot);
         Assert.Equal(steps[3], Step);
 
         // 4: free play with every bot and pips until the tutorial's clock runs out; then its chest and the menu
