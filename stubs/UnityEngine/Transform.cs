@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.Transform and RectTransform (engine, not rebuilt): the hierarchy and
-// local/world position, rotation and scale as plain TRS maths; RectTransform's layout values as data.
+// local/world position, rotation and scale as plain TRS maths (a position or local position that is not a
+// number is refused with the engine's error, as in Unity); RectTransform's layout values as data.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -68,7 +69,7 @@ namespace UnityEngine
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
-        public Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
+        public Vector3 localPosition { get => m_LocalPosition; set { if (Valid(value, "localPosition")) m_LocalPosition = value; } }
         public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = Quaternion.Normalize(value); }
         public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
         public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => m_LocalRotation = Quaternion.Euler(value); }
@@ -76,7 +77,15 @@ namespace UnityEngine
         public Vector3 position
         {
             get => m_parent == null ? m_LocalPosition : m_parent.TransformPoint(m_LocalPosition);
-            set => m_LocalPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value);
+            set { if (Valid(value, "position")) m_LocalPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value); }
+        }
+
+        // as the engine: a position that is not a number is refused with its error and the old one kept
+        bool Valid(Vector3 v, string what)
+        {
+            if (float.IsFinite(v.x) && float.IsFinite(v.y) && float.IsFinite(v.z)) return true;
+            Debug.LogError($"transform.{what} assign attempt for '{name}' is not valid. Input {what} is {{ {v.x:F6}, {v.y:F6}, {v.z:F6} }}.");
+            return false;
         }
         public Quaternion rotation
         {

@@ -62,6 +62,16 @@ public class CombatTests : Game
         Assert.Equal(held, Me.position);
     }
 
+    [Fact]
+    public void ATouchOnTheStickCentreLeavesTheFighterWhereItWas()
+    {
+        Play();
+        // the stick's direction is then not a number: the engine refuses the fighter's moves (and logs its error)
+        Match.moveStick.OnPointerDown(Pointer(Screen.width * 0.5f, Screen.height * 0.5f));
+        EngineHost.RunSeconds(0.5f);
+        Assert.Equal(Vector3.zero, Me.position);
+    }
+
     static BotController Bot(int a_index) => Controller.instances.OfType<BotController>().ElementAt(a_index);
 
     /// <summary> Puts a held bot's fighter 2 units north of the player, facing it. </summary>
