@@ -5,14 +5,14 @@ using UnityEngine;
 /// <summary>
 /// The engine's part that the Animator stand-in leaves out, played by the start: each frame it sees
 /// which trigger each animated object's Animator (a fighter's, a podium blob's, the HUD's team feed
-/// and floating score texts, the menu's loot box) was told to take, plays that state (or the default state's clip an
-/// object starts with) and, as the state's clip runs, calls the methods the clip's animation events
-/// name on the Animator's object, at the clip times below, as Unity does (e.g. OnAttackCheckContact
-/// at the swing's contact frame, OnDeathAnimationComplete when the death clip ends, the score text's
-/// FreezePoint and AnimationFinished, the team feed's DisableAnimComplete, the loot box's
-/// AnimationEvent("AdvanceState") as it opens). It also raises the
-/// one trigger the game handles, the slam radius's OnTriggerEnter, for fighters inside the radius,
-/// as the physics engine would. Not game code: it only calls the game's methods.
+/// and floating score texts, the menu's loot box) was told to take, plays that state (or the default
+/// state's clip an object starts with) and, as the state's clip runs, calls the methods the clip's
+/// animation events name on the Animator's object, at the clip times below, as Unity does (e.g.
+/// OnAttackCheckContact at the swing's contact frame, OnDeathAnimationComplete when the death clip
+/// ends, the score text's FreezePoint and AnimationFinished, the team feed's DisableAnimComplete, the
+/// loot box's AnimationEvent("AdvanceState") as it opens). It also raises the one trigger the game
+/// handles, the slam radius's OnTriggerEnter, for fighters inside the radius, as the physics engine
+/// would. Not game code: it only calls the game's methods.
 /// </summary>
 public class AnimationEvents : MonoBehaviour
 {
