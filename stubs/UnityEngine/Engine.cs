@@ -303,12 +303,16 @@ namespace UnityEngine
                 s_pendingStart.Clear();
                 foreach (var c in batch)
                 {
-                    if (c.m_destroyed || c.m_started || !c.m_enabledState) continue;
+                    if (c.m_destroyed || c.m_started || !c.m_enabledState || DueToGo(c)) continue;
                     c.m_started = true;
                     if (Call(c, MessagesOf(c.GetType()).Start, null) is IEnumerator e && c is MonoBehaviour mb) mb.StartCoroutine(e);
                 }
             }
         }
+
+        // a component whose object or game object is destroyed at this frame's end gets no Start
+        static bool DueToGo(Component c) =>
+            s_destroyQueue.Exists(d => d.due <= s_time + 1e-6 && (ReferenceEquals(d.obj, c) || ReferenceEquals(d.obj, c.m_go)));
 
         static void RunLoop(Func<Messages, MethodInfo> pick)
         {

@@ -139,9 +139,9 @@ public class StoreTests : Game
     // ---- buying gems with money ----
 
     [Fact]
-    public void GemsForMoneyFailWhileTheBillingAnswersUnpaidAndAreCreditedOncePaid()
+    public void GemsForMoneyFailWhileTheBillingAnswersUnpaidAndAreCreditedOncePaidAlsoAfterALogout()
     {
-        var menu = Menu();
+        var menu = Menu(a => { a.Username = "blob"; a.Password = "secret1"; });
         Press(menu.goToStoreButtons[0]);
         Assert.Equal(("$ 0.99", "100  GEMS"), (Label(TextOf(menu.gemPacks[0], "m_txtPrice")), Label(TextOf(menu.gemPacks[0], "m_txtReward"))));
 
@@ -159,6 +159,23 @@ public class StoreTests : Game
         Assert.Equal((150, 150), (Local(Gems), Account.Currencies["GE"]));
         Assert.Equal("00150", Label(menu.gems));
         Assert.Equal(new[] { "order-1" }, Yodo1U3dPayment.goodsSent);
+
+        // the SDK's callbacks stay with the kept manager, not the splash's new copy that destroys itself
+        menu.settingsButton.onClick.Invoke();
+        menu.logoutButton.onClick.Invoke();
+        menu = Login(() =>
+        {
+            SplashScene.last.username.text = "blob";
+            SplashScene.last.password.text = "secret1";
+            SplashScene.last.loginButton.onClick.Invoke();
+        });
+        EngineHost.RunFrames(3);
+        Press(menu.goToStoreButtons[0]);
+        Press(menu.gemPackButtons[0]);
+        Assert.Equal((250, 250), (Local(Gems), Account.Currencies["GE"]));
+        Press(menu.freeChestButton.GetComponent<Button>());
+        Assert.True(menu.panelManager.IsScreenEnabled(PanelID.FreeChestScreen));
+        TapAndOpen(menu.freeChestReward);
     }
 
     // ---- opening chests ----
