@@ -422,7 +422,7 @@ public static class MatchScenes
         SceneKit.Set(popup, "medalPrefab", Prefabs.medalUI);
         SceneKit.Set(popup, "barStartValue", 0.1f);
         SceneKit.Set(popup, "barEndValue", 0.9f);
-        var medals = SceneKit.List(second, "Medals");
+        var medals = SceneKit.List(second, "Medals", true); // the medals stand in a row
         SceneKit.Set(popup, "medalParent", medals.content);
         SceneKit.Set(popup, "medalScroll", medals);
         SceneKit.Set(popup, "medalScrollCenter", medals.gameObject.AddComponent<ScrollRectEnsureVisible>()); // its Awake finds the list

@@ -489,11 +489,14 @@ public class MenuScene
         var refresh = (Button)SceneKit.Get(inviteFriends, "refreshButton");
         refresh.onClick.AddListener(inviteFriends.OnRefresh);
 
-        // The main menu's 5v5 button seats the player here as the host, then opens the room through
-        // MenuManager.Click_5v5 (its switch also brings an invited player here); START plays the 5v5 game.
+        // The main menu's 5v5 button marks the player as the room's host (the room's OnEnable shows a
+        // host's buttons), opens the room through MenuManager.Click_5v5 (its switch also brings an
+        // invited player here), then seats the player, so the chat publishes READY_GAME with the room
+        // showing; START plays the 5v5 game.
         SceneKit.Set(play5v5.GetComponent<PanelSwitchNotifier>(), "panelsToEnable", new[] { PanelID.InviteRoom });
-        play5v5.onClick.AddListener(invite.AddSelfToReadyRoom);
+        play5v5.onClick.AddListener(() => FriendsManager.Instance.MarkRoomHost(true));
         play5v5.onClick.AddListener(menuManager.Click_5v5);
+        play5v5.onClick.AddListener(invite.AddSelfToReadyRoom);
         return panel;
     }
 

@@ -60,11 +60,12 @@ public static class SceneKit
         return all;
     }
 
-    /// <summary> A vertical scroll list with its viewport and content. </summary>
-    public static ScrollRect List(GameObject a_parent, string a_name)
+    /// <summary> A scroll list, vertical unless a_horizontal, with its viewport and content. </summary>
+    public static ScrollRect List(GameObject a_parent, string a_name, bool a_horizontal = false)
     {
         var list = Make<ScrollRect>(a_name, a_parent);
-        list.horizontal = false;
+        list.horizontal = a_horizontal;
+        list.vertical = !a_horizontal;
         list.viewport = (RectTransform)UINode("Viewport", list.gameObject).transform;
         list.content = (RectTransform)UINode("Content", list.viewport.gameObject).transform;
         return list;

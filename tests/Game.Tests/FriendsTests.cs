@@ -20,7 +20,7 @@ using Hashtable = ExitGames.Client.Photon.Hashtable;
 public class FriendsTests : Game
 {
     /// <summary> The friend's side: its account and chat client, and what reached it. </summary>
-    class Friend : IChatClientListener
+    public class Friend : IChatClientListener
     {
         public readonly string id, name;
         public readonly ChatClient chat;
@@ -207,6 +207,7 @@ public class FriendsTests : Game
 
         menu.play5v5.onClick.Invoke();
         Wait(0.5f);
+        Assert.Equal((int)Status.READY_GAME, bob.seen[Me]);
         Assert.Equal("<color=#0C9440FF>START</color>", TextOf(menu.invite, "statusText").text);
         SceneKit.All<FriendListElement>(menu.inviteFriends.gameObject).First(r => r).invite.GetComponent<Button>().onClick.Invoke();
         Assert.True(Run(() => bob.Last(Action.REQUEST_GAME) != null));

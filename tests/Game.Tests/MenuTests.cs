@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using PlayFab;
 using PlayFab.ClientModels;
@@ -293,15 +294,22 @@ public class MenuTests : Game
     }
 
     [Fact]
-    public void ResetClearsTheSavedDataAndTheGuestButtonMakesANewAccount()
+    public void ResetSignsOutClearsTheSavedDataAndTheGuestButtonMakesANewAccount()
     {
-        var menu = ToMenu(Returning);
+        var bob = new FriendsTests.Friend("Bob");
+        var menu = ToMenu(a => { Returning(a); a.Friends.Add(bob.id); PlayFabHost.accounts[bob.id].Friends.Add(a.PlayFabId); });
         var before = PlayfabManager.instance.UserID;
+        Assert.True(EngineHost.RunUntil(() => ChatManager.Instance.IsChatOnline(), 5f));
+        bob.GoOnline();
+        bool BobSees(int a_status) => EngineHost.RunUntil(() => { bob.chat.Service(); return bob.seen.GetValueOrDefault(before) == a_status; }, 2f);
+        Assert.True(BobSees((int)ChatManager.UserStatus.ONLINE));
+
         menu.settingsButton.onClick.Invoke();
         menu.resetButton.onClick.Invoke();
 
         Assert.Equal("Splash", Scene);
         Assert.False(PlayerPrefs.HasKey("LoginCustomId"));
+        Assert.True(BobSees(0), "Bob still sees the old player online"); // Photon Chat's offline
 
         Login(() => SplashScene.last.guestButton.onClick.Invoke());
         Assert.NotEqual(before, PlayfabManager.instance.UserID);
