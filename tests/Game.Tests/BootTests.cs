@@ -40,12 +40,7 @@ public class BootTests : Game
         account.Password = "secret1";
 
         SceneManager.LoadScene(SceneID.S_0_SPLASH_SCREEN);
-        AtLoginPanel(() =>
-        {
-            SplashScene.last.username.text = "alice";
-            SplashScene.last.password.text = "wrong";
-            SplashScene.last.loginButton.onClick.Invoke();
-        });
+        AtLoginPanel(SignIn("alice", "wrong"));
         EngineHost.RunSeconds(2f);
 
         var splash = SplashScene.last;

@@ -38,6 +38,13 @@ public class FriendsTests : Game
             chat = new ChatClient(this);
         }
 
+        /// <summary> Makes the friend and a_account friends on the server, both ways. </summary>
+        public void Befriend(PlayFabAccount a_account)
+        {
+            a_account.Friends.Add(id);
+            PlayFabHost.accounts[id].Friends.Add(a_account.PlayFabId);
+        }
+
         public void GoOnline()
         {
             chat.Connect("any", "1.0", new ExitGames.Client.Photon.Chat.AuthenticationValues(id));
@@ -98,11 +105,7 @@ public class FriendsTests : Game
         menu = ToMenu(a_account =>
         {
             PlayedTutorial(a_account);
-            foreach (var friend in a_friends.Where(_ => a_befriended))
-            {
-                a_account.Friends.Add(friend.id);
-                PlayFabHost.accounts[friend.id].Friends.Add(a_account.PlayFabId);
-            }
+            foreach (var friend in a_friends.Where(_ => a_befriended)) friend.Befriend(a_account);
         });
         Assert.True(Run(() => ChatManager.Instance.IsChatOnline()), "the chat did not connect");
     }

@@ -49,6 +49,14 @@ public abstract class Game : IDisposable
         return MenuOpened("the menu did not open");
     }
 
+    /// <summary> A sign-in for <see cref="Login"/>: the name and password typed on the login panel, then its login button. </summary>
+    public static Action SignIn(string a_username, string a_password) => () =>
+    {
+        SplashScene.last.username.text = a_username;
+        SplashScene.last.password.text = a_password;
+        SplashScene.last.loginButton.onClick.Invoke();
+    };
+
     /// <summary> Once the splash's login panel shows, does a_press. </summary>
     public static void AtLoginPanel(Action a_press)
     {

@@ -282,12 +282,7 @@ public class MenuTests : Game
         Assert.Equal("Splash", Scene);
         Assert.False(PlayerPrefs.HasKey("LoginType") || PlayerPrefs.HasKey("LoginCustomId"));
 
-        menu = Login(() =>
-        {
-            SplashScene.last.username.text = "alice";
-            SplashScene.last.password.text = "secret1";
-            SplashScene.last.loginButton.onClick.Invoke();
-        });
+        menu = Login(SignIn("alice", "secret1"));
         Assert.Equal(alice.PlayFabId, PlayfabManager.instance.UserID);
         Assert.Equal("Alice", Label(menu.profileName));
         Assert.Equal(PlayfabManager.PlayfabLoginType.RECOVERABLE, PlayfabManager.instance.loginType);
@@ -297,7 +292,7 @@ public class MenuTests : Game
     public void ResetSignsOutClearsTheSavedDataAndTheGuestButtonMakesANewAccount()
     {
         var bob = new FriendsTests.Friend("Bob");
-        var menu = ToMenu(a => { Returning(a); a.Friends.Add(bob.id); PlayFabHost.accounts[bob.id].Friends.Add(a.PlayFabId); });
+        var menu = ToMenu(a => { Returning(a); bob.Befriend(a); });
         var before = PlayfabManager.instance.UserID;
         Assert.True(EngineHost.RunUntil(() => ChatManager.Instance.IsChatOnline(), 5f));
         bob.GoOnline();

@@ -163,12 +163,7 @@ public class StoreTests : Game
         // the SDK's callbacks stay with the kept manager, not the splash's new copy that destroys itself
         menu.settingsButton.onClick.Invoke();
         menu.logoutButton.onClick.Invoke();
-        menu = Login(() =>
-        {
-            SplashScene.last.username.text = "blob";
-            SplashScene.last.password.text = "secret1";
-            SplashScene.last.loginButton.onClick.Invoke();
-        });
+        menu = Login(SignIn("blob", "secret1"));
         EngineHost.RunFrames(3);
         Press(menu.goToStoreButtons[0]);
         Press(menu.gemPackButtons[0]);
