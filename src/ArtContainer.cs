@@ -141,9 +141,9 @@ public class ArtContainer : MonoBehaviour
 
         if (this.reticleRenderer != null)
         {
-            // This is the shared material, so reticle colour changes reach every renderer using
-            // it.
-            this.reticleMaterial = this.reticleRenderer.sharedMaterial;
+            // Renderer.material gives this renderer its own instance, so reticle colour changes
+            // affect only this character.
+            this.reticleMaterial = this.reticleRenderer.material;
         }
 
         if(this.eyesRenderer != null)
@@ -487,6 +487,10 @@ public class ArtContainer : MonoBehaviour
         UnlockablePrefab a_faceInfo,
         UnlockablePrefab a_tailInfo)
     {
+        // Show the saved materials and the children while equipping, and restore the flash after.
+        FlashState previousFlashState = this.flashing;
+        SetFlashState(FlashState.NotFlashing);
+
         if(a_weaponInfo != null)
         {
             if (this.weaponHierarchy != null)
@@ -653,6 +657,8 @@ public class ArtContainer : MonoBehaviour
                 // save the flash material as the original.
                 this.savedMaterials[i] = this.childRenderersForFlashing[i].sharedMaterials;
             }
+
+            SetFlashState(previousFlashState);
         }
     }
 
