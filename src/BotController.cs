@@ -717,7 +717,7 @@ public class BotController : Controller
 				{
 					pos = this.fleeAttemptHitResult.collider.GetComponent<BotRedirectArea>().pointToDirectTo.position;
 				}
-				this.agent.SetDestination(target2.position);
+				this.agent.SetDestination(pos);
       }
 		}
 		else if( pickupTarget != null && target2 == null )
@@ -747,7 +747,7 @@ public class BotController : Controller
 					{
 						pos = this.fleeAttemptHitResult.collider.GetComponent<BotRedirectArea>().pointToDirectTo.position;
 					}
-					this.agent.SetDestination(target2.position);
+					this.agent.SetDestination(pos);
         }
       }
       else
