@@ -58,7 +58,7 @@ public class CameraLerp : MonoBehaviour
 			yield return wait;
 
 			enemies.Clear ();
-			if (Player.instances != null && PlayerController.localInstance.controlledPlayer != null) {
+			if (Player.instances != null && PlayerController.localInstance != null && PlayerController.localInstance.controlledPlayer != null) {
 				for (int i = 0; i < Player.instances.Count; i++) {
 					if (Player.instances [i] == null){
 						continue;
