@@ -413,6 +413,8 @@ public class Controller : Photon.MonoBehaviour
         int[] totalNumbersBots = new int[numberOfTeams];
         for (int i = 0; i < instances.Count; i++)
         {
+            if (instances[i].team < 0)
+                continue;
             totalNumbers[instances[i].team]++;
             if (instances[i].isBot)
             {
@@ -1497,6 +1499,10 @@ public class Controller : Photon.MonoBehaviour
     {
         this.xp = xp;
         this.level = level;
+        if (isBot)
+            currentStats = PlayerStats.GetBotStats(this.level, ((BotController)this).stats.playerStatsIndex);
+        else
+            currentStats = PlayerStats.GetPlayerStats(this.level);
         this.timeAlive = timeAlive;
         this.pickupSpeedMult = pickupSpeedMult;
         this.score = score;
