@@ -98,9 +98,9 @@ public class FBUtils
     private Sprite LoadLocalImage(string url)
     {
         // Must build the same file name as LoadFriendImgFromID, from the query string's hash.
-        string filePath = "file:///" + Path + url.GetHashCode() + ".png";
-        WWW www = new WWW(filePath);
-        Texture2D newTexture = www.texture;
+        string filePath = Path + url.GetHashCode() + ".png";
+        Texture2D newTexture = new Texture2D(2, 2);
+        if (!newTexture.LoadImage(File.ReadAllBytes(filePath))) newTexture = null;
 
         if (newTexture == null)
         {

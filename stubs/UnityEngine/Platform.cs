@@ -141,31 +141,6 @@ namespace UnityEngine
         private static bool Up(object id) { State s; return s_States.TryGetValue(id, out s) && s.upFrame == Time.frameCount; }
     }
 
-    // Loads only local files (file:// URLs), at once; there is no network, so any other URL loads nothing.
-    public class WWW
-    {
-        private readonly byte[] m_Bytes;
-
-        public WWW(string url)
-        {
-            string path = url.StartsWith("file://") ? new System.Uri(url).LocalPath : null;
-            if (path != null && System.IO.File.Exists(path))
-                m_Bytes = System.IO.File.ReadAllBytes(path);
-        }
-
-        // A texture sized from the PNG header of the loaded file; null when nothing was loaded.
-        public Texture2D texture
-        {
-            get
-            {
-                if (m_Bytes == null || m_Bytes.Length < 24)
-                    return null;
-                return new Texture2D(System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(new System.ReadOnlySpan<byte>(m_Bytes, 16, 4)),
-                    System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(new System.ReadOnlySpan<byte>(m_Bytes, 20, 4)));
-            }
-        }
-    }
-
     // The Android bridge with no Java behind it: a call answers its result type's empty value (a fresh
     // AndroidJavaObject, an empty string, else the default).
     public class AndroidJavaObject

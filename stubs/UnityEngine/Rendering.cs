@@ -79,6 +79,16 @@ namespace UnityEngine
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
 
+        // Takes the size from a PNG's header; false, with the size kept, when the data is no PNG.
+        public bool LoadImage(byte[] data)
+        {
+            if (data == null || data.Length < 24 || data[1] != 'P' || data[2] != 'N' || data[3] != 'G')
+                return false;
+            width = System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(new System.ReadOnlySpan<byte>(data, 16, 4));
+            height = System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(new System.ReadOnlySpan<byte>(data, 20, 4));
+            return true;
+        }
+
         // A PNG of the texture's size, every pixel transparent black (nothing is ever drawn into it).
         public byte[] EncodeToPNG()
         {
