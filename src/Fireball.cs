@@ -58,8 +58,8 @@ public class Fireball : Photon.MonoBehaviour
     // Use this for initialization
     void Start ()
     {
-	    // Start dereferences m_controller, so it assumes the controller resolved in Awake.
-	    if (m_controller.isMine && !m_controller.isBot)
+	    // The controller may not have resolved yet, so Start falls back to the NPC sound and the current level.
+	    if (m_controller != null && m_controller.isMine && !m_controller.isBot)
         {
             AudioController.Play("Player_Ability_Fireball_Fire");
         }
@@ -70,7 +70,7 @@ public class Fireball : Photon.MonoBehaviour
         
         m_isDead = false;
         
-        StartCoroutine("DestroyAfterTime", FireballAbilityStats.GetLifeTime(m_controller.level));
+        StartCoroutine("DestroyAfterTime", FireballAbilityStats.GetLifeTime(level));
     }
 
     /// <summary>
@@ -93,7 +93,8 @@ public class Fireball : Photon.MonoBehaviour
 	// Update is called once per frame
 	void Update ()
 	{
-	    if (m_isDead)
+	    // The fireball waits for the owner's controller, which its hits need.
+	    if (m_isDead || m_controller == null)
 	        return;
         
 	    // Move forwards.
