@@ -366,6 +366,7 @@ public class HUDScoreboardEntry : MonoBehaviour
     {
         controller = a_playerController;
         highestPosToShow = a_highestPosToShow;
+        position = -1;
 
         if (rectTransform == null)
         {
