@@ -87,7 +87,9 @@ public class Hook : Photon.MonoBehaviour
 	    if (castPFX != null)
 		    Instantiate(castPFX, transform.position, transform.rotation);
 
-	    // Start assumes thrower was set in Awake; a late controller leaves it null here.
+	    // A late controller leaves thrower null here, so no throw sound is played.
+	    if (thrower == null)
+		    return;
 	    if (thrower.isMine && !throwerController.isBot)
 	    {
             AudioController.Play("Pickup_Chain_Throw", transform.position);
@@ -115,6 +117,8 @@ public class Hook : Photon.MonoBehaviour
 		    if (hitPlayer)
 		    {
 			    hitPlayer.inputAllowed = true;
+			    if (hitPlayer.isMine && !hitPlayer.controller.isBot)
+				    HUDManager.instance.SetButtonsEnabled(true);
 			    hitPlayer.SetNetTransformEnabled(true, NET_TRANSFORM_DISABLE_TIME);
             }
             
