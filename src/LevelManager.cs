@@ -36,7 +36,7 @@ public class LevelManager
     private const int gridDivisions = 8;
     private const int levelSize = 130;
     private const int levelHalfWidth = 65;
-    private const int gridCellSize = levelSize / gridDivisions;
+    private const int gridCellSize = (levelSize + gridDivisions - 1) / gridDivisions;
 
     private static CellContents[,] cellContents;
 
