@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
+using System.Globalization;
 
 
 
@@ -38,9 +39,9 @@ public class MedalTypesStats{
             {
                 MedalId = a_data[(int)CSVColumns.MedalId];
                 MedalType = Helpers.ParseEnum<MedalTypes>(a_data[(int)CSVColumns.MedalType]);
-                Value1 = float.Parse(a_data[(int)CSVColumns.Value1]);
-                Value2 = float.Parse(a_data[(int)CSVColumns.Value2]);
-                XPReward = int.Parse(a_data[(int)CSVColumns.XPReward]);
+                Value1 = float.Parse(a_data[(int)CSVColumns.Value1], CultureInfo.InvariantCulture);
+                Value2 = float.Parse(a_data[(int)CSVColumns.Value2], CultureInfo.InvariantCulture);
+                XPReward = int.Parse(a_data[(int)CSVColumns.XPReward], CultureInfo.InvariantCulture);
                 ImageResourcesPath = a_data[(int)CSVColumns.ImageResourcesPath];
                 // Icon is null if no sprite exists at this path under Resources.
                 Icon = (Sprite)Resources.Load<Sprite>(ImageResourcesPath);
