@@ -50,7 +50,7 @@ public class MedalsUI : MonoBehaviour
     void AddMedalsInternal()
     {
         // Decided once per batch, so every medal in a batch goes to the same queue.
-        bool shouldDisplay = medalsToDisplay.Count == 0 || !(medalsToDisplay.Count < maxMedals);
+        bool shouldDisplay = medalsToDisplay.Count == 0 || medalsToDisplay.Count < maxMedals;
         for (int i = 0; i < medalsToAddAfterFrame.Count; i++)
         {
             SingleMedalUI newMedal;
