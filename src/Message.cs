@@ -83,6 +83,9 @@ public class Message
         if (obj.ContainsKey(MessageKey.level)) {
             level = int.Parse(obj[MessageKey.level] as string);
         }
+        if (obj.ContainsKey(MessageKey.eloRating)) {
+            eloRating = int.Parse(obj[MessageKey.eloRating] as string);
+        }
         if (obj.ContainsKey(MessageKey.playersInfo)) {
             playersInfo_JsonArray = obj[MessageKey.playersInfo] as string;
         }
@@ -96,8 +99,7 @@ public class Message
 
     // Dictionary => MSG
     public Message(Dictionary<string, string> dic) {
-        // As with the JSON form, eloRating is never read back even though ToDictionary writes it,
-        // so a received message always carries eloRating 0.
+        // As with the JSON form, eloRating is read back when present, since ToDictionary writes it.
         if (dic.ContainsKey(MessageKey.type)) {
             action = (ActionType)int.Parse(dic[MessageKey.type]);
         }
@@ -121,6 +123,9 @@ public class Message
         }
         if (dic.ContainsKey(MessageKey.level)) {
             level = int.Parse(dic[MessageKey.level]);
+        }
+        if (dic.ContainsKey(MessageKey.eloRating)) {
+            eloRating = int.Parse(dic[MessageKey.eloRating]);
         }
         if (dic.ContainsKey(MessageKey.playersInfo)) {
             playersInfo_JsonArray = dic[MessageKey.playersInfo];
