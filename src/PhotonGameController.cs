@@ -247,9 +247,9 @@ public class PhotonGameController : Photon.MonoBehaviour
     {
         double time = gameEndTime - PhotonNetwork.time;
 
-        if (gameTimeWrapsAround)
+        if (gameTimeWrapsAround && time < -4294967.295 / 2)
         {
-            time -= 4294967.295;
+            time += 4294967.295;
         }
 
         gameTimeLeft = (int)time;
@@ -313,6 +313,18 @@ public class PhotonGameController : Photon.MonoBehaviour
     {
         delayedSetupNewJoinerGameTime = StartCoroutine(DelayedRpcSetupNewJoinerGameTime(a_endTime));
 
+        StartCoroutine(DelayedSetupNewJoinerTeamScores(a_team0Score, a_team1Score));
+    }
+
+    private IEnumerator DelayedSetupNewJoinerTeamScores(int a_team0Score, int a_team1Score)
+    {
+        while (PlayerController.localInstance == null ||
+            PlayerController.localInstance.team == -1 ||
+            !PlayerController.localInstance.hasSpawnedFirstPlayer)
+        {
+            yield return null;
+        }
+
         if (PlayerController.localInstance.team == 0)
         {
             HUDScoreboard.instance.ownTeamsScore = a_team0Score;
@@ -368,7 +380,7 @@ public class PhotonGameController : Photon.MonoBehaviour
 
     private void RpcSetGameEndTimeInternal(double a_endTime, bool a_comingFromCoroutine = false)
     {
-        if (delayedSetupNewJoinerGameTime != null && !a_comingFromCoroutine)
+        if (delayedSetupNewJoinerGameTime != null && gameState == GameStates.ClientWaitingForTime && !a_comingFromCoroutine)
         {
             StopCoroutine(delayedSetupNewJoinerGameTime);
             delayedSetupNewJoinerGameTime = StartCoroutine(DelayedRpcSetupNewJoinerGameTime(a_endTime));
