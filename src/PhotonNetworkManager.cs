@@ -405,9 +405,11 @@ public class PhotonNetworkManager : MonoBehaviour, IPunCallbacks
 	public void OnFailedToConnectToPhoton(DisconnectCause cause)
 	{
         Debug.Log("Failed to connect from Photon!");
-        // A failed connection retries at once with no limit or delay, so this loops for as long as
-        // the server cannot be reached.
-        ConnetToMaster();
+        // A failed connection asks the player whether to retry, or returns to the main menu.
+        var info = new PopupMessageBase.PopupInfo("Error", null, "Connect failed", "Retry"
+          , PopupWindowContainer.PopupIDs.Default,
+          () => { ConnetToMaster(); }, () => { OnConnectionFail(cause); });
+        MenuManager.instance.popupController.PopupOrQueue(info);
 	}
 
 	public void OnJoinedLobby()
@@ -731,7 +733,7 @@ public class PhotonNetworkManager : MonoBehaviour, IPunCallbacks
 
 		int aliveHumanPlayers = 0;
 		for (int i = 0; i < Controller.instances.Count; i++) {
-			if (Controller.instances[i] != null && !Controller.instances[i].isBot && Controller.instances [i].hasSpawnedFirstPlayer)
+			if (Controller.instances[i] != null && !Controller.instances[i].isBot && Controller.instances [i].hasSpawnedFirstPlayer && Controller.instances [i].pv.owner != otherPlayer)
 			{
 				aliveHumanPlayers++;
 			}
