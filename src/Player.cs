@@ -1212,7 +1212,7 @@ public class Player : Blob, IPunObservable
         {
             SetHealthInstantly(0.0f);
             // we only do death FX/statistic calls if we KILL the guy, not just hit him!
-            OwningPlayerCallOnDeath(a_attacker ? a_attacker.PlayerId : -1, (byte)a_damageType, (byte)a_attacker.level);
+            OwningPlayerCallOnDeath(a_attacker ? a_attacker.PlayerId : -1, (byte)a_damageType, (byte)(a_attacker ? a_attacker.level : 0));
 
             if (a_attacker)
             {
@@ -1292,7 +1292,7 @@ public class Player : Blob, IPunObservable
 			break;
 		}
 
-		if (a_attacker.isMe)
+		if (a_attacker && a_attacker.isMe)
 		{
 			LogStashData.Instance.TakeDamage(a_damageType, a_damageDealt, true, a_damageDealt >= currentHealth);
 		}
