@@ -93,7 +93,7 @@ public class PlayerProfile
 
         if (!allStats.ContainsKey(Stats.Elo))
         {
-            SetStat(Stats.Elo, 0);
+            SetStat(Stats.Elo, Variables.GetInt(StaticStrings.DefaultVariablesKeys.startingElo));
         }
     }
 

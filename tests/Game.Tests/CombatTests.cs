@@ -10,9 +10,10 @@ public class CombatTests : Game
     static Player Me => Fighter(PlayerController.localInstance);
 
     /// <summary>
-    /// A returning player's offline match, played until the fighters' spawn guard has passed (random
-    /// draws seeded, so spawns and pips repeat), with the player at the map's centre and the bots held
-    /// still (AI off, movement locked) far north of it until a test brings one in.
+    /// A returning player's offline match against the easy bots (an Elo of 0), played until the fighters'
+    /// spawn guard has passed (random draws seeded, so spawns and pips repeat), with the player at the
+    /// map's centre and the bots held still (AI off, movement locked) far north of it until a test brings
+    /// one in.
     /// </summary>
     void Play(Action a_inMenu = null)
     {
@@ -21,7 +22,7 @@ public class CombatTests : Game
         {
             a_inMenu?.Invoke();
             return menu.playOffline;
-        }, "MatchFFA", 20f, a_until: () => Me);
+        }, "MatchFFA", 20f, a => { PlayedTutorial(a); a.Statistics["Elo"] = 0; }, () => Me);
         EngineHost.RunSeconds(Me.currentStats.spawnInvincibilityTime + 0.1f);
         var bots = Controller.instances.OfType<BotController>().ToList();
         for (int i = 0; i < bots.Count; i++) Hold(bots[i], new Vector3(-25f + 7f * i, 0f, 25f));

@@ -46,6 +46,8 @@ public class MatchmakingTests : Game
         if (teams) Assert.Equal(a_players / 2, Controller.instances.FindAll(c => c.team == me.team).Count);
         else Assert.True(PhotonGameController.instance.secondsSinceGameStarted >= 180f, "FFA ends on the clock");
         if (online) Assert.Equal((byte)a_mode, PhotonNetwork.room.CustomProperties["C1"]);
+        // a player with no Elo stored yet is matched at the starting Elo
+        if (online) Assert.Equal(Variables.GetInt("StartingElo"), PhotonNetwork.room.CustomProperties["C0"]);
 
         // the pre-ended banner, then the results with one row a player, the rewards and back to the menu
         Assert.True((teams ? Match.preEnded.teamWinHierarchy.activeSelf || Match.preEnded.teamLoseHierarchy.activeSelf || Match.preEnded.teamDrawHierarchy.activeSelf : Match.preEnded.ffaHierarchy.activeSelf));
