@@ -53,7 +53,11 @@ public class RegionDetect : MonoBehaviour
 
         instance = this;
 
+#if UNITY_EDITOR
+		PlayerPrefs.SetString(PPID_Region, m_editorRegion.ToString());
+#elif UNITY_ANDROID
 		GetAndroidRegion ();
+#endif
 		DetermineRegion();
 	}
 
