@@ -209,6 +209,7 @@ public class RuneSelection : PopupItemSelection
 				equippedRuneRarityColours[i].color = GetRarityColour(currEquippedRune.rarity);
 			}
 
+			Helpers.RemoveAllChildren(equippedRuneChangeAmountParent);
 			RuneSkillDescription.AddListOfRuneSkillDescriptions(runeChangeAmountPrefab, equippedRuneChangeAmountParent, currEquippedRune.damageMult, currEquippedRune.healthMult, currEquippedRune.moveSpeedMult, currEquippedRune.attackSpeedMult, currEquippedRune.magnetMult);
 		}
 	}
@@ -279,6 +280,7 @@ public class RuneSelection : PopupItemSelection
 				selectedRuneRarityColours[i].color = GetRarityColour(currEquippedRune.rarity);
 			}
 
+			Helpers.RemoveAllChildren(selectedRuneChangeAmountParent);
 			RuneSkillDescription.AddListOfRuneSkillDescriptions(runeChangeAmountPrefab, selectedRuneChangeAmountParent, currEquippedRune.damageMult, currEquippedRune.healthMult, currEquippedRune.moveSpeedMult, currEquippedRune.attackSpeedMult, currEquippedRune.magnetMult);
 		}
 	}
