@@ -493,8 +493,9 @@ public class SkillTree {
         for(int i = numberOfChoices; i < NUMBER_OF_UPGRADE_CHOICES; ++i)
         {
             // Range(0, 6) yields 0 to 5. Forced initial types are excluded, so the fill comes only
-            // from non-charged types with levels left, and enough of them must remain for the
-            // retry loop to finish.
+            // from non-charged types with levels left; filling stops when none of them remain.
+            if (!HasEligibleFillSkill(choices))
+                break;
             SkillType additionalSkill = (SkillType)UnityEngine.Random.Range(0, 6);
             while (choices.Contains(additionalSkill) ||
                     Helpers.ArrayContains(forcedInitialSkills, additionalSkill) ||
@@ -507,6 +508,19 @@ public class SkillTree {
         }
 
         return choices.ToArray();
+    }
+
+    private bool HasEligibleFillSkill(List<SkillType> choices)
+    {
+        for (int t = 0; t < 6; ++t)
+        {
+            SkillType candidate = (SkillType)t;
+            if (!choices.Contains(candidate) &&
+                !Helpers.ArrayContains(forcedInitialSkills, candidate) &&
+                CalculateActiveOfType(candidate) < allSkillsDictionary[candidate].Count)
+                return true;
+        }
+        return false;
     }
 
     public static bool IsSkillCharged(SkillType a_type)
