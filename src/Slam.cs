@@ -52,6 +52,7 @@ public class Slam : SpawnedAbility
         }
 
         level = m_attachedController.level;
+        GetComponent<SphereCollider>().radius = SlamAbilityStats.GetRadius(level);
     }
 
     protected override void Start()
@@ -74,9 +75,9 @@ public class Slam : SpawnedAbility
 
         // The local human player hears their own slam from the ability; others and bots get a
         // positional sound here.
-        if (!m_attachedController.isMine || m_attachedController.isBot)
+        if (m_attachedController == null || !m_attachedController.isMine || m_attachedController.isBot)
         {
-             AudioController.Play("NPC_Slam", m_attachedController.transform.position);
+             AudioController.Play("NPC_Slam", m_attachedController != null ? m_attachedController.transform.position : transform.position);
         }
     }
 
@@ -93,14 +94,14 @@ public class Slam : SpawnedAbility
 
     void OnTriggerEnter(Collider other)
     {
-        if (other.gameObject.layer == 8)
+        if (other.gameObject.layer == 8 && m_attachedController != null)
         {
             Player hitPlayer = other.GetComponent<Player>();
             if (hitPlayer != null)
             {
                 // Each client resolves stuns only for players it owns, so a hit is applied once
-                // rather than once per peer.
-                if (!hitPlayer.pv.isMine)
+                // rather than once per peer; the slam's owner still counts every hit.
+                if (!hitPlayer.pv.isMine && !m_photonView.isMine)
                     return;
 
                 if (hitPlayer.controller.PlayerId == m_ownerID)
@@ -113,9 +114,10 @@ public class Slam : SpawnedAbility
                 // Percentage bonus: a 2 s base with a modifier of 50 gives 2 + 2 * 0.5 = 3 s.
                 float modifiedStun = baseStun + baseStun * 0.01f * m_attachedController.GetAbilityMetaLevelModifier(Warrior.Ability.EAbilityType.Slam);
 
-                hitPlayer.Stun(m_attachedController.controlledPlayer, modifiedStun);
+                if (hitPlayer.pv.isMine)
+                    hitPlayer.Stun(m_attachedController.controlledPlayer, modifiedStun);
 
-                if (m_attachedController.isMine && !m_attachedController.isBot && !GameModeManager.instance.inTutorial)
+                if (hitPlayer.pv.isMine && m_attachedController.isMine && !m_attachedController.isBot && !GameModeManager.instance.inTutorial)
                     AchievementManager.OnPlayerHitWithAbility(Warrior.Ability.EAbilityType.Slam);
 
                 // Counts only players that passed every filter above.
