@@ -73,6 +73,13 @@ public class SpinAttack : SpawnedAbility
     {
         base.Start();
 
+        // Without the controller yet, the start sounds are played once it is found.
+        if (m_owningController)
+            PlayStartSounds();
+    }
+
+    void PlayStartSounds()
+    {
         // Only the local human player gets the player sounds; bots and remote players get the NPC
         // set.
         if (m_owningController.isMine && !m_owningController.isBot)
@@ -132,6 +139,8 @@ public class SpinAttack : SpawnedAbility
         {
             Destroy(skill.spinIndicator.gameObject);
         }
+
+        PlayStartSounds();
     }
 
     public void Attack(float a_damage)
@@ -173,7 +182,7 @@ public class SpinAttack : SpawnedAbility
             transform.position = m_attachedPlayer.transform.position;
             transform.localEulerAngles += m_rotationSpeed * Time.deltaTime;
         }
-        else if(m_owningController.isMine)
+        else if(m_owningController && m_owningController.isMine)
         {
             PhotonNetwork.Destroy(gameObject);
         }
@@ -182,6 +191,10 @@ public class SpinAttack : SpawnedAbility
     protected override void OnDestroy()
     {
         base.OnDestroy();
+
+        // A spin whose controller was never found has nothing to restore.
+        if (!m_owningController)
+            return;
 
         // The owner's HUD buttons are enabled again when the spin object is destroyed.
         if (m_owningController.isMine && !m_owningController.isBot)
