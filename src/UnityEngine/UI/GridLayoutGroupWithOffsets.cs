@@ -229,7 +229,7 @@ namespace UnityEngine.UI
                     if (columnNumber < cellsPerMainAxis)
                         SetChildAlongAxis(rectChildren[i], 0, startOffset.x + (cellSize[0] + spacing[0]) * (columnNumber), cellSize[0]);
                     else
-                        SetChildAlongAxis(rectChildren[i], 0, startOffset.x + (cellSize[0]/2) + (cellSize[0] + spacing[0]) * ((columnNumber % (cellsPerMainAxis-1))), cellSize[0]);
+                        SetChildAlongAxis(rectChildren[i], 0, startOffset.x + (cellSize[0]/2) + (cellSize[0] + spacing[0]) * ((columnNumber - cellsPerMainAxis)), cellSize[0]);
                     
                     // Second pass, handle misaligned row.
                     if (columnNumber < cellsPerMainAxis)
