@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 
@@ -19,7 +20,7 @@ public class WinrateEloMultiplierStats{
 		public WinrateEloMultiplierStat(string[] a_data){
 			// The win rate column must hold a whole number.
 			Winrate = int.Parse(a_data[(int)CSVColumns.Winrate]);
-			Multiplier = float.Parse(a_data[(int)CSVColumns.Multiplier]);
+			Multiplier = float.Parse(a_data[(int)CSVColumns.Multiplier], CultureInfo.InvariantCulture);
 		}
 	}
 
@@ -27,7 +28,7 @@ public class WinrateEloMultiplierStats{
 
 
 	/// <summary>
-	/// Skips the header and blank lines, then orders the rows by multiplier.
+	/// Skips the header and blank lines, then orders the rows by win rate.
 	/// </summary>
 	public static void ReadFromString(string a_string){
 		List<WinrateEloMultiplierStat> statsTemp = new List<WinrateEloMultiplierStat>();
@@ -45,7 +46,7 @@ public class WinrateEloMultiplierStats{
 			}
 		}
 		statsTemp.Sort(delegate(WinrateEloMultiplierStat a, WinrateEloMultiplierStat b) {
-			return a.Multiplier.CompareTo(b.Multiplier);
+			return a.Winrate.CompareTo(b.Winrate);
 		});
 		stats = statsTemp.ToArray();
 	}

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Xunit;
 
 /// <summary>
@@ -25,5 +26,23 @@ public class TableReaderTests
         Variables.ReadFromString("StartingElo\t1000\r\nPipXP\t5");
         Assert.Equal(1000, Variables.GetInt("StartingElo"));
         Assert.Equal(5, Variables.GetInt("PipXP"));
+    }
+
+    [Fact]
+    public void FractionsReadTheSameOnADeviceWithACommaDecimalSeparator()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            MedalTypesStats.ReadFromString("MedalId\tMedalType\tValue1\tValue2\tXPReward\tImageResourcesPath\nComeback\tKillAfterDeathsInARow\t2.5\t0\t30\tMedal_Comeback");
+            Assert.Equal(2.5f, MedalTypesStats.statsById["Comeback"].Value1);
+            WinrateEloMultiplierStats.ReadFromString("Winrate\tMultiplier\n0\t0.5\n100\t1.5");
+            Assert.Equal(0.5f, WinrateEloMultiplierStats.GetEloMultiplier(0f));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 }
