@@ -8,8 +8,8 @@ using Xunit;
 using EAbility = Warrior.Ability.EAbilityType;
 
 /// <summary>
-/// The in-match systems of issue 8 (jobs 5-10) in matches the start's scenes set going: pips, pickups
-/// and the flag, bots, the HUD, emotes and the tutorial. The player's presses are the HUD's own
+/// The in-match systems in matches the start's scenes set going: pips, pickups and the flag, bots,
+/// the HUD, emotes and the tutorial. The player's presses are the HUD's own
 /// buttons and handlers; the move stick is steered by its direction.
 /// </summary>
 public class MatchSystemsTests : Game

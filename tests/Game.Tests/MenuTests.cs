@@ -9,8 +9,8 @@ using Warrior.Ability;
 using Xunit;
 
 /// <summary>
-/// Menu jobs of issue 5: the nickname (1), moving between screens and popups (2), cosmetics (3),
-/// the two abilities (4), logging out and resetting (11).
+/// Menu jobs: the nickname, moving between screens and popups, cosmetics, the two abilities,
+/// logging out and resetting.
 /// </summary>
 public class MenuTests : Game
 {

@@ -9,8 +9,8 @@ using Warrior.Ability;
 using Xunit;
 
 /// <summary>
-/// Menu jobs of issue 5: upgrades bought with power blobs (5), runes (6), achievements and the
-/// "new" marks (7), the profile (8), muting (9) and the currency bar (10).
+/// Menu jobs: upgrades bought with power blobs, runes, achievements and the "new" marks, the
+/// profile, muting and the currency bar.
 /// </summary>
 public class ProgressTests : Game
 {
