@@ -457,7 +457,7 @@ public class BotController : Controller
 
     List<Player> playersChecked = new List<Player>();
     // A bot holding the flag never picks an attack target. It only flees.
-    bool fleeDueToFlag = Flag.playerHoldingFlag == ( Player ) controlledPlayer;
+    bool fleeDueToFlag = Flag.playerHoldingFlag == controlledPlayer;
 
     // Find a target to consider
     for( int i = 0; i < Player.instances.Count; ++i )

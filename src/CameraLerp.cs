@@ -43,7 +43,7 @@ public class CameraLerp : MonoBehaviour
 
 	public void SnapToPosition (){
 		if (PlayerController.localInstance.controlledPlayer != null) {
-			transform.position = (Vector3)PlayerController.localInstance.controlledPlayer.transform.position + offset;
+			transform.position = PlayerController.localInstance.controlledPlayer.transform.position + offset;
 		}
 	}
 

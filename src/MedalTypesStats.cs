@@ -44,7 +44,7 @@ public class MedalTypesStats{
                 XPReward = int.Parse(a_data[(int)CSVColumns.XPReward], CultureInfo.InvariantCulture);
                 ImageResourcesPath = a_data[(int)CSVColumns.ImageResourcesPath];
                 // Icon is null if no sprite exists at this path under Resources.
-                Icon = (Sprite)Resources.Load<Sprite>(ImageResourcesPath);
+                Icon = Resources.Load<Sprite>(ImageResourcesPath);
             }
 		}
 	}

@@ -59,7 +59,7 @@ public class SpawnObjectOnCreate : MonoBehaviour
         if( useParentLayer && (this.spawnedObject != null) )
         {
             Helpers.SetLayerRecursively(this.spawnedObject,
-                ((Component)this.parent).gameObject.layer);
+                this.parent.gameObject.layer);
         }
 
         return this.spawnedObject;
