@@ -605,7 +605,7 @@ public class BotController : Controller
 				rayRange = Mathf.Sqrt( minSqrDistToPlayerTarget );
 				// The raycast uses a fixed layer mask, so the ability only fires when nothing on
 				// those layers lies within the target distance straight ahead.
-				if( !Physics.Raycast( myPos, tf.forward, rayRange, 262656, QueryTriggerInteraction.Ignore ) )
+				if( !Physics.Raycast( myPos, tf.forward, rayRange, Global.WALL_LAYER | Global.ONE_SIDED_WALL, QueryTriggerInteraction.Ignore ) )
 				{
 					this.UseAbilityIfOwned( Warrior.Ability.EAbilityType.Hook );
 				}
@@ -618,7 +618,7 @@ public class BotController : Controller
 				// root.
 				if( rayRange < 0 )
 					rayRange = Mathf.Sqrt( minSqrDistToPlayerTarget );
-				if( !Physics.Raycast( myPos, tf.forward, rayRange, 262656, QueryTriggerInteraction.Ignore ) )
+				if( !Physics.Raycast( myPos, tf.forward, rayRange, Global.WALL_LAYER | Global.ONE_SIDED_WALL, QueryTriggerInteraction.Ignore ) )
 				{
 					this.UseAbilityIfOwned( Warrior.Ability.EAbilityType.Fireball );
 				}
@@ -627,7 +627,7 @@ public class BotController : Controller
 					 && dotAngleFlee > stats.minDotAngleToUseFireball )
 			{
 				float range = Mathf.Sqrt( minSqrDistToFleePlayer );
-				if( !Physics.Raycast( myPos, tf.forward, range, 262656, QueryTriggerInteraction.Ignore ) )
+				if( !Physics.Raycast( myPos, tf.forward, range, Global.WALL_LAYER | Global.ONE_SIDED_WALL, QueryTriggerInteraction.Ignore ) )
 				{
 					this.UseAbilityIfOwned( Warrior.Ability.EAbilityType.Fireball );
 				}
@@ -704,7 +704,7 @@ public class BotController : Controller
 				Vector3 pos = 2*controlledPlayer.position - target2.position;
 				// A redirect area under the flee point replaces that point with the area's own
 				// target.
-				if( Physics.Raycast( pos + new Vector3( 0f, 0.1f, 0f ), Vector3.down, out this.fleeAttemptHitResult, 0.2f, 32768, QueryTriggerInteraction.Collide ) )
+				if( Physics.Raycast( pos + new Vector3( 0f, 0.1f, 0f ), Vector3.down, out this.fleeAttemptHitResult, 0.2f, Global.BOT_REDIRECT_LAYER, QueryTriggerInteraction.Collide ) )
 				{
 					pos = this.fleeAttemptHitResult.collider.GetComponent<BotRedirectArea>().pointToDirectTo.position;
 				}
@@ -713,7 +713,7 @@ public class BotController : Controller
       else
       {
 				Vector3 pos = target2.position;
-				if( Physics.Raycast( pos + new Vector3( 0f, 0.1f, 0f ), Vector3.down, out this.fleeAttemptHitResult, 0.2f, 32768, QueryTriggerInteraction.Collide ) )
+				if( Physics.Raycast( pos + new Vector3( 0f, 0.1f, 0f ), Vector3.down, out this.fleeAttemptHitResult, 0.2f, Global.BOT_REDIRECT_LAYER, QueryTriggerInteraction.Collide ) )
 				{
 					pos = this.fleeAttemptHitResult.collider.GetComponent<BotRedirectArea>().pointToDirectTo.position;
 				}
@@ -734,7 +734,7 @@ public class BotController : Controller
         {
           // Move in opposite direction
 					Vector3 pos = 2 * controlledPlayer.position - target2.position;
-					if( Physics.Raycast( pos + new Vector3( 0f, 0.1f, 0f ), Vector3.down, out this.fleeAttemptHitResult, 0.2f, 32768, QueryTriggerInteraction.Collide ) )
+					if( Physics.Raycast( pos + new Vector3( 0f, 0.1f, 0f ), Vector3.down, out this.fleeAttemptHitResult, 0.2f, Global.BOT_REDIRECT_LAYER, QueryTriggerInteraction.Collide ) )
 					{
 						pos = this.fleeAttemptHitResult.collider.GetComponent<BotRedirectArea>().pointToDirectTo.position;
 					}
@@ -743,7 +743,7 @@ public class BotController : Controller
         else
         {
 					Vector3 pos = target2.position;
-					if( Physics.Raycast( pos + new Vector3( 0f, 0.1f, 0f ), Vector3.down, out this.fleeAttemptHitResult, 0.2f, 32768, QueryTriggerInteraction.Collide ) )
+					if( Physics.Raycast( pos + new Vector3( 0f, 0.1f, 0f ), Vector3.down, out this.fleeAttemptHitResult, 0.2f, Global.BOT_REDIRECT_LAYER, QueryTriggerInteraction.Collide ) )
 					{
 						pos = this.fleeAttemptHitResult.collider.GetComponent<BotRedirectArea>().pointToDirectTo.position;
 					}

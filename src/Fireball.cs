@@ -100,8 +100,8 @@ public class Fireball : Photon.MonoBehaviour
 	    // Move forwards.
 	    float dist = FireballAbilityStats.GetSpeed(level) * Time.deltaTime;
 
-	    // Layer mask 256 is the player query; triggers included so player trigger colliders count.
-	    RaycastHit[] hits = Physics.SphereCastAll(transform.position, FireballAbilityStats.GetRadius(level), transform.forward, dist, 256, QueryTriggerInteraction.Collide);
+	    // The character layer is the player query; triggers included so player trigger colliders count.
+	    RaycastHit[] hits = Physics.SphereCastAll(transform.position, FireballAbilityStats.GetRadius(level), transform.forward, dist, Global.CHARACTER_LAYER, QueryTriggerInteraction.Collide);
 	    for (int i = 0; i < hits.Length; ++i)
 	    {
 		    Player player = hits[i].collider.GetComponent<Player>();
@@ -144,7 +144,7 @@ public class Fireball : Photon.MonoBehaviour
 	    }
 	    
 	    // Wall check ignores triggers; the fireball still moves this frame after deactivating.
-	    if (Physics.Raycast(transform.position, transform.forward, dist, 262656, QueryTriggerInteraction.Ignore))
+	    if (Physics.Raycast(transform.position, transform.forward, dist, Global.WALL_LAYER | Global.ONE_SIDED_WALL, QueryTriggerInteraction.Ignore))
 	    {
 		    gameObject.SetActive(false);
 		    if (photonView.isMine) DelayedDestroyManager.instance.NetworkDestroyAfterDelay(gameObject, 5f);

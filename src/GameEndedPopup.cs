@@ -204,7 +204,7 @@ public class GameEndedPopup : HUDManagerWrapper {
 		// Fill in the Start panel //
 		timeSpan = TimeSpan.FromSeconds(player.timeInScoreboard);
 		displayedPlayer.EquipItems(Global.settings.weaponPrefabSingleHanded, Global.settings.shieldPrefab, Global.settings.hatPrefab, Global.settings.facePrefab, Global.settings.tailPrefab, Global.settings.weaponsSingleHanded[player.equip.weapon], Global.settings.hats[player.equip.hat], Global.settings.faces[player.equip.face], Global.settings.tails[player.equip.tail]);
-        Helpers.SetLayerRecursively(displayedPlayer.gameObject, 5);
+        Helpers.SetLayerRecursively(displayedPlayer.gameObject, Global.UI_LAYER_INDEX);
         UnlockableColour playerColour = Global.settings.colours[player.equip.colour];
         displayedPlayer.SwapMaterial(playerColour.innerMaterial, playerColour.outerMaterial);
         ColourBasedOnBlob[] playerPFX = displayedPlayer.GetComponentsInChildren<ColourBasedOnBlob>(true);
@@ -465,7 +465,7 @@ public class GameEndedPopup : HUDManagerWrapper {
 		displayedEnemy.EquipItems(Global.settings.weaponPrefabSingleHanded, Global.settings.shieldPrefab, Global.settings.hatPrefab, Global.settings.facePrefab, Global.settings.tailPrefab, Global.settings.weaponsSingleHanded[a_data.weapon], Global.settings.hats[a_data.hat], Global.settings.faces[a_data.face], Global.settings.tails[a_data.tail]);
 		UnlockableColour playerColour = Global.settings.colours[a_data.colour];
 		displayedEnemy.SwapMaterial(playerColour.innerMaterial, playerColour.outerMaterial);
-		Helpers.SetLayerRecursively(displayedEnemy.gameObject, 5);
+		Helpers.SetLayerRecursively(displayedEnemy.gameObject, Global.UI_LAYER_INDEX);
 		ColourBasedOnBlob[] enemyPFX = displayedEnemy.GetComponentsInChildren<ColourBasedOnBlob>(true);
 		for (int i = 0; i < enemyPFX.Length; i++) {
 			enemyPFX[i].Init(playerColour.innerMaterial, playerColour.outerMaterial, playerColour.pfxColourMin, playerColour.pfxColourMax);

@@ -138,9 +138,9 @@ public class Hook : Photon.MonoBehaviour
         {
 	        moveDir = transform.forward * moveDist;
 
-	        // Mask 262656 is the wall query; triggers ignored. Any wall hit this frame turns the
+	        // The wall layers are the wall query; triggers ignored. Any wall hit this frame turns the
 	        // hook back.
-	        wallHits = Physics.SphereCastAll(transform.position, HookAbilityStats.GetCatchRadius(level), moveDir, moveDist, 262656, QueryTriggerInteraction.Ignore);
+	        wallHits = Physics.SphereCastAll(transform.position, HookAbilityStats.GetCatchRadius(level), moveDir, moveDist, Global.WALL_LAYER | Global.ONE_SIDED_WALL, QueryTriggerInteraction.Ignore);
 	        if (wallHits.Length > 0)
 	        {
 		        returning = true;
@@ -159,7 +159,7 @@ public class Hook : Photon.MonoBehaviour
 	        if (photonView.isMine)
 	        {
 		        playerHits = Physics.SphereCastAll(transform.position, HookAbilityStats.GetCatchRadius(level), moveDir,
-			        moveDist, 256, QueryTriggerInteraction.Collide);
+			        moveDist, Global.CHARACTER_LAYER, QueryTriggerInteraction.Collide);
 		        for (int i = 0; i < playerHits.Length; ++i)
 		        {
 			        bool hitsWall = false;

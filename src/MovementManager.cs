@@ -88,7 +88,7 @@ public class MovementManager
 				ret = new Vector3 (ret.x, 0, ret.z);
 
 				//Check if blob is in corner
-				if (Physics.Raycast (a_pos, ret, a_moveDistance, 512))
+				if (Physics.Raycast (a_pos, ret, a_moveDistance, Global.WALL_LAYER))
 				{
 					ret = Vector3.zero; //in a corner
 				}
@@ -166,8 +166,8 @@ public class MovementManager
 		// The cast starts outside the geometry and sweeps back, since a sphere cast misses
 		// colliders it starts inside. With a distance of 1, start = 1*2*1 + 10 = 12.
 		float start = a_distance*2.0f * a_distance + 10.0f;
-		// Mask 262656 is layers 9 and 18 together.
-		RaycastHit[] hits = Physics.SphereCastAll (a_pos + a_direction * start, a_radius, -a_direction, start, 262656);
+		// Walls and one-sided walls together.
+		RaycastHit[] hits = Physics.SphereCastAll (a_pos + a_direction * start, a_radius, -a_direction, start, Global.WALL_LAYER | Global.ONE_SIDED_WALL);
 
 		float max = 0.0f;
 
@@ -190,10 +190,10 @@ public class MovementManager
 		var scaledDir = a_unscaledDir * a_distance;
 		var ret = new List<RaycastHit> ();
 
-		// Layer 18 (262144) holds one-sided walls; they are cast separately so they can be
+		// One-sided walls have their own layer; they are cast separately so they can be
 		// filtered by direction.
-		RaycastHit[] raycastHits = Physics.SphereCastAll (a_pos, a_radius, scaledDir, a_distance * 2.0f, 512);
-		RaycastHit[] spawnHits = Physics.SphereCastAll (a_pos, a_radius, scaledDir, a_distance * 2.0f, 262144);
+		RaycastHit[] raycastHits = Physics.SphereCastAll (a_pos, a_radius, scaledDir, a_distance * 2.0f, Global.WALL_LAYER);
+		RaycastHit[] spawnHits = Physics.SphereCastAll (a_pos, a_radius, scaledDir, a_distance * 2.0f, Global.ONE_SIDED_WALL);
 
 		// During the start countdown, one-sided walls block in both directions so players stay
 		// inside their spawn areas.

@@ -247,9 +247,9 @@ public class PhotonGameController : Photon.MonoBehaviour
     {
         double time = gameEndTime - PhotonNetwork.time;
 
-        if (gameTimeWrapsAround && time < -4294967.295 / 2)
+        if (gameTimeWrapsAround && time < -Global.MAX_PHOTON_TIME / 2)
         {
-            time += 4294967.295;
+            time += Global.MAX_PHOTON_TIME;
         }
 
         gameTimeLeft = (int)time;
@@ -389,10 +389,10 @@ public class PhotonGameController : Photon.MonoBehaviour
         {
             gameEndTime = a_endTime;
 
-            gameTimeWrapsAround = gameEndTime > 4294967.295;
+            gameTimeWrapsAround = gameEndTime > Global.MAX_PHOTON_TIME;
             if (gameTimeWrapsAround)
             {
-                gameEndTime = gameEndTime - 4294967.295;
+                gameEndTime = gameEndTime - Global.MAX_PHOTON_TIME;
             }
         }
     }

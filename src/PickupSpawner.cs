@@ -84,9 +84,9 @@ public class PickupSpawner : Photon.MonoBehaviour, IPunObservable
             return;
         }
         double currentTime = PhotonNetwork.time;
-        if (currentTime > 4294967.295 - respawnDuration) // almost max uint, to account for wrap around.
+        if (currentTime > Global.MAX_PHOTON_TIME - respawnDuration) // almost max uint, to account for wrap around.
         {
-            respawnTime = currentTime - 4294967.295 + respawnDuration;
+            respawnTime = currentTime - Global.MAX_PHOTON_TIME + respawnDuration;
             respawnTimeWrapsAround = true;
         }
         else

@@ -657,7 +657,7 @@ public class Player : Blob, IPunObservable
 
             RaycastHit hit;
             if (Physics.SphereCast(transform.position - new Vector3(0, 15, 0), scaledRadius+0.3f, Vector3.up, out hit, 15,
-                                    262656, QueryTriggerInteraction.Ignore))
+                                    Global.WALL_LAYER | Global.ONE_SIDED_WALL, QueryTriggerInteraction.Ignore))
             {
                 Vector3 directionAwayFromWall = transform.position - hit.point;
                 directionAwayFromWall = new Vector3(directionAwayFromWall.x, 0, directionAwayFromWall.z);

@@ -163,8 +163,8 @@ public class ReachSkill : ButtonChargeSkill
         float scale = scalePerChargePerLevel[chargeLevel][player.level - 1];
         // The cast distance is shortened by the sphere radius so the far edge lands at range. With
         // range 6, width 1 and scale 1.5, the radius is 1.5 and the distance 7.5, reaching 9 = 6 ×
-        // 1.5. Mask 256 selects layer 8 only, and triggers are included.
-        RaycastHit[] hits = Physics.SphereCastAll(player.position, widthPerCharge[chargeLevel] * scale, player.transform.forward, rangePerCharge[chargeLevel] * scale - widthPerCharge[chargeLevel] * scale, 256, QueryTriggerInteraction.Collide);
+        // 1.5. Only the character layer is cast against, and triggers are included.
+        RaycastHit[] hits = Physics.SphereCastAll(player.position, widthPerCharge[chargeLevel] * scale, player.transform.forward, rangePerCharge[chargeLevel] * scale - widthPerCharge[chargeLevel] * scale, Global.CHARACTER_LAYER, QueryTriggerInteraction.Collide);
         for (int i = 0; i < hits.Length; ++i)
         {
             Player target = hits[i].collider.GetComponent<Player>();

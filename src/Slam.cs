@@ -94,7 +94,7 @@ public class Slam : SpawnedAbility
 
     void OnTriggerEnter(Collider other)
     {
-        if (other.gameObject.layer == 8 && m_attachedController != null)
+        if (other.gameObject.layer == Global.CHARACTER_LAYER_INDEX && m_attachedController != null)
         {
             Player hitPlayer = other.GetComponent<Player>();
             if (hitPlayer != null)
