@@ -497,9 +497,7 @@ public class SkillTree {
             if (!HasEligibleFillSkill(choices))
                 break;
             SkillType additionalSkill = (SkillType)UnityEngine.Random.Range(0, 6);
-            while (choices.Contains(additionalSkill) ||
-                    Helpers.ArrayContains(forcedInitialSkills, additionalSkill) ||
-                    CalculateActiveOfType(additionalSkill) >= allSkillsDictionary[additionalSkill].Count)
+            while (!IsEligibleFillSkill(choices, additionalSkill))
             {
                 additionalSkill = (SkillType)UnityEngine.Random.Range(0, 6);
             }
@@ -514,13 +512,17 @@ public class SkillTree {
     {
         for (int t = 0; t < 6; ++t)
         {
-            SkillType candidate = (SkillType)t;
-            if (!choices.Contains(candidate) &&
-                !Helpers.ArrayContains(forcedInitialSkills, candidate) &&
-                CalculateActiveOfType(candidate) < allSkillsDictionary[candidate].Count)
+            if (IsEligibleFillSkill(choices, (SkillType)t))
                 return true;
         }
         return false;
+    }
+
+    private bool IsEligibleFillSkill(List<SkillType> choices, SkillType a_type)
+    {
+        return !choices.Contains(a_type) &&
+            !Helpers.ArrayContains(forcedInitialSkills, a_type) &&
+            CalculateActiveOfType(a_type) < allSkillsDictionary[a_type].Count;
     }
 
     public static bool IsSkillCharged(SkillType a_type)
