@@ -50,7 +50,7 @@ public class NotiIconWithChildren : NotiIcon
 		if(!ShouldAnyChildSpawnersBeVisible())
 		{
 			parentItemsNotYetSelected.Remove(iconId);
-			RefreshState();
 		}
+		RefreshState();
 	}
 }
