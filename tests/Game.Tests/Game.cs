@@ -122,6 +122,9 @@ public abstract class Game : IDisposable
         a_button.OnPointerUp(a_up);
     }
 
+    /// <summary> Whether a "new" mark shows on the icon. </summary>
+    public static bool Marked(NotiIcon a_icon) => (GameObject)SceneKit.Get(a_icon, "spawnedIcon") != null;
+
     /// <summary> The Text a component's field holds. </summary>
     public static Text TextOf(object a_owner, string a_field) => (Text)SceneKit.Get(a_owner, a_field);
 

@@ -14,9 +14,6 @@ using Xunit;
 /// </summary>
 public class ProgressTests : Game
 {
-    /// <summary> Whether a "new" mark shows on the icon. </summary>
-    static bool Marked(NotiIcon a_icon) => (GameObject)SceneKit.Get(a_icon, "spawnedIcon") != null;
-
     /// <summary> The nav bar's upgrades button, then the tab (abilities, skills, runes). </summary>
     static void Upgrades(MenuScene a_menu, int a_tab)
     {

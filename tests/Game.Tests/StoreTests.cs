@@ -195,7 +195,7 @@ public class StoreTests : Game
         Assert.NotNull(PlayfabManager.instance.GetInventoryItem("COLOR_Red"));
         Assert.True(menu.nextChestButton.gameObject.activeSelf && !menu.claimChestButton.gameObject.activeSelf);
         Assert.True(menu.scrollNav.notiIconLoadout.ShouldBeVisible());
-        Assert.NotNull((GameObject)SceneKit.Get(menu.scrollNav.notiIconLoadout, "spawnedIcon"));
+        Assert.True(Marked(menu.scrollNav.notiIconLoadout));
         Assert.True(EquipmentRow(menu, "COLOR_Red").GetComponentInChildren<NotiIconWithCatalogItem>(true).ShouldBeVisible());
 
         Press(menu.chestBackButton);
